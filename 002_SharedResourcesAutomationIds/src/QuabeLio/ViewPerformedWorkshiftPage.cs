@@ -1,0 +1,6 @@
+namespace SharedResources.AutomationIds.QuabeLio
+{
+    public class ViewPerformedWorkshiftPage
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.Model
+{
+	/// <summary>
+	/// Collection of Client objects.
+	/// </summary>
+	public class ClientCollection : RenritoObjectHolderCollection<Client>
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.Model
+{
+    /// <summary>
+    /// Collection of ClientConvenienceListMapping objects.
+    /// </summary>
+    public class ClientConvenienceListMappingCollection : SharedCore.Model.BaseObjectCollection<ClientConvenienceListMapping>
+    {
+    }
+}

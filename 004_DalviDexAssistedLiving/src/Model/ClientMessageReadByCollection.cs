@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.Model
+{
+	/// <summary>
+	/// Collection of read receipts.
+	/// </summary>
+	public class ClientMessageReadByCollection : SharedCore.Model.MappingObjectCollection<ClientMessageReadBy>
+	{
+	}
+}

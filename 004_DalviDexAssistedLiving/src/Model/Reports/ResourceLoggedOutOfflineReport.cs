@@ -1,0 +1,12 @@
+using System;
+namespace DalviDex.AssistedLiving.Model.Reports
+{
+    public class ResourceLoggedOutOfflineReport : Report
+    {
+        internal String ResourceId { get; set; } = String.Empty;
+        /// <summary>
+        /// Internal, so it is filled in only inside this assembly.
+        /// </summary>
+        internal DateTime LoggedOutAt { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Newtonsoft.Json.Linq;
+using SharedCore.Model;
+using SharedCore.Response;
+
+namespace DalviDex.AssistedLiving.Response
+{
+    /// <summary>
+    /// Empty reply. The outcome is carried by the base response.
+    /// </summary>
+    public class CreateReportResponse : AbstractResponse
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using DalviDex.AssistedLiving.Model;
+using Newtonsoft.Json.Linq;
+using SharedCore.Response;
+
+namespace DalviDex.AssistedLiving.Response
+{
+    /// <summary>
+    /// Empty reply. The outcome is carried by the base response.
+    /// </summary>
+    public class DeleteActivityCommentsResponse : AbstractResponse
+    {
+    }
+}

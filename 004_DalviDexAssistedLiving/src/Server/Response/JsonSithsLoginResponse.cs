@@ -1,0 +1,17 @@
+using Newtonsoft.Json;
+
+namespace DalviDex.AssistedLiving.Server.Response
+{
+    /// <summary>
+    /// Login response for SITHS, adding the resource the session belongs to.
+    /// </summary>
+    internal class JsonSithsLoginResponse : JsonLoginResponse
+    {
+        #region Properties
+
+        [JsonProperty("ResourceId")]
+        internal string ResourceId { get; set; } = string.Empty;
+
+        #endregion
+    }
+}

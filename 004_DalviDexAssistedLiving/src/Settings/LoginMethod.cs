@@ -1,0 +1,14 @@
+namespace DalviDex.AssistedLiving.Settings
+{
+    /// <summary>
+    /// The order sets the numeric values, so keep it as is when values may already be stored.
+    /// </summary>
+    public enum LoginMethod
+    {
+        Basic,
+        Siths,
+        YubiKey,
+        SoftSiths,
+        Saml
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using DalviDex.AssistedLiving.Model.Reports;
+using SharedCore.Model;
+#if XAMARIN
+using SQLite;
+#endif
+
+namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
+{
+    class SQLiteAppVersionReport : SQLiteReport
+    {
+#region Constants
+        internal static readonly string COLUMN_DEVICE_ID                = "DeviceId";
+        internal static readonly string COLUMN_VERSION                  = "Version";
+        internal static readonly string COLUMN_UPDATED_AT               = "UpdatedAt";
+        internal static readonly string COLUMN_OPERATING_SYSTEM_NAME    = "OperatingSystemName";
+        internal static readonly string COLUMN_OPERATING_SYSTEM_VERSION = "OperatingSystemVersion";
+        internal static readonly string COLUMN_APP_TYPE                 = "AppType";
+#endregion
+
+#region Properties
+        [Column(COLUMN_DEVICE_ID)]
+        public string DeviceId { get; set; } = string.Empty;
+
+        [Column(COLUMN_VERSION)]
+        public string Version { get; set; } = string.Empty;
+
+        [Column(COLUMN_UPDATED_AT)]
+        public DateTime UpdatedAt    { get; set; }
+        
+        [Column(COLUMN_OPERATING_SYSTEM_NAME)]
+        public string OperatingSystemName { get; set; } = string.Empty;
+
+        [Column(COLUMN_OPERATING_SYSTEM_VERSION)]
+        public string OperatingSystemVersion { get; set; } = string.Empty;
+
+        [Column(COLUMN_APP_TYPE)]
+        public AppType AppType { get; set; }
+
+        
+
+#endregion
+
+#region Mapping
+        public override bool MapFromModel(object modelObject)
+        {
+            if(!base.MapFromModel(modelObject)) return false;
+
+            if(modelObject is AppVersionReport rlir)
+            {
+                this.DeviceId               = rlir.DeviceId;
+                this.Version                = rlir.Version;
+                this.UpdatedAt              = rlir.UpdatedAt;
+                this.OperatingSystemName    = rlir.OperatingSystemName;
+                this.OperatingSystemVersion = rlir.OperatingSystemVersion;
+                this.AppType                = rlir.AppType;
+
+                return true;
+            }
+            return false;
+        }
+        public override bool MapToModel(object modelObject)
+        {
+            if(!base.MapToModel(modelObject)) return false;
+
+            if(modelObject is AppVersionReport rlir)
+            {
+                rlir.DeviceId               = this.DeviceId;
+                rlir.Version                = this.Version;
+                rlir.UpdatedAt              = this.UpdatedAt;
+                rlir.OperatingSystemName    = this.OperatingSystemName;    
+                rlir.OperatingSystemVersion = this.OperatingSystemVersion;
+                rlir.AppType                = this.AppType;
+
+                return true;
+            }
+            return false;
+        }
+#endregion
+    }
+}

@@ -1,0 +1,69 @@
+using DalviDex.AssistedLiving.Model.Reports;
+#if XAMARIN
+using SQLite;
+#endif
+
+namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
+{
+    class SQLiteClientInformaionViewedReport : SQLiteReport
+    {
+#region Constants
+        internal static readonly string COLUMN_RESOURCE_ID          = "ResourceId";
+        internal static readonly string COLUMN_CLIENT_ID            = "ClientId";
+        internal static readonly string COLUMN_PAGE_PATH            = "PagePath";
+        internal static readonly string COLUMN_DEVICE_ID            = "DeviceId";
+        internal static readonly string COLUMN_ORGANIZATION_ID      = "OrganizationId";
+#endregion
+
+#region Properties
+        [Column(COLUMN_DEVICE_ID)]
+        public string DeviceId { get; set; } = string.Empty;
+
+        [Column(COLUMN_ORGANIZATION_ID)]
+        public string OrganizationId { get; set; } = string.Empty;
+
+        [Column(COLUMN_RESOURCE_ID)]
+        public string ResourceId { get; set; } = string.Empty;
+
+        [Column(COLUMN_CLIENT_ID)]
+        public string ClientId { get; set; } = string.Empty;
+
+        [Column(COLUMN_PAGE_PATH)]
+        public string PagePath { get; set; } = string.Empty;
+#endregion
+
+#region Mapping
+        public override bool MapFromModel(object modelObject)
+        {
+            if(!base.MapFromModel(modelObject)) return false;
+
+            if(modelObject is ClientInformaionViewedReport rlir)
+            {
+                this.DeviceId       = rlir.DeviceId;
+                this.OrganizationId = rlir.OrganizationId;
+                this.ResourceId     = rlir.ResourceId;
+                this.ClientId       = rlir.ClientId;
+                this.PagePath       = rlir.PagePath;
+
+                return true;
+            }
+            return false;
+        }
+        public override bool MapToModel(object modelObject)
+        {
+            if(!base.MapToModel(modelObject)) return false;
+
+            if(modelObject is ClientInformaionViewedReport rlir)
+            {
+                rlir.DeviceId       = this.DeviceId;
+                rlir.OrganizationId = this.OrganizationId;
+                rlir.ResourceId     = this.ResourceId;
+                rlir.ClientId       = this.ClientId;
+                rlir.PagePath       = this.PagePath;
+                return true;
+            }
+            return false;
+        }
+#endregion
+    }
+}

@@ -1,0 +1,13 @@
+using DalviDex.AssistedLiving.Authorization;
+using DalviDex.AssistedLiving.Common.Enums;
+
+namespace DalviDex.AssistedLiving.Communication.Authorization
+{
+    public interface ICommunicationAuthorization : ICommonAssistedLivingAuthorization
+    {
+        /// <summary>
+        /// Permissions granted to the current user for communication, scoped to one organisation.
+        /// </summary>
+        GrantedCommunicationPermissions Permissions { get; }
+    }
+}

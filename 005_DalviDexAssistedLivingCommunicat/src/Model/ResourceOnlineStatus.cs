@@ -1,0 +1,38 @@
+using System;
+using DalviDex.AssistedLiving.Communication.Model.Comparers;
+using DalviDex.AssistedLiving.Model;
+
+namespace DalviDex.AssistedLiving.Communication.Model
+{
+    /// <summary>
+    /// Its sort values 1 and 3 place resources after plain statuses of the same online state.
+    /// Comparing two resources uses only their names.
+    /// </summary>
+    public sealed class ResourceOnlineStatus : OnlineStatus
+    {
+        public Resource Resource { get; internal set; }
+
+        public OnlineDeviceCollection OnlineDevice { get; internal set; } = new OnlineDeviceCollection();
+
+        /// <summary>
+        /// Used to sort resource based on online status
+        /// </summary>
+        public override int SortOrder => IsOnline ? 1 : 3;
+
+        /// <summary>
+        /// Compares based on online status and remander on fullname
+        /// </summary>
+        public override int CompareTo(object obj)
+        {
+            var other = obj as ResourceOnlineStatus;
+            if (other != null)
+            {
+                // This never looks at SortOrder, so online and offline resources compared with
+                // each other are ordered by name alone.
+                var comparer = new ResourceNameComparer();
+                return comparer.Compare(this, other);
+            }
+            return base.CompareTo(obj);
+        }
+    }
+}

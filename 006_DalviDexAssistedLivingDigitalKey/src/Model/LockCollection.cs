@@ -1,0 +1,14 @@
+using SharedCore.Dto.WebService;
+using SharedCore.Helpers;
+using SharedCore.Logging;
+using SharedCore.Model;
+
+namespace DalviDex.AssistedLiving.DigitalKey.Model
+{
+    /// <summary>
+    /// Typed collection of locks.
+    /// </summary>
+    public class LockCollection : RenritoObjectCollection<Lock>
+    {
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using SharedCore.Helpers;
+
+namespace DalviDex.AssistedLiving.DigitalKey.Model
+{
+    /// <summary>
+    /// Decodes the raw lock information bytes; which fields exist depends on the protocol and the
+    /// lock properties.
+    /// </summary>
+    public class LockInformation
+    {
+        private readonly byte[] lockInformationRaw;
+        private readonly LockProperties lockProperties;
+
+        public LockInformation(byte[] lockInformation, LockProperties lockProperties, Lock lockObject)
+        {
+            lockInformationRaw = lockInformation;
+            this.lockProperties = lockProperties;
+            Lock = lockObject;
+        }
+
+        public Lock Lock { get; }
+
+        /// <summary>
+        /// The first byte is a version only for Tyra; other protocols always report 0.
+        /// </summary>
+        public int Version => Lock.Protocol == LockProtocolType.Tyra ? lockInformationRaw[0] : 0;
+        public bool SupportsTemperatureValue => Lock.Protocol == LockProtocolType.Tyra && lockInformationRaw[0] >= 2 ? true : false;
+        /// <summary>
+        /// Throws instead of returning a placeholder, so check SupportsTemperatureValue before
+        /// reading.
+        /// </summary>
+        public int TemperatureValueKelvin => SupportsTemperatureValue ? ByteHelper.ByteArrayToShort(lockInformationRaw, 12) : throw new NotSupportedException("TemperatureValue not supporter for this device.");
+        /// <summary>
+        /// Whole degrees only: 295 K gives 22 °C.
+        /// </summary>
+        public int TemperatureValueCelsius => TemperatureValueKelvin - 273;
+        public int B3FotaSyncId => lockProperties.SupportsB3fota ? ByteHelper.ByteArrayToInt(lockInformationRaw, 15) : throw new NotSupportedException("B3FotaSyncId not supporter for this device.");
+        internal int BatteryValueBefore => lockInformationRaw[1];
+        internal int BatteryValueAfter => lockInformationRaw[2];
+        /// <summary>
+        /// Null when resistance is not supported, so callers can tell that apart from a reading of
+        /// zero.
+        /// </summary>
+        internal int? BatteryResistorValueAfter => lockProperties.SupportsBatteryResistance ? ByteHelper.ByteArrayToShort(lockInformationRaw, 32) : default(int?);
+        internal int? MotorEffect => lockProperties.SupportsMotorEffect ? ByteHelper.ByteArrayToInt(lockInformationRaw, 28) : default(int?);
+
+        public string ToBase64String()
+        {
+            return Convert.ToBase64String(lockInformationRaw);
+        }
+    }
+}

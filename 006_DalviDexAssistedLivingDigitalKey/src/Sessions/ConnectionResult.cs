@@ -1,0 +1,16 @@
+using SharedCore;
+using DalviDex.AssistedLiving.DigitalKey.Model;
+using DalviDex.AssistedLiving.DigitalKey.Model.ViewModel;
+
+namespace DalviDex.AssistedLiving.DigitalKey.Sessions
+{
+    /// <summary>
+    /// Describes how a connection attempt ended; Canceled is kept apart from Failed.
+    /// </summary>
+    public enum ConnectionResult
+    {
+        Successfull,
+        Failed,
+        Canceled
+    }
+}

@@ -1,0 +1,12 @@
+namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
+{
+    /// <summary>
+    /// Has no own columns or mapping; all data comes from the shared lock report.
+    /// </summary>
+    class SQLitePassthruUsedLockReport : SQLiteLockReport
+    {
+        #region Constants
+
+        #endregion
+    }
+}

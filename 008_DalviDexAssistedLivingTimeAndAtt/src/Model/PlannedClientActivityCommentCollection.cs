@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
+{
+    /// <summary>
+    /// Collection of planned activity comments.
+    /// </summary>
+    public class PlannedClientActivityCommentCollection : SharedCore.Model.IdentifiableObjectCollection<PlannedClientActivityComment>
+    {
+    }
+}

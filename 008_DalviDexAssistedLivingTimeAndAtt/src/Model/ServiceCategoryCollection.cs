@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
+{
+    /// <summary>
+    /// Collection of service categories.
+    /// </summary>
+    public class ServiceCategoryCollection : SharedCore.Model.IdentifiableObjectCollection<ServiceCategory>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
+{
+    /// <summary>
+    /// Collection of services.
+    /// </summary>
+    public class ServiceCollection : SharedCore.Model.IdentifiableObjectCollection<Service>
+    {
+    }
+}

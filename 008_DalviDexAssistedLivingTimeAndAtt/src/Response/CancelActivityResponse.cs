@@ -1,0 +1,13 @@
+using DalviDex.AssistedLiving.TimeAndAttendance.Request;
+using DalviDex.AssistedLiving.TimeAndAttendance.Model;
+using SharedCore.Response;
+
+namespace DalviDex.AssistedLiving.TimeAndAttendance.Response
+{
+    /// <summary>
+    /// Response to the request <see cref="CancelActivityRequest"/>
+    /// </summary>
+    public class CancelActivityResponse : AbstractResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TellaRen.Response
+{
+    /// <summary>
+    /// Result object that carries no data of its own beyond the base response.
+    /// </summary>
+    public class LogoutResponse : SharedCore.Response.AbstractResponse
+    {
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Globalization;
+using SharedResources.Styles;
+using Xamarin.Forms;
+using DalviDex.AssistedLiving.DigitalKey.Model;
+
+namespace VelriVex.CustomControls.BindingConverters
+{
+    public class BatteryStatusFrameColorConverter : IValueConverter
+    {
+        public BatteryStatusFrameColorConverter() { }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A null status leaves the stripe the same color as the background, so no stripe is
+            // visible.
+            if (value == null)
+                return SharedStyles.BackgroundColor;
+
+            var batteryStatus = (BatteryStatus)value;
+
+            // Only NeedToChange turns the stripe red. Error and Critical still leave it
+            // background-colored.
+            if (batteryStatus == BatteryStatus.NeedToChange)
+                return SharedStyles.TomatoRed;
+
+            return SharedStyles.BackgroundColor;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

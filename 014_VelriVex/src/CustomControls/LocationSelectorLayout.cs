@@ -1,0 +1,92 @@
+using System;
+using System.Globalization;
+using SharedResources.AppImages;
+using SharedResources.AutomationIds;
+using SharedResources.Styles;
+using SharedUI.Controls;
+using SharedUI.Helpers;
+using Xamarin.Forms;
+using static SharedUI.SharedControls;
+
+namespace VelriVex.CustomControls
+{
+    /// <summary>
+    /// Single-choice row for a location: a radio-style icon and the Name of the bound item,
+    /// followed by a divider line.
+    /// </summary>
+    public class LocationSelectorLayout : StackLayout
+    {
+        /// <summary>
+        /// Maps IsSelected to a filled green glyph when true and an empty gray one when false; a
+        /// null or non-bool value throws on the cast.
+        /// </summary>
+        public class LocationRadioImageConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                bool isSelected = (bool)value;
+                if (isSelected)
+                    return LoadIconAsSource("\uE913", SharedStyles.PayDayGreen, 24);
+                else
+                    return LoadIconAsSource("\uE914", SharedStyles.PidgeonGray, 24);
+            }
+
+            /// <summary>
+            /// One-way only; the icon never writes selection back.
+            /// </summary>
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        public LocationSelectorLayout()
+        {
+            Orientation = StackOrientation.Vertical;
+            VerticalOptions = LayoutOptions.StartAndExpand;
+            Spacing = 0;
+            BackgroundColor = SharedStyles.BackgroundColor;
+
+            var grid = GetGrid();
+            grid.HorizontalOptions = LayoutOptions.StartAndExpand;
+            grid.VerticalOptions = LayoutOptions.CenterAndExpand;
+            grid.Padding = SharedStyles.GetThickness08();
+            // With Auto, the value 100 is ignored and the row sizes to its content.
+            grid.RowDefinitions = new RowDefinitionCollection()
+            {
+                new RowDefinition {Height = new GridLength(100, GridUnitType.Auto) }
+            };
+            // The first column is fixed at 50 units for the icon and the second takes all
+            // remaining width.
+            grid.ColumnDefinitions = new ColumnDefinitionCollection()
+            {
+                new ColumnDefinition {Width = new GridLength(50, GridUnitType.Absolute) },
+                new ColumnDefinition {Width = new GridLength(100, GridUnitType.Star) },
+            };
+
+            Image icon = LoadIconAsImage("\uE914");
+            icon.VerticalOptions = LayoutOptions.Center;
+            icon.HeightRequest = 32;
+            // Bound by string name, so the context must expose an IsSelected bool property.
+            icon.SetBinding(Image.SourceProperty, "IsSelected", converter: new LocationRadioImageConverter());
+
+            var label = new Label
+            {
+                FontSize = SharedStyles.GetFontSize(NamedSize.Default, typeof(Label)),
+                VerticalTextAlignment = TextAlignment.Center,
+                HorizontalTextAlignment = TextAlignment.Start,
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center
+            };
+            label.SetBinding(Label.TextProperty, nameof(LocationSelectorViewModel.Name));
+
+            grid.Children.Add(icon, 0, 0);
+            grid.Children.Add(label, 1, 0);
+
+            Children.Add(grid);
+            Children.Add(GetLineHorizontal());
+
+            grid.SetAutomationBinding("TestAutomationId");
+        }
+    }
+}

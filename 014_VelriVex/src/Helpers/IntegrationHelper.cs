@@ -1,0 +1,28 @@
+using DalviDex.AssistedLiving.Settings;
+using TellaRen;
+
+namespace VelriVex.Helpers
+{
+    public static class IntegrationHelper
+    {
+        /// <summary>
+        /// Returns true only when the documentation permission is enabled and the login method is
+        /// one of the four Valmedor methods; a null CoreInfo yields false.
+        /// </summary>
+        public static bool ShowValmedorDocumentation(RenritoPhoneCoreApi core)
+        {
+            if (core.AssistedLivingManager.Authorization.Permissions.EnableValmedorDocumentation)
+            {
+                if(core.CoreInfo?.LoginMethod == LoginMethod.ValmedorFacility ||  
+                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorRelative ||
+                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorStaff ||
+                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorClient)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+    }
+}

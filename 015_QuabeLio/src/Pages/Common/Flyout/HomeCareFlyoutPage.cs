@@ -1,0 +1,20 @@
+using SharedResources.Styles;
+using SharedUI.Pages;
+using Xamarin.Forms;
+
+namespace QuabeLio.Pages.Common.Flyout
+{
+    public class HomeCareFlyoutPage : SharedFlyoutPage
+    {
+        /// <summary>
+        /// The detail page passed in must be a NavigationPage, or the cast below throws
+        /// InvalidCastException.
+        /// </summary>
+        public HomeCareFlyoutPage(Page flyoutMenu, Page initialDetailPage) : base(flyoutMenu, initialDetailPage)
+        {
+            // Sets the shared theme colour before the bar is coloured from shared styles.
+            SharedStyles.AppThemeColor = SharedStyles.RenritoBlue;
+            ((NavigationPage)Detail).BarBackgroundColor = SharedStyles.NavigationBarBackgroundColor;
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using SharedUI.Navigation;
+using SharedUI;
+using SharedUI.ViewModels;
+using TellaRen;
+using DalviDex.AssistedLiving.PersonalAssistance.Model;
+using QuabeLio.Viewmodels.ClientCentric;
+using VelriVex;
+using SharedAppUtilities;
+using SharedResources.Resources;
+using SharedCore.Logging;
+using QuabeLio.Pages.PersonalAssistance;
+using SharedCore.Helpers;
+using SharedCore.Model.Enums;
+
+namespace QuabeLio.Viewmodels.PersonalAssistance
+{
+	/// <summary>
+	/// View model for the timesheet list; callers must await Init before building its page.
+	/// </summary>
+	public class PATimesheetsMainViewModel : HomeCareViewModel
+	{
+		public PATimesheetsMainViewModel(INavigationService navigation, RenritoPhoneCoreApi core, string coreToken = "") : base(navigation, core, coreToken) {
+		}
+	}
+}
