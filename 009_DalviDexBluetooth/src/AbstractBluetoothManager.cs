@@ -233,7 +233,7 @@ namespace DalviDex.Bluetooth
       {
         // Classic and Dual cannot be mixed with a discovery that is already running, in either
         // order.
-        if (discoveryType == BluetoothDiscoveryType.Dual && DiscoveryType == BluetoothDiscoveryType.Classic || discoveryType == BluetoothDiscoveryType.Classic && DiscoveryType == BluetoothDiscoveryType.Dual)
+        if (discoveryType == BluetoothDiscoveryType.BleAndClassic && DiscoveryType == BluetoothDiscoveryType.Classic || discoveryType == BluetoothDiscoveryType.Classic && DiscoveryType == BluetoothDiscoveryType.BleAndClassic)
         {
           throw new BluetoothException($"Can not use discovery type {discoveryType} with ongoing discovery type {DiscoveryType}");
         }
