@@ -24,7 +24,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
         protected AbstractHelpFriendRequest()
         {
-            TransportType = TransportType.BluetoothClassic;
+            TransportType = TransportType.Rfcomm;
         }
 
         internal override AbstractPeerSession CreatePeerSession(AbstractTransport transport)

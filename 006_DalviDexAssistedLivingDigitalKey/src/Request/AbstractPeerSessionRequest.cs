@@ -86,7 +86,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 case PeerRoleType.Server:
                     switch (TransportType)
                     {
-                        case TransportType.RFCOMM:
+                        case TransportType.Rfcomm:
                             // Server and client must use the same service identifier, otherwise
                             // the two peers cannot connect.
                             transport = Core.DigitalKeyManager.SessionTransportFactory.GetRfcommServerTransport("B1876FD9-05DE-4D0D-A931-605FE11FE8B8", true);
@@ -97,7 +97,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 case PeerRoleType.Client:
                     switch (TransportType)
                     {
-                        case TransportType.RFCOMM:
+                        case TransportType.Rfcomm:
                             transport = Core.DigitalKeyManager.SessionTransportFactory.GetRfcommClientTransport("B1876FD9-05DE-4D0D-A931-605FE11FE8B8", null, true, false);
                             break;
                     }

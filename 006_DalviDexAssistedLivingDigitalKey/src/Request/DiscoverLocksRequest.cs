@@ -53,7 +53,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             {
                 Logger.Debug(DEBUG_TAG, "Selecting Classic and BLE discovery");
 
-                DiscoveryType = BluetoothDiscoveryType.Dual;
+                DiscoveryType = BluetoothDiscoveryType.BleAndClassic;
 
                 // We don't support a dual mode scan so base the timeout on the longer of BLE or Classic 
                 var classicDuration = Core.Settings.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.BluetoothClassicDiscoveryDuration);
@@ -82,7 +82,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             {
                 Logger.Debug(DEBUG_TAG, "Selecting BLE discovery");
 
-                DiscoveryType = BluetoothDiscoveryType.BLE;
+                DiscoveryType = BluetoothDiscoveryType.Ble;
 
                 // Use the discovery duration ble
                 var bluetoothDuration = Core.Settings.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.BluetoothLowEnergyDiscoveryDuration);

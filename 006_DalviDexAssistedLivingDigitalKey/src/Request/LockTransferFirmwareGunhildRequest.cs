@@ -148,7 +148,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 					// The handler is attached before discovery starts so that no advertisement is
 					// missed. It is detached again whether or not the lock was found.
 					base.Core.BluetoothManager.BluetoothDeviceFound += BluetoothManager_BluetoothDeviceFound;
-					await base.Core.BluetoothManager.DiscoverBluetoothDevicesAsync(BluetoothDiscoveryType.Le, new List<Guid>
+					await base.Core.BluetoothManager.DiscoverBluetoothDevicesAsync(BluetoothDiscoveryType.Ble, new List<Guid>
 					{
 						Guid.Parse("1FC73F30-3C4C-4867-AB73-8C4F8363E873")
 					});

@@ -201,7 +201,7 @@ namespace DalviDex.Bluetooth.Android
             }
 
             if (nativeProperty.HasFlag(GattProperty.WriteNoResponse)) {
-                properties |= CharacteristicProperties.WriteNoResponse;
+                properties |= CharacteristicProperties.WriteWithoutResponse;
             }
 
             return properties;

@@ -65,14 +65,14 @@ namespace DalviDex.Bluetooth.Android
                 return false;
             }
 
-            if (this.characteristicWriteType == CharacteristicWriteType.WriteWithResponse && !this.characteristic.Properties.HasFlag(CharacteristicProperties.Write))
+            if (this.characteristicWriteType == CharacteristicWriteType.WithResponse && !this.characteristic.Properties.HasFlag(CharacteristicProperties.Write))
             {
                 this.SetException(new BluetoothException("Characteristic does not support write with response"));
                 this.SetResult(false);
                 return false;
             }
 
-            if (this.characteristicWriteType == CharacteristicWriteType.WriteWithoutResponse && !this.characteristic.Properties.HasFlag(CharacteristicProperties.WriteWithoutResponse))
+            if (this.characteristicWriteType == CharacteristicWriteType.WithoutResponse && !this.characteristic.Properties.HasFlag(CharacteristicProperties.WriteWithoutResponse))
             {
                 this.SetException(new BluetoothException("Characteristic does not support write without response"));
                 this.SetResult(false);

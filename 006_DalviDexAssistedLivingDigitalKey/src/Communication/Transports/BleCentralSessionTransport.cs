@@ -189,7 +189,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 				// goes under a generic event with its code.
 				if (e is BleException bleException) 
 				{
-					if (bleException.GattStatus == GattStatus.Error)
+					if (bleException.GattStatus == BleGattStatus.Error)
 					{
 						Logger.Warn(DEBUG_TAG, "(Status = 133) GATT_ERROR");
 						var eventName = "Gatt133 Detected";

@@ -178,7 +178,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 			}
 
 			Logger.Info(DEBUG_TAG, $"Staring Write reseting receive buffer, existing data: {dataBuffer?.Length == 0}");
-			SmpCharacteristic.Write(data, CharacteristicWriteType.WithNoResponse);
+			SmpCharacteristic.Write(data, CharacteristicWriteType.WithoutResponse);
 			return Task.FromResult(true);
 		}
 

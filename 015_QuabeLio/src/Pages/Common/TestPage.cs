@@ -384,7 +384,7 @@ namespace QuabeLio.Pages.Common
                     Logger.Info(DEBUG_TAG, $"================>>>>> Writing Test packet");
 
                     Logger.Info(DEBUG_TAG, "Snd Data: " + ByteHelper.ByteArrayToString(data));
-                    await charateristic.Write(data, CharacteristicWriteType.Default);
+                    await charateristic.Write(data, CharacteristicWriteType.WithResponse);
 
                     Logger.Info(DEBUG_TAG, $"================>>>>> Writing Test packet COMPLETED");
 

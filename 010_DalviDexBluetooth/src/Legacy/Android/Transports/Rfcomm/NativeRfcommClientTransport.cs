@@ -40,7 +40,7 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.Rfcomm
 
             Discoverer = new ClassicDiscoverer
             {
-                FilterBehaviour = DiscovererFilterBehaviour.FilterByMajorDeviceClass,
+                FilterBehaviour = DiscovererFilterBehaviour.MatchOneOrMore,
             };
             // Only devices of major class Uncategorized are reported to DidDiscoveredDevice.
             Discoverer.FilterMajorCoDs.Add(MajorDeviceClass.Uncategorized);
