@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -11,6 +11,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// </summary>
         public string PageId { get; } = "com.renrito.Id.ActiveClientActivityPage_{0}";
         public string EndActivityButton { get; } = "com.renrito.Id.ActiveClientActivityEndActivityButton";
-        public ClientMessageLayout ClientMessageLayout { get => CommonHomeCare.ClientMessageLayout; }
+        public ClientMessageLayout ClientMessageLayout { get => AutomationIds.HomeCare.CommonHomeCare.ClientMessageLayout; }
     }
 }

@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -11,6 +11,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         public string PageId { get; } = "com.renrito.Id.ActiveResourceActivityPage_{0}";
         public string EndButton { get; } = "com.renrito.Id.ActiveResourceActivityEndButton";
         public string RemoveResourceActivityIcon { get; } = "com.renrito.Id.RemoveResourceActivityIcon";
-        public ResourceTaskItem ResourceTaskItem { get => CommonHomeCare.ResourceTaskItem; }
+        public ResourceTaskItem ResourceTaskItem { get => AutomationIds.HomeCare.CommonHomeCare.ResourceTaskItem; }
     }
 }

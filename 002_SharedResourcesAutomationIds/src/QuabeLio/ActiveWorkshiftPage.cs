@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -20,6 +20,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// <summary>
         /// Forwarded from CommonHomeCare on each read.
         /// </summary>
-        public ActivityItem ActivityItem { get => CommonHomeCare.ActivityItem; }
+        public ActivityItem ActivityItem { get => AutomationIds.HomeCare.CommonHomeCare.ActivityItem; }
     }
 }

@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -22,6 +22,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         public string CancelVisitOption { get; } = "com.renrito.Id.CancelVisitOption";
         public string LockAppOption { get; } = "com.renrito.Id.LockAppOption";
         public string ShowFutureClientActivities { get; } = "com.renrito.Id.ClientActivityShowFutureClientActivities";
-        public ServiceItem ServiceItem { get => CommonHomeCare.ServiceItem; }
+        public ServiceItem ServiceItem { get => AutomationIds.HomeCare.CommonHomeCare.ServiceItem; }
     }
 }

@@ -1,5 +1,5 @@
 using SharedResources.AutomationIds.VelriVex;
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -26,10 +26,10 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// The items below are forwarded from the shared catalogues on every read, so these screens
         /// use the same item ids.
         /// </summary>
-        public DeviceControlItem DeviceControlItem { get => DalviDexShared.DeviceControlItem; }
-        public ServiceItem ServiceItem { get => CommonHomeCare.ServiceItem; }
-        public ClientItem ClientItem { get => DalviDexShared.ClientItem; }
-        public ClientMessageLayout ClientMessageLayout { get => CommonHomeCare.ClientMessageLayout; }
-        public LockAccessDeniedByScheduleLayout LockAccessDeniedByScheduleLayout { get => DalviDexShared.LockAccessDeniedByScheduleLayout; }
+        public DeviceControlItem DeviceControlItem { get => AutomationIds.HomeCare.DalviDexShared.DeviceControlItem; }
+        public ServiceItem ServiceItem { get => AutomationIds.HomeCare.CommonHomeCare.ServiceItem; }
+        public ClientItem ClientItem { get => AutomationIds.HomeCare.DalviDexShared.ClientItem; }
+        public ClientMessageLayout ClientMessageLayout { get => AutomationIds.HomeCare.CommonHomeCare.ClientMessageLayout; }
+        public LockAccessDeniedByScheduleLayout LockAccessDeniedByScheduleLayout { get => AutomationIds.HomeCare.DalviDexShared.LockAccessDeniedByScheduleLayout; }
     }
 }

@@ -12,6 +12,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// <summary>
         /// Same ClientItem ids as ClientDetailPage, read from DalviDexShared each time.
         /// </summary>
-        public ClientItem ClientItem { get => DalviDexShared.ClientItem; }
+        public ClientItem ClientItem { get => AutomationIds.HomeCare.DalviDexShared.ClientItem; }
     }
 }

@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -9,11 +9,11 @@ namespace SharedResources.AutomationIds.QuabeLio
         public string DoubleManning { get; } = "com.renrito.Id.DoubleManning";
         public string ValidationMessage { get; } = "com.renrito.Id.ValidationMessage";
         public string EditButton { get; } = "com.renrito.Id.DoneClientActivityEditButton";
-        public ServiceItem ServiceItem { get => CommonHomeCare.ServiceItem; }
+        public ServiceItem ServiceItem { get => AutomationIds.HomeCare.CommonHomeCare.ServiceItem; }
         /// <summary>
         /// global:: is required. Inside this namespace, AutomationIds would resolve to
         /// SharedResources.AutomationIds instead of the top-level namespace.
         /// </summary>
-        public string OpenClientDetailButton { get => global::AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.OpenClientDetailButton; }
+        public string OpenClientDetailButton { get => AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.OpenClientDetailButton; }
     }
 }

@@ -8,6 +8,6 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// <summary>
         /// Shares the device control item ids with the client and locksmith detail pages.
         /// </summary>
-        public DeviceControlItem DeviceControlItem { get => DalviDexShared.DeviceControlItem; }
+        public DeviceControlItem DeviceControlItem { get => AutomationIds.HomeCare.DalviDexShared.DeviceControlItem; }
     }
 }

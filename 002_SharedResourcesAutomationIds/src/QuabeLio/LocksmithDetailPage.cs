@@ -1,5 +1,5 @@
 using SharedResources.AutomationIds.VelriVex;
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -37,7 +37,7 @@ namespace SharedResources.AutomationIds.QuabeLio
         public string EnableUsbInterfaceButton { get; } = "com.renrito.Id.LockSmithDetailPage.EnableUsbInterfaceButton";
         public string BatteryChangeTestLockPopup { get; } = "com.renrito.Id.BatteryChangeTestLockPopup";
         public string DoReferenceDrivePopup { get; } = "com.renrito.Id.DoReferenceDrivePopup";
-        public DeviceControlItem DeviceControlItem { get => DalviDexShared.DeviceControlItem; }
-        public LockAccessDeniedByScheduleLayout LockAccessDeniedByScheduleLayout { get => DalviDexShared.LockAccessDeniedByScheduleLayout; }
+        public DeviceControlItem DeviceControlItem { get => AutomationIds.HomeCare.DalviDexShared.DeviceControlItem; }
+        public LockAccessDeniedByScheduleLayout LockAccessDeniedByScheduleLayout { get => AutomationIds.HomeCare.DalviDexShared.LockAccessDeniedByScheduleLayout; }
     }
 }

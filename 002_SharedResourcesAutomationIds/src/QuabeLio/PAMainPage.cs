@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 using SharedResources.AutomationIds.VelriVex;
 
 namespace SharedResources.AutomationIds.QuabeLio
@@ -12,7 +12,7 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// </summary>
         public string OpenTimesheetsButton { get; } = "com.renrito.Id.OpenTimesheetsButton";
         public string StartWorkshiftButton { get; } = "com.renrito.Id.StartPAWorkshiftButton";
-        public ClientItem ClientItem { get => DalviDexShared.ClientItem; }
+        public ClientItem ClientItem { get => AutomationIds.HomeCare.DalviDexShared.ClientItem; }
         public string ChangeSegmentController { get; } = "com.renrito.Id.ChangePASegment";
         public string ClientsListLayout { get; } = "com.renrito.Id.ClientsListLayout";
         public string LatestClientsListLayout { get; } = "com.renrito.Id.LatestClientsListLayout";

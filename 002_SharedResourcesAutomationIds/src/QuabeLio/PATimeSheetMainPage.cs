@@ -1,4 +1,4 @@
-using AutomationIds.HomeCare;
+using SharedResources.AutomationIds;
 
 namespace SharedResources.AutomationIds.QuabeLio
 {
@@ -9,7 +9,7 @@ namespace SharedResources.AutomationIds.QuabeLio
         /// <summary>
         /// Forwarded from CommonHomeCare on each read rather than owned by this page.
         /// </summary>
-        public TimesheetItem TimesheetItem { get => CommonHomeCare.TimesheetItem; }
+        public TimesheetItem TimesheetItem { get => AutomationIds.HomeCare.CommonHomeCare.TimesheetItem; }
         public string AwaitingTimeSheetDropDown { get; } = "com.renrito.Id.AwaitingTimesheetsDropDownLayout";
     }
 }

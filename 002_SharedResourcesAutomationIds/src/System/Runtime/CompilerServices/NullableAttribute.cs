@@ -9,6 +9,8 @@ namespace System.Runtime.CompilerServices // In the BCL to make C#8/9 compiler s
         Inherited = false)]
     internal sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Wraps the single flag in a one-element array, so NullableFlags is an array for either
         /// constructor.

@@ -8,6 +8,8 @@ namespace System.Runtime.CompilerServices // In the BCL to make C#8/9 compiler s
         AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     internal sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// The byte is the default nullability for members in scope that carry no NullableAttribute
         /// of their own.
