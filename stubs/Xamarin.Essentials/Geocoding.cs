@@ -9,7 +9,7 @@ namespace Xamarin.Essentials
     {
         public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
         {
-            Debug.WriteLine("[Xamarin.Essentials] Geocoding.GetLocationsAsync: no geocoder, no match");
+            Trace.WriteLine("[Xamarin.Essentials] Geocoding.GetLocationsAsync: no geocoder, no match");
             return Task.FromResult<IEnumerable<Location>>(new List<Location>());
         }
     }

@@ -11,7 +11,7 @@ namespace Xamarin.Essentials
 
         public static Task OpenAsync(Uri uri)
         {
-            Debug.WriteLine($"[Xamarin.Essentials] Launcher.OpenAsync: {uri}");
+            Trace.WriteLine($"[Xamarin.Essentials] Launcher.OpenAsync: {uri}");
             return Task.CompletedTask;
         }
     }

@@ -25,7 +25,7 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(Location location, MapLaunchOptions options)
         {
-            Debug.WriteLine($"[Xamarin.Essentials] Map.OpenAsync: {options?.Name} at {location} ({options?.NavigationMode})");
+            Trace.WriteLine($"[Xamarin.Essentials] Map.OpenAsync: {options?.Name} at {location} ({options?.NavigationMode})");
             return Task.CompletedTask;
         }
     }

@@ -10,7 +10,7 @@ namespace Xamarin.Essentials
         public static Task SpeakAsync(string text, CancellationToken cancelToken = default)
         {
             cancelToken.ThrowIfCancellationRequested();
-            Debug.WriteLine($"[Xamarin.Essentials] TextToSpeech.SpeakAsync: {text}");
+            Trace.WriteLine($"[Xamarin.Essentials] TextToSpeech.SpeakAsync: {text}");
             return Task.CompletedTask;
         }
     }
