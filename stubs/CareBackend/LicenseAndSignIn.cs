@@ -1,0 +1,122 @@
+// Stands in for the licence server (it always refuses) and for the sign-in services the app sends people to: SITHS, SAML identity provider, BankID.
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace CareBackend
+{
+    public static class LicenseAndSignIn
+    {
+        private static BackendState S => Api.State;
+
+        /// <summary>
+        /// The sign-in session with that id and kind (SoftSiths counts as Siths), after letting time act on it:
+        /// a pending session times out, and a pending BankID signing is approved after the configured delay.
+        /// Call under the state lock.
+        /// </summary>
+        public static SignInSession Current(string id, string kind)
+        {
+            SignInSession session = S.SignInSessions.FirstOrDefault(s => s.Id == id && (s.Kind == kind || (kind.EndsWith("Siths") && s.Kind.EndsWith("Siths"))));
+            if (session == null || session.Status != "Pending")
+            {
+                return session;
+            }
+            double age = (DateTime.UtcNow - session.CreatedAt).TotalSeconds;
+            SignInSettings settings = S.Settings.SignIn;
+            if (session.Kind == "BankID" && settings.BankIdAutoApproveSeconds > 0 && age >= settings.BankIdAutoApproveSeconds)
+            {
+                session.Status = "Approved";
+            }
+            else if (age > settings.SessionTimeoutSeconds)
+            {
+                session.Status = "Expired";
+            }
+            return session;
+        }
+
+        public static void Map(Routes routes)
+        {
+            // The licence server: GetSystemConfiguration and anything else it is asked are refused.
+            routes.Root.MapMethods("/License/{**path}", new[] { "GET", "POST", "PUT", "PATCH", "DELETE" }, async (HttpContext ctx, string path) =>
+            {
+                System.Text.Json.JsonElement body = await Api.BodyElement(ctx);
+                lock (S.Gate)
+                {
+                    S.Record(string.Empty, "LicenseRefused", new { Path = path ?? string.Empty, Request = body });
+                }
+                return Api.Error(403, "LicenseRefused", "The licence server refuses: no licence can be activated for this key.");
+            });
+
+            // SITHS: the card reader app the phone opens (RedirectUrl). Opening it signs the card holder in and returns to the app.
+            routes.Root.MapGet("/SignIn/Siths/{id}", (HttpContext ctx, string id) =>
+            {
+                lock (S.Gate)
+                {
+                    SignInSession session = Current(id, "Siths");
+                    if (session == null) return Api.NotFound("Unknown SITHS session " + id);
+                    if (session.Status != "Pending") return Api.Conflict($"The SITHS session is {session.Status.ToLowerInvariant()}");
+                    string resourceId = ctx.Query("resourceId");
+                    if (string.IsNullOrEmpty(resourceId)) resourceId = S.Settings.SignIn.SithsResourceId;
+                    if (S.Resource(resourceId) == null) return Api.Invalid("Unknown card holder " + resourceId);
+                    session.ResourceId = resourceId;
+                    session.Status = "Approved";
+                    return Results.Redirect(session.CallbackUrl);
+                }
+            });
+
+            routes.Root.MapGet("/SignIn/Siths/{id}/Cancel", (string id) => Cancel(id, "Siths"));
+
+            // SAML identity provider: InitiateSamlSsoUrl. It signs the user in and hands the app a SAML token
+            // through its own scheme; the token is good for one /Login/Saml.
+            routes.Root.MapMethods("/SignIn/Saml", new[] { "GET", "POST" }, async (HttpContext ctx) =>
+            {
+                string loginName = ctx.Query("loginName");
+                if (string.IsNullOrEmpty(loginName) && ctx.Request.HasFormContentType)
+                {
+                    loginName = (await ctx.Request.ReadFormAsync())["loginName"].FirstOrDefault() ?? string.Empty;
+                }
+                string scheme = ctx.Query("scheme");
+                lock (S.Gate)
+                {
+                    Resource resource = string.IsNullOrEmpty(loginName)
+                        ? S.Resource(S.Settings.SignIn.SamlResourceId)
+                        : S.Resources.FirstOrDefault(r => string.Equals(r.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+                    if (resource == null) return Api.Error(401, "Unauthorized", "The identity provider does not know this user");
+                    var assertion = new SignInSession { Id = Secrets.NewToken(), Kind = "Saml", ResourceId = resource.Id, Status = "Approved", CreatedAt = DateTime.UtcNow };
+                    S.SignInSessions.Add(assertion);
+                    return Results.Redirect($"{(string.IsNullOrEmpty(scheme) ? "dalvidex" : scheme)}://saml?token={WebUtility.UrlEncode(assertion.Id)}");
+                }
+            });
+
+            // BankID: the signer approves or cancels in the BankID app (also approved after a delay, see SignInSettings).
+            routes.Root.MapMethods("/SignIn/BankID/{id}/Approve", new[] { "GET", "POST" }, (string id) =>
+            {
+                lock (S.Gate)
+                {
+                    SignInSession session = Current(id, "BankID");
+                    if (session == null) return Api.NotFound("Unknown BankID order " + id);
+                    if (session.Status != "Pending") return Api.Conflict($"The BankID order is {session.Status.ToLowerInvariant()}");
+                    session.Status = "Approved";
+                    return Api.Ok(new { session.Id, session.Status });
+                }
+            });
+
+            routes.Root.MapMethods("/SignIn/BankID/{id}/Cancel", new[] { "GET", "POST" }, (string id) => Cancel(id, "BankID"));
+        }
+
+        private static IResult Cancel(string id, string kind)
+        {
+            lock (S.Gate)
+            {
+                SignInSession session = Current(id, kind);
+                if (session == null) return Api.NotFound($"Unknown {kind} session {id}");
+                if (session.Status != "Pending") return Api.Conflict($"The {kind} session is {session.Status.ToLowerInvariant()}");
+                session.Status = "Cancelled";
+                return Api.Ok(new { session.Id, session.Status });
+            }
+        }
+    }
+}
