@@ -45,7 +45,8 @@ namespace DalviDex.AssistedLiving
             // Create model
             Model = new ModelManager(baseSQLiteStorage, Settings, Authorization);
 
-            // Create server
+            // Create server; its connection takes the API registered here from the DependencyService
+            Xamarin.Forms.DependencyService.Register<IAssistedLivingApi, AssistedLivingApi>();
             Server = new ServerConnection(Authorization, Settings);
 
             // Create notifications

@@ -9,7 +9,6 @@ using DalviDex.AssistedLiving.Communication.Model.Cache;
 using DalviDex.AssistedLiving.Communication.Server;
 using DalviDex.AssistedLiving.Communication.Settings;
 using DalviDex.AssistedLiving.Model;
-using DalviDex.AssistedLiving.Model.ClientEnums;
 using SharedCore.Authorization;
 using SharedCore.Helpers;
 using SharedCore.Logging;
@@ -19,9 +18,7 @@ using SharedCore.Server;
 using SharedCore.Settings;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
-using SharedCore.WebData;
 using DalviDex.AssistedLiving.Communication.ResourcePermissons;
-using DalviDex.AssistedLiving.Model.Storage;
 using DalviDex.AssistedLiving.Model.Cache;
 
 namespace DalviDex.AssistedLiving.Communication
@@ -71,7 +68,8 @@ namespace DalviDex.AssistedLiving.Communication
             CommunicationModelManager = new CommunicationModelManager(baseSQLiteStorage, settings);
             Authorization = new CommunicationAuthorization(assistedLivingAuthorization, permissionsManager);
             // The connector takes the authorization object, so Authorization must be assigned
-            // before this line.
+            // before this line. The connector takes the API registered here from the DependencyService.
+            Xamarin.Forms.DependencyService.Register<ICommunicationApi, CommunicationApi>();
             CommunicationServerConnector = new CommunicationServerConnector(settingsManager, Authorization);
 
             Cache = new CommunicationSyncManager(assistedLivingSyncManager, CommunicationModelManager, CommunicationServerConnector, connectionStatus);
@@ -83,7 +81,7 @@ namespace DalviDex.AssistedLiving.Communication
 
             // Added and Updated events share one handler, which re-reads the message for the
             // current user and replaces any copy already in the list.
-            CommunicationModelManager.EventManager.ListenFor<AdministrationMessage>(this, EventType.Added, string.Empty, OnRefreshAdministrationMessage);
+            CommunicationModelManager.EventManager.ListenFor<AdministrationMessage>(this, EventType.Inserted, string.Empty, OnRefreshAdministrationMessage);
             CommunicationModelManager.EventManager.ListenFor<AdministrationMessage>(this, EventType.Updated, string.Empty, OnRefreshAdministrationMessage);
 
             // Both resource lists sort by resource name, while messages below sort by when they

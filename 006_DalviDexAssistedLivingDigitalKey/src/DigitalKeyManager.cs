@@ -1,5 +1,5 @@
 using SharedCore.Analytics;
-using SharedCore.Device.SharedEssentials;
+using static SharedCore.Device.SharedEssentials;
 using SharedCore.Logging;
 using SharedCore.Notifications;
 using SharedCore.ResourcePermissions;
@@ -59,6 +59,11 @@ namespace DalviDex.AssistedLiving.DigitalKey
 
             //Object creating all data
             Model = new ModelManager(baseSQLiteStorage, Settings, Authorization, Authorization);
+
+            // ServerConnection and LightHouseDriveConnector get their API clients from the
+            // DependencyService, so the clients are registered before those are built.
+            DependencyService.Register<IDigitalKeyApi, DigitalKeyApi>();
+            DependencyService.Register<ILightHouseDriveApi, LightHouseDriveApi>();
 
             Server = new ServerConnection(Authorization, Settings, analytics);
 

@@ -43,6 +43,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance
             // it.
             this.Authorization = new PersonalAssistanceAuthorization(authorization, this.permissions);
             this.Model = new ModelManager(baseSQLiteStorage, settings: settings, authorization: authorization);
+            Xamarin.Forms.DependencyService.Register<IPersonalAssistanceApi, PersonalAssistanceApi>();
             this.Server = new ServerConnection(this.Authorization, settings: settings);
 
             // The timesheet manager shares this Server instance, so Initialize must run before its

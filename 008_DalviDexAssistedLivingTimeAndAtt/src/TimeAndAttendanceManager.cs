@@ -52,6 +52,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance
 			this.Authorization = new TimeAndAttendanceAuthorization(assistedLivingAuthorization, Permissions);
 			this.Authorization.AuthorizationChanged += Authorization_AuthorizationChanged;
 			this.Model         = new ModelManager(baseSqlStorage, Settings, Authorization);
+			Xamarin.Forms.DependencyService.Register<ITimeAndAttendanceApi, TimeAndAttendanceApi>();
 			this.Server        = new ServerConnection(this.Authorization, this.Settings);
 			this.cacheManager  = new TimeAndAttendanceSyncManager(assistedLivingSyncManager, Authorization, this.Model, Settings, Permissions, this.Server,
 				this.ConnectionStatus);

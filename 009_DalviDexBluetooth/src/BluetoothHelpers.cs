@@ -20,7 +20,7 @@ namespace DalviDex.Bluetooth
     /// <summary>
     /// Writes an address as the platform connects to it: upper case pairs separated by colons.
     /// </summary>
-    public static string CreateConnectableBluetoothAddress(string address)
+    public static string CreateConnectableBluetoothAddress(this string address)
     {
       if (!IsBluetoothAddress(address))
       {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using SharedResources.Styles;
 using SharedUI.Helpers;
-using SharedUI.Resources.Strings;
 using Xamarin.Forms;
 
 namespace SharedUI.DropDownLists

@@ -1,5 +1,4 @@
 using SharedResources.Styles;
-using SharedUI.Resources.Strings;
 using Xamarin.Forms;
 
 namespace SharedUI.DropDownLists

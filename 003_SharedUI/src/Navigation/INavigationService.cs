@@ -78,7 +78,7 @@ namespace SharedUI.Navigation
         /// CallerMemberName fills caller automatically; pass it explicitly only when showing and
         /// hiding happen in different methods.
         /// </summary>
-        Task ShowProgress(string progressMessage, bool showCancel = false, bool updateWithCoreStatus = true, string cancelText = null, [CallerMemberName] string caller = "unknown");
+        Task ShowProgress(string progressMessage = "", bool showCancel = false, bool updateWithCoreStatus = true, string cancelText = null, [CallerMemberName] string caller = "unknown");
 
         Task HideProgress(bool showSuccess = false, [CallerMemberName] string caller = "unknown");
 

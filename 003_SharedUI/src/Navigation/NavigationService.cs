@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Services;
-using SharedAppUI;
-using SharedCore.Backend;
 using SharedCore.Device;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
@@ -16,7 +14,6 @@ using SharedCore.Notifications;
 using SharedResources.Resources;
 using SharedUI.Pages;
 using SharedUI.Popup;
-using SharedUI.Themes;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -329,7 +326,7 @@ namespace SharedUI.Navigation
             }
         }
 
-        public async Task ShowProgress(string progressMessage, bool showCancel = false, bool updateWithCoreStatus = true, string cancelText = null, [CallerMemberName] string caller = "unknown")
+        public async Task ShowProgress(string progressMessage = "", bool showCancel = false, bool updateWithCoreStatus = true, string cancelText = null, [CallerMemberName] string caller = "unknown")
         {
             // The caller is pushed before the checks below, even when the dialog already exists.
             // That is what gives HideProgress its count.

@@ -5,7 +5,7 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 namespace SharedUI.Pages
 {
-    public class CustomTabbedPage : TabbedPage
+    public class CustomTabbedPage : Xamarin.Forms.TabbedPage
     {
         public Color TabFocusedTextColor { get; set; } = SharedStyles.RenritoBlue;
         public Color TabUnfocusedTextColor { get; set; } = SharedStyles.PidgeonGray;

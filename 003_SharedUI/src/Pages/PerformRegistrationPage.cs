@@ -3,12 +3,10 @@ using SharedResources.Resources;
 using SharedUI.Controls.Buttons;
 using SharedUI.Helpers;
 using SharedUI.Popup;
-using SharedUI.PopUpPages;
 using SharedUI.ValueConveters;
 using SharedUI.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Animation = Rg.Plugins.Popup.Animations.Animation;
 using SharedResources.Styles;
 using SharedResources.AutomationIds;
 

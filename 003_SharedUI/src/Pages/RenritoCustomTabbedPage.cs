@@ -36,7 +36,7 @@ namespace SharedUI.Pages
         {
             // The tab page takes the PageTitle of the selected tab; tabs of any other type keep
             // the previous title.
-            var pageTabbed = (TabbedPage)sender;
+            var pageTabbed = (Xamarin.Forms.TabbedPage)sender;
             if (pageTabbed.CurrentPage is AbstractRenritoPage currentPage)
             {
                 pageTabbed.Title = currentPage.PageTitle;

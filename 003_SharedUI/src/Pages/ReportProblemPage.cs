@@ -9,7 +9,6 @@ using SharedUI.Controls;
 using SharedUI.Controls.Buttons;
 using SharedUI.Navigation;
 using SharedUI.ViewModels;
-using Xamarin.CommunityToolkit.Markup;
 using Xamarin.Forms;
 
 namespace SharedUI.Pages
@@ -38,7 +37,7 @@ namespace SharedUI.Pages
         private readonly ReportAProblemViewModel _reportAProblemViewModel;
 
         public ReportProblemPage(INavigationService navigation, ReportAProblemViewModel reportAProblemViewModel) :
-            base(navigation, reportAProblemViewModel, autoCloseByAllClosingGestures: true, blurExperimental: true)
+            base(navigation, reportAProblemViewModel, true, true)
         {
             _reportAProblemViewModel = reportAProblemViewModel;
             PageTitle = SharedResource.TextReportAProblemPageTitle;

@@ -1,5 +1,4 @@
 using SharedCore.Device;
-using SharedAppUI;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Request;
@@ -11,7 +10,6 @@ using SharedUI.Navigation;
 using SharedUI.Helpers;
 using SharedUI.ViewModels;
 using Xamarin.Forms;
-using static SharedAppUI.Core;
 
 namespace SharedUI.Pages
 {
@@ -69,7 +67,7 @@ namespace SharedUI.Pages
                 {
                     InterAppUrl = urlToNavigate
                 };
-                ProcessRequest<ParseInterAppCommUrlRequest, ParseInterAppCommUrlResponse>(parseInterAppCommUrlRequest).ForgetOrThrow(nameof(ServiceProviderWebView_Navigating));
+                SharedAppUI.Core.ProcessRequest<ParseInterAppCommUrlRequest, ParseInterAppCommUrlResponse>(parseInterAppCommUrlRequest).ForgetOrThrow(nameof(ServiceProviderWebView_Navigating));
             }
 
             else if (!string.IsNullOrEmpty(urlToNavigate) && !urlToNavigate.StartsWith("http"))

@@ -10,7 +10,6 @@ using SharedResources.Styles;
 using SharedUI;
 using Xamarin.Forms;
 using SharedCore.Request;
-using SharedAppUI;
 using SharedCore.Logging;
 using SharedCore.Device;
 using SharedCore.Model;

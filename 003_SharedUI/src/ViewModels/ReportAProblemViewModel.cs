@@ -170,7 +170,7 @@ namespace SharedUI.ViewModels
         {
             get
             {
-                if (SelectedPartner == SharedCore.Enums.Partner.RENRITO)
+                if (SelectedPartner == SharedCore.Enums.Partner.Renrito)
                 {
                     return "Renrito-";
                 }
@@ -455,7 +455,7 @@ namespace SharedUI.ViewModels
             {
                 if (occuredWhileSendingException is not null)
                 {
-                    await navigation.HideProgress(success: false);
+                    await navigation.HideProgress(showSuccess: false);
 
                     // Errors with their own error code get the specific alert; anything else gets
                     // a generic "unable to send" message.

@@ -19,12 +19,17 @@ namespace DalviDex.AssistedLiving.Exceptions
         WrongPassword = 38,
         GenerateReportFailed = 39,
         MissingExternalAppDocumentation = 41,
-        MissingLocalBluetoothAddress = 70,
+        HELPFRIEND_BLUETOOTH_ADDRESS_EMPTY = 70,
         LegacyModeNotActivated = 71,
         MissingClient = 125,
         ValidationFailureException = 152,
 
         MissingClientMessage = 170,
+
+        EditBreakFailed = 200,
+        PersonalAssistanceSigningMethodNotSupported = 201,
+        PersonalAssistanceTimesheetSigningCancelled = 202,
+        TheShiftDidNotMeetTheMinIntervalCriterion = 203,
 
         ScreenLockImminent = 245,
 

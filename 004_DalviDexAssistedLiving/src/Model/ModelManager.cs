@@ -6,15 +6,12 @@ using SharedCore.Settings.Model;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
 using SharedResources;
-using SharedResources.Assisted_Living;
-using SharedResources.Assisted_Living.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.Model.Reports;
-using DalviDex.AssistedLiving.Services.JsonFactory;
 using DalviDex.AssistedLiving.Settings;
 using DalviDex.AssistedLiving.Storage;
 
@@ -193,7 +190,7 @@ namespace DalviDex.AssistedLiving.Model
 
 			if (result)
 			{
-				EventManager.Send<ClientMessage>(EventManager.EventType.ClientMessagesReadByUpdated, messageId);
+				EventManager.Send<ClientMessage>(SharedCore.Model.EventManager.EventType.Updated, messageId);
 			}
 		}
 

@@ -3,7 +3,7 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SharedCore.ApplicationConfiguration;
-using SharedCore.Device.SharedEssentials;
+using SharedCore.Device;
 using SharedCore.Exceptions;
 using SharedCore.Helpers;
 using SharedCore.Identification;
@@ -12,22 +12,19 @@ using SharedCore.Model;
 using SharedCore.Model.Mapper;
 using SharedCore.Request;
 using SharedCore.Response;
-using SharedCore.Server.Api;
 using SharedCore.Server.License;
 using SharedCore.Server.License.Request;
 using SharedCore.Server.License.Response;
+using SharedCore.Server;
 using SharedCore.Settings;
 using SharedCore.Settings.Model;
 using SharedResources.Resources;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.Exceptions;
-using DalviDex.AssistedLiving.Interface;
-using DalviDex.AssistedLiving.Model.Unregistered;
 using DalviDex.AssistedLiving.Response;
 using DalviDex.AssistedLiving.Server;
 using DalviDex.AssistedLiving.Server.Response;
 using DalviDex.AssistedLiving.Settings;
-using DalviDex.AssistedLiving.Sync;
 using static SharedResources.Resources.LocalizationHelper;
 
 namespace DalviDex.AssistedLiving.Request
@@ -173,7 +170,7 @@ namespace DalviDex.AssistedLiving.Request
 
             if(IsBluetoothAddressRequired())
             {
-                throw new AssistedLivingException(AssistedLivingErrorCode.MissingLocalBluetoothAddress);
+                throw new AssistedLivingException(AssistedLivingErrorCode.HELPFRIEND_BLUETOOTH_ADDRESS_EMPTY);
             }
             
             var deviceRegistration = await CareRegistration(identifier);

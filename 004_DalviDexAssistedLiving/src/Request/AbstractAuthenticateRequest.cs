@@ -116,7 +116,7 @@ namespace DalviDex.AssistedLiving.Request
         {
             bool basicDataSynced = false;
             var connectionStatus = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-            if (connectionStatus == ServerConnectionState.ContactEstablished)
+            if (connectionStatus == ServerConnectionState.Connected)
             {
                 try
                 {

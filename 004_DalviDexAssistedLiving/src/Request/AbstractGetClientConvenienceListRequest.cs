@@ -11,6 +11,7 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Settings;
 
 [assembly: InternalsVisibleTo("DalviDex.AssistedLiving.Tests")]
+[assembly: InternalsVisibleTo("RalteVia.Tests")]
 
 namespace DalviDex.AssistedLiving.Request
 {

@@ -49,7 +49,7 @@ namespace DalviDex.AssistedLiving.Request
 
 			// A live server connection is required, because both the session start and the final
 			// login are server calls.
-			if (await Core.ConnectionStatus.GetConnectionStatus<DalviDex.AssistedLiving.Server.ServerConnection> (true) != ServerConnectionState.Online)
+			if (await Core.ConnectionStatus.GetConnectionStatus<DalviDex.AssistedLiving.Server.ServerConnection> (true) != ServerConnectionState.Connected)
 			{
 				throw new SharedCoreException(SharedCoreErrorCode.SithsNotSupportedOffline);
 			}
@@ -91,11 +91,11 @@ namespace DalviDex.AssistedLiving.Request
 			{
 				if (IsSoft)
 				{
-					throw new AssistedLivingException(AssistedLivingErrorCode.SitsSappNotInstalled);
+					throw new AssistedLivingException(AssistedLivingErrorCode.MissingExternalAppVardId);
 				}
 				else
 				{
-					throw new AssistedLivingException(AssistedLivingErrorCode.SitsSthsNotInstalled);
+					throw new AssistedLivingException(AssistedLivingErrorCode.MissingExternalAppNetId);
 				}
 			}
 

@@ -8,13 +8,12 @@ using SharedCore.Helpers;
 using SharedCore.Request;
 using SharedResources.Resources;
 using DalviDex.AssistedLiving.Response;
-using DalviDex.AssistedLiving.Request.Parameters;
 using DalviDex.AssistedLiving.Model;
+using DalviDex.AssistedLiving.Server;
 using DalviDex.AssistedLiving.Server.Response;
 using DalviDex.AssistedLiving.Model.Reports;
 using System.Linq;
 using SharedCore.Time;
-using SharedCore.Server.Response;
 
 namespace DalviDex.AssistedLiving.Request
 {
@@ -59,7 +58,7 @@ namespace DalviDex.AssistedLiving.Request
 			{
 				var status = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>();
 
-				if (status == ServerConnectionState.CONNECTED)
+				if (status == ServerConnectionState.Connected)
 				{
 					serverLoginResponse = await Core.AssistedLivingManager.Server.Login(Username, Password);
 					if(serverLoginResponse == null)
@@ -95,7 +94,7 @@ namespace DalviDex.AssistedLiving.Request
 				// Match Resource against Server
 				var status = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>();
 
-				if (status != ServerConnectionState.CONNECTED)
+				if (status != ServerConnectionState.Connected)
 				{
 					throw new SharedCoreException(SharedCoreErrorCode.INTERNET_CONNECTION_REQUIERED);
 				}

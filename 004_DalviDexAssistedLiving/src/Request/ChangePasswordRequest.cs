@@ -88,7 +88,7 @@ namespace DalviDex.AssistedLiving.Request
 			// GlobalId sign-in needs a fresh session token from a new login with the new password;
 			// other methods reuse the current session and two-factor tokens.
 			if (Core.Settings.GetCoreSetting<LoginMethod>(AssistedLivingSettingTypes.LoginMethodType) ==
-			    LoginMethod.GlobalId)
+			    LoginMethod.Basic)
 			{
 				// Since the password change already authenticates us, we do another login in
 				// order to get the session-token

@@ -52,9 +52,9 @@ namespace DalviDex.AssistedLiving.Request
             // fails here.
             var serverState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
 
-            if (serverState != ServerConnectionState.OnlineAuthenticated)
+            if (serverState != ServerConnectionState.Connected)
             {
-                throw new SharedCoreException(SharedCoreErrorCode.RequestFailedServerUnavailable);
+                throw new SharedCoreException(SharedCoreErrorCode.RequestFailed);
             }
 
             bool clientMessageSentToServer = await Core.AssistedLivingManager.Server.CreateClientMessage(clientMessage);
@@ -70,7 +70,7 @@ namespace DalviDex.AssistedLiving.Request
             }
             else
             {
-                throw new SharedCoreException(SharedCoreErrorCode.LoginResetPasswordFail);
+                throw new SharedCoreException(SharedCoreErrorCode.RequestFailed);
             }
 
             return new WriteClientMessagesResponse()
@@ -94,9 +94,9 @@ namespace DalviDex.AssistedLiving.Request
 
             var serverState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
 
-            if (serverState != ServerConnectionState.OnlineAuthenticated)
+            if (serverState != ServerConnectionState.Connected)
             {
-                throw new SharedCoreException(SharedCoreErrorCode.RequestFailedServerUnavailable);
+                throw new SharedCoreException(SharedCoreErrorCode.OfflineError);
             }
 
             // The local lookup runs before any server call, so a note missing locally gets the

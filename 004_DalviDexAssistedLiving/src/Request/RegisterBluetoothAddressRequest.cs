@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using SharedCore.Exceptions;
 using SharedCore.Helpers;
 using SharedCore.Logging;
+using SharedCore.Model;
 using SharedCore.Model.Mapper;
 using SharedCore.Request;
 using SharedCore.Response;

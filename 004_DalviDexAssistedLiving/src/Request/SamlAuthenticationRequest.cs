@@ -8,7 +8,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using DalviDex.AssistedLiving.AssistedLivingManagerModel;
 using DalviDex.AssistedLiving.Exceptions;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Response;
@@ -53,7 +52,7 @@ namespace DalviDex.AssistedLiving.Request
          await base.VerifyPreconditions();
 
          //for saml we need an active Internet connection...
-         ServerConnectionState exitCode = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(forceRefresh: true);
+         ServerConnectionState exitCode = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
 
          // Any state other than Connected, including a stale one, aborts before the
          // identity-provider session starts; the refresh is forced so a cached status cannot pass.

@@ -47,7 +47,7 @@ namespace DalviDex.AssistedLiving.Request
             // sign-in proceed without a server.
             var connectionStatus = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
 
-            if (connectionStatus != SharedCore.Server.ServerConnectionState.Online)
+            if (connectionStatus != SharedCore.Server.ServerConnectionState.Connected)
             {
                 throw new AssistedLivingException(AssistedLivingErrorCode.LoginOnlineIsRequiredForSiths);
             }

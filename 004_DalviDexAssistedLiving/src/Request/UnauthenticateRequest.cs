@@ -30,7 +30,7 @@ namespace DalviDex.AssistedLiving.Request
             
             var connectionState = await Core.ConnectionStatus.GetConnectionStatus<DalviDex.AssistedLiving.Server.ServerConnection>(true);
             
-            if (connectionState == ServerConnectionState.Online)
+            if (connectionState == ServerConnectionState.Connected)
             {
                 try
                 {

@@ -5,7 +5,6 @@ using DalviDex.AssistedLiving.Model;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Exceptions;
 using SharedCore.Exceptions;
-using DalviDex.AssistedLiving.NFC.Exceptions;
 using SharedCore.NFC;
 using SharedCore.Response;
 using SharedCore.Logging;
@@ -46,7 +45,7 @@ namespace DalviDex.AssistedLiving.Request
 
             // Key codes can only be verified by the server, so the connection is checked up front
             // before the user is asked to present the key.
-            if (serverStatus != ServerConnectionState.CONNECTED)
+            if (serverStatus != ServerConnectionState.Connected)
             {
                 throw new AssistedLivingException(AssistedLivingErrorCode.LoginOnlineIsRequiredForYubiKey);
             }

@@ -1,4 +1,3 @@
-using SharedCore.Constants;
 using Newtonsoft.Json;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
@@ -16,7 +15,6 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Model.Reports;
 using DalviDex.AssistedLiving.Server.Objects;
 using SharedCore.Helpers;
-using DalviDex.AssistedLiving.Model.Settings;
 using DalviDex.AssistedLiving.Authorization;
 
 namespace DalviDex.AssistedLiving.Server

@@ -1,7 +1,5 @@
 using SharedCore.Helpers;
-using SharedCore.Services;
 using SharedCore.Settings;
-using static SharedCore.Services.SupportedFeaturesManager;
 
 namespace DalviDex.AssistedLiving.Settings
 {

@@ -27,9 +27,9 @@ namespace DalviDex.AssistedLiving.Workspace
 
 			// An empty string as the third argument is passed the same way for all three event
 			// types.
-			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Insert, string.Empty, OnClientMessageChanged);
-			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Update, string.Empty, OnClientMessageChanged);
-			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Delete, string.Empty, OnClientMessageRemoved);
+			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Inserted, string.Empty, OnClientMessageChanged);
+			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Updated, string.Empty, OnClientMessageChanged);
+			modelManager.EventManager.ListenFor<ClientMessage>(this, EventType.Deleted, string.Empty, OnClientMessageRemoved);
 		}
 
 		public Task Initialize()

@@ -1,5 +1,4 @@
 using DalviDex.AssistedLiving.Authorization;
-using DalviDex.AssistedLiving.Common.Enums;
 
 namespace DalviDex.AssistedLiving.Communication.Authorization
 {

@@ -1,6 +1,5 @@
 using System;
 using SharedCore.Model;
-using DalviDex.AssistedLiving.Model.Attachments;
 
 namespace DalviDex.AssistedLiving.Communication.Model
 {

@@ -234,7 +234,7 @@ namespace DalviDex.AssistedLiving.Communication.Model
             await storage.StoreAdministrationMessageReadByMapping(administrationmessageReadByMapping);
             // The CHANGED event fires only after the mapping is stored, so a listener that reloads
             // the message sees it as read.
-            EventManager.Send<AdministrationMessage>(SharedCore.Model.EventManager.EventType.CHANGED, administrationmessageReadByMapping.MessageId);
+            EventManager.Send<AdministrationMessage>(SharedCore.Model.EventManager.EventType.Updated, administrationmessageReadByMapping.MessageId);
         }
 
         internal async Task StoreReport(Report report)

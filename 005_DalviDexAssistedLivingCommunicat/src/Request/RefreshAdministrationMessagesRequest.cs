@@ -58,7 +58,7 @@ namespace DalviDex.AssistedLiving.Communication.Request
             await Core.Settings.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastRefresh, TimeManager.GetTimeUTC());
 
             // Pre-condition: Store administration messages from the backend only if online, else we use the local store only
-            if (RefreshFromBackend && await Core.ConnectionStatus.GetConnectionStatus<CommunicationServerConnector>(true) != ServerConnectionState.Online)
+            if (RefreshFromBackend && await Core.ConnectionStatus.GetConnectionStatus<CommunicationServerConnector>(true) != ServerConnectionState.Connected)
             {
                 // The last refresh time is already written at this point, so a call refused for
                 // being offline still blocks another try until MinTimeSinceLastRefreshRequest has

@@ -14,7 +14,6 @@ using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Server;
 using SharedCore.Time;
-using SharedCore.Util;
 
 namespace DalviDex.AssistedLiving.Communication.Request {
     public class RefreshOnlineResourcesRequest : AbstractLoggedInRequest<RefreshOnlineResourcesResponse, IAssistedLivingCommunicationSupportedCore> {
@@ -42,7 +41,7 @@ namespace DalviDex.AssistedLiving.Communication.Request {
 
             // The connection check applies only when downloading; a storage-only refresh runs
             // offline.
-            if (RefreshFromBackend && await Core.ConnectionStatus.GetConnectionStatus<CommunicationServerConnector>(true) != ServerConnectionState.CONNECTED) {
+            if (RefreshFromBackend && await Core.ConnectionStatus.GetConnectionStatus<CommunicationServerConnector>(true) != ServerConnectionState.Connected) {
                 throw new SharedCoreException(SharedCoreErrorCode.ServerNoConnection);
             }
         }

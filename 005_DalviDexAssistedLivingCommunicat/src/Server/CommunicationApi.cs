@@ -20,21 +20,21 @@ namespace DalviDex.AssistedLiving.Communication.Server
         /// </summary>
         public Task<HttpResponseMessage> GetOnlineDevices(List<string> organisationsIds)
         {
-            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1_0)}/Devices", HttpMethod.Get,
+            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1)}/Devices", HttpMethod.Get,
                                         string.Empty, GetOrganizationParameters(organisationsIds, string.Empty), GetHeaders(), true, 60);
         }
 
 
         public Task<HttpResponseMessage> GetOnlineDevice(string id)
         {
-            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1_0)}/Devices/{id}", HttpMethod.Get,
+            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1)}/Devices/{id}", HttpMethod.Get,
                                         string.Empty, string.Empty, GetHeaders(), true, 60);
         }
 
         
         public Task<HttpResponseMessage> GetOnlineResources(List<string> organisationsIds)
         {
-            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1_0)}/Resources/Online", HttpMethod.Get,
+            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1)}/Resources/Online", HttpMethod.Get,
                                         string.Empty, GetOrganizationParameters(organisationsIds, string.Empty), GetHeaders(), true, 60);
         }
 
@@ -50,7 +50,7 @@ namespace DalviDex.AssistedLiving.Communication.Server
             var timeParameter = $"?since={DateTimeHandler.GetISO8601UTCString(lastRefresh)}";
 
 
-            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1_0)}/ResourceMessages", HttpMethod.Get,
+            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1)}/ResourceMessages", HttpMethod.Get,
                         string.Empty, GetOrganizationParameters(organisationsIds, timeParameter), GetHeaders(), true, 60);
         }
 
@@ -60,7 +60,7 @@ namespace DalviDex.AssistedLiving.Communication.Server
         /// </summary>
         public Task<HttpResponseMessage> PutAdministrationMessageReadBy(string messageId, string jsonRequest)
         {
-            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1_0)}/ResourceMessages/{messageId}/Read", HttpMethod.Put,
+            return restClient.DoRequest($"{GetBaseUrl(ApiVersion.V1)}/ResourceMessages/{messageId}/Read", HttpMethod.Put,
                                         jsonRequest, string.Empty, GetHeaders(), true, 60);
         }
     }

@@ -192,7 +192,7 @@ namespace DalviDex.AssistedLiving.Communication.Server
                 Logger.Warn(DEBUG_TAG, $"Server denied report due to: {failureMessage}");
                 // Throwing here lets callers tell invalid data, which retrying will not fix, apart
                 // from other failures that return false.
-                throw new AssistedLivingException(AssistedLivingErrorCode.FAILED_SUBMITTING_REPORT_INVALID_DATA, failureMessage);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, failureMessage);
             }
 
             if (VerifyHTTPStatusCode(httpResponse.StatusCode))

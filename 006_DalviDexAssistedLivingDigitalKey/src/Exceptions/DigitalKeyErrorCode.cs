@@ -39,6 +39,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Exceptions
         LockControlCancelled = 131,
         FirmwareUpgradeFailed = 132,
         BluetoothDeviceNotFound = 133,
+        ObjectNotFound = 134,
         /// <summary>
         /// Unknown uses 255, the largest byte value, far from the other codes.
         /// </summary>

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.Model;
+using ModelManager = DalviDex.AssistedLiving.DigitalKey.Model.ModelManager;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Extensions
 {

@@ -8,6 +8,7 @@ using SharedCore.Model;
 using SharedCore.Model.EventManager;
 using SharedCore.Helpers;
 using DalviDex.AssistedLiving.Model;
+using ModelManager = DalviDex.AssistedLiving.DigitalKey.Model.ModelManager;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Firmwares
 {
@@ -43,10 +44,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Firmwares
 
             // Model events keep both lists in sync with the stored firmware files after
             // LoadFirmwares.
-            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.ModelInsert, string.Empty, OnFirmwareFileInsert, true);
-            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.ModelUpdate, string.Empty, OnFirmwareFileUpdate, true);
-            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.ModelRemove, string.Empty, OnFirmwareFileRemove, true);
-            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.ModelCleared, string.Empty, OnFirmwareFileCleared, true);
+            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.Inserted, string.Empty, OnFirmwareFileInsert, true);
+            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.Updated, string.Empty, OnFirmwareFileUpdate, true);
+            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.Deleted, string.Empty, OnFirmwareFileRemove, true);
+            modelManager.EventManager.ListenFor<FirmwareFile>(this, EventType.Cleared, string.Empty, OnFirmwareFileCleared, true);
         }
 
         #endregion

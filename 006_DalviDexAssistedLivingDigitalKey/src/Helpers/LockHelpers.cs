@@ -6,8 +6,6 @@ using SharedCore.Settings;
 using SharedCore.Settings.Model;
 using SharedCore.Time;
 using DalviDex.AssistedLiving.DigitalKey.Model;
-using DalviDex.AssistedLiving.DigitalKey.Model.Protocol.Gunhild.TransportLayers;
-using DalviDex.AssistedLiving.DigitalKey.Model.Protocol.Tyra.TransportLayers;
 using DalviDex.AssistedLiving.DigitalKey.Settings;
 using DalviDex.Bluetooth.Interfaces;
 
@@ -30,7 +28,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// <param name="settingsManager">SettingsManager to use</param>
         /// <param name="model">Model to use</param>
         /// <returns>The time left untill we do not send locak/unlock/hands-free back messages</returns>
-        public static async Task<TimeSpan> TimeLeftUntilBlockedLockOperation(Lock lockObject, ISettingsManager settingsManager, ModelManager model)
+        public static async Task<TimeSpan> TimeLeftUntilBlockedLockOperation(this Lock lockObject, ISettingsManager settingsManager, ModelManager model)
         {
             // The block applies only while all four hold: a critical-since time is recorded, the
             // lock runs on battery, the deny setting is on, and the last status is CriticalOk or
@@ -38,7 +36,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
             if (lockObject.BatteryStatusCriticalSince.HasValue &&
                 lockObject.BatteryPowered &&
                 settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunication) &&
-                lockObject.LastKnownBatteryStatus >= BatteryStatus.CriticalOk)
+                lockObject.LastKnownBatteryStatus >= BatteryStatus.Critical)
             {
                 // Length of the grace period from the first critical report until lock commands
                 // are refused.
@@ -89,7 +87,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
                 lockObject.BatteryPowered)
             {
                 if (lockObject.BatteryStatusCriticalSince.HasValue &&
-                    lockObject.LastKnownBatteryStatus >= BatteryStatus.CriticalOk)
+                    lockObject.LastKnownBatteryStatus >= BatteryStatus.Critical)
                 {
                     var timeSinceCritical = TimeManager.GetTimeUTC() - lockObject.BatteryStatusCriticalSince.Value;
                     if (timeSinceCritical > settingsManager.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay))
@@ -109,7 +107,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// <returns>The extracted <see cref="LockTransportType"/></returns>
         /// <param name="lockObject">The <see cref="Lock"/> to extract the transport from</param>
         /// <param name="bluetoothManager">The <see cref="IBluetoothManager"/> to extract the transport from</param>
-        public static LockTransportType ExtractDefaultLockTransport(Lock lockObject, IBluetoothManager bluetoothManager)
+        public static LockTransportType ExtractDefaultLockTransport(this Lock lockObject, IBluetoothManager bluetoothManager)
         {
             if (lockObject != null)
             {
@@ -154,7 +152,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// <returns>The extracted <see cref="LockTransportType"/></returns>
         /// <param name="lockObject">The <see cref="Lock"/> to extract the transport from</param>
         /// <param name="bluetoothManager">The <see cref="IBluetoothManager"/> to extract the transport from</param>
-        public static LockTransportType ExtractUpgradeLockTransport(Lock lockObject, IBluetoothManager bluetoothManager)
+        public static LockTransportType ExtractUpgradeLockTransport(this Lock lockObject, IBluetoothManager bluetoothManager)
         {
             if (lockObject != null)
             {
@@ -217,7 +215,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// <param name="lockObject">The <see cref="Lock"/> to check for compatiblity</param>
         /// <param name="transport">The <see cref="LockTransportType"/> to validate for</param>
         /// <returns>True, if compatible</returns>
-        public static bool IsCompatibleWithLockTransport(Lock lockObject, LockTransportType transport)
+        public static bool IsCompatibleWithLockTransport(this Lock lockObject, LockTransportType transport)
         {
             if (lockObject != null)
             {
@@ -252,7 +250,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// <param name="lockObject">The lock to evaluate</param>
         /// <param name="version">Allows to overwrite the version to detect explicit</param>
         /// <returns>The <see cref="LockModelType"/> or <see cref="LockModelType.UNKNOWN"/></returns>
-        public static LockModelType GetLockModel(Lock lockObject, SharedCore.Model.SoftwareVersion version = null)
+        public static LockModelType GetLockModel(this Lock lockObject, SharedCore.Model.SoftwareVersion version = null)
         {
             // Unlike the other helpers this one has no null check, so lockObject, its serial
             // number and the used version must be non-null.
@@ -467,7 +465,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         /// </summary>
         /// <returns><c>true</c>, if the lock has this capability <c>false</c> otherwise.</returns>
         /// <param name="lockObject">The <see cref="Lock"/></param>
-        public static bool SupportsB3fotaDuringEngineControl(Lock lockObject)
+        public static bool SupportsB3fotaDuringEngineControl(this Lock lockObject)
         {
             // True only for the KE380 Tyra models, T4 and T6.
             if (GetLockModel(lockObject) == LockModelType.KE380_T4 || GetLockModel(lockObject) == LockModelType.KE380_T6)

@@ -32,7 +32,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         {
             // Reads 100 when the lock did not report this setting; check
             // SupportsReleaseRotationPercent to tell a default from a real value.
-            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.ReleaseRotationPercentIndex, 100);
+            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.ReleaseRotationPercentIndex, (short)100);
             // Out-of-range values are clamped, so 250 is stored as 200 and -5 as 0.
             set => SetConfigurationValue(GunhildLockSettingIndex.ReleaseRotationPercentIndex, value, 0, 200);
         }
@@ -45,7 +45,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         public short BLETransmitStrength
         {
             // Reads 6 when the lock did not report this setting.
-            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.BLETransmitStrength, 6);
+            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.BLETransmitStrength, (short)6);
             // Clamped to -8..8, so 12 is stored as 8.
             set => SetConfigurationValue(GunhildLockSettingIndex.BLETransmitStrength, value, -8, 8);
         }
@@ -58,7 +58,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         public short LatchBoltHoldTime
         {
             // Reads 4 when the lock did not report this setting.
-            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.LatchBoltHoldTime, 4);
+            get => gunhildSettings.GetValueOrDefault(GunhildLockSettingIndex.LatchBoltHoldTime, (short)4);
             // Clamped to 1..15, so 0 is stored as 1.
             set => SetConfigurationValue(GunhildLockSettingIndex.LatchBoltHoldTime, value, 1, 15);
         }

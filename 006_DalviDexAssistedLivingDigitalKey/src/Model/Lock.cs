@@ -1,5 +1,4 @@
 using System;
-using DalviDex.AssistedLiving.DigitalKey.Controller;
 using SharedCore.Logging;
 using SharedCore.Model;
 

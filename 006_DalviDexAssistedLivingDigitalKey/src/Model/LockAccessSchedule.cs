@@ -28,7 +28,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         /// <summary>
         /// Every state except AccessApproved counts as denied, including states added later.
         /// </summary>
-        public bool AccessIsDenied => LastLockAccessScheduleEvaluationState != LockAccessScheduleState.AccessApproved;
+        public bool AccessIsDenied => LastLockAccessScheduleEvaluationState != LockAccessScheduleState.Granted;
         
         public LockAccessScheduleState LastLockAccessScheduleEvaluationState
         {

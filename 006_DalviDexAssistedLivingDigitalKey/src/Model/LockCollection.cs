@@ -1,4 +1,3 @@
-using SharedCore.Dto.WebService;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Model;

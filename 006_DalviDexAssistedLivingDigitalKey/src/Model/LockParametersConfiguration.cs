@@ -29,7 +29,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         /// </summary>
         public byte[] GetParameters()
         {
-            if (Lock.Protocol == LockProtocolType.Kiwa)
+            if (Lock.Protocol == LockProtocolType.Harald)
             {
                 parameters[63] = (byte)CalcChecksum();
             }
@@ -110,11 +110,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         /// </summary>
         public short MotorBacking
         {
-            get { return Lock.Protocol == LockProtocolType.Kiwa && Properties.SupportsMotorBacking ? parameters[2] :
+            get { return Lock.Protocol == LockProtocolType.Harald && Properties.SupportsMotorBacking ? parameters[2] :
                 throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported); }
             set
             {
-                if (Lock.Protocol == LockProtocolType.Kiwa && Properties.SupportsMotorBacking)
+                if (Lock.Protocol == LockProtocolType.Harald && Properties.SupportsMotorBacking)
                     parameters[2] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);

@@ -9,7 +9,6 @@ using DalviDex.AssistedLiving.DigitalKey.Settings;
 using SharedCore.Settings;
 using System.Linq;
 using DalviDex.AssistedLiving.DigitalKey.ResourcePermissions;
-using SharedCore.Formatting;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Storage.BaseSQLite;
@@ -1236,7 +1235,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
 
             foreach (RenritoObjectRenritoObjectHolderMapping mapping in mappings)
             {
-                if (mapping.RenritoObjectHolderType == RenritoObjectHolderType.Keysafe)
+                if (mapping.RenritoObjectHolderType == RenritoObjectHolderType.KeySafe)
                 {
                     KeySafe keysafe = await Storage.GetKeySafeByObjectId(mapping.RenritoObjectHolderId);
                     if (keysafe != null)
@@ -1527,7 +1526,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                         Location location = await Storage.GetLocationByObjectId(renritoObjectHolderid);
                         return location;
                     }
-                case RenritoObjectHolderType.Keysafe:
+                case RenritoObjectHolderType.KeySafe:
                     {
                         KeySafe keysafe = await Storage.GetKeySafeByObjectId(renritoObjectHolderid);
                         return keysafe;
@@ -1617,7 +1616,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         {
             LockCollection keysafeLocks = new LockCollection();
 
-            RenritoObjectRenritoObjectHolderMappingCollection mappings = await Storage.GetRenritoObjectRenritoObjectHolderMappingsByRenritoObjectHolder(keysafeId, RenritoObjectHolderType.Keysafe);
+            RenritoObjectRenritoObjectHolderMappingCollection mappings = await Storage.GetRenritoObjectRenritoObjectHolderMappingsByRenritoObjectHolder(keysafeId, RenritoObjectHolderType.KeySafe);
 
             foreach (RenritoObjectRenritoObjectHolderMapping mapping in mappings)
             {

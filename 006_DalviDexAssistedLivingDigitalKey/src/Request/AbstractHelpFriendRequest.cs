@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using SharedCore.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.DigitalKey.Sessions;
-using DalviDex.Bluetooth.Scanner;
-using DalviDex.Bluetooth.Scanner.Filter;
 using DalviDex.Bluetooth.Transport;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request

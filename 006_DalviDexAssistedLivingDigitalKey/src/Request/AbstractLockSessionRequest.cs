@@ -167,16 +167,16 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
             // -- Handle existing protocols
             // Check support for legacy protocol + check if device are permitted to communicate with lock
-            if (lockObject.Protocol == LockProtocolType.Legacy
-                && Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.RequireNonLegacy)
+            if (lockObject.Protocol == LockProtocolType.Harald
+                && Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.Tyra)
             {
                 throw new DigitalKeyException(DigitalKeyErrorCode.DeviceDontSupportLockProtocol);
             }
             // Check whether device are permitted to communicate with lock with legacy protocol
-            if (lockObject.Protocol == LockProtocolType.Legacy
+            if (lockObject.Protocol == LockProtocolType.Harald
                 && !Core.Settings.GetCoreSetting<bool>(AssistedLivingSettingTypes.LegacyModeActivated))
             {
-                throw new AssistedLivingException(AssistedLivingErrorCode.SessionCommunicationWithLockWihtLegacyProtocolNotAllowed);
+                throw new AssistedLivingException(AssistedLivingErrorCode.LegacyModeNotActivated);
             }
 
             // Log params

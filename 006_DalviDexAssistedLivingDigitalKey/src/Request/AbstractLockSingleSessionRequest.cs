@@ -114,7 +114,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             metadata.Add("Serialnumber", lockModel?.SerialNumber ?? "null");
             metadata.Add("Protocol", lockModel?.Protocol.ToString() ?? "null");
             // The null check guards the helper call, which only receives an existing lock model.
-            metadata.Add("LockModel", lockModel != null ? LockHelpers.GetLockModel(lockModel)?.ToString() : "null");
+            metadata.Add("LockModel", lockModel != null ? LockHelpers.GetLockModel(lockModel).ToString() : "null");
             metadata.Add("LockVersion", lockModel?.SoftwareVersion.ToString() ?? "null");
             metadata.Add("BootloaderVersion", lockModel?.BootloaderVersion.ToString() ?? "null");
             metadata.Add("HardwareVersion", lockModel?.HardwareVersion ?? "null");

@@ -14,34 +14,24 @@ using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
-using DalviDex.AssistedLiving.DigitalKey.Request.Utils;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.DigitalKey.ResourcePermissions;
 using DalviDex.AssistedLiving.DigitalKey.Server;
-using DalviDex.AssistedLiving.DigitalKey.Server.Messages;
 using DalviDex.AssistedLiving.DigitalKey.Sessions;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Harald;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra;
 using DalviDex.AssistedLiving.Model;
-using DalviDex.AssistedLiving.Request.Utils;
 using AugustLockControlSession = DalviDex.AssistedLiving.DigitalKey.Sessions.AugustLockControlSession;
-using TyraBootloaderSupport = DalviDex.AssistedLiving.DigitalKey.Sessions.TyraBootloaderSupport;
 using static DalviDex.AssistedLiving.DigitalKey.Settings.DigitalKeySettingTypes;
 using DalviDex.AssistedLiving.DigitalKey.Settings;
 using SharedCore.Time;
 using SharedCore.Device;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Exceptions;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Transports.Gunhild;
 using SharedCore.Server;
 using System.Linq.Expressions;
 using DalviDex.Bluetooth;
-using DalviDex.AssistedLiving.DigitalKey.Model.uniLOCK;
-using DalviDex.AssistedLiving.DigitalKey.Authorization.uniLOCK;
 using System.Threading;
-using DalviDex.AssistedLiving.DigitalKey.Server.Messages.uniLOCK;
 using DalviDex.Bluetooth.Transport;
-using DalviDex.AssistedLiving.DigitalKey.Model.Harald;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request
 {
@@ -302,7 +292,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 ErrorCode = dkException?.ErrorCode ?? 255,
                 MinorErrorCode = dkException?.MinorErrorCode ?? 0,
                 LockId = LockId,
-                LocationId = TypeOfObjectHolder == RenritoObjectHolderType.Cabinet
+                LocationId = TypeOfObjectHolder == RenritoObjectHolderType.MedicineCabinet
                     ? ObjectHolderId
                     : string.Empty
             }, ClientIds.ToArray());
@@ -353,7 +343,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
         /// </summary>
         protected override async Task VerifyPreconditions()
         {
-            if (TypeOfObjectHolder == RenritoObjectHolderType.Drawer)
+            if (TypeOfObjectHolder == RenritoObjectHolderType.MedicineCabinet)
             {
                 if (!Core.Settings.GetCoreSetting<bool>(RestrictedLocksSupported))
                 {

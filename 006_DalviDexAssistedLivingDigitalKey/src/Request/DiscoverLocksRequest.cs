@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using SharedCore.Logging;
 using SharedCore.Settings.Model;
 
-using DalviDex.AssistedLiving.DigitalKey.Core;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Response;
@@ -49,7 +48,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
             // Support for Classic and BLE enabled.
             if (Core.BluetoothManager.IsBluetoothClassicSupported && Core.BluetoothManager.IsBluetoothLESupported &&
-                Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.Both)
+                Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.Mixed)
             {
                 Logger.Debug(DEBUG_TAG, "Selecting Classic and BLE discovery");
 
@@ -66,7 +65,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
             // Only support for Classic enabled.
             else if (Core.BluetoothManager.IsBluetoothClassicSupported &&
-                Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.Both)
+                Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType) == SystemLockProtocols.Mixed)
             {
                 Logger.Debug(DEBUG_TAG, "Selecting Classic discovery");
 

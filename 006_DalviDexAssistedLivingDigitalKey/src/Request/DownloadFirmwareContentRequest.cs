@@ -1,14 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using DalviDex.AssistedLiving.DigitalKey.Cryptography;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Response;
-using DalviDex.AssistedLiving.Logging;
 using DalviDex.AssistedLiving.Request;
 using Newtonsoft.Json.Linq;
 using SharedCore.Exceptions;
-using SharedCore.Exceptions.Handler;
 using DalviDex.AssistedLiving.DigitalKey.Lighthouse.Response;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request

@@ -51,7 +51,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 					// Unknown.
 					if(batteryStatusResponse != null)
 					{
-						batteryStatus = batteryStatusResponse.BatteryStatus;
+						batteryStatus = (BatteryStatus)batteryStatusResponse.BatteryStatus;
 						Logger.Debug(DEBUG_TAG, $"Backend delivered BatteryStatus: {batteryStatusResponse}");
 						// The deny-communication delay is passed with the critical-since time so
 						// the model can use both when it stores the status.

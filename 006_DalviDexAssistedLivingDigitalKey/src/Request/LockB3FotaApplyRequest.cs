@@ -6,9 +6,7 @@ using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.DigitalKey.Sessions;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra;
-using DalviDex.Bluetooth.Models.Exceptions;
 using DalviDex.Bluetooth.Transport;
-using DalviDex.Bluetooth.Transport.LowEnergy;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request
 {

@@ -10,7 +10,6 @@ using SharedCore.Logging;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.Bluetooth.Transport;
 using SharedCore.Model;
-using DalviDex.AssistedLiving.DigitalKey.Handler;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request
 {

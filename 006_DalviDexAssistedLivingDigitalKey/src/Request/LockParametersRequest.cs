@@ -75,7 +75,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                             break;
                         default:
                             // The message text says Tyra even though this is the Harald branch.
-                            throw new DigitalKeyException(DigitalKeyErrorCode.GeneralError, $"Unsupported Tyra lock control type; {Type}");
+                            throw new DigitalKeyException(DigitalKeyErrorCode.Unknown, $"Unsupported Tyra lock control type; {Type}");
                     }
 
                     // Unlike the Tyra session, the Harald session also takes the server and
@@ -114,7 +114,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                             operationType = TyraParameterOperationType.Set;
                             break;
                         default:
-                            throw new DigitalKeyException(DigitalKeyErrorCode.GeneralError, $"Unsupported Tyra lock control type; {Type}");
+                            throw new DigitalKeyException(DigitalKeyErrorCode.Unknown, $"Unsupported Tyra lock control type; {Type}");
                     }
 
                     session = new TyraParameterSession(
@@ -173,10 +173,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
         internal override void CreateSessionFailedReport(Exception exception)
         {
             DigitalKeyException digitalKeyException = exception as DigitalKeyException;
-            Logger.Debug(nameof(AbstractLockSessionRequest), $"Adding comm-fail report for submission to backend 'later'");
+            Logger.Debug(nameof(AbstractLockSessionRequest<LockParametersResponse>), $"Adding comm-fail report for submission to backend 'later'");
             new CreateLockReportRequest(new CommunicationFailedLockReport
             {
-                ErrorCode = digitalKeyException?.ErrorCode ?? (int)DigitalKeyErrorCode.GeneralError,
+                ErrorCode = digitalKeyException?.ErrorCode ?? (int)DigitalKeyErrorCode.Unknown,
                 MinorErrorCode = digitalKeyException?.MinorErrorCode ?? 0,
                 LockId = LockId,
                 LocationId = this.TypeOfObjectHolder == RenritoObjectHolderType.Location ? this.ObjectHolderId : string.Empty
@@ -237,7 +237,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
         private void ParameterSession_OnExtractedLockParametersConfiguration(object sender, LockParametersConfiguration lockParametersConfiguration)
         {
             // The log tag names the base class rather than this request.
-            Logger.Debug(nameof(AbstractLockSessionRequest), $"Extracted lock-data object! Save it for response-generation");
+            Logger.Debug(nameof(AbstractLockSessionRequest<LockParametersResponse>), $"Extracted lock-data object! Save it for response-generation");
             // The last event received wins if the session raises it more than once.
             this.LockParametersConfiguration = lockParametersConfiguration;
         }
@@ -247,7 +247,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
         /// </summary>
         private void ParameterSession_ExtractedLockProperties(object sender, LockProperties lockProperties)
         {
-            Logger.Debug(nameof(AbstractLockSessionRequest), $"Extracted lock-data object! Save it for response-generation");
+            Logger.Debug(nameof(AbstractLockSessionRequest<LockParametersResponse>), $"Extracted lock-data object! Save it for response-generation");
             this.LockProperties = lockProperties;
         }
     }

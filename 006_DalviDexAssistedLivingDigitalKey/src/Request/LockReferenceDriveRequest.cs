@@ -9,8 +9,7 @@ using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.DigitalKey.Sessions;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Harald;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra;
-using DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra.Packages;
-using DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra.Packages.NotificationPackage.NotificationPackageHandlers;
+using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.Bluetooth.Transport;
 
@@ -87,7 +86,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             Logger.Debug(DEBUG_TAG, $"Adding comm-fail report for submission to backend 'later'");
             new CreateLockReportRequest(new CommunicationFailedLockReport
                                         {
-                                            ErrorCode = digitalKeyException?.ErrorCode ?? (int) DigitalKeyErrorCode.GeneralError,
+                                            ErrorCode = digitalKeyException?.ErrorCode ?? (int) DigitalKeyErrorCode.Unknown,
                                             MinorErrorCode = digitalKeyException?.MinorErrorCode ?? 0,
                                             LockId = LockId,
                                             LocationId = this.TypeOfObjectHolder == RenritoObjectHolderType.Location ? this.ObjectHolderId : string.Empty

@@ -131,7 +131,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 				}
 				// Reset after Test or Unknown means the lock is rebooting. It has to be discovered
 				// again before the next session can connect to it.
-				if (currentGunhildFirmwareState == SmpFirmwareState.Reset && (previousGunhildFirmwareState == SmpFirmwareState.Test || previousGunhildFirmwareState == SmpFirmwareState.Unknown))
+				if (currentGunhildFirmwareState == SmpFirmwareState.Reset && (previousGunhildFirmwareState == SmpFirmwareState.Test || previousGunhildFirmwareState == SmpFirmwareState.Idle))
 				{
 					// Only a reboot out of Test moves the next session on to Confirm. A reboot
 					// from Unknown keeps the expected stage as it was.

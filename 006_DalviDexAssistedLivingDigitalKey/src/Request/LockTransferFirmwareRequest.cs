@@ -5,7 +5,6 @@ using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Sessions;
 using DalviDex.Bluetooth.Transport;
-using DalviDex.Bluetooth.Utils;
 using SharedCore.Logging;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request
@@ -39,11 +38,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             }
 
             Logger.Info(DEBUG_TAG, $"Creating lock-session for the actual transfer/upgrade lock {lockObject}, assuming it's in boot-mode...");
-            // Only Default and Legacy fall through to the bootloader session. Gunhild locks need
+            // Only Tyra and Harald (bootloader locks) fall through to the bootloader session. Gunhild locks need
             // their own request, and any other protocol is refused before the transport is used.
             switch (lockObject.Protocol) {
-                case LockProtocolType.Default:
-                case LockProtocolType.Legacy:
+                case LockProtocolType.Tyra:
+                case LockProtocolType.Harald:
                     break;
                 case LockProtocolType.Gunhild:
                     throw new NotSupportedException("Gunhild firmware transfer not suppored by this Request, plase use LockTransferFirmwareGunhildRequest");

@@ -2,7 +2,6 @@ using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Request.Dependency;
-using DalviDex.AssistedLiving.Core;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;
@@ -47,7 +46,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
         {
             return new RequestDependency[]
             {
-                new RequestDependency(RequestDependencyType.Internet, LockId),
+                new RequestDependency(RequestDependencyType.Online, LockId),
 		    };
         }
 
@@ -454,7 +453,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 		{
 			// Only a successful connection moves the state to TransferingFirmware; other results
 			// raise no state change here.
-			if (connectionResult == ConnectionResult.Success)
+			if (connectionResult == ConnectionResult.Successfull)
 			{
 				FirmwareUpgradeStateChanged?.Invoke(FirmwareUpgradeState.TransferingFirmware);
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
-using DalviDex.AssistedLiving.DigitalKey.Local.Model;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;

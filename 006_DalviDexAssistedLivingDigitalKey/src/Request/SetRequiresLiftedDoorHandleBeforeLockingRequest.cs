@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
-using DalviDex.AssistedLiving.DigitalKey.Local.Model;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.Exceptions;

@@ -8,10 +8,7 @@ using Newtonsoft.Json;
 using SharedCore.Logging;
 
 using DalviDex.AssistedLiving.DigitalKey.Model;
-using DalviDex.AssistedLiving.DigitalKey.Model.Network;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
-using DalviDex.AssistedLiving.DigitalKey.Model.ViewModel;
-using DalviDex.AssistedLiving.DigitalKey.Server.Mapper;
 using DalviDex.AssistedLiving.DigitalKey.Server.Request;
 using DalviDex.AssistedLiving.DigitalKey.Server.Response;
 using DalviDex.AssistedLiving.Server;

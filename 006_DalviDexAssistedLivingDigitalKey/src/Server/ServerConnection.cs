@@ -131,7 +131,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
             // instead of null.
             JsonLocksResponse jsonLockResponse = new JsonLocksResponse();
 
-            var myRsp = await ServerApi.GetLocks(organizations, ApiVersion.AssistedLiving_2);
+            var myRsp = await ServerApi.GetLocks(organizations, ApiVersion.V2);
 
             // A 404 from the version 2 endpoint is taken to mean the server does not offer it yet.
             // The call is logged as deprecated usage and repeated once against version 1. Only the
@@ -139,8 +139,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
             // response.
             if (myRsp.StatusCode == HttpStatusCode.NotFound)
             {
-                analytics.TrackEvent("Deprecated code used", new Dictionary<string, string> { { "Type", "API" }, { "API-Method", string.Format("{0} - {1}", "GetLocks", ApiVersion.AssistedLiving_1) } });
-                myRsp = await ServerApi.GetLocks(organizations, ApiVersion.AssistedLiving_1);
+                analytics.TrackEvent("Deprecated code used", new Dictionary<string, string> { { "Type", "API" }, { "API-Method", string.Format("{0} - {1}", "GetLocks", ApiVersion.V1) } });
+                myRsp = await ServerApi.GetLocks(organizations, ApiVersion.V1);
             }
 
             if (VerifyHTTPStatusCode(myRsp.StatusCode))
@@ -359,7 +359,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
             {
                 var responseMessage = await GetValidationFailureMessage(rsp);
                 Logger.Debug(DEBUG_TAG, string.Format("Server denied connect lock to client due to: {0}", responseMessage), nameof(ConnectLockToClient));
-                throw new AssistedLivingException(AssistedLivingErrorCode.ConnectCommunicationRequestInvalid, responseMessage);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, responseMessage);
             }
             else if (rsp.StatusCode == HttpStatusCode.Conflict)
             {

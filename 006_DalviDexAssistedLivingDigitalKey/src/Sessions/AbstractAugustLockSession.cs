@@ -3,7 +3,6 @@ using SharedCore.Logging;
 using SharedCore.Settings;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
-using DalviDex.AssistedLiving.DigitalKey.Exceptions.Exceptions.Communication;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.Bluetooth.Interfaces;
 

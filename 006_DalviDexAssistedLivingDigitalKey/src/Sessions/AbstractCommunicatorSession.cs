@@ -69,7 +69,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions
                     // does not reconnect them.
                     if (communicator != null && communicator.Connected == false)
                     {
-                        result &= await communicator.Connect(setupAttemptTimeout: SetupAttemptTimeout);
+                        result &= await communicator.Connect(timeout: SetupAttemptTimeout);
 
                         // Stops at the first failed connect. Communicators that were connected
                         // earlier stay connected until cleanup.

@@ -40,14 +40,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions
             // text. The number of attempts left is not shown.
             string status = !isRetry ? TextConnectingToLock : TextConnectingAgain;
 
-            UpdateSessionStatus(status: status, state: true);
+            UpdateSessionStatus(status: status, cancelSupported: true);
 
             return Task.CompletedTask;
         }
 
         internal override void SetSetupFailedStatus()
         {
-            UpdateSessionStatus(status: TextFailedToConnect, state: false);
+            UpdateSessionStatus(status: TextFailedToConnect, cancelSupported: false);
         }
 
         protected override void Dispose(bool disposing)

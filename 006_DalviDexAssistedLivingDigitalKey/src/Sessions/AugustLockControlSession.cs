@@ -6,9 +6,9 @@ using SharedCore.Settings;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
-using DalviDex.AssistedLiving.DigitalKey.Exceptions.Exceptions.Communication;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.Model;
+using ModelManager = DalviDex.AssistedLiving.DigitalKey.Model.ModelManager;
 using DalviDex.Bluetooth.Interfaces;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions

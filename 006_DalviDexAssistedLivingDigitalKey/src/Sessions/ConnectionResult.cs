@@ -1,6 +1,5 @@
 using SharedCore;
 using DalviDex.AssistedLiving.DigitalKey.Model;
-using DalviDex.AssistedLiving.DigitalKey.Model.ViewModel;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions
 {

@@ -13,7 +13,6 @@ using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild;
 using DalviDex.AssistedLiving.DigitalKey.Extensions;
 using DalviDex.Bluetooth.Interfaces;
-using DalviDex.Bluetooth.Model;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions
 {
@@ -76,7 +75,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions
                 // An interrupted run still counts as done if the upload already reached the
                 // requested end state, or if no upgrade state is left (None).
                 if (currentFirmwareUpgradeState == endAfterState ||
-                    currentFirmwareUpgradeState == SmpFirmwareState.None)
+                    currentFirmwareUpgradeState == SmpFirmwareState.Idle)
                 {
                     finishedWithoutInterrupts = true;
                 }

@@ -7,9 +7,7 @@ using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using SharedCore.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators;
 using Newtonsoft.Json.Linq;
-using SharedCore.Communicator;
 using SharedResources.Resources;
-using SharedResources.Resources.Extensions;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions
 {

@@ -1,7 +1,6 @@
 using SharedCore.Helpers.Progress;
 using System;
 using DalviDex.AssistedLiving.DigitalKey.Model;
-using DalviDex.AssistedLiving.DigitalKey.Model.ViewModel;
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions
 {
     /// <summary>

@@ -12,6 +12,7 @@ using TimeZoneConverter;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.Settings;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Workspace

@@ -25,7 +25,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Model
         {
             // Keeps stored breaks in step with workshifts: when a workshift is removed, its breaks
             // go too.
-            EventManager.ListenFor<PerformedWorkshift>(this, EventType.Removed, string.Empty, OnWorkshiftRemoved, false);
+            EventManager.ListenFor<PerformedWorkshift>(this, EventType.Deleted, string.Empty, OnWorkshiftRemoved, false);
             sqliteStorage = baseSQLiteStorage;
         }
         #endregion Constructor

@@ -6,7 +6,6 @@ using System.Diagnostics;
 
 using SharedCore.Model;
 using SharedCore;
-using SharedCore.Extensions;
 using SharedCore.Request;
 using SharedCore.Settings;
 using SharedCore.Settings.Model;
@@ -44,11 +43,11 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             // the shift's id are needed to split and end the shift.
             if (Core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift == null)
             {
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotFound);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotStarted);
             }
             if (Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity == null)
             {
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActivityNotFound);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
             }
             var servicesRequest = new GetOrderedServicesByClientIdRequest
             {
@@ -60,8 +59,8 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
 
             // Find returns null when the client has no service of that usage; the null checks
             // below rely on this.
-            var nightwatchService = services.Services.Find(s => s.Usage == ServiceUsage.NightWatch);
-            var assistanceService = services.Services.Find(s => s.Usage == ServiceUsage.PersonalAssistance);
+            var nightwatchService = services.Services.Find(s => s.Usage == ServiceUsage.AssistanceNightWatch);
+            var assistanceService = services.Services.Find(s => s.Usage == ServiceUsage.AssistanceService);
 
             // The checks run before any activity is split or any break is removed. An invalid
             // break therefore leaves everything untouched.
@@ -87,7 +86,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             endFinalRequest.SetExecutingCore(Core);
             endFinalRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
             endFinalRequest.ClientActivityId = Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity.ObjectId;
-            endFinalRequest.RecieptType = RenritoObjectType.Undefined;
+            endFinalRequest.RecieptType = RenritoObjectType.None;
             if (Breaks.Any())
             {
                 PerformedClientActivity activity = null;
@@ -100,7 +99,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     if (activity != null)
                     {
                         activity.EndTime = workbreak.StartTime;
-                        activity.EndActivityReceiptType = RenritoObjectType.Undefined;
+                        activity.EndActivityReceiptType = RenritoObjectType.None;
                         activity.CurrentState = ActivityState.Ended;
                         await Core.TimeAndAttendance.Model.StorePerformedClientActivity(activity);
                     }
@@ -110,9 +109,9 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     activity = new PerformedClientActivity();
                     activity.ObjectId = Guid.NewGuid().ToString("N");
                     activity.StartTime = workbreak.EndTime;
-                    activity.Status = ActivityStatus.Unknown;
+                    activity.Status = ActivityStatus.Normal;
                     activity.ClientId = ClientId;
-                    activity.StartActivityReceiptType = RenritoObjectType.Undefined;
+                    activity.StartActivityReceiptType = RenritoObjectType.None;
                     activity.IsPrePlanned = false;
                     activity.ResourceId = Core.PersonalAssistanceManager.Authorization.CurrentUserId;
                     activity.WorkshiftId = Core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift.ObjectId;
@@ -146,7 +145,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                 // After the loop, activity holds the segment started after the last break; it is
                 // closed at the shift end. It is not null here because Breaks is non-empty.
                 activity.EndTime = WorkShiftEndTime.ToUniversalTime();
-                activity.EndActivityReceiptType = RenritoObjectType.Undefined;
+                activity.EndActivityReceiptType = RenritoObjectType.None;
                 activity.CurrentState = ActivityState.Ended;
                 await Core.TimeAndAttendance.Model.StorePerformedClientActivity(activity);
                 // The original activity ends where the first break starts; the segments after each

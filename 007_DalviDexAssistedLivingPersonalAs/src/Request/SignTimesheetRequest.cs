@@ -20,23 +20,6 @@ using Timer = System.Timers.Timer;
 
 namespace DalviDex.AssistedLiving.PersonalAssistance.Request
 {
-
-    public class SignStatusEventArgs : EventArgs
-    {
-        public string SigningQRCode { get; internal set; }
-
-        public string SigningStatus { get; internal set; }
-
-        public SignStatusEventArgs(string signingStatus, string qrCode = "")
-        {
-            SigningStatus = signingStatus;
-            SigningQRCode = qrCode;
-        }
-    }
-}
-
-namespace DalviDex.AssistedLiving.PersonalAssistance.Request
-{
     public class SignTimesheetRequest : AbstractLoggedInRequest<SignTimesheetResponse, IPersonalAssistanceSupportedCore>
     {
         /// <summary>
@@ -80,9 +63,9 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             await base.VerifyPreconditions();
 
             ServerConnectionState connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>();
-            if (connectionState != ServerConnectionState.Online)
+            if (connectionState != ServerConnectionState.Connected)
             {
-                throw new SharedCoreException(ServersSharedCoreErrorCode.HttpServerConnectionNotOnline);
+                throw new SharedCoreException(SharedCoreErrorCode.HttpServerConnectionNotOnline);
             }
         }
 
@@ -112,7 +95,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             // exception at the end.
             if (resource != null && resource.AssistanceSigningMethod == SigningMethod.Basic)
             {
-                bool signingResult = await Core.PersonalAssistanceManager.Server.SignTimesheetBasic(userId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetId: timesheet.ObjectId);
+                bool signingResult = await Core.PersonalAssistanceManager.Server.SignTimesheetBasic(resourceId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetObjectId: timesheet.ObjectId);
 
                 if (signingResult)
                 {
@@ -134,11 +117,11 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     Success = signingResult
                 };
             }
-            else if (resource != null && resource.AssistanceSigningMethod == SigningMethod.MobileBankId)
+            else if (resource != null && resource.AssistanceSigningMethod == SigningMethod.BankId)
             {
                 Logger.Debug(DEBUG_TAG, $"Beginning MobileBankID Signing for timesheet: {TimesheetId}");
 
-                JsonTimesheetSignResponse? timesheetSigningSession = await Core.PersonalAssistanceManager.Server.SignTimesheetMobileBankID(userId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetId: timesheet.ObjectId);
+                JsonTimesheetSignResponse? timesheetSigningSession = await Core.PersonalAssistanceManager.Server.SignTimesheetMobileBankID(resourceId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetObjectId: timesheet.ObjectId);
 
                 // Without a session id the status can never be polled, so the request fails before
                 // the timer starts.
@@ -191,7 +174,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                 // false.
                 if (signingTimedOut)
                 {
-                    throw new SharedCoreException(ServersSharedCoreErrorCode.HttpLoginTimeOutCode);
+                    throw new SharedCoreException(SharedCoreErrorCode.HttpLoginTimeOutCode);
                 }
 
                 // signingStatus was last written by the polling task. Any value other than Done,
@@ -235,7 +218,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                         Logger.Warn(DEBUG_TAG, "No signingSessionToken available");
                         return;
                     }
-                    JsonTimesheetSignStatusResponse? timesheetSigningStatus = await Core.PersonalAssistanceManager.Server.SignTimesheetStatus(userId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetId: TimesheetId, signingSession: signingSessionToken);
+                    JsonTimesheetSignStatusResponse? timesheetSigningStatus = await Core.PersonalAssistanceManager.Server.SignTimesheetStatus(resourceId: Core.AssistedLivingManager.Authorization.CurrentUserId, timesheetObjectId: TimesheetId, signingSessionID: signingSessionToken);
                     if (timesheetSigningStatus != null)
                     {
                         signingStatus = timesheetSigningStatus.SigningStatus;

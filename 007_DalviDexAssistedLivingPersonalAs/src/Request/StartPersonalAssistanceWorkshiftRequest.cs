@@ -55,7 +55,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             // service lookup below needs its id.
             if (Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity == null)
             {
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.CouldNotStartClientActivity);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
             }
 
             var getOrderedServicesRequest = new GetOrderedServicesByClientIdRequest()
@@ -69,7 +69,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
 
             // Find returns null when the client has no service with PersonalAssistance usage, and
             // the next statement reads its ObjectId.
-            Service personalCareService = getServicesResponse.Services.Find(s => s.Usage == ServiceUsage.PersonalAssistance);
+            Service personalCareService = getServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService);
 
             var setProvidedServiceRequest = new SetProvidedServiceRequest
             {

@@ -216,7 +216,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Server
                 // we received validation failure in response
                 var message = await GetValidationFailureMessage(response);
                 Logger.Debug(DEBUG_TAG, $"Server denied Create Timesheet due to: {message}");
-                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailed, message);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, message);
             }
 
             if (VerifyHTTPStatusCode(response.StatusCode))
@@ -254,7 +254,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Server
                 // we received validation failure in response
                 var message = await GetValidationFailureMessage(response);
                 Logger.Debug(DEBUG_TAG, $"Server denied Edit Timesheet due to: {message}");
-                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailed, message);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, message);
             }
 
             if (VerifyHTTPStatusCode(response.StatusCode))
@@ -287,7 +287,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Server
                 // we received validation failure in response
                 var message = await GetValidationFailureMessage(response);
                 Logger.Debug(DEBUG_TAG, $"Server denied Signing Timesheet due to: {message}");
-                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailed, message);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, message);
             }
 
             if (VerifyHTTPStatusCode(response.StatusCode))
@@ -321,7 +321,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Server
                 // we received validation failure in response
                 var message = await GetValidationFailureMessage(response);
                 Logger.Debug(DEBUG_TAG, $"Server denied Signing Timesheet due to: {message}");
-                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailed, message);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, message);
             }
 
             if (VerifyHTTPStatusCode(response.StatusCode))
@@ -364,7 +364,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Server
                 // we received validation failure in response
                 var message = await GetValidationFailureMessage(response);
                 Logger.Debug(DEBUG_TAG, $"Server denied Signing Status check for Timesheet {timesheetObjectId} due to: {message}");
-                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailed, message);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ValidationFailureException, message);
             }
 
             if (VerifyHTTPStatusCode(response.StatusCode))

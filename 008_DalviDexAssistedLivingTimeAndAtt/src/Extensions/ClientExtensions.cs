@@ -2,6 +2,7 @@ using SharedCore.Server;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
+using ModelManager = DalviDex.AssistedLiving.TimeAndAttendance.Model.ModelManager;
 using SharedCore.Helpers;
 using System.Collections.Generic;
 

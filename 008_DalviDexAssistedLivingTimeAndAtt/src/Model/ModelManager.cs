@@ -660,7 +660,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
             }
             else if (report is WentBluetoothTagReport)
             {
-                await Storage.RemoveWentBluetoothTagReportByObjectId(report.ObjectId);
+                await Storage.RemoveWentBluetoothTagReportById(report.ObjectId);
             }
             else
             {

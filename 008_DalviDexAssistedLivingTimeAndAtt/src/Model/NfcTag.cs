@@ -25,7 +25,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
         /// </summary>
         public override RenritoObjectType GetRenritoObjectType()
         {
-            return RenritoObjectType.NfcTag;
+            return RenritoObjectType.NFC;
         }
         #endregion
     }

@@ -8,6 +8,7 @@ using DalviDex.AssistedLiving.Settings;
 using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
+using Entities = DalviDex.AssistedLiving.TimeAndAttendance.Model;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
 {

@@ -8,6 +8,7 @@ using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Notifications.MessageContent;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
+using Entities = DalviDex.AssistedLiving.TimeAndAttendance.Model;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using SharedCore.Data.Network.RequestHandling;
 using SharedCore.Logging;
 using SharedCore.Time;
 using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using SharedCore;
-using SharedCore.Data.Network.RequestHandling;
 using SharedCore.Logging;
 using SharedCore.Time;
 using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;

@@ -170,13 +170,13 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             // depending on the requested type. Other types fall through to the cancellation check.
             if (!controlResponse.LockEngineControlSuccessfull)
             {
-                if (ControlRequest.Type == LockControlRequestType.Close)
+                if (ControlRequest.Type == LockControlRequestType.Lock)
                 {
-                    throw new DigitalKeyException(DigitalKeyErrorCode.LockEngineClosingAlreadyClosed);
+                    throw new DigitalKeyException(DigitalKeyErrorCode.BluetoothLockControlLockFailed);
                 }
-                if (ControlRequest.Type == LockControlRequestType.Open)
+                if (ControlRequest.Type == LockControlRequestType.Unlock)
                 {
-                    throw new DigitalKeyException(DigitalKeyErrorCode.LockEngineOpeningAlreadyOpened);
+                    throw new DigitalKeyException(DigitalKeyErrorCode.BluetoothLockControlUnlockFailed);
                 }
             }
 
@@ -184,7 +184,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             // Close throws its own error first.
             if (controlResponse.HasBeenCancelled)
             {
-                throw new DigitalKeyException(DigitalKeyErrorCode.ConnectionAbortedByCancellation);
+                throw new DigitalKeyException(DigitalKeyErrorCode.LockControlCancelled);
             }
 
             Logger.Info(DEBUG_TAG, $"Lock operation successfull, Reciept created for ClientID: {clientId} LockID: {RecieptIdentifier} ControlType: {LockControlType}");

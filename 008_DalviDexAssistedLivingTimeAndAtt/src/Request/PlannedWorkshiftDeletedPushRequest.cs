@@ -26,7 +26,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
                 //The incoming message is when the Demand is made, so this part is for handling if a message for a deleted WorkShift is recieved
                 //after it has past the planning stage and is ongoing
 
-                if (plannedWorkshift.State == DalviDex.AssistedLiving.TimeAndAttendance.Model.WorkShiftState.Planned)
+                if (plannedWorkshift.State == DalviDex.AssistedLiving.TimeAndAttendance.Model.WorkshiftState.Planned)
                     await Core.TimeAndAttendance.Model.RemovePlannedWorkshiftById(deletedMessageContent.PlannedWorkShiftId.ToString());
                 else
                 {

@@ -5,7 +5,6 @@ using SharedCore.Notifications.Request;
 using SharedCore.Notifications.Response;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.TimeAndAttendance.Notifications.MessageContent;
-using DalviDex.AssistedLiving.TimeAndAttendance.Utilities;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
 {

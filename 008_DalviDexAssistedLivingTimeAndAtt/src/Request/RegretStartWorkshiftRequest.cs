@@ -1,17 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using DalviDex.AssistedLiving.Globalisation;
-using DalviDex.AssistedLiving.Offline.Manager;
 using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
-using DalviDex.AssistedLiving.TimeAndAttendance.Work;
 using SharedCore;
 using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Time;
-using SharedCore.Store;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
 {

@@ -48,11 +48,11 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
                 };
             }
 
-            if (RecieptType == RenritoObjectType.RfidTag)
+            if (RecieptType == RenritoObjectType.NFC)
             {
                 return new RequestDependency[]
                 {
-                    new RequestDependency(RequestDependencyType.Nfc, null)
+                    new RequestDependency(RequestDependencyType.NFC, null)
                 };
             }
 
@@ -70,7 +70,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
                 throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotStarted);
 
             if (string.IsNullOrEmpty(ClientId))
-                throw new AssistedLivingException(AssistedLivingErrorCode.ClientIdRequired);
+                throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient);
 
             // Starts as unplanned; the planned block below overwrites IsPrePlanned and the planned
             // fields. A supplied StartTime is converted to UTC, otherwise the current UTC time is
@@ -99,7 +99,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
                 // was not proven.
                 response.LockControlResponse = await ControlLock();
             }
-            else if (RecieptType == RenritoObjectType.RfidTag)
+            else if (RecieptType == RenritoObjectType.NFC)
             {
                 // Arrival reports are not awaited, so starting the visit does not wait on them;
                 // ForgetOrThrow decides what happens to their outcome.
@@ -162,7 +162,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             // here leaves the activity and its services already saved.
             await Core.AssistedLivingManager.Model.AddToClientConvenienceList(
                 Core.AssistedLivingManager.Authorization.CurrentUserId,
-                ClientId, DalviDex.AssistedLiving.Model.ClientConvenienceListType.RecentlyUsed);
+                ClientId, DalviDex.AssistedLiving.Model.ClientConvenienceListType.LastVisited);
 
             Logger.Info(DEBUG_TAG, $"Successfully started ClientActivity with ID: {startedActivity.ObjectId}");
 
@@ -213,10 +213,10 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             // falls through and the response is still returned.
             if (!response.LockEngineControlSuccessfull)
             {
-                if (ControlRequest.Type == LockControlRequestType.DeadBolt)
-                    throw new DigitalKeyException(DigitalKeyErrorCode.IntegratedLockControlFailed);
-                if (ControlRequest.Type == LockControlRequestType.Swing)
-                    throw new DigitalKeyException(DigitalKeyErrorCode.SwingLockFailed);
+                if (ControlRequest.Type == LockControlRequestType.Unlock)
+                    throw new DigitalKeyException(DigitalKeyErrorCode.BluetoothLockControlUnlockFailed);
+                if (ControlRequest.Type == LockControlRequestType.Arrive)
+                    throw new DigitalKeyException(DigitalKeyErrorCode.BluetoothLockControlFailed);
             }
 
             // Cancellation is checked after the failure check, so a response that both failed and
@@ -224,7 +224,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             if (response.HasBeenCancelled)
             {
                 //If the response was cancelled, throw an exeption so the client activity is not created
-                throw new DigitalKeyException(DigitalKeyErrorCode.OperationAborted);
+                throw new DigitalKeyException(DigitalKeyErrorCode.LockControlCancelled);
             }
 
             Logger.Info(DEBUG_TAG,

@@ -35,7 +35,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Server
             {
                 request.LockId = clientActivity.EndActivityReceiptDeviceId;
             }
-            else if (clientActivity.EndActivityReceiptType == DigitalKey.Model.RenritoObjectType.Nfc)
+            else if (clientActivity.EndActivityReceiptType == DigitalKey.Model.RenritoObjectType.NFC)
             {
                 request.NFCTag = clientActivity.EndActivityReceiptDeviceId;
             }
@@ -43,7 +43,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Server
             {
                 request.QRCode = clientActivity.EndActivityReceiptDeviceId;
             }
-            else if (clientActivity.EndActivityReceiptType == DigitalKey.Model.RenritoObjectType.Bluetooth)
+            else if (clientActivity.EndActivityReceiptType == DigitalKey.Model.RenritoObjectType.BluetoothTag)
             {
                 request.BluetoothTag = clientActivity.EndActivityReceiptDeviceId;
             }

@@ -423,11 +423,11 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Server
             {
                 request.NFCTag = clientActivity.StartActivityReceiptDeviceId;
             }
-            else if (clientActivity.StartActivityReceiptType == DigitalKey.Model.RenritoObjectType.QR)
+            else if (clientActivity.StartActivityReceiptType == DigitalKey.Model.RenritoObjectType.QRCode)
             {
                 request.QRCode = clientActivity.StartActivityReceiptDeviceId;
             }
-            else if (clientActivity.StartActivityReceiptType == DigitalKey.Model.RenritoObjectType.Tag)
+            else if (clientActivity.StartActivityReceiptType == DigitalKey.Model.RenritoObjectType.BluetoothTag)
             {
                 request.BluetoothTag = clientActivity.StartActivityReceiptDeviceId;
             }

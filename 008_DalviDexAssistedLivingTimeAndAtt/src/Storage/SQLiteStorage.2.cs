@@ -3,12 +3,9 @@ using System.Threading.Tasks;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model.Reports;
 using System.Collections.Generic;
-using DalviDex.AssistedLiving.Model.Enumerations;
 using DalviDex.AssistedLiving.Model.Reports;
-using DalviDex.AssistedLiving.Model.Resources;
 using DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports;
-using DalviDex.AssistedLiving.TimeAndAttendance.Communication.Response.Model.Disadvantage;
 using SharedCore.Logging;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
@@ -34,7 +31,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 			foreach (PlannedClientActivityComment comment in plannedActivityComments)
 			{
 				// First delete, then store
-				await RemovePlannedClientActivityCommentById(comment.Id);
+				await RemovePlannedClientActivityCommentById(comment.ObjectId);
 
 				SQLitePlannedClientActivityComment sqliteComment = new SQLitePlannedClientActivityComment(comment);
 				// A failed store is only recorded here; the delete above has already run, so that
@@ -53,7 +50,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		{
 			// The result of the delete is ignored, so a service that was never stored is saved the
 			// same way as one being replaced.
-			await RemovePlannedService(plannedService.Id);
+			await RemovePlannedService(plannedService.ObjectId);
 			return await StoreStorageObject(new SQLitePlannedService(plannedService));
 		}
 
@@ -107,7 +104,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		internal async Task<bool> StoreActivityNote(ActivityNote activityNote)
 		{
 			// First delete, then store
-			await RemoveActivityNoteById(activityNote.Id);
+			await RemoveActivityNoteById(activityNote.ObjectId);
 			return await StoreStorageObject(new SQLiteActivityNote(activityNote));
 		}
 
@@ -143,7 +140,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		{
 			// Deleting by Id first makes repeated saves of the same activity overwrite the stored
 			// copy.
-			await RemovePerformedClientActivityById(activity.Id);
+			await RemovePerformedClientActivityById(activity.ObjectId);
 			return await StoreStorageObject(new SQLitePerformedClientActivity(activity));
 		}
 
@@ -173,7 +170,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		{
 			// Deleting by Id first makes repeated saves of the same activity overwrite the stored
 			// copy.
-			await RemovePerformedResourceActivityById(activity.Id);
+			await RemovePerformedResourceActivityById(activity.ObjectId);
 			return await StoreStorageObject(new SQLitePerformedResourceActivity(activity));
 		}
 
@@ -204,7 +201,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		{
 			// Deleting by Id first makes repeated saves of the same workshift overwrite the stored
 			// copy.
-			await RemoveWorkshiftById(workshift.Id);
+			await RemoveWorkshiftById(workshift.ObjectId);
 			return await StoreStorageObject(new SQLitePerformedWorkshift(workshift));
 		}
 
@@ -261,7 +258,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		{
 			// Deleting by Id first makes repeated saves of the same service overwrite the stored
 			// copy.
-			await RemoveProvidedService(providedService.Id);
+			await RemoveProvidedService(providedService.ObjectId);
 			return await StoreStorageObject(new SQLiteProvidedService(providedService));
 		}
 
@@ -309,7 +306,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		internal async Task<bool> StoreArrivedNFCReport(ArrivedNfcReport reportObject)
 		{
 			// First, remove existing object
-			await storage.DeleteObjectById<SQLiteArrivedNfcReport>(reportObject.Id);
+			await storage.DeleteObjectById<SQLiteArrivedNfcReport>(reportObject.ObjectId);
 
 			SQLiteArrivedNfcReport o = new SQLiteArrivedNfcReport(reportObject);
 			if (await storage.StoreStorageObject(o))
@@ -336,7 +333,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 		internal async Task<bool> StoreWentNFCReport(WentNfcReport reportObject)
 		{
 			// First, remove existing object
-			await storage.DeleteObjectById<SQLiteWentNfcReport>(reportObject.Id);
+			await storage.DeleteObjectById<SQLiteWentNfcReport>(reportObject.ObjectId);
 
 			SQLiteWentNfcReport o = new SQLiteWentNfcReport(reportObject);
 			if (await storage.StoreStorageObject(o))
@@ -381,7 +378,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
         internal async Task<bool> StoreArrivedBluetoothTagReport(ArrivedBluetoothTagReport reportObject)
         {
             // First, remove existing object
-            await storage.DeleteObjectById<SQLiteArrivedBluetoothTagReport>(reportObject.Id);
+            await storage.DeleteObjectById<SQLiteArrivedBluetoothTagReport>(reportObject.ObjectId);
 
             SQLiteArrivedBluetoothTagReport o = new SQLiteArrivedBluetoothTagReport(reportObject);
             if (await storage.StoreStorageObject(o))
@@ -408,7 +405,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
         internal async Task<bool> StoreWentBluetoothTagReport(WentBluetoothTagReport reportObject)
         {
             // First, remove existing object
-            await storage.DeleteObjectById<SQLiteWentBluetoothTagReport>(reportObject.Id);
+            await storage.DeleteObjectById<SQLiteWentBluetoothTagReport>(reportObject.ObjectId);
 
             SQLiteWentBluetoothTagReport o = new SQLiteWentBluetoothTagReport(reportObject);
             if (await storage.StoreStorageObject(o))
@@ -416,6 +413,26 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
                 return true;
             }
             return false;
+        }
+        #endregion
+
+        #region Helpers
+        /// <summary>
+        /// Writes one prepared row through the shared storage.
+        /// </summary>
+        private Task<bool> StoreStorageObject<S>(S storageObject) where S : SharedCore.Storage.BaseSQLite.Model.SQLiteBaseObject, new()
+        {
+            return storage.StoreStorageObject(storageObject);
+        }
+
+        private Task<bool> RemovePlannedService(string plannedServiceId)
+        {
+            return storage.DeleteObjectById<SQLitePlannedService>(plannedServiceId);
+        }
+
+        private Task<bool> RemovePlannedClientActivityCommentById(string commentId)
+        {
+            return storage.DeleteObjectById<SQLitePlannedClientActivityComment>(commentId);
         }
         #endregion
     }

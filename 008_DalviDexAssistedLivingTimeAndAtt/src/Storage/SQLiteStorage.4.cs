@@ -1,19 +1,13 @@
 #region Imports
 
 using SharedCore.Logging;
-using SharedCore.ServiceResult;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Storage;
-using DalviDex.AssistedLiving.ServiceResult.Reference;
 using DalviDex.AssistedLiving.Storage.SQLite;
-using DalviDex.AssistedLiving.TimeAndAttendance.Configuration;
-using DalviDex.AssistedLiving.TimeAndAttendance.Control.Delegable.Resource;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model.Reports;
-using DalviDex.AssistedLiving.TimeAndAttendance.Service.Reference.Client;
-using DalviDex.AssistedLiving.TimeAndAttendance.Service.Reference.Service;
 using DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports;
 using SQLiteActivityNoteType = DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.SQLiteActivityNoteType;
@@ -70,57 +64,6 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
             // method. A failed clear shows up as an exception from the await, not as a false
             // return value.
             return true;
-        }
-
-        /// <summary>
-        /// Get all planned workshifts that are associated with a specific resource.
-        /// </summary>
-        /// <param name="resourceId">Id of the resource.</param>
-        /// <returns>Collection of planned workshifts for this resource.</returns>
-        public async Task<PlannedWorkshiftCollection> GetPlannedWorkshiftsByResourceId(string resourceId)
-        {
-            // The id is written into the debug log, so anything that reads debug output can see
-            // which resource was queried.
-            Logger.Debug(DEBUG_TAG, $"Getting planned workshifts for resourceId {resourceId}");
-            // The lambda is passed as an expression so the lookup can filter on ResourceId. The
-            // comparison is an exact string match, so ids that differ only in case or whitespace
-            // do not match. Every stored workshift for the resource is returned, whatever its
-            // date.
-            var result = await storage.FindAndExtractObjects<SQLitePlannedWorkshift, PlannedWorkshift, PlannedWorkshiftCollection>(workshift => workshift.ResourceId == resourceId);
-
-            return result;
-        }
-
-        /// <summary>
-        /// Get all planned resource activities that are associated with a specific planned workshift.
-        /// </summary>
-        /// <param name="plannedWorkshiftId">Workshift of the resource.</param>
-        /// <returns>Collection of planned resource activities for this planned workshift.</returns>
-        public async Task<PlannedResourceActivityCollection> GetPlannedResourceActivitiesByPlannedWorkshiftId(string plannedWorkshiftId)
-        {
-            Logger.Debug(DEBUG_TAG, $"Getting planned resource activities by planned workshift id {plannedWorkshiftId}");
-            // This filters on the activity's WorkshiftId column, which holds the planned workshift
-            // id. Only resource activities are looked up here; client activities within the same
-            // shift live in a separate table.
-            var result = await storage.FindAndExtractObjects<SQLitePlannedResourceActivity, PlannedResourceActivity, PlannedResourceActivityCollection>(activity => activity.WorkshiftId == plannedWorkshiftId);
-
-            return result;
-        }
-
-        /// <summary>
-        /// Get all planned services that is associated with planned client activity.
-        /// </summary>
-        /// <param name="plannedClientActivityId">Planned client activity id</param>
-        /// <returns>Collection of planned services for this client activity.</returns>
-        public async Task<PlannedServiceCollection> GetPlannedServicesByPlannedClientActivityId(string plannedClientActivityId)
-        {
-            Logger.Debug(DEBUG_TAG, $"Getting planned services for planned client activity  id {plannedClientActivityId}");
-            // The match is on PlannedClientActivityId, so only services planned for that one
-            // client visit are returned. Services reached through ClientOrderedServiceMapping are
-            // not part of this lookup.
-            var result = await storage.FindAndExtractObjects<SQLitePlannedService, PlannedService, PlannedServiceCollection>(plannedService => plannedService.PlannedClientActivityId == plannedClientActivityId);
-
-            return result;
         }
     }
 }

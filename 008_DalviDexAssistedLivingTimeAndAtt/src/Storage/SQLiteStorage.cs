@@ -5,21 +5,15 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using SharedCore;
 using SharedCore.Device;
-using SharedCore.Device.Position;
 using SharedCore.Logging;
 using SharedCore.Storage;
 using SharedCore.Storage.BaseSQLite;
 using Xamarin.Forms;
-using DalviDex.AssistedLiving.ActiveClient.Model;
-using DalviDex.AssistedLiving.ActiveClient.Storage.SQLite.Model;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.Storage.SQLite.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model;
 using static System.String;
-using static DalviDex.AssistedLiving.DigitalKey.Storage.SQLite.Extension.Extension;
-using static DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Extension.Extension;
 using SharedEssentials = SharedCore.Device.SharedEssentials;
-using SQLiteStorageCoreInfrastructure = DalviDex.AssistedLiving.Storage.SQLite.SQLiteStorageCoreInfrastructure;
 
 namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 {
@@ -313,7 +307,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
         internal async Task<bool> StorePerformedSpecifiedTime(Model.PerformedSpecifiedTime specifiedTime)
         {
             // Wraps the single record in a one-item collection so the list store can be reused.
-            return await storage.StoreObjectList<SQLitePerformedSpecifiedTime, Model.PerformedSpecifiedTime>(new Model.PerformedSpecifiedTimeCollection(new [] {specifiedTime}));
+            return await storage.StoreObjectList<SQLitePerformedSpecifiedTime, Model.PerformedSpecifiedTime>(new Model.PerformedSpecifiedTimeCollection { specifiedTime });
         }
 
 
@@ -361,7 +355,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
             // Stored as a one-item collection through the list store, as with the other single
             // planned items.
             return await storage.StoreObjectList<SQLitePlannedWorkshift, Model.PlannedWorkshift>(
-                    new Model.PlannedWorkshiftCollection(new[] { plannedWorkshift }));
+                    new Model.PlannedWorkshiftCollection { plannedWorkshift });
         }
 
 
@@ -396,7 +390,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
         internal async Task<bool> StorePlannedClientActivity(Model.PlannedClientActivity plannedClientActivity)
         {
             return await storage.StoreObjectList<SQLitePlannedClientActivity, Model.PlannedClientActivity>(
-                new Model.PlannedClientActivityCollection(new[] { plannedClientActivity }));
+                new Model.PlannedClientActivityCollection { plannedClientActivity });
         }
 
         internal Task<Model.PlannedClientActivity> GetPlannedClientActivityById(string plannedClientActivityId)
@@ -430,7 +424,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
         internal async Task<bool> StorePlannedResourceActivity(Model.PlannedResourceActivity plannedResourceActivity)
         {
             return await storage.StoreObjectList<SQLitePlannedResourceActivity, Model.PlannedResourceActivity>(
-                    new Model.PlannedResourceActivityCollection(new[] { plannedResourceActivity }));
+                    new Model.PlannedResourceActivityCollection { plannedResourceActivity });
         }
 
         internal Task<Model.PlannedResourceActivity> GetPlannedResourceActivityById(string plannedResourceActivityId)

@@ -14,6 +14,8 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Authorization;
 using DalviDex.AssistedLiving.TimeAndAttendance.Comparers;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
+using ModelManager = DalviDex.AssistedLiving.TimeAndAttendance.Model.ModelManager;
+using EventManager = SharedCore.Model.EventManager;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache;
 using DalviDex.AssistedLiving.TimeAndAttendance.Notifications.MessageContent;
 

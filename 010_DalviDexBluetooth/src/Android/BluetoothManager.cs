@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DalviDex.Bluetooth.Interfaces;
+using DalviDex.Bluetooth.Legacy.Android.Transports;
+using DalviDex.Bluetooth.Legacy.Sessions.Transports;
 using AndroidBluetoothAdapter = Android.Bluetooth.BluetoothAdapter;
 using AndroidBluetoothDevice = Android.Bluetooth.BluetoothDevice;
 using Android.Bluetooth;
@@ -12,7 +14,7 @@ using Android.Content.PM;
 using Android.OS;
 using Environment = Android.OS.Environment;
 using static Android.Bluetooth.BluetoothAdapter;
-using Essential.Interfaces.Device;
+using Xamarin.Essentials.Interfaces;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 
@@ -108,6 +110,8 @@ namespace DalviDex.Bluetooth.Android
         public static void Register()
         {
             DependencyService.Register<IBluetoothManager, BluetoothManager>();
+            // The digital key module fetches its RFCOMM and peripheral transports from here.
+            DependencyService.Register<ISessionTransportFactory, NativeTransportFactory>();
         }
 
         /// <summary>
@@ -232,7 +236,7 @@ namespace DalviDex.Bluetooth.Android
                 ScanSettings.Builder settingsBuilder = new ScanSettings.Builder();
                 // Low-latency mode finds devices faster at the cost of higher power use while the
                 // scan runs.
-                settingsBuilder.SetScanMode(ScanMode.LowLatency);
+                settingsBuilder.SetScanMode(global::Android.Bluetooth.LE.ScanMode.LowLatency);
                 ScanSettings scanSettings = settingsBuilder.Build();
 
                 this.bleScanner.StartScan(scanFilters, scanSettings, this.bleScanCallback);

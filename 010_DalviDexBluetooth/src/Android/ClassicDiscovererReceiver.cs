@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Bluetooth;
 using Android.Content;
 using SharedCore.Logging;
+using AndroidBluetoothDevice = Android.Bluetooth.BluetoothDevice;
 
 namespace DalviDex.Bluetooth.Android
 {
@@ -29,11 +30,11 @@ namespace DalviDex.Bluetooth.Android
             // the current state.
             if (!IsRegistered) {
                 try {
-                    var filter = new IntentFilter(BluetoothDevice.ActionFound);
+                    var filter = new IntentFilter(AndroidBluetoothDevice.ActionFound);
                     global::Android.App.Application.Context.RegisterReceiver(this, filter);
 
                     // add fetch UUID
-                    filter = new IntentFilter(BluetoothDevice.ActionUuid);
+                    filter = new IntentFilter(AndroidBluetoothDevice.ActionUuid);
                     global::Android.App.Application.Context.RegisterReceiver(this, filter);
 
                     filter = new IntentFilter(BluetoothAdapter.ActionDiscoveryFinished);
@@ -71,10 +72,10 @@ namespace DalviDex.Bluetooth.Android
             {
                 var action = intent.Action;
 
-                if (action == BluetoothDevice.ActionFound)
+                if (action == AndroidBluetoothDevice.ActionFound)
                 {
-                    var foundDevice = intent.GetParcelableExtra(BluetoothDevice.ExtraDevice) as BluetoothDevice;
-                    var rssi = intent.GetShortExtra(BluetoothDevice.ExtraRssi, 0);
+                    var foundDevice = intent.GetParcelableExtra(AndroidBluetoothDevice.ExtraDevice) as AndroidBluetoothDevice;
+                    var rssi = intent.GetShortExtra(AndroidBluetoothDevice.ExtraRssi, 0);
 
                     // check if we have found a device
                     if (foundDevice != null)

@@ -9,7 +9,6 @@ using Java.Util;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 
-using DalviDex.Bluetooth.Enums;
 using DalviDex.Bluetooth.Interfaces;
 
 namespace DalviDex.Bluetooth.Android
@@ -101,6 +100,32 @@ namespace DalviDex.Bluetooth.Android
 
         #region Methods
 
+        /// <inheritdoc />
+        public override void HandleBluetoothOperation()
+        {
+            base.HandleBluetoothOperation();
+
+            StartDiscovery();
+
+            // The scan runs until the device is found, the caller cancels, or the manager stops
+            // waiting (CancelWait).
+            WaitHandle[] waitHandles = { DeviceDiscoveryFinished, CancelWait, cancellationToken.WaitHandle };
+            int waitResult = WaitHandle.WaitAny(waitHandles);
+
+            StopDiscovery();
+
+            if (waitResult != 0 || foundDevice == null)
+            {
+                Logger.Warn(DEBUG_TAG, "Device not found");
+                SetResult(null);
+                return;
+            }
+
+            // The device found by name or address gives the address the device is created with.
+            DeviceAddress = foundDevice.Address;
+            SetResult(CreateBluetoothDevice());
+        }
+
         /// <summary>
         ///     Starts the device discovery service.
         /// </summary>
@@ -142,7 +167,7 @@ namespace DalviDex.Bluetooth.Android
             ScanSettings.Builder settingsBuilder = new ScanSettings.Builder();
             // Low latency scans most aggressively, trading battery for a quicker find of the
             // device.
-            settingsBuilder.SetScanMode(ScanMode.LowLatency);
+            settingsBuilder.SetScanMode(global::Android.Bluetooth.LE.ScanMode.LowLatency);
             ScanSettings settings = settingsBuilder.Build();
 
             Logger.Info(DEBUG_TAG, "Starting discovery for device...", "StartDiscovery");

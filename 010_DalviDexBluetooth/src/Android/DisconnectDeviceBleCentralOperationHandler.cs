@@ -4,7 +4,6 @@ using Android.Bluetooth;
 
 using SharedCore.Logging;
 
-using DalviDex.Bluetooth.Enums;
 using DalviDex.Bluetooth.Interfaces;
 
 namespace DalviDex.Bluetooth.Android

@@ -17,7 +17,6 @@ using SharedCore.ResourcePermissions.Model;
 using SharedCore.Settings.Model;
 using SharedCore.Time;
 using SharedResources.Resources;
-using SharedResources.Resources.Model;
 using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.Communication;
 using DalviDex.AssistedLiving.DigitalKey;
@@ -222,7 +221,7 @@ namespace TellaRen.Request
                 await Core.Settings.UpdateCoreSetting(SharedSettingTypes.AppVersion, Core.AppVersion);
                 
                 Logger.Info(DEBUG_TAG,
-                    $"Updating setting OperatingSystemVersion ({Device.RuntimePlatform}) from {currentOperatingSystemVersion} to {newOperatingSystemVersion}");
+                    $"Updating setting OperatingSystemVersion ({Xamarin.Forms.Device.RuntimePlatform}) from {currentOperatingSystemVersion} to {newOperatingSystemVersion}");
                 await Core.Settings.UpdateCoreSetting(SharedSettingTypes.OperatingSystemVersion,
                     newOperatingSystemVersion);
                 
@@ -231,7 +230,7 @@ namespace TellaRen.Request
                     DeviceId = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.DeviceId),
                     Version = Core.AppVersion,
                     UpdatedAt = TimeManager.GetTimeUTC(),
-                    OperatingSystemName = Device.RuntimePlatform,
+                    OperatingSystemName = Xamarin.Forms.Device.RuntimePlatform,
                     OperatingSystemVersion = newOperatingSystemVersion,
                     AppType = AppTypeHelper.GetAppType()
                 };

@@ -3,9 +3,8 @@ using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using DalviDex.AssistedLiving.TimeAndAttendance.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
-using SharedResources.Enums;
 using SharedResources.AutomationIds;
-using VelriVex.CustomControls.Repeaters;
+using VelriVex.CustomControls.Repeaters.ClientsRepeater;
 using SharedUI;
 using SharedUI.Controls;
 using SharedUI.Controls.InformationSegments;
@@ -17,7 +16,7 @@ namespace VelriVex.CustomControls
 {
     /// <summary>
     /// Horizontal row for one resident: a colored vertical strip followed by the name with status
-    /// icons, bound to a ClientRepeaterItem.
+    /// icons, bound to a ClientItem.
     /// </summary>
     public class ClientItemLayout : StackLayout
     {
@@ -37,31 +36,31 @@ namespace VelriVex.CustomControls
             // handler receives the resident row itself.
             iconLayout.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
             iconLayout.SetAutomationBindingWithName("TestAutomationId");
-            iconLayout.Information.SetBinding(Label.TextProperty, nameof(ClientRepeaterItem.Name));
+            iconLayout.Information.SetBinding(Label.TextProperty, nameof(ClientItem.Name));
 
             // Starts transparent; the binding replaces the color once WorstLockBatteryStatus is
             // converted, so the strip shows battery state.
             var lineVertical = SharedControls.GetLineVertical(color: Color.Transparent, width: 8);
-            lineVertical.SetBinding(BoxView.ColorProperty,nameof(ClientRepeaterItem.WorstLockBatteryStatus), converter: new BatteryStatusFrameColorConverter());
+            lineVertical.SetBinding(BoxView.ColorProperty,nameof(ClientItem.WorstLockBatteryStatus), converter: new BatteryStatusFrameColorConverter());
 
             // Comparing with true also treats a null nullable flag as disabled.
             if (digitalKeyAuthorization.Permissions.IsDigitalKeyManagementEnabled == true)
             {
                 Image batteryStatusIcon = SharedControls.LoadIconAsImage("\uE90C", SharedStyles.TomatoRed, 24);
                 batteryStatusIcon.SetAutomationBindingWithName("BatteryStatusIconTestAutomationId");
-                batteryStatusIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.ShowBatteryStatus));
+                batteryStatusIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.ShowBatteryStatus));
                 // The source comes from the converter, replacing the initial glyph, so the icon
                 // reflects the worst battery status.
-                batteryStatusIcon.SetBinding(Image.SourceProperty, nameof(ClientRepeaterItem.WorstLockBatteryStatus), converter: new BatteryStatusImageConverter(SharedStyles.TomatoRed));
+                batteryStatusIcon.SetBinding(Image.SourceProperty, nameof(ClientItem.WorstLockBatteryStatus), converter: new BatteryStatusImageConverter(SharedStyles.TomatoRed));
 
                 Image locationIcon = SharedControls.LoadIconAsImage("\uE902" ,SharedStyles.PidgeonGray, 24);
-                locationIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasLocation));
+                locationIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasLocation));
                 Image lockIcon = SharedControls.LoadIconAsImage("\uE905", SharedStyles.PidgeonGray, 24);
-                lockIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasLock));
+                lockIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasLock));
                 Image keySafeIcon = SharedControls.LoadIconAsImage("\uE903", SharedStyles.PidgeonGray, 24);
-                keySafeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasKeysafe));
+                keySafeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasKeysafe));
                 Image keySafeMedicalIcon = SharedControls.LoadIconAsImage("\uE907", SharedStyles.PidgeonGray, 24);
-                keySafeMedicalIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasMedicalCabinet));
+                keySafeMedicalIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasMedicalCabinet));
 
                 // Icons are added in this order, which is the order they appear in the row.
                 iconLayout.AddIcon(batteryStatusIcon);
@@ -73,11 +72,11 @@ namespace VelriVex.CustomControls
             if (timeAndAttendanceAuthorization.Permissions.IsTimeAndAttendanceEnabled == true)
             {
                 Image nfcIcon = SharedControls.LoadIconAsImage("\uE904", SharedStyles.PidgeonGray, 24);
-                nfcIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasNfc));
+                nfcIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasNfc));
                 Image bluetoothIcon = SharedControls.LoadIconAsImage("\uE901", SharedStyles.PidgeonGray, 24);
-                bluetoothIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasBluetoothButton));
+                bluetoothIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasBluetoothButton));
                 Image qrIcon = SharedControls.LoadIconAsImage("\uE906", SharedStyles.PidgeonGray, 24);
-                qrIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasQRCode));
+                qrIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasQRCode));
 
                 iconLayout.AddIcon(nfcIcon);
                 iconLayout.AddIcon(bluetoothIcon);
@@ -86,10 +85,10 @@ namespace VelriVex.CustomControls
             if (authorization.Permissions.EnableClientMessages == true)
             {
                 Image messageIcon = SharedControls.LoadIconAsImage("\uE946", SharedStyles.PidgeonGray, 24);
-                messageIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientRepeaterItem.HasMessages));
+                messageIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ClientItem.HasMessages));
                 // The source follows AnyMessageUnread through the converter, while visibility
                 // depends only on HasMessages.
-                messageIcon.SetBinding(Image.SourceProperty, nameof(ClientRepeaterItem.AnyMessageUnread), converter: new ClientsRepeater.MessageIconConverter());
+                messageIcon.SetBinding(Image.SourceProperty, nameof(ClientItem.AnyMessageUnread), converter: new MessageIconConverter());
                 messageIcon.SetAutomationBindingWithName("ClientMessageIconTestAutomationId");
 
                 iconLayout.AddIcon(messageIcon);

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using SharedResources.AppImages;
 using SharedResources.AutomationIds;
 using SharedResources.Styles;
 using SharedUI.Controls;

@@ -1,5 +1,4 @@
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
-using SharedResources.AppImages;
 using SharedResources.AutomationIds;
 using SharedResources.Styles;
 using SharedUI;

@@ -8,14 +8,14 @@ namespace VelriVex.Enums
         /// <summary>
         /// Client overview
         /// </summary>
-        Overview = 0,
+        ClientInformation = 0,
         /// <summary>
         /// Ordered services
         /// </summary>
-        OrderedServices,
+        TimeAndAttendance,
         /// <summary>
         /// Client devices
         /// </summary>
-        ClientDevices
+        DigitalKey
     }
 }

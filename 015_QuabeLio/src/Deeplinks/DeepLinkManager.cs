@@ -168,7 +168,7 @@ namespace QuabeLio.Deeplinks
                     // Both view models are initialized before the page is built and pushed, so the
                     // page opens already on the Lock tab with data loaded.
                     var model = new ClientDetailViewModel(navigation, core, coreToken, client,
-                        VelriVex.Enums.ClientDetailTab.Lock);
+                        VelriVex.Enums.ClientDetailTab.DigitalKey);
                     await model.Init();
                     var clientModel = new LockViewModel(client, navigation, core, coreToken);
                     await clientModel.Init();

@@ -44,6 +44,14 @@ namespace SharedCore.Helpers
         }
 
         /// <summary>
+        /// The text itself, or an empty string for null (for platform strings that may be null).
+        /// </summary>
+        public static string GetValue(this string text)
+        {
+            return text ?? string.Empty;
+        }
+
+        /// <summary>
         /// The number as the dialer needs it: digits only, with a leading "+" kept; for example
         /// "+46 70-123 45 67" gives "+46701234567".
         /// </summary>

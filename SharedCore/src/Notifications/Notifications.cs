@@ -186,6 +186,11 @@ namespace SharedCore.Notifications.Request
     public abstract class AbstractIncommingPushRequest<C> : AbstractInitializedRequest<IncomingPushResponse, C> where C : ISharedCore
     {
         /// <summary>
+        /// The push message's id.
+        /// </summary>
+        public string Id { get; set; } = string.Empty;
+
+        /// <summary>
         /// The push message's content (often JSON).
         /// </summary>
         public string Message { get; set; } = string.Empty;

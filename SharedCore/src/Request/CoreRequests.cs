@@ -34,11 +34,11 @@ namespace SharedCore.Request
         /// </summary>
         protected override async Task<R> ProcessRequest()
         {
-            if (Core.Settings.IsInitialized)
+            if (Core.Settings is SettingsManager settingsManager && settingsManager.IsInitialized)
             {
-                await Core.Settings.LoadResourceSettings(string.Empty);
+                settingsManager.Reload();
             }
-            return null;
+            return await Task.FromResult<R>(null);
         }
 
         /// <summary>

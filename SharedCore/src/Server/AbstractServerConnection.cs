@@ -44,7 +44,7 @@ namespace SharedCore.Server
         /// </summary>
         public string DeviceId { get; protected set; } = string.Empty;
 
-        public string UserAgent { get; protected set; } = $"Renrito-Care; ({Xamarin.Forms.Device.RuntimePlatform})";
+        public string UserAgent { get; protected set; } = "Renrito-Care";
 
         /// <summary>
         /// The name the server gave in its last heartbeat.

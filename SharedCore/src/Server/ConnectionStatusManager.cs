@@ -24,10 +24,10 @@ namespace SharedCore.Server
 
         /// <summary>
         /// The state of the server of type TServer: its last heartbeat when that is recent, a new
-        /// heartbeat otherwise or when enforceRequest is set. NoInternet without internet;
+        /// heartbeat otherwise or when refreshState is set. NoInternet without internet;
         /// NotAvailable for a server that was never added or whose communication is disabled.
         /// </summary>
-        Task<ServerConnectionState> GetConnectionStatus<TServer>(bool enforceRequest = false) where TServer : AbstractServerConnection;
+        Task<ServerConnectionState> GetConnectionStatus<TServer>(bool refreshState = false) where TServer : AbstractServerConnection;
 
         /// <summary>
         /// Why the last heartbeat of TServer failed; null when it succeeded.
@@ -91,7 +91,7 @@ namespace SharedCore.Server
             servers[typeof(TServer)] = new ServerEntry { Server = server };
         }
 
-        public async Task<ServerConnectionState> GetConnectionStatus<TServer>(bool enforceRequest = false) where TServer : AbstractServerConnection
+        public async Task<ServerConnectionState> GetConnectionStatus<TServer>(bool refreshState = false) where TServer : AbstractServerConnection
         {
             if (!HasInternetConnection)
             {
@@ -110,7 +110,7 @@ namespace SharedCore.Server
                 return ServerConnectionState.NotAvailable;
             }
 
-            if (!enforceRequest && entry.LastState != ServerConnectionState.Undetermined && DateTime.UtcNow - entry.LastCheckUtc < HeartbeatValidity)
+            if (!refreshState && entry.LastState != ServerConnectionState.Undetermined && DateTime.UtcNow - entry.LastCheckUtc < HeartbeatValidity)
             {
                 return entry.LastState;
             }

@@ -12,6 +12,21 @@ namespace SharedUI.Controls.InformationSegments
 
         #endregion Public Properties
 
+        #region Public Constructors
+
+        public InformationSegmentWithIcons(string information, ImageSource icon = null, ImageSource optionalIcon = null) : base(information)
+        {
+            CreateSegment(icon, optionalIcon);
+        }
+
+        public InformationSegmentWithIcons(string information, Image icon, ImageSource optionalIcon = null) : base(information)
+        {
+            Icon = icon;
+            CreateSegment(null, optionalIcon);
+        }
+
+        #endregion Public Constructors
+
         #region Private Methods
 
         /// <summary>

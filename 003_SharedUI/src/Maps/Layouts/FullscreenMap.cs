@@ -2,7 +2,6 @@ using EXPOSED_AutomationIds = SharedResources.AutomationIds.AutomationIds;
 using EXPOSED_Images = SharedResources.Images.SharedImages;
 using EXPOSED_Styles = SharedResources.Styles.SharedStyles;
 using SharedUI.Pages;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using SharedUI.Helpers;

@@ -35,7 +35,7 @@ namespace DalviDex.AssistedLiving.Model.Cache
             report.Submitted = false;
             await StoreReport(report);
             // Checks reachability first; offline, the report simply waits for a later sync.
-            if (attemptImmediateSync && await connectionStatus.GetConnectionStatus<ServerConnection>(true) == ServerConnectionState.ONLINE)
+            if (attemptImmediateSync && await connectionStatus.GetConnectionStatus<ServerConnection>(true) == ServerConnectionState.Connected)
             {
                 await SyncAllUnsubmittedReports();
             }
@@ -63,7 +63,7 @@ namespace DalviDex.AssistedLiving.Model.Cache
                     {
 
                         var nbrOfSubmittedReports = 0;
-                        if (await connectionStatus.GetConnectionStatus<ServerConnection>(true) == ServerConnectionState.ONLINE) // check if server is reachable
+                        if (await connectionStatus.GetConnectionStatus<ServerConnection>(true) == ServerConnectionState.Connected) // check if server is reachable
                         {
                             Logger.Debug("RenritoPhoneSharedCore", "We're online -- proceed wth sync thread");
                             do

@@ -297,7 +297,7 @@ namespace DalviDex.AssistedLiving.Model.Cache
 		// Syncs only resources and the organizations required to get the resources for the currently logged in user
 		public async Task<bool> SynchronizeResources()
 		{
-			Logger.Info(nameof(ServerConnection) + "." + nameof(DalviDex.AssistedLiving.Server.ServerConnection.SyncResources), "Starting to Sync Resources");
+			Logger.Info(nameof(ServerConnection) + "." + "SyncResources", "Starting to Sync Resources");
 			
 			Exception caughtSyncException = null;
 			await modelManager.BeginTransaction();
@@ -314,20 +314,20 @@ namespace DalviDex.AssistedLiving.Model.Cache
 			}
 			catch (Exception ex)
 			{
-				Logger.Error(nameof(ServerConnection) + "." + nameof(DalviDex.AssistedLiving.Server.ServerConnection.SyncResources), $"Exception while sync resources; {ex}", ex);
+				Logger.Error(nameof(ServerConnection) + "." + "SyncResources", $"Exception while sync resources; {ex}", ex);
 				caughtSyncException = ex;
 			}
 
 			if (caughtSyncException != null)
 			{
-				Logger.Warn(nameof(ServerConnection) + "." + nameof(DalviDex.AssistedLiving.Server.ServerConnection.SyncResources), "Rollback on transaction and relay exception!");
+				Logger.Warn(nameof(ServerConnection) + "." + "SyncResources", "Rollback on transaction and relay exception!");
 				await modelManager.RollbackTransaction();
 				throw caughtSyncException;
 			}
 
 			await modelManager.CommitTransaction();
 
-			Logger.Info(nameof(ServerConnection) + "." + nameof(DalviDex.AssistedLiving.Server.ServerConnection.SyncResources), "Sync all Completed");
+			Logger.Info(nameof(ServerConnection) + "." + "SyncResources", "Sync all Completed");
 			return true;
 		}
 

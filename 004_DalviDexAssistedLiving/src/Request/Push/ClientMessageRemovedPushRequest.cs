@@ -6,7 +6,6 @@ using SharedCore.Request;
 using System;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Notifications.MessageContent;
-using DalviDex.AssistedLiving.Request.Nursecall;
 
 namespace DalviDex.AssistedLiving.Request.Push
 {

@@ -1,7 +1,6 @@
 using SharedCore.Logging;
 using SharedCore.Notifications.Request;
 using SharedCore.Notifications.Response;
-using SharedCore.Notifications.Model.NotificationData;
 using SharedCore.Server;
 using System;
 using System.Linq;
@@ -41,8 +40,8 @@ namespace DalviDex.AssistedLiving.Request.Push
             {
                 // Forces a fresh connection check rather than trusting a cached state, so an
                 // offline device skips the fetch.
-                var connectionState = await Core.ConnectionStatus.GetConnectionStatus<Server.ServerConnection>(forceCheckStatus:true);
-                if (connectionState != ServerConnectionState.ServerConnectionSuccessfull)
+                var connectionState = await Core.ConnectionStatus.GetConnectionStatus<Server.ServerConnection>(true);
+                if (connectionState != ServerConnectionState.Connected)
                 {
                     // Thrown only to reach the catch below, where this error code is logged at
                     // info level as an expected condition.

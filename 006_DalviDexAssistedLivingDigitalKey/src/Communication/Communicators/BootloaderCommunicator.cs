@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using DalviDex.AssistedLiving.DigitalKey.Misc;
 using SharedCore.Logging;
 using SharedCore.Helpers;
 

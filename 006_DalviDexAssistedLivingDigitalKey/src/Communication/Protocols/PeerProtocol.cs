@@ -288,7 +288,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
             {
                 Logger.Debug(DEBUG_TAG, "Matches last sent request -- great!");
 
-                if (status == PeerProtocolStatus.OK)
+                if (status == PeerProtocolStatus.SUCCESS)
                 {
                     State = PeerProtocolState.REQUEST_SUCCSESSFUL;
                 }

@@ -1,10 +1,11 @@
 namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
 {
     /// <summary>
-    /// No member has value 0, so default(PeerProtocolRequest) is not a named request.
+    /// CONNECTED_INQUIRY (0, the default) also marks that no request is pending.
     /// </summary>
     enum PeerProtocolRequest
     {
+        CONNECTED_INQUIRY = 0,
         WHOAMI = 1
     }
 }

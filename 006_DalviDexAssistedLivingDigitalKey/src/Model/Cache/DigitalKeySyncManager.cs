@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
-using DalviDex.AssistedLiving.Bluetooth;
 using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.ResourcePermissions;
@@ -145,7 +144,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model.Cache
                 // therefore throws before the local keys and access items are touched.
                 var serverConnectionState =
                     await this.connectionStatusManager.GetConnectionStatus<ServerConnection>(true);
-                if (serverConnectionState != ServerConnectionState.Verified)
+                if (serverConnectionState != ServerConnectionState.Connected)
                 {
                     throw new SharedCoreException(SharedCoreErrorCode.ServerNotVerified);
                 }
@@ -228,7 +227,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model.Cache
             {
                 var serverConnectionState =
                     await this.connectionStatusManager.GetConnectionStatus<ServerConnection>(true);
-                if (serverConnectionState != ServerConnectionState.Verified)
+                if (serverConnectionState != ServerConnectionState.Connected)
                 {
                     throw new SharedCoreException(SharedCoreErrorCode.ServerNotVerified);
                 }

@@ -6,7 +6,6 @@ using SharedCore.Server.Interfaces;
 
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.AssistedLiving.DigitalKey.Server;
-using DalviDex.AssistedLiving.DigitalKey.Server.Responses;
 
 using System;
 using System.Threading.Tasks;

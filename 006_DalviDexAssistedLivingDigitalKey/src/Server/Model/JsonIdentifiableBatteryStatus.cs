@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using SharedCore.Drivers.Datastore;
-using SharedCore.Drivers.Session;
 using SharedCore.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Server.Response;
 

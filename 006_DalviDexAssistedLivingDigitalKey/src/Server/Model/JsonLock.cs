@@ -321,7 +321,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server.Model
             } 
             else if (s.ManualWakeUp)
             {
-                return s.Transport == (int)LockTransportType.Bluetooth && bluetoothManager.IsBluetoothLESupported
+                return s.Transport == (int)LockTransportType.BLE && bluetoothManager.IsBluetoothLESupported
                     ? LockWakeUpType.None
                     : LockWakeUpType.Knock;
             }

@@ -13,6 +13,7 @@ using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.Bluetooth.Interfaces;
 

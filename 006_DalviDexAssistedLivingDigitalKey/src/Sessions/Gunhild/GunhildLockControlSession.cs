@@ -7,22 +7,13 @@ using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using SharedCore.Logging;
 using SharedCore.Settings;
-using SharedResources.Resources;
+using Resources = SharedResources.Resources;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using SharedCore.Analytics;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild
 {
-
-    internal enum GunhildLockControlType
-    {
-        Unlock,
-        Lock,
-        Arrive,
-        Leave
-    }
-
     /// <summary>
     /// Session that performs one lock command (unlock, lock, arrive or leave), waits for the lock's
     /// controlled event, then files reports and reads counters and lock information.
@@ -100,22 +91,22 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild
             {
                 case GunhildLockControlType.Lock:
                     // estimatedDuration -1 is passed for all four commands.
-                    this.UpdateSessionStatus(Resources.SharedResource.Locking, estimatedDuration: -1);
+                    this.UpdateSessionStatus(Resources.SharedResource.Locking, progress: -1);
                     await this.GunhildCommunicator.Lock();
                     break;
 
                 case GunhildLockControlType.Unlock:
-                    this.UpdateSessionStatus(Resources.SharedResource.Unlocking, estimatedDuration: -1);
+                    this.UpdateSessionStatus(Resources.SharedResource.Unlocking, progress: -1);
                     await this.GunhildCommunicator.Unlock();
                     break;
 
                 case GunhildLockControlType.Arrive:
-                    this.UpdateSessionStatus(Resources.SharedResource.Registrating, estimatedDuration: -1);
+                    this.UpdateSessionStatus(Resources.SharedResource.Registrating, progress: -1);
                     await this.GunhildCommunicator.RegisterArrive();
                     break;
 
                 case GunhildLockControlType.Leave:
-                    this.UpdateSessionStatus(Resources.SharedResource.Registrating, estimatedDuration: -1);
+                    this.UpdateSessionStatus(Resources.SharedResource.Registrating, progress: -1);
                     await this.GunhildCommunicator.RegisterLeave();
                     break;
 

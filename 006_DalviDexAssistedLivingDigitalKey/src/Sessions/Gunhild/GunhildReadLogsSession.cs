@@ -6,7 +6,7 @@ using SharedCore.Analytics;
 using SharedCore.Helpers.Progress;
 using SharedCore.Logging;
 using SharedCore.Settings;
-using SharedResources.Resources;
+using Resources = SharedResources.Resources;
 using DalviDex.AssistedLiving.DigitalKey.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.AssistedLiving.DigitalKey.Model;

@@ -11,25 +11,19 @@ using SharedCore.Logging;
 using DalviDex.AssistedLiving.DigitalKey.Server.Request;
 using SharedCore.Exceptions;
 using System.Linq;
-using SharedCore.Security;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.Bluetooth.Interfaces;
 using DalviDex.Bluetooth.Transport;
-using ByteArrayBuilder = SharedCore.Helpers.ByteArrayBuilder;
-using SharedCore.Session;
 using System.Text;
-using CBOR;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols;
 using SharedCore.Settings;
 using SharedCore.Settings.Model;
 using SharedCore.Analytics;
 using System.Security.Cryptography;
-using SharedCore.Network;
-using SharedCore.Interfaces;
 using SharedCore.Server;
 using DalviDex.AssistedLiving.Settings;
-using SharedResources;
+using Resources = SharedResources.Resources;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 {

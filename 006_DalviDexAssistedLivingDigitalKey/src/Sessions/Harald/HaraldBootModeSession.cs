@@ -12,7 +12,7 @@ using DalviDex.Bluetooth.Interfaces;
 using SharedCore.Settings;
 using SharedCore.Analytics;
 using SharedCore.Server;
-using SharedResources;
+using Resources = SharedResources.Resources;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 {
@@ -79,7 +79,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 
             switch (Type)
             {
-                case LockTransportType.BTSI:
+                case LockTransportType.Classic:
 
                     Logger.Info(DEBUG_TAG, "Setting boot mode -> Classic");
 

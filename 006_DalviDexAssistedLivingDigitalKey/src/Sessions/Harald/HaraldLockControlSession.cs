@@ -8,7 +8,6 @@ using DalviDex.AssistedLiving.DigitalKey.Server;
 using System;
 using System.Threading.Tasks;
 using SharedCore.Logging;
-using SharedCore.Session;
 using System.Security.Cryptography;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using SharedCore.Settings;
@@ -17,7 +16,7 @@ using SharedCore.Server;
 using SharedCore.Model;
 using SharedCore.Exceptions;
 using DalviDex.Bluetooth.Interfaces;
-using SharedResources;
+using Resources = SharedResources.Resources;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 {

@@ -162,7 +162,6 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
                 B3FotaSessionState.STARTING => true,
                 B3FotaSessionState.TRANFERRING => true,
                 B3FotaSessionState.TRANSFER_COMPLETE => false,
-                B3FotaSessionState.STOPPING => false,
                 B3FotaSessionState.STOPPED => false,
                 _ => true,
             };

@@ -114,7 +114,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
                 var newVersion = FirmwareHelpers.ExtractFirmwareVersion(firmwareFile);
 
                 // We should update the soft-version if we updated the new bootloader or the entire bundle
-                if (firmwareFile.ContentType == FirmwareContentType.BootloaderBundledFirmware || firmwareFile.ContentType == FirmwareContentType.BootloaderAppFirmware)
+                if (firmwareFile.ContentType == FirmwareContentType.BootloaderBundledFirmware || firmwareFile.ContentType == FirmwareContentType.BootloaderOnly)
                 {
                     // Update the SoftwareVersion from firmware-file
                     var updatelock = await GetLockObject();

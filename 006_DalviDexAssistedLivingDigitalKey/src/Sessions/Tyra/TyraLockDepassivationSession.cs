@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.Bluetooth.Interfaces;
 using DalviDex.Bluetooth.Transport;

@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Messages;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Messages.Tyra;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.Bluetooth.Interfaces;
 using DalviDex.Bluetooth.Transport;

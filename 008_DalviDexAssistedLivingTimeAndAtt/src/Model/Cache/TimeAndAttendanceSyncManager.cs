@@ -455,7 +455,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                     // A shift is dropped only while still Planned and absent from the server list;
                     // a shift that has begun stays cached even when the server no longer returns
                     // it, so started work is never lost.
-                    if (existing.State == WorkState.Planned && !jsonPlannedWorkshifts.PlannedWorkShifts.Any(ws => ws.Id == existing.ObjectId))
+                    if (existing.State == WorkshiftState.Planned && !jsonPlannedWorkshifts.PlannedWorkShifts.Any(ws => ws.Id == existing.ObjectId))
                     {
                         Logger.Info("CacheManager", string.Format("Detected deleted plannedworkshift. ObjectId: {0} Removing it from cache.", existing.ObjectId), "DownloadAndStorePlannedWorkshifts", 346);
                         // Workshift was not found, remove it from Cache
@@ -585,7 +585,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                     // An activity missing from the server copy is removed only if it is still
                     // Planned; begun or finished activities stay so recorded work survives a
                     // server-side change.
-                    if (!jsonWorkshift.PlannedClientActivities.Any(pca => pca.Id == clientActivity.ObjectId) && clientActivity.CurrentState == WorkState.Planned)
+                    if (!jsonWorkshift.PlannedClientActivities.Any(pca => pca.Id == clientActivity.ObjectId) && clientActivity.CurrentState == ActivityState.Planned)
                     {
                         Logger.Info("CacheManager", string.Format("Detected deleted PlannedClientActivity Id: {0} For PlannedWorkshift Id {1}, Removing it from cache.", clientActivity.ObjectId, existingPlannedWorkshift.ObjectId), "UpdatePlannedWorkshift", 449);
                         // activity was not found, remove it from Cache
@@ -599,7 +599,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                 {
                     // Same rule as for client activities: only Planned resource activities that
                     // the server no longer lists are removed.
-                    if (!jsonWorkshift.PlannedResourceActivities.Any(pra => pra.Id == resourceActivity.ObjectId) && resourceActivity.CurrentState == WorkState.Planned)
+                    if (!jsonWorkshift.PlannedResourceActivities.Any(pra => pra.Id == resourceActivity.ObjectId) && resourceActivity.CurrentState == ActivityState.Planned)
                     {
                         Logger.Info("CacheManager", string.Format("Detected deleted PlannedResourceActivity Id: {0} For PlannedWorkshift Id {1}, Removing it from cache.", resourceActivity.ObjectId, existingPlannedWorkshift.ObjectId), "UpdatePlannedWorkshift", 461);
                         // activity was not found, remove it from Cache
@@ -635,7 +635,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                     await this.modelManager.RemoveAllPlannedActivityCommentsByPlannedClientActivityId(existingPlannedClientAtivity.ObjectId);
                     // Planned services are rebuilt only while the activity is still Planned; once
                     // work has begun the locally held services are left untouched.
-                    if (existingPlannedClientAtivity.CurrentState == WorkState.Planned)
+                    if (existingPlannedClientAtivity.CurrentState == ActivityState.Planned)
                     {
                         Logger.Debug("CacheManager", string.Format("Removing the PlannedServices for PlannedClientActivity Id {0} in Workshift {1} since it is still Planned, will recreate services later.", jsonClientActivity.Id, jsonWorkshift.Id), "UpdatePlannedWorkshift", 491);
                         await this.modelManager.RemovePlannedServicesByPlannedClientActivityId(existingPlannedClientAtivity.ObjectId);
@@ -664,7 +664,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                 // This condition must match the removal above: new activities and still-Planned
                 // ones get their services stored, anything else keeps what it had. Changing one
                 // without the other would duplicate or lose services.
-                if (existingPlannedClientAtivity == null || existingPlannedClientAtivity.CurrentState == WorkState.Planned)
+                if (existingPlannedClientAtivity == null || existingPlannedClientAtivity.CurrentState == ActivityState.Planned)
                 {
                     Logger.Debug("CacheManager", string.Format("Storing {0} PlannedServices for PlannedClientActivity Id {1} ", jsonClientActivity.PlannedServices.Count, jsonClientActivity.Id), "UpdatePlannedWorkshift", 514);
                     foreach (var jsonService in jsonClientActivity.PlannedServices)

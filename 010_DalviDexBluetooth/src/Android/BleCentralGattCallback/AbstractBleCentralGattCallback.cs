@@ -10,23 +10,29 @@ namespace DalviDex.Bluetooth.Android.BleCentralGattCallback
     /// Turns native GATT callbacks into .NET events that the operation handlers wait on. These
     /// callbacks run on a binder thread, not on the thread of the caller.
     /// </summary>
-    internal abstract class AbstractBleCentralGattCallback : BluetoothGattCallback
+    internal abstract class AbstractBleCentralGattCallback : BluetoothGattCallback, IBleCentralGattCallback
     {
         private readonly string DEBUG_TAG;
         protected readonly BluetoothDevice bluetoothDevice;
 
-        internal event EventHandler<GattCentralEventArgs> ConnectionFinnished;
-        internal event EventHandler<GattCentralEventArgs> DisonnectionFinnished;
-        internal event EventHandler<GattCentralCharacteristicEventArgs> WriteCharacteristicFinished;
-        internal event EventHandler<ReadGattCentralCharacteristicEventArgs> ReadCharacteristicFinished;
-        internal event EventHandler<RequestMtuFinishedEventArgs> RequestMtuFinished;
-        internal event EventHandler<GattCentralEventArgs> WriteDescriptorFinished;
-        internal event EventHandler<GattCentralEventArgs> ServiceDiscoveryFinished;
+        public event EventHandler<GattCentralEventArgs> ConnectionFinnished;
+        public event EventHandler<GattCentralEventArgs> DisonnectionFinnished;
+        public event EventHandler<GattCentralCharacteristicEventArgs> WriteCharacteristicFinished;
+        public event EventHandler<ReadGattCentralCharacteristicEventArgs> ReadCharacteristicFinished;
+        public event EventHandler<RequestMtuFinishedEventArgs> RequestMtuFinished;
+        public event EventHandler<GattCentralEventArgs> WriteDescriptorFinished;
+        public event EventHandler<GattCentralEventArgs> ServiceDiscoveryFinished;
 
         protected AbstractBleCentralGattCallback(BluetoothDevice bluetoothDevice)
         {
             this.bluetoothDevice = bluetoothDevice;
             this.DEBUG_TAG = $"{bluetoothDevice.Name} - {nameof(AbstractBleCentralGattCallback)}";
+        }
+
+        public BluetoothGattCallback ToNativeGattCallback()
+        {
+            // The class itself derives from BluetoothGattCallback, so it is returned directly.
+            return this;
         }
 
         public override void OnConnectionStateChange(BluetoothGatt gatt, GattStatus status, ProfileState newState)

@@ -13,7 +13,7 @@ namespace DalviDex.Bluetooth.Android.BleCentralGattCallback
         public event EventHandler<GattCentralEventArgs> ConnectionFinnished;
         public event EventHandler<GattCentralEventArgs> DisonnectionFinnished;
         public event EventHandler<GattCentralCharacteristicEventArgs> WriteCharacteristicFinished;
-        public event EventHandler<GattCentralCharacteristicEventArgs> ReadCharacteristicFinished;
+        public event EventHandler<ReadGattCentralCharacteristicEventArgs> ReadCharacteristicFinished;
         public event EventHandler<RequestMtuFinishedEventArgs> RequestMtuFinished;
         public event EventHandler<GattCentralEventArgs> WriteDescriptorFinished;
         public event EventHandler<GattCentralEventArgs> ServiceDiscoveryFinished;

@@ -19,6 +19,8 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Event | AttributeTargets.Field | AttributeTargets.GenericParameter | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.ReturnValue, AllowMultiple = false, Inherited = false)]
     sealed partial class NullableAttribute : System.Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Single-flag form, stored as a one-element array so both constructors expose the same
         /// shape.
@@ -40,6 +42,8 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Delegate | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     sealed partial class NullableContextAttribute : System.Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Sets the default nullability for every member of the annotated type or method.
         /// </summary>

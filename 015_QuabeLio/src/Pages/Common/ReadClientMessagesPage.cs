@@ -17,7 +17,7 @@ using DalviDex.AssistedLiving.Response;
 using Xamarin.Forms;
 using VelriVex;
 using SharedCore.Time;
-using Resources = SharedResources.Resources.SharedResource;
+using SharedResources.Resources;
 
 namespace QuabeLio.Pages.Common
 {
@@ -29,7 +29,7 @@ namespace QuabeLio.Pages.Common
 				ClientMessageCollection clientMessages, int indexToShow)
 			: base(navigation, viewModel, false, false)
 		{
-			PageTitle = Resources.ChangePassword;
+			PageTitle = SharedResource.ChangePassword;
             BackgroundColor = SharedStyles.MrBlueSky;
 
             // An index at or past the count leaves the displayed message null; the layout then
@@ -62,7 +62,7 @@ namespace QuabeLio.Pages.Common
 
             // The header shows a one-based position, so index 0 of 3 messages is rendered as 1 and
             // 3.
-            grid.Children.Add(SharedControls.GetLabel(String.Format(Resources.TextReadClientMessagesHeader, (indexToShow + 1), clientMessages.Count), 
+            grid.Children.Add(SharedControls.GetLabel(String.Format(SharedResource.TextReadClientMessagesHeader, (indexToShow + 1), clientMessages.Count), 
                 NamedSize.Medium, 0, SharedStyles.PrimaryTextColor), 0, 0);
             grid.Children.Add(SharedControls.GetSpacerLarge(), 0, 1);
 
@@ -83,7 +83,7 @@ namespace QuabeLio.Pages.Common
             // handler.
             RenritoButton leaveButton = new RenritoButton
             {
-                Text = Resources.ButtonThrow,
+                Text = SharedResource.ButtonThrow,
                 TextColor = SharedStyles.PrimaryTextColorLight,
                 BackgroundColor = SharedStyles.BlueMonday,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -95,7 +95,7 @@ namespace QuabeLio.Pages.Common
             // This button keeps the message, which marks it read on the server.
             RenritoButton keepButton = new RenritoButton
             {
-                Text = Resources.TextKeepClientMessage,
+                Text = SharedResource.TextKeepClientMessage,
                 TextColor = SharedStyles.PrimaryTextColorLight,
                 BackgroundColor = SharedStyles.BlueMonday,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -142,27 +142,27 @@ namespace QuabeLio.Pages.Common
             var starIcon = SharedControls.LoadIconAsImage("\uE93D", SharedStyles.PidgeonGray, 16);
             metadataStack.Children.Add(starIcon);
 
-            var writtenByLabel = SharedControls.GetLabel(writtenBy?.Fullname ?? Resources.TextUnknown, NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
+            var writtenByLabel = SharedControls.GetLabel(writtenBy?.Fullname ?? SharedResource.TextUnknown, NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
             metadataStack.Children.Add(writtenByLabel);
 
             // This plain label is only kept when there is no message; otherwise it is replaced by
             // a right-aligned styled label.
-            var dateAndTimeLabel = new Label { Text = Resources.TextInfoMissing };
+            var dateAndTimeLabel = new Label { Text = SharedResource.TextInfoMissing };
 
             if (displayedClientMessage != null)
             {
                 // The date is compared against the UTC date while the time is shown in local time,
                 // so "today" and "yesterday" follow the UTC calendar day.
                 if (displayedClientMessage.WrittenAt.Date == TimeManager.GetTimeUTC().Date)
-                    dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", Resources.TextToday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
+                    dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", SharedResource.TextToday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
                 else if (displayedClientMessage.WrittenAt.Date == TimeManager.GetTimeUTC().AddDays(-1).Date)
-                    dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", Resources.TextYesterday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
+                    dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", SharedResource.TextYesterday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
                 else
                     dateAndTimeLabel = SharedControls.GetLabelRight(displayedClientMessage.WrittenAt.ToLocalTime().ToString("d MMM HH:mm"), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
             }
             metadataStack.Children.Add(dateAndTimeLabel);
 
-            Label clientMessageLabel = SharedControls.GetLabel(displayedClientMessage?.Message ?? Resources.TextInfoMissing, NamedSize.Medium, 0, SharedStyles.PrimaryTextColor);
+            Label clientMessageLabel = SharedControls.GetLabel(displayedClientMessage?.Message ?? SharedResource.TextInfoMissing, NamedSize.Medium, 0, SharedStyles.PrimaryTextColor);
 
             messageLayout.Children.Add(metadataStack);
             messageLayout.Children.Add(clientMessageLabel);
@@ -208,7 +208,7 @@ namespace QuabeLio.Pages.Common
 
         private async void RemoveClientMessageButton_Clicked(object sender, EventArgs e)
         {
-            await navigation.ShowProgress(Resources.TextDeletingClientMessage, reportMinimumBlockedTime: true);
+            await navigation.ShowProgress(SharedResource.TextDeletingClientMessage, reportMinimumBlockedTime: true);
 
             Exception exception = null;
             try

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using SharedResources.AutomationIds;
-using SharedResources.Authentication;
 using SharedResources.Images;
 using SharedResources.Resources;
 using SharedResources.Styles;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using SharedCore;
 using SharedCore.Logging;
 using SharedResources.AutomationIds;
-using SharedResources.Authentication;
 using SharedResources.Images;
 using SharedResources.Resources;
 using SharedResources.Styles;
@@ -119,7 +118,7 @@ namespace QuabeLio.Pages.Common
 				loginButton.IsEnabled = false;
 				var req = new ScreenLockRequest();
 				req.Token = await SharedAppUI.AppToken();
-				req.Operation = ScreenLockRequest.ScreenLockRequestType.Login;
+				req.Operation = ScreenLockRequest.ScreenLockRequestType.Unlock;
 				// Surrounding whitespace is dropped before sending.
 				req.Password = passwordEdit.Text.Trim();
 				// Cleared right after reading, so the password leaves the field even when the

@@ -8,7 +8,6 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using Xamarin.Forms;
 using QuabeLio.Viewmodels.Communication;
-using AdministrationMessageIds = SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage;
 using static SharedResources.Styles.SharedStyles;
 using static SharedUI.SharedControls;
 
@@ -31,7 +30,7 @@ namespace QuabeLio.Pages.Communication
             // The binding path is resolved against BindingContext, which is only assigned at the
             // end of the constructor.
             SetBinding(TitleProperty, nameof(ViewModel.Title));
-            this.SetAutomationId(AdministrationMessageIds.Page);
+            this.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.Page);
 
             var grid = new Grid
             {
@@ -64,7 +63,7 @@ namespace QuabeLio.Pages.Communication
             };
             // Automation ids are computed once from the view model's values at construction, so
             // they do not follow later changes to the bound properties.
-            headerLabel.SetAutomationId(string.Format(AdministrationMessageIds.PrimarySender,viewModel.PrimarySender));
+            headerLabel.SetAutomationId(string.Format(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.PrimarySender,viewModel.PrimarySender));
             headerLabel.SetBinding(Label.TextProperty, nameof(ViewModel.PrimarySender));
 
             var subHeaderLabel = new Label
@@ -73,7 +72,7 @@ namespace QuabeLio.Pages.Communication
                 TextColor = SecondaryTextColor,
                 Padding = 0
             };
-            subHeaderLabel.SetAutomationId(string.Format(AdministrationMessageIds.SecondarySender,viewModel.SecondarySender));
+            subHeaderLabel.SetAutomationId(string.Format(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.SecondarySender,viewModel.SecondarySender));
             subHeaderLabel.SetBinding(Label.TextProperty, nameof(ViewModel.SecondarySender));
             subHeaderLabel.SetBinding(IsVisibleProperty, nameof(ViewModel.ShowSecondarySender));
 
@@ -85,7 +84,7 @@ namespace QuabeLio.Pages.Communication
             };
             // The id is built from WrittenAt and ValidTo, while the label text is bound to
             // SentAndValidTo.
-            detailLabel.SetAutomationId(string.Format(AdministrationMessageIds.WrittenAtAndValidTo,ViewModel.WrittenAt,ViewModel.ValidTo));
+            detailLabel.SetAutomationId(string.Format(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.WrittenAtAndValidTo,ViewModel.WrittenAt,ViewModel.ValidTo));
             detailLabel.SetBinding(Label.TextProperty, nameof(ViewModel.SentAndValidTo));
 
             // The icon spans column 0 across all three rows (0 to 3), so the header, sub-header
@@ -105,7 +104,7 @@ namespace QuabeLio.Pages.Communication
             // The id carries at most the first 10 characters of the message; texts of 10
             // characters or fewer are used whole, which keeps Substring from throwing on short
             // messages. MessageText must not be null here.
-            messageLabel.SetAutomationId(string.Format(AdministrationMessageIds.Message, viewModel.MessageText.Length <= 10 ? viewModel.MessageText : viewModel.MessageText.Substring(0,10)));
+            messageLabel.SetAutomationId(string.Format(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.Message, viewModel.MessageText.Length <= 10 ? viewModel.MessageText : viewModel.MessageText.Substring(0,10)));
             messageLabel.SetBinding(Label.TextProperty, nameof(ViewModel.MessageText));
 
             var messageWrapper = new RoundFrame

@@ -6,7 +6,6 @@ using SharedCore.Logging;
 using SharedCore.Model;
 using SharedCore.EventHandling;
 using SharedResources.AutomationIds;
-using SharedResources.Languages;
 using SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI.Controls.Buttons;

@@ -11,7 +11,7 @@ using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.ValueConveters;
 using DalviDex.AssistedLiving.DigitalKey.Bluetooth.Lock;
-using VelriVex.AbstractVelriVex;
+using static VelriVex.AbstractVelriVex;
 using VelriVex.Appearance;
 using VelriVex.CustomControls;
 using VelriVex.CustomControls.Repeaters.DeviceControlRepeater;

@@ -13,7 +13,6 @@ using SharedCore.Model;
 
 using SharedResources.AutomationIds;
 using SharedResources.Images;
-using SharedResources.Languages;
 using SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI;

@@ -15,7 +15,6 @@ using VelriVex;
 using QuabeLio.CustomControls.Layouts;
 using QuabeLio.CustomControls.Repeaters.ServiceRepeaters;
 using QuabeLio.Viewmodels.TimeAndAttendance;
-using ActivityPageAutomationIds = SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage;
 
 namespace QuabeLio.Pages.TimeAndAttendance
 {
@@ -279,20 +278,20 @@ namespace QuabeLio.Pages.TimeAndAttendance
             {
                 IconImageSource = SharedControls.LoadIconAsSource("\uE935", SharedStyles.NavigationBarContentColor, 24),
                 Command = viewModel.OpenPageOptionsCommand,
-                Text = ActivityPageAutomationIds.PageOptions,
+                Text = SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.PageOptions,
                 Order = ToolbarItemOrder.Secondary,
                 Parent = this
             };
-            pageOptions.SetAutomationId(ActivityPageAutomationIds.PageOptions);
+            pageOptions.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.PageOptions);
 
             var showPlannedClientActivities = new ToolbarItem
             {
                 IconImageSource = SharedControls.LoadIconAsSource("\uE910", SharedStyles.NavigationBarContentColor, 24),
                 Command = viewModel.ShowFuturePlannedClientActivitiesCommand,
-                Text = ActivityPageAutomationIds.ShowFutureClientActivities,
+                Text = SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.ShowFutureClientActivities,
                 Order = ToolbarItemOrder.Secondary
             };
-            showPlannedClientActivities.SetAutomationId(ActivityPageAutomationIds.ShowFutureClientActivities);
+            showPlannedClientActivities.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.ShowFutureClientActivities);
 
             // The future activities item is added only when planned time and attendance is
             // enabled. The check happens once, at construction.
@@ -328,7 +327,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
             // The binding path is ClientName and the automation id text is the StringFormat
             // argument applied to it. OneTime means the automation id reflects the name present
             // when BindingContext is set, and later name changes do not update it.
-            patientNameLabel.SetAutomationBinding(new Binding(nameof(BaseClientActivityViewModel.ClientName), BindingMode.OneTime, null, null, ActivityPageAutomationIds.ClientFullName));
+            patientNameLabel.SetAutomationBinding(new Binding(nameof(BaseClientActivityViewModel.ClientName), BindingMode.OneTime, null, null, SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.ClientFullName));
 
             var openPatientInfoButton = new RoundIconButtonWithBorder(
                 SharedStyles.BlueMonday12,
@@ -340,7 +339,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
                 OnCommandColor = Color.Transparent,
                 HorizontalOptions = LayoutOptions.End
             };
-            openPatientInfoButton.SetAutomationId(ActivityPageAutomationIds.OpenClientInformationButton);
+            openPatientInfoButton.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.OpenClientInformationButton);
 
             var patientSSNLabel = new Label
             {

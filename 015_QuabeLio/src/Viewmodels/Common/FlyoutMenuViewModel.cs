@@ -506,7 +506,7 @@ namespace QuabeLio.Viewmodels.Common
 			{
 					ScreenLockRequest req = new ScreenLockRequest { Token = await SharedAppUI.AppToken() };
 
-					req.Operation = ScreenLockRequest.ScreenLockRequestType.ForceLockScreenNow;
+					req.Operation = ScreenLockRequest.ScreenLockRequestType.Lock;
 
 					await this.core.ProcessRequest<ScreenLockRequest, ScreenLockResponse>(req);
 			}

@@ -300,7 +300,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     LockViewModel lockViewModel = new(client, this.navigation, this.core, this.coreToken);
                     await lockViewModel.Init();
 
-                    ClientDetailViewModel clietDetailViewModel = new(this.navigation, this.core, this.coreToken, client, ClientDetailTab.Overview);
+                    ClientDetailViewModel clietDetailViewModel = new(this.navigation, this.core, this.coreToken, client, ClientDetailTab.ClientInformation);
                     await clietDetailViewModel.Init();
 
                     var page = new ClientDetailPage(this.navigation, this.core, clietDetailViewModel, lockViewModel);

@@ -22,6 +22,7 @@ using VelriVex.ViewModels;
 
 namespace QuabeLio.Viewmodels.DigitalKey
 {
+    using Common = VelriVex.Helpers.Common;
     public class LocationDetailViewModel : HomeCareViewModel
     {
         #region Private fields

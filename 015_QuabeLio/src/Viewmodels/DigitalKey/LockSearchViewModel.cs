@@ -131,7 +131,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                 core,
                 coreToken,
                 client,
-                ClientDetailTab.None);
+                ClientDetailTab.ClientInformation);
 
             await clientDetailViewModel.Init();
 

@@ -31,6 +31,7 @@ using Xamarin.Forms;
 
 namespace QuabeLio.Viewmodels.Locksmith
 {
+    using Common = VelriVex.Helpers.Common;
     public class LocksmithDetailViewModel : HomeCareViewModel
     {
         protected readonly FirmwareUpgradeHelpers firmwareUpgradeHelpers;

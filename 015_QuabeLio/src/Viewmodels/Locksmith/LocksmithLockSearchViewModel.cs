@@ -12,6 +12,7 @@ using VelriVex.Viewmodels;
 using QuabeLio.Pages.LockSmith;
 
 namespace QuabeLio.Viewmodels.Locksmith {
+    using Common = VelriVex.Helpers.Common;
     /// <summary>
     /// Lock search for locksmiths: each discovered lock becomes one or more list rows labelled by
     /// client, location or serial number.

@@ -27,6 +27,7 @@ using VelriVex.Resources;
 
 namespace QuabeLio.Viewmodels.Locksmith
 {
+    using Common = VelriVex.Helpers.Common;
     public class LocksmithSelectClientViewModel : HomeCareViewModel
     {
         const string DEBUG_TAG = nameof(LocksmithSelectClientViewModel);

@@ -6,10 +6,6 @@ using System.Timers;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Model;
-using SharedResources.Resources.Features.DigitalKey;
-using SharedResources.Resources.Features.Login;
-using SharedResources.Resources.Features.MyProfile.ManageProperties;
-using SharedResources.Resources.Features.Shared;
 using SharedResources.Styles;
 using SharedUI.Extensions;
 using SharedUI.Navigation;
@@ -27,6 +23,7 @@ using DalviDex.AssistedLiving.Model;
 
 namespace QuabeLio.Viewmodels.Locksmith
 {
+    using Common = VelriVex.Helpers.Common;
     public partial class LocksmithSelectLocationViewModel : HomeCareViewModel
     {
         const string DEBUG_TAG = nameof(LocksmithSelectLocationViewModel);

@@ -23,6 +23,7 @@ using Xamarin.Forms;
 
 namespace QuabeLio.Viewmodels.Locksmith
 {
+    using Common = VelriVex.Helpers.Common;
     public class LocksmithStartViewModel : HomeCareViewModel
     {
         private const string DEBUG_TAG = nameof(LocksmithStartViewModel);

@@ -38,6 +38,7 @@ using static SharedUI.Popup.QuestionPopupPage;
 
 namespace QuabeLio.Viewmodels.TimeAndAttendance
 {
+    using Common = QuabeLio.Helpers.Common;
     /// <summary>
     /// View model for the ActiveWorkshiftPage
     /// </summary>

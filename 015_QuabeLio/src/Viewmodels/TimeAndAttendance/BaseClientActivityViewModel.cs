@@ -429,7 +429,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 var request = new ScreenLockRequest
                 {
                     Token = coreToken,
-                    Operation = ScreenLockRequest.ScreenLockRequestType.EnableLock
+                    Operation = ScreenLockRequest.ScreenLockRequestType.Lock
                 };
 
                 await core.ProcessRequest<ScreenLockRequest, ScreenLockResponse>(request);
@@ -760,7 +760,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             var lockViewModel = new LockViewModel(Client, navigation, core, coreToken);
             await lockViewModel.Init();
 
-            var clientDetailViewModel = new ClientDetailViewModel(navigation, core, coreToken, Client, ClientDetailTab.Information)
+            var clientDetailViewModel = new ClientDetailViewModel(navigation, core, coreToken, Client, ClientDetailTab.ClientInformation)
             {
                 AllowStartClientActivity = false
             };

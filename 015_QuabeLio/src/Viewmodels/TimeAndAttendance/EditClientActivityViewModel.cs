@@ -11,6 +11,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
     using SharedCore.Helpers;
     using SharedCore.Logging;
     using SharedUI.LocalizeResources;
+    using SharedUI.Navigation;
     using SharedUI.Pages;
     using SharedUI.ViewModels;
     using SharedUI.ViewModels.TimeAndAttendance;
@@ -98,6 +99,18 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// <summary>
         /// Initializes an instance of the <see cref="EditClientActivityViewModel"/> class
         /// </summary>
+        public EditClientActivityViewModel(PerformedClientActivity clientActivity, INavigationService navigation, RenritoPhoneCoreApi core, string coreToken)
+            : base(clientActivity, navigation, core, coreToken)
+        {
+            // The pickers start from the times the activity already holds, an edited time before
+            // the original one, in local time like the comparison in OnEndEditClientActivity.
+            performedStartTime = (clientActivity.EditedStartTime ?? clientActivity.StartTime)?.ToLocalTime() ?? default;
+            performedEndTime = (clientActivity.EditedEndTime ?? clientActivity.EndTime)?.ToLocalTime() ?? default;
+
+            EndEditClientActivityCommand = new Command(ExecuteEndEditClientActivity, CanEndEditClientActivity);
+            PropertyChanged += OnViewModelPropertyChanged;
+        }
+
         public override async Task Init()
         {
             Logger.Info(DEBUG_TAG, "Initializing ViewModel");

@@ -48,21 +48,6 @@ namespace SharedCore.Logging.Azure
         public bool DeleteAfterReport { get; }
     }
 
-    /// <summary>
-    /// A screenshot the user picked for a problem report.
-    /// </summary>
-    public class ImageHolder
-    {
-        public ImageHolder(byte[] data)
-        {
-            Data = data;
-        }
-
-        public string Id { get; } = Guid.NewGuid().ToString("N");
-
-        public byte[] Data { get; }
-    }
-
     public class ReportProblemResponse : AbstractResponse
     {
         public bool Success { get; set; }

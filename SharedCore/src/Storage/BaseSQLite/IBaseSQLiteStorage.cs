@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
+using SharedCore.Model.Mapper;
 using SharedCore.Storage.BaseSQLite.Model;
 
 namespace SharedCore.Storage.BaseSQLite

@@ -195,6 +195,12 @@ namespace Android.App
             this.IsFinishing = true;
         }
 
+        /// <summary>Finishes this activity and the ones below it in the task; here the activity is the task's only one.</summary>
+        public virtual void FinishAffinity()
+        {
+            this.Finish();
+        }
+
         /// <summary>The intent is recorded in <see cref="IntentLog"/>; its result comes when the host delivers one (<see cref="Instrumentation.CallActivityOnActivityResult"/>).</summary>
         public virtual void StartActivityForResult(Intent intent, int requestCode)
         {

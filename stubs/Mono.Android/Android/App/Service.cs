@@ -337,6 +337,18 @@ namespace Android.App
             }
         }
 
+        public void Cancel(int id)
+        {
+            this.Cancel(null, id);
+        }
+
+        /// <summary>Removes the posted notification with that tag and id.</summary>
+        public void Cancel(string tag, int id)
+        {
+            lock (this.gate)
+                this.active.RemoveAll(n => n.Id == id && n.Tag == tag);
+        }
+
         public Android.Service.Notification.StatusBarNotification[] GetActiveNotifications()
         {
             lock (this.gate)

@@ -17,6 +17,8 @@ namespace Android.Content
     {
         public const string BluetoothService = "bluetooth";
         public const string NotificationService = "notification";
+        public const string ActivityService = "activity";
+        public const string RestrictionsService = "restrictions";
 
         private static readonly object ReceiverGate = new object();
         private static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
@@ -40,6 +42,10 @@ namespace Android.Content
                     return Android.Bluetooth.BluetoothManager.Instance;
                 case NotificationService:
                     return Android.App.NotificationManager.Instance;
+                case ActivityService:
+                    return Android.App.ActivityManager.Instance;
+                case RestrictionsService:
+                    return RestrictionsManager.Instance;
                 default:
                     return null;
             }
@@ -160,6 +166,7 @@ namespace Android.Content.PM
 
         private static readonly object Gate = new object();
         private static readonly Dictionary<string, PackageInfo> packages = new Dictionary<string, PackageInfo>();
+        private static readonly Dictionary<string, string> installers = new Dictionary<string, string>();
 
         /// <summary>Stand-in: puts a package on the device, replacing one of the same name.</summary>
         public static void InstallPackage(PackageInfo info)
@@ -172,6 +179,21 @@ namespace Android.Content.PM
         public virtual bool HasSystemFeature(string featureName)
         {
             return featureName == FeatureBluetooth || featureName == FeatureBluetoothLe || featureName == FeatureNfc;
+        }
+
+        /// <summary>The package that installed the given one; null when it was installed from outside a store (as the host does).</summary>
+        public virtual string GetInstallerPackageName(string packageName)
+        {
+            this.GetPackageInfo(packageName, 0);
+            lock (Gate)
+                return installers.TryGetValue(packageName, out string installer) ? installer : null;
+        }
+
+        /// <summary>Stand-in: the store a package is installed from (for example com.android.vending).</summary>
+        public static void SetInstallerPackageName(string packageName, string installerPackageName)
+        {
+            lock (Gate)
+                installers[packageName] = installerPackageName;
         }
 
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)

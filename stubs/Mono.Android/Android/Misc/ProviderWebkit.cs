@@ -26,7 +26,8 @@ namespace Android.Provider
             private static readonly object Gate = new object();
             private static readonly Dictionary<string, string> values = new Dictionary<string, string>
             {
-                [AndroidId] = MakeAndroidId()
+                [AndroidId] = MakeAndroidId(),
+                ["bluetooth_address"] = MakeBluetoothAddress()
             };
 
             public static string GetString(ContentResolver resolver, string name)
@@ -46,6 +47,13 @@ namespace Android.Provider
             {
                 byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(System.Environment.MachineName + "/" + System.Environment.UserName));
                 return Convert.ToHexString(hash, 0, 8).ToLowerInvariant();
+            }
+
+            /// <summary>The device's own Bluetooth address (bluetooth_address), as stable as android_id.</summary>
+            private static string MakeBluetoothAddress()
+            {
+                byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes("bluetooth/" + System.Environment.MachineName + "/" + System.Environment.UserName));
+                return string.Join(":", hash.Take(6).Select(b => b.ToString("X2")));
             }
         }
     }

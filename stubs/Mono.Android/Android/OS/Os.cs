@@ -78,11 +78,13 @@ namespace Android.OS
         public static string Device { get; } = "standin";
         public static string Model { get; } = "Android stand-in";
         public static string Manufacturer { get; } = "Stand-in";
+        public static string Id { get; } = "STANDIN.1";
 
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt { get; } = BuildVersionCodes.Tiramisu;
             public static string Release { get; } = "13";
+            public static string Incremental { get; } = "1";
         }
     }
 

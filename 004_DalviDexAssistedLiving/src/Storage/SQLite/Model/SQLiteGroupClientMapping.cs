@@ -9,9 +9,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteGroupClientMapping : SQLiteMappingObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME = "GroupClientMapping";
-        internal static readonly string COLUMN_GROUP_ID = "GroupId";
-        internal static readonly string COLUMN_CLIENT_ID = "ClientId";
+        internal const string TABLE_NAME = "GroupClientMapping";
+        internal const string COLUMN_GROUP_ID = "GroupId";
+        internal const string COLUMN_CLIENT_ID = "ClientId";
 #endregion
 
 #region Properties

@@ -9,9 +9,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteGroupResourceMapping : SQLiteMappingObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME = "GroupResourceMappings";
-        internal static readonly string COLUMN_GROUP_ID = "GroupId";
-        internal static readonly string COLUMN_RESOURCE_ID = "ResourceId";
+        internal const string TABLE_NAME = "GroupResourceMappings";
+        internal const string COLUMN_GROUP_ID = "GroupId";
+        internal const string COLUMN_RESOURCE_ID = "ResourceId";
 #endregion
 
 #region Properties

@@ -9,8 +9,8 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteOrganization : SQLiteIdentifiableObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME = "Organizations";
-        internal static readonly string COLUMN_NAME = "Name";
+        internal const string TABLE_NAME = "Organizations";
+        internal const string COLUMN_NAME = "Name";
 #endregion
 
 #region Properties

@@ -9,7 +9,7 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     public abstract class SQLiteRenritoObjectHolder : SQLiteIdentifiableObject 
     {
 #region Constants
-        internal static readonly string COLUMN_FULLNAME = "Fullname";
+        internal const string COLUMN_FULLNAME = "Fullname";
 #endregion
 
 #region Properties

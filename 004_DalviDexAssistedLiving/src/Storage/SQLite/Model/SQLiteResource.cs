@@ -9,15 +9,15 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteResource : SQLiteIdentifiableObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME = "Resources";
-        internal static readonly string COLUMN_FIRST_NAME = "FirstName";
-        internal static readonly string COLUMN_LAST_NAME = "LastName";
-        internal static readonly string COLUMN_NATIONAL_ID_NUMBER = "NationalIdNumber";
-        internal static readonly string COLUMN_LOGIN_NAME = "LoginName";
-        internal static readonly string COLUMN_PASSWORD_MODE = "PasswordMode";
-        internal static readonly string COLUMN_PASSWORD_SALT = "PasswordSalt";
-        internal static readonly string COLUMN_PASSWORD_VALUE = "PasswordValue";
-        internal static readonly string COLUMN_ASSISTANCE_SIGNING_METHOD = "AssistanceSigningMethod";
+        internal const string TABLE_NAME = "Resources";
+        internal const string COLUMN_FIRST_NAME = "FirstName";
+        internal const string COLUMN_LAST_NAME = "LastName";
+        internal const string COLUMN_NATIONAL_ID_NUMBER = "NationalIdNumber";
+        internal const string COLUMN_LOGIN_NAME = "LoginName";
+        internal const string COLUMN_PASSWORD_MODE = "PasswordMode";
+        internal const string COLUMN_PASSWORD_SALT = "PasswordSalt";
+        internal const string COLUMN_PASSWORD_VALUE = "PasswordValue";
+        internal const string COLUMN_ASSISTANCE_SIGNING_METHOD = "AssistanceSigningMethod";
 #endregion
 
 #region Properties

@@ -9,9 +9,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteResourceOrganizationMapping : SQLiteMappingObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME              = "ResourceOrganizationMappings";
-        internal static readonly string COLUMN_RESOURCE_ID      = "ResourceId";
-        internal static readonly string COLUMN_ORGANIZATION_ID  = "OrganizationId";
+        internal const string TABLE_NAME              = "ResourceOrganizationMappings";
+        internal const string COLUMN_RESOURCE_ID      = "ResourceId";
+        internal const string COLUMN_ORGANIZATION_ID  = "OrganizationId";
 #endregion
 
 #region Properties

@@ -10,10 +10,10 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteRestrictedClient : SQLiteBaseObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME              = "SQLiteRestrictedClient";
-        internal static readonly string COLUMN_ORGANIZATION_ID  = "OrganizationId";
-        internal static readonly string COLUMN_RESOURCE_ID      = "ResourceId";
-        internal static readonly string COLUMN_CLIENT_ID        = "ClientId";
+        internal const string TABLE_NAME              = "SQLiteRestrictedClient";
+        internal const string COLUMN_ORGANIZATION_ID  = "OrganizationId";
+        internal const string COLUMN_RESOURCE_ID      = "ResourceId";
+        internal const string COLUMN_CLIENT_ID        = "ClientId";
 #endregion
 
 #region Properties

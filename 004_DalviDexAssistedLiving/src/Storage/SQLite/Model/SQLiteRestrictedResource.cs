@@ -10,9 +10,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
     class SQLiteRestrictedResource : SQLiteBaseObject
     {
 #region Constants
-        internal static readonly string TABLE_NAME              = "SQLiteRestrictedResource";
-        internal static readonly string COLUMN_ORGANIZATION_ID  = "OrganizationId";
-        internal static readonly string COLUMN_RESOURCE_ID      = "ResourceId";
+        internal const string TABLE_NAME              = "SQLiteRestrictedResource";
+        internal const string COLUMN_ORGANIZATION_ID  = "OrganizationId";
+        internal const string COLUMN_RESOURCE_ID      = "ResourceId";
 #endregion
 
 #region Properties

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.NordicSemiconductor;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Images;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Requests;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 

@@ -495,7 +495,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Gunhild
 
                 Logger.Debug(DEBUG_TAG, "Matches last sent request -- great!", "ReceivedTransportData");
 
-                if (statusCode == GunhildLockProtocolErrorCode.RESULT_OK)
+                if (statusCode == GunhildLockProtocolErrorCode.CMD_ERROR_NO_ERROR)
                 {
                     State = GunhildLockProtocolState.SUCCESS;
                 }

@@ -6,6 +6,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Gunhild
     /// </summary>
     enum GunhildLockProtocolCommand
     {
+        /// <summary>
+        /// No request of ours is outstanding; 0x00 is not a command the lock answers.
+        /// </summary>
+        COMMANDS_FROM_CENTRAL = 0x00,
         CMD_LOGIN = 0x01,
         CMD_AUTHENTICATE = 0x10,
         CMD_CONTROL_LOCK = 0x20,

@@ -6,7 +6,6 @@ using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Transfer;
 using DalviDex.Bluetooth;
-using DalviDex.Bluetooth.Exceptions;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.NordicSemiconductor
 {

@@ -225,8 +225,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Tyra
 				{
 					switch (command)
 					{
-						case TyraLockProtocolCommand.REQ_SYNC:
-						case TyraLockProtocolCommand.REQ_ASYNC:
+						case TyraLockProtocolCommand.CMD_B3FOTA_REQUEST_DATA:
+						case TyraLockProtocolCommand.CMD_B3FOTA_TRANSFER_COMPLETE:
 							isResponse = false;
 							break;
 						default:

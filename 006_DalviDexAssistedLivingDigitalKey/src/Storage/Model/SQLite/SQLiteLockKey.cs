@@ -2,7 +2,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite
 {
     using System;
     using SharedCore.Storage.BaseSQLite.Model;
-    using SQLite;
+    using global::SQLite;
     using DalviDex.AssistedLiving.DigitalKey.Model;
 
     /// <summary>

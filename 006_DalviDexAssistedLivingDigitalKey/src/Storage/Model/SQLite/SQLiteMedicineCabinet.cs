@@ -1,6 +1,6 @@
 namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite
 {
-    using SQLite;
+    using global::SQLite;
     using DalviDex.AssistedLiving.DigitalKey.Model;
     using DalviDex.AssistedLiving.Storage.SQLite.Model;
 

@@ -27,19 +27,19 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite
         /// <summary>
         /// At most 12 characters, while the serial number allows 10 and the description 20.
         /// </summary>
-        [SQLite.Column("DeviceAddress")]
-        [SQLite.MaxLength(12)]
+        [global::SQLite.Column("DeviceAddress")]
+        [global::SQLite.MaxLength(12)]
         public string DeviceAddress { get; set; } = string.Empty;
 
-        [SQLite.Column("SerialNumber")]
-        [SQLite.MaxLength(10)]
+        [global::SQLite.Column("SerialNumber")]
+        [global::SQLite.MaxLength(10)]
         public string SerialNumber { get; set; } = string.Empty;
 
-        [SQLite.Column("Description")]
-        [SQLite.MaxLength(20)]
+        [global::SQLite.Column("Description")]
+        [global::SQLite.MaxLength(20)]
         public string Description { get; set; } = string.Empty;
 
-        [SQLite.Column("Disconnected")]
+        [global::SQLite.Column("Disconnected")]
         public bool Disconnected { get; set; }
 
         /// <summary>

@@ -51,6 +51,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model
         public string ValidationFailureMessage { get; set; } = string.Empty;
         #endregion
 
+        public SQLitePerformedWorkshift()
+        {
+        }
+
+        public SQLitePerformedWorkshift(PerformedWorkshift workshift)
+        {
+            this.MapFromModel(workshift);
+        }
+
         /// <summary>
         /// The base class copies the shift times as UTC first. If it fails, nothing here runs and
         /// the call returns false.

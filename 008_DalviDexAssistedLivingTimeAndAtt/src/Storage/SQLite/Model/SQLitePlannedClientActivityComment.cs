@@ -31,6 +31,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model
         public string Body { get; set; } = string.Empty;
         #endregion
 
+        public SQLitePlannedClientActivityComment()
+        {
+        }
+
+        public SQLitePlannedClientActivityComment(PlannedClientActivityComment comment)
+        {
+            this.MapFromModel(comment);
+        }
+
         /// <summary>
         /// The base identity fields are copied first. A model of another type returns false after
         /// that step.

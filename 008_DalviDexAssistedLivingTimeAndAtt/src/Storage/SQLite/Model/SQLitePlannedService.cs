@@ -25,6 +25,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model
         public string PlannedClientActivityId { get; set; } = string.Empty;
         #endregion
 
+        public SQLitePlannedService()
+        {
+        }
+
+        public SQLitePlannedService(PlannedService plannedService)
+        {
+            this.MapFromModel(plannedService);
+        }
+
         /// <summary>
         /// The base identity fields are copied before the link ids. It returns false for any other
         /// model type.

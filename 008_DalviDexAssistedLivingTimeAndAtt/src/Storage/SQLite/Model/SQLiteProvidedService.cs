@@ -41,6 +41,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model
 
         #endregion
 
+        public SQLiteProvidedService()
+        {
+        }
+
+        public SQLiteProvidedService(ProvidedService providedService)
+        {
+            this.MapFromModel(providedService);
+        }
+
         /// <summary>
         /// SQLiteService.MapFromModel runs first and needs a Service model. ProvidedService must
         /// therefore derive from Service, or this always returns false.

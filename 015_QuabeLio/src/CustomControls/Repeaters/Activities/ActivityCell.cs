@@ -5,7 +5,6 @@ using System.Reflection;
 using SharedResources.AutomationIds;
 using SharedUI;
 using SharedResources.Styles;
-using SharedResources.Translation;
 using SharedUI.Helpers;
 using SharedUI.Interfaces;
 using Xamarin.Forms;
@@ -19,7 +18,7 @@ using VelriVex.CustomControls.BindingConverters;
 using DalviDex.AssistedLiving.DigitalKey;
 using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.PersonalAssistance;
-using VelriVex.AbstractVelriVex;
+using VelriVex;
 
 namespace QuabeLio.CustomControls.Repeaters.Activities {
     /// <summary>
@@ -63,7 +62,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
             backgroundGrid.BackgroundColor = Color.Transparent;
 
             var statusIcon = SharedControls.LoadIconAsImage("\uE900", null, 24);
-            statusIcon.SetBinding(Image.SourceProperty, new Binding(nameof(ActivityCellVM.ActivityState),
+            statusIcon.SetBinding(Image.SourceProperty, new Binding(nameof(ActivityItem.ActivityState),
                     BindingMode.Default, new ActivityStateIconConverter()));
 
             // Children.Add takes left, right, top and bottom. This places the status icon in
@@ -80,9 +79,9 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
             };
             plannedTime.Padding = new Thickness(0);
             plannedTime.Margin = new Thickness(0);
-            plannedTime.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.PlannedTravelTimeVisible));
-            plannedTime.SetBinding(Label.TextProperty, nameof(ActivityCellVM.PlannedTravelTime));
-            plannedTime.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemTravelTime);
+            plannedTime.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.PlannedTravelTimeVisible));
+            plannedTime.SetBinding(Label.TextProperty, nameof(ActivityItem.PlannedTravelTime));
+            plannedTime.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemTravelTime);
             // The travel time sits alone in row 0 and spans only column 1.
             backgroundGrid.Children.Add(plannedTime, 1, 2, 0, 1);
             
@@ -94,7 +93,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
                 HorizontalOptions = LayoutOptions.Start,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
-            upperLabel.SetBinding(Label.TextProperty, nameof(ActivityCellVM.UpperTextLine));
+            upperLabel.SetBinding(Label.TextProperty, nameof(ActivityItem.UpperTextLine));
             backgroundGrid.Children.Add(upperLabel, 1, 1);
 
             var lowerLabel = new Label {
@@ -105,11 +104,11 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
                 HorizontalOptions = LayoutOptions.Start,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
-            lowerLabel.SetBinding(Label.TextProperty, nameof(ActivityCellVM.LowerTextLine));
+            lowerLabel.SetBinding(Label.TextProperty, nameof(ActivityItem.LowerTextLine));
             // This overrides the Default size set in the initializer, so the lower line renders
             // Small.
             lowerLabel.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
-            lowerLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.ShowLowerLine));
+            lowerLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.ShowLowerLine));
             // The lower label and the icon strip both occupy column 1, row 2. Which of them is
             // visible depends on ShowLowerLine and ShowIcons.
             backgroundGrid.Children.Add(lowerLabel, 1, 2);
@@ -121,9 +120,9 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 LineBreakMode = LineBreakMode.NoWrap
             };
-            timeLabel.SetBinding(Label.TextProperty, nameof(ActivityCellVM.ActivityTime));
+            timeLabel.SetBinding(Label.TextProperty, nameof(ActivityItem.ActivityTime));
             timeLabel.TextColor = SharedStyles.RenritoBlue;
-            timeLabel.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemTime);
+            timeLabel.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemTime);
             backgroundGrid.Children.Add(timeLabel, 2, 1);
 
             // Hidden until the ShowIcons binding resolves, so the strip is not shown before a
@@ -133,7 +132,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 IsVisible = false
             };
-            iconLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.ShowIcons));
+            iconLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.ShowIcons));
             backgroundGrid.Children.Add(iconLabel, 1, 2);
 
             // Unlike the icons after it, this one has no visibility binding. It is hidden in
@@ -141,25 +140,25 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
             // state.
             var receiptIcon = SharedControls.LoadIconAsImage("\uE900", null, 24);
             receiptIcon.IsVisible = true;
-            receiptIcon.SetBinding(Image.SourceProperty, new Binding(nameof(ActivityCellVM.ReceiptState), BindingMode.Default, new ActivityReceiptIconConverter()));
+            receiptIcon.SetBinding(Image.SourceProperty, new Binding(nameof(ActivityItem.ReceiptState), BindingMode.Default, new ActivityReceiptIconConverter()));
             iconLabel.Children.Add(receiptIcon);
 
             var hasDoubleManningIcon = SharedControls.LoadIconAsImage("\uE94C", null, 24);
             hasDoubleManningIcon.IsVisible = false;
-            hasDoubleManningIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.DoubleManning));
-            hasDoubleManningIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasDoubleManning);
+            hasDoubleManningIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.DoubleManning));
+            hasDoubleManningIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasDoubleManning);
             iconLabel.Children.Add(hasDoubleManningIcon);
 
             var hasNotesIcon = SharedControls.LoadIconAsImage("\uE93C", null, 24);
             hasNotesIcon.IsVisible = false;
-            hasNotesIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasNotes));
-            hasNotesIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasNotes);
+            hasNotesIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasNotes));
+            hasNotesIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasNotes);
             iconLabel.Children.Add(hasNotesIcon);
 
             var hasSpecifiedTimes = SharedControls.LoadIconAsImage("\uE940", null, 24);
             hasSpecifiedTimes.IsVisible = false;
-            hasSpecifiedTimes.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasSpecifiedTimes));
-            hasSpecifiedTimes.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasSpecifiedTimes);
+            hasSpecifiedTimes.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasSpecifiedTimes));
+            hasSpecifiedTimes.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasSpecifiedTimes);
             iconLabel.Children.Add(hasSpecifiedTimes);
 
             // Holds the icons at the right of row 2. Each group below is added only when its
@@ -175,68 +174,68 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
                 // TomatoRed is passed both here and to the converter, so the warning colour
                 // matches the image source the binding produces.
                 var batteryWarningIcon = SharedControls.LoadIconAsImage("\uE90C", SharedStyles.TomatoRed, 24);
-                batteryWarningIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.ShowBatteryStatus));
+                batteryWarningIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.ShowBatteryStatus));
                 batteryWarningIcon.SetBinding(Image.SourceProperty,
-                        new Binding(nameof(ActivityCellVM.WorstLockBatteryStatus), BindingMode.Default,
+                        new Binding(nameof(ActivityItem.WorstLockBatteryStatus), BindingMode.Default,
                             new BatteryStatusImageConverter(SharedStyles.TomatoRed)));
-                batteryWarningIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemBatteryWarning);
+                batteryWarningIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemBatteryWarning);
                 secondColumnStackLayout.Children.Add(batteryWarningIcon);
 
                 var hasLocationIcon = SharedControls.LoadIconAsImage("\uE902", SharedStyles.PidgeonGray, 24);
-                hasLocationIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasLocation));
-                hasLocationIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasLocation);
+                hasLocationIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasLocation));
+                hasLocationIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasLocation);
                 secondColumnStackLayout.Children.Add(hasLocationIcon);
 
                 var hasLockIcon = SharedControls.LoadIconAsImage("\uE905", SharedStyles.PidgeonGray, 24);
-                hasLockIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasLock));
-                hasLockIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientLock);
+                hasLockIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasLock));
+                hasLockIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientLock);
                 secondColumnStackLayout.Children.Add(hasLockIcon);
 
                 var hasKeysafeIcon = SharedControls.LoadIconAsImage("\uE903", SharedStyles.PidgeonGray, 24);
-                hasKeysafeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasKeysafe));
-                hasKeysafeIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientKeysafe);
+                hasKeysafeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasKeysafe));
+                hasKeysafeIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientKeysafe);
                 secondColumnStackLayout.Children.Add(hasKeysafeIcon);
 
                 var hasMedicalCabinet = SharedControls.LoadIconAsImage("\uE907", SharedStyles.PidgeonGray, 24);
-                hasMedicalCabinet.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasMedicalCabinet));
-                hasMedicalCabinet.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasMedicalCabinet);
+                hasMedicalCabinet.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasMedicalCabinet));
+                hasMedicalCabinet.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasMedicalCabinet);
                 secondColumnStackLayout.Children.Add(hasMedicalCabinet);
             }
 
             if (AbstractVelriVex.Core.TimeAndAttendance.Authorization.Permissions.IsTimeAndAttendanceEnabled) {
 
                 var hasNfcIcon = SharedControls.LoadIconAsImage("\uE904", SharedStyles.PidgeonGray, 24);
-                hasNfcIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasNfc));
-                hasNfcIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasNfc);
+                hasNfcIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasNfc));
+                hasNfcIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasNfc);
                 secondColumnStackLayout.Children.Add(hasNfcIcon);
 
                 // This icon has no automation binding, unlike the others in this group.
                 var hasBluetoothButtonIcon = SharedControls.LoadIconAsImage("\uE901", SharedStyles.PidgeonGray, 24);
-                hasBluetoothButtonIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasBluetoothButton));
+                hasBluetoothButtonIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasBluetoothButton));
                 secondColumnStackLayout.Children.Add(hasBluetoothButtonIcon);
 
                 var hasQRCodeIcon = SharedControls.LoadIconAsImage("\uE906", SharedStyles.PidgeonGray, 24);
-                hasQRCodeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasQRCode));
-                hasQRCodeIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasQRCode);
+                hasQRCodeIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasQRCode));
+                hasQRCodeIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasQRCode);
                 secondColumnStackLayout.Children.Add(hasQRCodeIcon);
             }
 
             if (AbstractVelriVex.Core.AssistedLivingManager.Authorization.Permissions.EnableClientMessages) {
 
                 var messagesIcon = SharedControls.LoadIconAsImage("\uE946", SharedStyles.PidgeonGray, 24);
-                messagesIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityCellVM.HasClientMessages));
+                messagesIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasClientMessages));
                 // The visibility binding decides whether the icon shows at all. The converter only
                 // picks the read or unread image.
                 messagesIcon.SetBinding(Image.SourceProperty,
-                        new Binding(nameof(ActivityCellVM.AnyClientMessageUnread), BindingMode.Default, new MessageIconConverter()));
-                messagesIcon.SetAutomationBinding(nameof(ActivityCellVM.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientMessages);
+                        new Binding(nameof(ActivityItem.AnyClientMessageUnread), BindingMode.Default, new MessageIconConverter()));
+                messagesIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasClientMessages);
                 secondColumnStackLayout.Children.Add(messagesIcon);
             }
             cell.Children.Add(backgroundGrid);
             View = cell;
             // The cell view gets an automation binding with a null suffix, so the row itself can
             // be located in tests.
-            View.SetAutomationBinding(nameof(IAutomationObject.TestAutomationId), null);
+            View.SetAutomationBinding(nameof(ActivityItem.TestAutomationId), null);
 
         }
 

@@ -75,8 +75,8 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 ClientAddress address;
                 // The main address is preferred, otherwise the first one. With no addresses the
                 // lower line stays empty.
-                if (addresses.Any(a => a.AddressType == ClientAddressType.Main))
-                    address = addresses.Find(address => address.AddressType == ClientAddressType.Main);
+                if (addresses.Any(a => a.AddressType == ClientAddressType.Home))
+                    address = addresses.Find(address => address.AddressType == ClientAddressType.Home);
                 else
                     address = addresses.FirstOrDefault();
                 if (address != null)

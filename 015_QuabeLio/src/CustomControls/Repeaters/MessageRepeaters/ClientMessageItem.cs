@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.Model;
-using VelriVex.AbstractVelriVex;
+using static VelriVex.AbstractVelriVex;
 
 namespace QuabeLio.CustomControls.Repeaters.MessageRepeaters
 {

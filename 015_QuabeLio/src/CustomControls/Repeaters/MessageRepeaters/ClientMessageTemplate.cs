@@ -1,5 +1,4 @@
 using SharedResources.Styles;
-using SharedResources.Texts;
 using SharedUI.Helpers;
 using SharedUI.Interfaces;
 using System;

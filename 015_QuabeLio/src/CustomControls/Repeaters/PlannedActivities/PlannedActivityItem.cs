@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Time;
-using VelriVex.AbstractVelriVex;
+using static VelriVex.AbstractVelriVex;
 
 namespace QuabeLio.CustomControls.Repeaters.PlannedActivities
 {

@@ -4,7 +4,6 @@ using SharedUI.Controls.Repeaters.SimpleTextRepeater;
 using Xamarin.Forms;
 using static SharedUI.SharedControls;
 using static SharedResources.Styles.SharedStyles;
-using SharedResources.Texts;
 using SharedUI.Controls.Repeaters;
 
 namespace QuabeLio.CustomControls.Repeaters.PlannedActivities

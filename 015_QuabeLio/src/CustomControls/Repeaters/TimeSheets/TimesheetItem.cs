@@ -8,7 +8,6 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets;
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using TimesheetItemAutomationIds = SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.TimesheetItem;
 
 internal class TimesheetItem : INotifyPropertyChanged
 {
@@ -42,7 +41,7 @@ internal class TimesheetItem : INotifyPropertyChanged
         return timesheetItem;
     }
 
-    public string TestAutomationId => string.Format(TimesheetItemAutomationIds.Item, Status, this.item.ObjectId);
+    public string TestAutomationId => string.Format(SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.TimesheetItem.Item, Status, this.item.ObjectId);
 
     /// <summary>
     /// Builds the first day of the month only to get its short name, so a Month outside 1-12 or a

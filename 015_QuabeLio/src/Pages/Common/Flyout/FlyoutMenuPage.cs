@@ -5,6 +5,7 @@ using SharedCore.AppSkeleton;
 using SharedCore.AppSkeleton.UserSpecificContent;
 using SharedCore.Database.Features;
 using SharedResources.AutomationIds;
+using SharedResources.Images;
 using SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI;
@@ -26,7 +27,6 @@ using DalviDex.AssistedLiving.Communication.Database.Features.QueueableData.Feed
 using TellaRen.Core;
 using Rg.Plugins.Popup.Services;
 using DalviDex.AssistedLiving.DigitalKey.Database.Features.PassedActions;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using DalviDex.AssistedLiving.PersonalAssistance.Controls;
 using SharedUI.Helpers.ColoringHelpers;
 using SharedUI.SharedControlObjects;
@@ -64,7 +64,7 @@ namespace QuabeLio.Pages.Common.Flyout
 
             this.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.Page);
             Title = "Menu";
-            IconImageSource = SharedControls.LoadIconAsSource(IconFont.Menu, SharedStyles.SnowWhite);
+            IconImageSource = SharedControls.LoadIconAsSource(IconFont.Hamburger, SharedStyles.SnowWhite);
             Content = CreateLayout();
         }
 
@@ -126,44 +126,44 @@ namespace QuabeLio.Pages.Common.Flyout
             stackLayout.Children.Add(topSpacer);
 
 
-            var upgradeSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoUpgrade, SharedResource.TextAppInfoUpgradeDesc, SharedControls.LoadIconAsSource(IconFont.Upgrade), null, true);
+            var upgradeSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoUpgrade, SharedResource.TextAppInfoUpgradeDesc, SharedControls.LoadIconAsSource(IconFont.Boxcogarrow), null, true);
 
             upgradeSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.UpgradeCommand));
             upgradeSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowUpgradeSegment));
             upgradeSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.UpgradeAppButton);
             stackLayout.Children.Add(upgradeSegment);
 
-            var reregisterSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoReRegister, SharedResource.TextAppInfoReRegisterDesc, SharedControls.LoadIconAsSource(IconFont.Reregister), null, true);
+            var reregisterSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoReRegister, SharedResource.TextAppInfoReRegisterDesc, SharedControls.LoadIconAsSource(IconFont.Cyclingarrows), null, true);
             reregisterSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.ReregisterCommand));
             reregisterSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowReregisterSegment));
             reregisterSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.ReregisterButton);
             stackLayout.Children.Add(reregisterSegment);
 
-            var deleteLocalSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoEraseData, SharedResource.TextAppInfoEraseDataDesc, SharedControls.LoadIconAsSource(IconFont.Lever), null, true);
+            var deleteLocalSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextAppInfoEraseData, SharedResource.TextAppInfoEraseDataDesc, SharedControls.LoadIconAsSource(IconFont.Trashbin), null, true);
             deleteLocalSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.DeleteDataCommand));
             deleteLocalSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowDeleteDataSegment));
             deleteLocalSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.DeleteAllDataButton);
             stackLayout.Children.Add(deleteLocalSegment);
 
-            var logoutSegment = new InformationSegmentWithIcons(SharedResource.TextAccountLogout, SharedControls.LoadIconAsSource(IconFont.Exit), null);
+            var logoutSegment = new InformationSegmentWithIcons(SharedResource.TextAccountLogout, SharedControls.LoadIconAsSource(IconFont.Logout), null);
             logoutSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.LogoutCommand));
             logoutSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowLogoutSegment));
             logoutSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.LogoutButton);
             stackLayout.Children.Add(logoutSegment);
 
-            var syncDataSegment = new InformationSegmentWithIcons(SharedResource.TextAppInfoSyncData, SharedControls.LoadIconAsSource(IconFont.Reregister), null);
+            var syncDataSegment = new InformationSegmentWithIcons(SharedResource.TextAppInfoSyncData, SharedControls.LoadIconAsSource(IconFont.Cyclingarrows), null);
             syncDataSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.SyncDataCommand));
             syncDataSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowSyncDataSegment));
             syncDataSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.SyncDataButton);
             stackLayout.Children.Add(syncDataSegment);
 
-            var lockAppSegment = new InformationSegmentWithIcons(SharedResource.TextAccountLockApp, SharedControls.LoadIconAsSource(IconFont.Locked), null);
+            var lockAppSegment = new InformationSegmentWithIcons(SharedResource.TextAccountLockApp, SharedControls.LoadIconAsSource(IconFont.Mobiledevicepadlock), null);
             lockAppSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.LockAppCommand));
             lockAppSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowLockAppSegment));
             lockAppSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.ScreenLockButton);
             stackLayout.Children.Add(lockAppSegment);
 
-            var changePasswordSegment = new InformationSegmentWithIcons(SharedResource.ChangePassword, SharedControls.LoadIconAsSource(IconFont.Lock), SharedControls.LoadIconAsSource(IconFont.ChevronRight));
+            var changePasswordSegment = new InformationSegmentWithIcons(SharedResource.ChangePassword, SharedControls.LoadIconAsSource(IconFont.Padlock), SharedControls.LoadIconAsSource(IconFont.Chevronright));
             changePasswordSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.ChangePasswordCommand));
             changePasswordSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowChangePasswordSegment));
             changePasswordSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.ChangePasswordButton);
@@ -175,7 +175,7 @@ namespace QuabeLio.Pages.Common.Flyout
 
             stackLayout.Children.Add(lowerTopSpacer);
 
-            var helpAFriendSegment = new InformationSegmentWithIconAndIconButton(SharedResource.TextHelpAFriend, SharedControls.LoadIconAsSource(IconFont.PlayStore), SharedControls.LoadIconAsSource(IconFont.ListItemInformation, iconColor: SharedStyles.BlueMonday), SharedStyles.BlueMonday12);
+            var helpAFriendSegment = new InformationSegmentWithIconAndIconButton(SharedResource.TextHelpAFriend, SharedControls.LoadIconAsSource(IconFont.Play), SharedControls.LoadIconAsSource(IconFont.Infocircle, iconColor: SharedStyles.BlueMonday), SharedStyles.BlueMonday12);
             helpAFriendSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.HelpAFriendCommand));
             helpAFriendSegment.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowHelpAFriendSegment));
             helpAFriendSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.HelpAFriendButton);
@@ -184,7 +184,7 @@ namespace QuabeLio.Pages.Common.Flyout
             helpAFriendSegment.IconButton.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.HelpAFriendInfoCommand));
             stackLayout.Children.Add(helpAFriendSegment);
 
-            var aboutSegment = new InformationSegmentWithIcons(SharedResource.TextAppInfoAbout, SharedControls.LoadIconAsSource(IconFont.AboutVersion), SharedControls.LoadIconAsSource(IconFont.ChevronRight));
+            var aboutSegment = new InformationSegmentWithIcons(SharedResource.TextAppInfoAbout, SharedControls.LoadIconAsSource(IconFont.Infocircle), SharedControls.LoadIconAsSource(IconFont.Chevronright));
             aboutSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.AboutCommand));
             // The About row has no visibility binding, so it is always shown.
             aboutSegment.SetAutomationId(AutomationIds.DorreVik.CommonDorreVik.FlyoutMenuPage.AboutButton);
@@ -211,7 +211,7 @@ namespace QuabeLio.Pages.Common.Flyout
 
         private DropdownList GetTroubleshootingLayout()
         {
-            var toggleLegacyModeSection = new InformationSegmentWithIcons(SharedResource.TextActivateLegacyMode, SharedControls.LoadIconAsSource(IconFont.PlayStore), null);
+            var toggleLegacyModeSection = new InformationSegmentWithIcons(SharedResource.TextActivateLegacyMode, SharedControls.LoadIconAsSource(IconFont.Play), null);
             toggleLegacyModeSection.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.ActivateLegacyModeCommand));
             toggleLegacyModeSection.SetBinding(VisualElement.IsVisibleProperty, nameof(ViewModel.ShowLegacyModeSegment));
             // The label text and the icon are both bound, so the constructor values are only
@@ -228,12 +228,12 @@ namespace QuabeLio.Pages.Common.Flyout
             // binding.
             checkServerConnection.Icon.SetBinding(Image.SourceProperty, nameof(ViewModel.ServerConnectionImageSource));
 
-            var reportProblemSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextReportAProblemMenuHeader, SharedResource.TextReportAProblemMenuInformation, SharedControls.LoadIconAsSource(IconFont.RoadCone, SharedStyles.RoadConeOrange), null, true);
+            var reportProblemSegment = new InformationSegmentWithHeaderAndIcons(SharedResource.TextReportAProblemMenuHeader, SharedResource.TextReportAProblemMenuInformation, SharedControls.LoadIconAsSource(IconFont.Warningtriangle, SharedStyles.RoadConeOrange), null, true);
 
             reportProblemSegment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.FlyoutMenuPage.ReportProblemButton);
             reportProblemSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.ReportProblemCommand));
 
-            var changeLogLevel = new InformationSegmentWithHeaderAndIcons(SharedResource.ChangeLogLevelHeader, SharedResource.ChangeLogLevelText, SharedControls.LoadIconAsSource(IconFont.Log), null, true)
+            var changeLogLevel = new InformationSegmentWithHeaderAndIcons(SharedResource.ChangeLogLevelHeader, SharedResource.ChangeLogLevelText, SharedControls.LoadIconAsSource(IconFont.Padtext), null, true)
             {
                 Command = ViewModel.ChangeLogLevelCommand
             };
@@ -300,14 +300,14 @@ namespace QuabeLio.Pages.Common.Flyout
             stackLayout.Spacing = 1;
             stackLayout.BackgroundColor = SharedStyles.BackgroundGrayColor;
 
-            var crashSegment = new InformationSegmentWithIcons("Crash app", SharedControls.LoadIconAsSource(IconFont.Warning), null);
+            var crashSegment = new InformationSegmentWithIcons("Crash app", SharedControls.LoadIconAsSource(IconFont.Warningtriangle), null);
             crashSegment.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.CrashCommand));
             stackLayout.Children.Add(crashSegment);
 
             // The constructor text is only the value shown before the binding context arrives. The
             // Information binding below overrides it and follows later changes to
             // CrashWithDelayText.
-            var crashSegmentWithDelay = new InformationSegmentWithIcons(ViewModel.CrashWithDelayText, SharedControls.LoadIconAsSource(IconFont.Warning), null);
+            var crashSegmentWithDelay = new InformationSegmentWithIcons(ViewModel.CrashWithDelayText, SharedControls.LoadIconAsSource(IconFont.Warningtriangle), null);
             crashSegmentWithDelay.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.CrashWithDelayCommand));
             crashSegmentWithDelay.Information.SetBinding(Label.TextProperty, nameof(ViewModel.CrashWithDelayText));
             stackLayout.Children.Add(crashSegmentWithDelay);
@@ -320,7 +320,7 @@ namespace QuabeLio.Pages.Common.Flyout
             disableAllServerCommunicationToggle.Toggled += ViewModel.CellDisableServerCommunication_Toggled;
             stackLayout.Children.Add(disableAllServerCommunicationToggle);
 
-            var testLocks = new InformationSegmentWithIcons("Lock Testinator", SharedControls.LoadIconAsSource(IconFont.Key), null);
+            var testLocks = new InformationSegmentWithIcons("Lock Testinator", SharedControls.LoadIconAsSource(IconFont.Keysafe), null);
             testLocks.SetBinding(CommandGridLayout.CommandProperty, nameof(ViewModel.TestLocksCommand));
             // This binding names SpecialFeaturesContext as its source, so it ignores the inherited
             // page view model. Its visibility follows SpecialFeaturesElevated on that context

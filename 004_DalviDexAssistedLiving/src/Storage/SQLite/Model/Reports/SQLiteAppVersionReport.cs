@@ -10,12 +10,12 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
     class SQLiteAppVersionReport : SQLiteReport
     {
 #region Constants
-        internal static readonly string COLUMN_DEVICE_ID                = "DeviceId";
-        internal static readonly string COLUMN_VERSION                  = "Version";
-        internal static readonly string COLUMN_UPDATED_AT               = "UpdatedAt";
-        internal static readonly string COLUMN_OPERATING_SYSTEM_NAME    = "OperatingSystemName";
-        internal static readonly string COLUMN_OPERATING_SYSTEM_VERSION = "OperatingSystemVersion";
-        internal static readonly string COLUMN_APP_TYPE                 = "AppType";
+        internal const string COLUMN_DEVICE_ID                = "DeviceId";
+        internal const string COLUMN_VERSION                  = "Version";
+        internal const string COLUMN_UPDATED_AT               = "UpdatedAt";
+        internal const string COLUMN_OPERATING_SYSTEM_NAME    = "OperatingSystemName";
+        internal const string COLUMN_OPERATING_SYSTEM_VERSION = "OperatingSystemVersion";
+        internal const string COLUMN_APP_TYPE                 = "AppType";
 #endregion
 
 #region Properties

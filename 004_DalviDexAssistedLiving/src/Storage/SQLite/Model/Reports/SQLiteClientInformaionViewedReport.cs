@@ -8,11 +8,11 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
     class SQLiteClientInformaionViewedReport : SQLiteReport
     {
 #region Constants
-        internal static readonly string COLUMN_RESOURCE_ID          = "ResourceId";
-        internal static readonly string COLUMN_CLIENT_ID            = "ClientId";
-        internal static readonly string COLUMN_PAGE_PATH            = "PagePath";
-        internal static readonly string COLUMN_DEVICE_ID            = "DeviceId";
-        internal static readonly string COLUMN_ORGANIZATION_ID      = "OrganizationId";
+        internal const string COLUMN_RESOURCE_ID          = "ResourceId";
+        internal const string COLUMN_CLIENT_ID            = "ClientId";
+        internal const string COLUMN_PAGE_PATH            = "PagePath";
+        internal const string COLUMN_DEVICE_ID            = "DeviceId";
+        internal const string COLUMN_ORGANIZATION_ID      = "OrganizationId";
 #endregion
 
 #region Properties

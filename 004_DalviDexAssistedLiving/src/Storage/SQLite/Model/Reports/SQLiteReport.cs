@@ -10,8 +10,8 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
     public abstract class SQLiteReport : SQLiteIdentifiableObject
     {
 #region Constants
-        internal static readonly string COLUMN_SUBMITTED    = "Submitted";
-        internal static readonly string COLUMN_CREATED      = "Created";
+        internal const string COLUMN_SUBMITTED    = "Submitted";
+        internal const string COLUMN_CREATED      = "Created";
 #endregion
 
 #region Properties

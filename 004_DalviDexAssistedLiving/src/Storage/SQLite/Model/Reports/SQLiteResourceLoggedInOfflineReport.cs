@@ -9,9 +9,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
     class SQLiteResourceLoggedInOfflineReport : SQLiteReport
     {
 #region Constants
-        internal static readonly string TABLE_NAME          = "ResourceLoggedInOfflineReports";
-        internal static readonly string COLUMN_RESOURCE_ID  = "ResourceId";
-        internal static readonly string COLUMN_LOGGED_IN_AT = "LoggedInAt";
+        internal const string TABLE_NAME          = "ResourceLoggedInOfflineReports";
+        internal const string COLUMN_RESOURCE_ID  = "ResourceId";
+        internal const string COLUMN_LOGGED_IN_AT = "LoggedInAt";
 #endregion
 
 #region Properties

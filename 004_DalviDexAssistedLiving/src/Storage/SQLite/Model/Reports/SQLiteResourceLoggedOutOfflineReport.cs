@@ -9,9 +9,9 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
     class SQLiteResourceLoggedOutOfflineReport : SQLiteReport
     {
 #region Constants
-        internal static readonly string TABLE_NAME = "ResourceLoggedOutOfflineReports";
-        internal static readonly string COLUMN_RESOURCE_ID      = "ResourceId";
-        internal static readonly string COLUMN_LOGGED_OUT_AT    = "LoggedOutAt";
+        internal const string TABLE_NAME = "ResourceLoggedOutOfflineReports";
+        internal const string COLUMN_RESOURCE_ID      = "ResourceId";
+        internal const string COLUMN_LOGGED_OUT_AT    = "LoggedOutAt";
 #endregion
 
 #region Properties

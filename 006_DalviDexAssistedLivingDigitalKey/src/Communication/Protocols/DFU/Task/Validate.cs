@@ -7,7 +7,7 @@ using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Images;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Managers;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Response;
-using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Task;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.DFU.Task;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Task
 {

@@ -12,10 +12,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 
         #region Variables
 
-        [SQLite.Column("SyncId")]
+        [global::SQLite.Column("SyncId")]
         public string SyncId { get; set; } = string.Empty;
 
-        [SQLite.Column("FirmwareAppliedStatus")]
+        [global::SQLite.Column("FirmwareAppliedStatus")]
         public int FirmwareAppliedStatus { get; set; } = default;
 
         #endregion

@@ -12,20 +12,20 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 
         #region Variables
 
-        [SQLite.Column("SyncId")]
+        [global::SQLite.Column("SyncId")]
         public string SyncId { get; set; } = string.Empty;
 
         /// <summary>
         /// Length and offset are stored as given, with no check that the offset stays within the
         /// length.
         /// </summary>
-        [SQLite.Column("FirmwareLength")]
+        [global::SQLite.Column("FirmwareLength")]
         public int FirmwareLength { get; set; } = default;
 
-        [SQLite.Column("FirmwareOffset")]
+        [global::SQLite.Column("FirmwareOffset")]
         public int FirmwareOffset { get; set; } = default;
 
-        [SQLite.Column("FirmwareDistributionStatus")]
+        [global::SQLite.Column("FirmwareDistributionStatus")]
         public int FirmwareDistributionStatus { get; set; } = default;
 
         #endregion

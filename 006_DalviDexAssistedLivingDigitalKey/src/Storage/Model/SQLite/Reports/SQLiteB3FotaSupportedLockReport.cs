@@ -19,7 +19,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("IsB3FotaSupported")]
+        [global::SQLite.Column("IsB3FotaSupported")]
         public Boolean IsB3FotaSupported { get; set; }
 
         #endregion

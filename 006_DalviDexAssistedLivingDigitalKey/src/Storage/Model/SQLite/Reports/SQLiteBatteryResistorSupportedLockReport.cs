@@ -10,7 +10,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("IsResistorSupported")]
+        [global::SQLite.Column("IsResistorSupported")]
         public Boolean IsResistorSupported { get; set; }
 
         #endregion

@@ -19,29 +19,29 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("ValueBefore")]
+        [global::SQLite.Column("ValueBefore")]
         public Int32 ValueBefore { get; set; }
 
-        [SQLite.Column("ValueAfter")]
+        [global::SQLite.Column("ValueAfter")]
         public Int32 ValueAfter { get; set; }
 
         /// <summary>
         /// The nullable columns keep "not reported" apart from zero; a null stays null in both
         /// directions.
         /// </summary>
-        [SQLite.Column("BatteryDepassivationAttempts")]
+        [global::SQLite.Column("BatteryDepassivationAttempts")]
         public Int32? BatteryDepassivationAttempts { get; set; }
 
-        [SQLite.Column("TemperatureCelsius")]
+        [global::SQLite.Column("TemperatureCelsius")]
         public Int32? TemperatureCelsius { get; set; }
 
-        [SQLite.Column("ResistorValueBefore")]
+        [global::SQLite.Column("ResistorValueBefore")]
         public Int32? ResistorValueBefore { get; set; }
 
-        [SQLite.Column("ResistorValueAfter")]
+        [global::SQLite.Column("ResistorValueAfter")]
         public Int32? ResistorValueAfter { get; set; }
 
-        [SQLite.Column("EnergyCost")]
+        [global::SQLite.Column("EnergyCost")]
         public Int32? EnergyCost { get; set; }
 
         #endregion

@@ -26,13 +26,13 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         /// The column names carry "Software" although the model stores bootloader Major, Minor and
         /// Revision.
         /// </summary>
-        [SQLite.Column("SoftwareVersionMajor")]
+        [global::SQLite.Column("SoftwareVersionMajor")]
         public int SoftwareVersionMajor { get; set; }
 
-        [SQLite.Column("SoftwareVersionMinor")]
+        [global::SQLite.Column("SoftwareVersionMinor")]
         public int SoftwareVersionMinor { get; set; }
 
-        [SQLite.Column("SoftwareVersionRevision")]
+        [global::SQLite.Column("SoftwareVersionRevision")]
         public int SoftwareVersionRevision { get; set; }
 
         #endregion

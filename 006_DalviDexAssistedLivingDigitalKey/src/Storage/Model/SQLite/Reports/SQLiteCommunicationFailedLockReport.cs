@@ -20,13 +20,13 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("ErrorCode")]
+        [global::SQLite.Column("ErrorCode")]
         public Int32 ErrorCode { get; set; }
 
         /// <summary>
         /// Both codes are stored as raw integers; their meaning is not interpreted here.
         /// </summary>
-        [SQLite.Column("MinorErrorCode")]
+        [global::SQLite.Column("MinorErrorCode")]
         public Int32 MinorErrorCode { get; set; }
 
         #endregion

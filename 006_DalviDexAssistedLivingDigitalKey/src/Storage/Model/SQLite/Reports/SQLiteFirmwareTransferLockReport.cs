@@ -13,24 +13,24 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 
         #region Variables
 
-        [SQLite.Column("FileIdentifier")]
+        [global::SQLite.Column("FileIdentifier")]
         public string FileIdentifier { get; set; } = string.Empty;
 
-        [SQLite.Column("FileSize")]
+        [global::SQLite.Column("FileSize")]
         public int FileSize { get; set; } = default;
 
         /// <summary>
         /// The byte count is stored independently of FileSize; nothing here keeps it at or below
         /// the file size.
         /// </summary>
-        [SQLite.Column("BytesTransfered")]
+        [global::SQLite.Column("BytesTransfered")]
         public int BytesTransfered { get; set; } = default;
 
         /// <summary>
         /// The enum is stored through SQLite-net as its underlying integer, so reordering its
         /// members changes what old rows mean.
         /// </summary>
-        [SQLite.Column("Status")]
+        [global::SQLite.Column("Status")]
         public FirmwareTransferStatus Status { get; set; } = default;
 
         #endregion

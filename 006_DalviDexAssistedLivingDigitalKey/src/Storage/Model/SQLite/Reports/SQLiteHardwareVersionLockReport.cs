@@ -15,7 +15,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 
         #region Variables
 
-        [SQLite.Column("HardwareVersion")]
+        [global::SQLite.Column("HardwareVersion")]
         public string HardwareVersion { get; set; } = string.Empty;
 
         #endregion

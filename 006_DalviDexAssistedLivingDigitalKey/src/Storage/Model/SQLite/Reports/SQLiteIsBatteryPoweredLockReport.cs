@@ -19,7 +19,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("IsBatteryPowered")]
+        [global::SQLite.Column("IsBatteryPowered")]
         public Boolean IsBatteryPowered { get; set; }
 
         #endregion

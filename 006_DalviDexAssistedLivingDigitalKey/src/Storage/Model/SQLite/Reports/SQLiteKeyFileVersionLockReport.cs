@@ -21,10 +21,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         /// <summary>
         /// Stored as a 32-bit integer, unlike the 64-bit installed version in the blacklist report.
         /// </summary>
-        [SQLite.Column("InstalledVersion")]
+        [global::SQLite.Column("InstalledVersion")]
         public Int32 InstalledVersion { get; set; }
 
-        [SQLite.Column("DidUpdateLock")]
+        [global::SQLite.Column("DidUpdateLock")]
         public Boolean DidUpdateLock { get; set; }
 
         #endregion

@@ -18,7 +18,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed variables
-        [SQLite.Column("Latchbolt")]
+        [global::SQLite.Column("Latchbolt")]
         public Boolean Latchbolt { get; set; }
 
         #endregion

@@ -24,13 +24,13 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         /// <summary>
         /// A 64-bit column, so versions above Int32.MaxValue survive the round trip.
         /// </summary>
-        [SQLite.Column("InstalledVersion")]
+        [global::SQLite.Column("InstalledVersion")]
         public Int64 InstalledVersion { get; set; }
 
-        [SQLite.Column("DidUpdateLock")]
+        [global::SQLite.Column("DidUpdateLock")]
         public Boolean DidUpdateLock { get; set; }
 
-        [SQLite.Column("BlacklistId")]
+        [global::SQLite.Column("BlacklistId")]
         public String BlacklistId { get; set; } = String.Empty;
 
         #endregion

@@ -26,23 +26,23 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region Variables
 
         // SQLite backed properties
-        [SQLite.Column("LockId")]
+        [global::SQLite.Column("LockId")]
         public String LockId { get; set; } = String.Empty;
 
         /// <summary>
         /// All id columns default to empty strings, so a fresh row never holds null until it is
         /// mapped.
         /// </summary>
-        [SQLite.Column("OrganizationId")]
+        [global::SQLite.Column("OrganizationId")]
         public String OrganizationId { get; set; } = String.Empty;
 
-        [SQLite.Column("ResourceId")]
+        [global::SQLite.Column("ResourceId")]
         public String ResourceId { get; set; } = String.Empty;
 
-        [SQLite.Column("MobilePhoneId")]
+        [global::SQLite.Column("MobilePhoneId")]
         public String MobilePhoneId { get; set; } = String.Empty;
 
-        [SQLite.Column("LocationId")]
+        [global::SQLite.Column("LocationId")]
         public String LocationId { get; set; } = String.Empty;
 
         #endregion

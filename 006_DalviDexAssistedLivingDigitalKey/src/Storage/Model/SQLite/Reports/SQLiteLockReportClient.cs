@@ -27,10 +27,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 
 		// SQLite backed properties
 
-		[SQLite.Column("LockReportId")]
+		[global::SQLite.Column("LockReportId")]
 		public String LockReportId { get; set; } = String.Empty;
 
-		[SQLite.Column("ClientId")]
+		[global::SQLite.Column("ClientId")]
 		public String ClientId { get; set; } = String.Empty;
 
 		#endregion

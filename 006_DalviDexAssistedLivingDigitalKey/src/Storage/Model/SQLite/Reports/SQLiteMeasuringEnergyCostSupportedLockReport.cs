@@ -9,7 +9,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         /// <summary>
         /// No table name is declared here, so any inherited one applies.
         /// </summary>
-        [SQLite.Column("IsMeasuringEnergyCostSupported")]
+        [global::SQLite.Column("IsMeasuringEnergyCostSupported")]
         public Boolean IsMeasuringEnergyCostSupported { get; set; }
 
         #endregion

@@ -9,25 +9,25 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Views
     /// </summary>
     class SQLiteClientsAmountOfDevicesView : IMappedModelObject
     {
-        [SQLite.Column("ClientId")]
+        [global::SQLite.Column("ClientId")]
         public string ClientId { get; set; } = string.Empty;
 
-        [SQLite.Column("ClientExternalId")]
+        [global::SQLite.Column("ClientExternalId")]
         public string ClientExternalId { get; set; } = string.Empty;
 
-        [SQLite.Column("LockCount")]
+        [global::SQLite.Column("LockCount")]
         public int LockCount { get; set; }
 
-        [SQLite.Column("LocationCount")]
+        [global::SQLite.Column("LocationCount")]
         public int LocationCount { get; set; }
 
-        [SQLite.Column("KeysafeCount")]
+        [global::SQLite.Column("KeysafeCount")]
         public int KeysafeCount { get; set; }
 
-        [SQLite.Column("MedicCount")]
+        [global::SQLite.Column("MedicCount")]
         public int MedicCount { get; set; }
 
-        [SQLite.Column("BluetoothTagCount")]
+        [global::SQLite.Column("BluetoothTagCount")]
         public int BluetoothTagCount { get; set; }
 
         #region Methods

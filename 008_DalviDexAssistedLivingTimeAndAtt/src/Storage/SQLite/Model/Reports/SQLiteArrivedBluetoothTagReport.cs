@@ -37,6 +37,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports
         public string ClientId { get; set; } = string.Empty;
         #endregion
 
+        public SQLiteArrivedBluetoothTagReport()
+        {
+        }
+
+        public SQLiteArrivedBluetoothTagReport(ArrivedBluetoothTagReport report)
+        {
+            this.MapFromModel(report);
+        }
+
         /// <summary>
         /// SQLiteReport copies its fields first. It returns false on failure or when the model is
         /// not an ArrivedBluetoothTagReport.

@@ -50,6 +50,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports
 
         #region Methods
 
+        public SQLiteArrivedNfcReport()
+        {
+        }
+
+        public SQLiteArrivedNfcReport(ArrivedNfcReport report)
+        {
+            this.MapFromModel(report);
+        }
+
         public override bool MapFromModel(object modelObject)
         {
             // The base fields are mapped first; a false from the base stops the mapping before any

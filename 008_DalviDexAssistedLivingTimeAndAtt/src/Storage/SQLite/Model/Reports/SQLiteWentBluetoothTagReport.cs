@@ -51,6 +51,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports
 
         #region Methods
 
+        public SQLiteWentBluetoothTagReport()
+        {
+        }
+
+        public SQLiteWentBluetoothTagReport(WentBluetoothTagReport report)
+        {
+            this.MapFromModel(report);
+        }
+
         public override bool MapFromModel(object modelObject)
         {
             // A false from the base mapping ends here, leaving the tag and ID fields unchanged.

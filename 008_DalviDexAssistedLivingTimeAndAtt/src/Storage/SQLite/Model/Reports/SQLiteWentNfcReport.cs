@@ -50,6 +50,15 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model.Reports
 
         #region Methods
 
+        public SQLiteWentNfcReport()
+        {
+        }
+
+        public SQLiteWentNfcReport(WentNfcReport report)
+        {
+            this.MapFromModel(report);
+        }
+
         public override bool MapFromModel(object modelObject)
         {
             // The base result is checked first, so a failed base mapping returns false without

@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.Bluetooth.Transport;
-using DalviDex.Interface.Bluetooth;
+using DalviDex.Bluetooth.Interfaces;
 using static Android.Bluetooth.BluetoothGatt;
 
 namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral

@@ -1,0 +1,15 @@
+using SharedCore.Response;
+
+namespace DalviDex.AssistedLiving.DigitalKey.Response
+{
+    /// <summary>
+    /// Reply of a lock setting change; tells whether the change was reported.
+    /// </summary>
+    public class SetRequiresLiftedDoorHandleBeforeLockingResponse : AbstractResponse
+    {
+        /// <summary>
+        /// Whether the setting was reported to the backend.
+        /// </summary>
+        public bool Success { get; set; }
+    }
+}

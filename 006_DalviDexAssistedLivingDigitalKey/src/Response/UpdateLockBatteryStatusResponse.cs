@@ -1,0 +1,11 @@
+using SharedCore.Response;
+
+namespace DalviDex.AssistedLiving.DigitalKey.Response
+{
+    /// <summary>
+    /// Empty reply. The outcome is carried by the base response.
+    /// </summary>
+    public class UpdateLockBatteryStatusResponse : AbstractResponse
+    {
+    }
+}
