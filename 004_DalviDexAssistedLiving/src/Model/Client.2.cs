@@ -32,6 +32,7 @@ namespace DalviDex.AssistedLiving.Model
     {
         Favourite = 1,
         LastVisited = 2,
+        CabinetLockControlled = 3,
         Unknown = 255
     }
 

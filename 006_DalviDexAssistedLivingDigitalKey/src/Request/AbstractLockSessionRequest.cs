@@ -426,7 +426,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 await Core.ActivateScreenLockInternal();
 
                 // Abort request -- client needs to unlock screen first!
-                throw new AssistedLivingException(AssistedLivingErrorCode.RequestAbortedClientScreenLocked);
+                throw new AssistedLivingException(AssistedLivingErrorCode.ScreenLockImminent);
             }
 
             // -- Automatic time setting for server connection request

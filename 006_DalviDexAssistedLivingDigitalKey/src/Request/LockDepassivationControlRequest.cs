@@ -13,6 +13,7 @@ using DalviDex.Bluetooth.Transport;
 
 using SharedCore.Exceptions;
 using SharedCore.Logging;
+using SharedCore.Helpers;
 
 namespace DalviDex.AssistedLiving.DigitalKey.Request
 {

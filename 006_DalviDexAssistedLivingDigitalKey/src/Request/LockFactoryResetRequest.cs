@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using SharedCore.Exceptions;
 using SharedCore.Logging;
+using SharedCore.Helpers;
 
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model;

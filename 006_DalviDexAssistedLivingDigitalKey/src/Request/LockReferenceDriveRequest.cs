@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
+using SharedCore.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Model.Reports;
 using DalviDex.AssistedLiving.DigitalKey.Response;

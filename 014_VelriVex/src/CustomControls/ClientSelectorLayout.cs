@@ -4,6 +4,7 @@ using SharedResources.AutomationIds;
 using SharedResources.Styles;
 using SharedUI.Controls;
 using SharedUI.Helpers;
+using VelriVex.CustomControls.Repeaters.ClientsRepeater;
 using Xamarin.Forms;
 using static SharedUI.SharedControls;
 
@@ -80,7 +81,7 @@ namespace VelriVex.CustomControls
             };
             // The label binds to a Name property through LockSelectorViewModel's member name, so
             // any context with Name works.
-            label.SetBinding(Label.TextProperty, nameof(LockSelectorViewModel.Name));
+            label.SetBinding(Label.TextProperty, nameof(ClientItem.Name));
 
             grid.Children.Add(icon, 0, 0);
             grid.Children.Add(label, 1, 0);

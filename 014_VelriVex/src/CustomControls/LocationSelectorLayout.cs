@@ -4,6 +4,7 @@ using SharedResources.AutomationIds;
 using SharedResources.Styles;
 using SharedUI.Controls;
 using SharedUI.Helpers;
+using VelriVex.CustomControls.Repeaters.LocationsRepeater;
 using Xamarin.Forms;
 using static SharedUI.SharedControls;
 
@@ -77,7 +78,7 @@ namespace VelriVex.CustomControls
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Center
             };
-            label.SetBinding(Label.TextProperty, nameof(LocationSelectorViewModel.Name));
+            label.SetBinding(Label.TextProperty, nameof(LocationItem.Name));
 
             grid.Children.Add(icon, 0, 0);
             grid.Children.Add(label, 1, 0);

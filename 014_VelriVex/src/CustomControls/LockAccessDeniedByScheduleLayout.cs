@@ -1,3 +1,4 @@
+using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
 using SharedResources.AutomationIds;
 using SharedResources.Styles;
@@ -43,8 +44,8 @@ namespace VelriVex.CustomControls
             // stays hidden and empty otherwise.
             if(workspaceManager.ActiveLockAccessSchedules != null)
             {
-                SetBinding(IsVisibleProperty, new Binding(nameof(LockAccessDeniedByScheduleViewModel.AccessIsDenied)));
-                textLabel.SetBinding(Label.TextProperty, new Binding(nameof(LockAccessDeniedByScheduleViewModel.AccessDeniedReason)));
+                SetBinding(IsVisibleProperty, new Binding(nameof(LockAccessSchedule.AccessIsDenied)));
+                textLabel.SetBinding(Label.TextProperty, new Binding(nameof(LockAccessSchedule.AccessDeniedReason)));
                 // Set after the bindings, so both resolve against the schedules object, which is
                 // expected to expose AccessIsDenied and AccessDeniedReason.
                 BindingContext = workspaceManager.ActiveLockAccessSchedules;                

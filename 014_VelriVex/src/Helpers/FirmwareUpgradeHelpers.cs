@@ -72,7 +72,7 @@ namespace VelriVex.Helpers
 
                     // This relies on the enum order: every status at or past Critical blocks the
                     // upgrade.
-                    if (this.selectedLock.LastKnownBatteryStatus >= LockBatteryStatus.Critical)
+                    if (this.selectedLock.LastKnownBatteryStatus >= BatteryStatus.Critical)
                     {
                         await this.navigation.ShowAlert($"{SharedResource.TextFirmwareUpgradeUnableToStart}{ Environment.NewLine }{ SharedResource.TextGenericReason} { SharedResource.TextAppInfoBatteryCritical}", null, SharedResource.ButtonOk);
                         return false;

@@ -170,7 +170,7 @@ namespace VelriVex.ViewModels
                 }
 
                 // dismiss popup
-                Navigation.BackTo<MainPageViewModel>();
+                await navigation.PopPopupAsync();
             }
             catch (DigitalKeyException nkex)
             {

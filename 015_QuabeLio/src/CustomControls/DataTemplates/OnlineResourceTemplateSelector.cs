@@ -5,6 +5,7 @@ using SharedUI.Controls;
 using SharedUI.Controls.InformationSegments;
 using SharedUI.Helpers;
 using DalviDex.AssistedLiving.Communication.Model;
+using DalviDex.AssistedLiving.Model;
 using Xamarin.Forms;
 using SharedResources.AutomationIds;
 
@@ -102,7 +103,7 @@ namespace QuabeLio.CustomControls.DataTemplates
             // FallbackValue shows "unknown" when Resource is null or the path cannot be resolved.
             var bindingResourceName = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.Fullname)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.Fullname)}",
                 FallbackValue = SharedResource.TextUnknown
             };
 
@@ -110,7 +111,7 @@ namespace QuabeLio.CustomControls.DataTemplates
             // fallback, so tests can find rows by name.
             var automationBindingResourceName = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.Fullname)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.Fullname)}",
                 StringFormat = AutomationIds.HomeCare.Communication.ConversationsPage.ResourceNameLabel,
                 FallbackValue = string.Format(AutomationIds.HomeCare.Communication.ConversationsPage.ResourceNameLabel, SharedResource.TextUnknown)
             };
@@ -122,14 +123,14 @@ namespace QuabeLio.CustomControls.DataTemplates
             // followed by the id.
             var bindingResourceId = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.ObjectId)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.ObjectId)}",
                 StringFormat = $"{SharedResource.TextResourceId} {{0}}",
                 FallbackValue = $"{SharedResource.TextResourceId} {SharedResource.TextUnknown}"
             };
 
             var automationBindingResourceId = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.ObjectId)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.ObjectId)}",
                 StringFormat = AutomationIds.HomeCare.Communication.ConversationsPage.ResourceIdLabel,
                 FallbackValue = string.Format(AutomationIds.HomeCare.Communication.ConversationsPage.ResourceIdLabel, SharedResource.TextUnknown)
             };
@@ -141,7 +142,7 @@ namespace QuabeLio.CustomControls.DataTemplates
             // with the same name get the same id.
             var automationBindingOnlineStatus = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.Fullname)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.Fullname)}",
                 StringFormat = AutomationIds.HomeCare.Communication.ConversationsPage.ResourceOnlineStatusIcon,
                 FallbackValue = string.Format(AutomationIds.HomeCare.Communication.ConversationsPage.ResourceOnlineStatusIcon, SharedResource.TextUnknown)
             };
@@ -149,7 +150,7 @@ namespace QuabeLio.CustomControls.DataTemplates
 
             var automationBindingCallButton = new Binding
             {
-                Path = $"{nameof(ResourceStatus.Resource)}.{nameof(Resource.Fullname)}",
+                Path = $"{nameof(ResourceOnlineStatus.Resource)}.{nameof(Resource.Fullname)}",
                 StringFormat = AutomationIds.HomeCare.Communication.ConversationsPage.ResourceCallButton,
                 FallbackValue = string.Format(AutomationIds.HomeCare.Communication.ConversationsPage.ResourceCallButton, SharedResource.TextUnknown)
             };

@@ -12,7 +12,6 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.Bluetooth;
 using DalviDex.Bluetooth.Interfaces;
 using VelriVex;
-using VelriVex.Core.Interfaces.Request;
 using VelriVex.Helpers;
 using SharedCore.Logging;
 using SharedCore.Request;
@@ -168,7 +167,7 @@ namespace QuabeLio.Pages.Common
             {
                 ItemsSource = new List<DFU.Mode>
                 {
-                    DFU.Mode.Modern, DFU.Mode.Legacy, DFU.Mode.Dynamic
+                    DFU.Mode.TEST_ONLY, DFU.Mode.CONFIRM_ONLY, DFU.Mode.TEST_AND_CONFIRM
                 },
                 SelectedIndex = 0,
             };

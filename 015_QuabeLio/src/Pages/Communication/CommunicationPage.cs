@@ -17,13 +17,13 @@ using tmp = SharedUI.Controls.CollectionViewControls;
 using QuabeLio.Viewmodels.Communication;
 using tmp1 = SharedUI.Controls.PileControls;
 using VelriVex;
-using VelriVex.Toolbar;
 using SharedUI.Helpers;
 using QuabeLio.CustomControls.BindingConverters;
 using QuabeLio.CustomControls.DataTemplates;
 using SharedUI.ViewModels.BindableViewModels;
 using SharedCore.Logging;
 using DalviDex.AssistedLiving.Communication;
+using DalviDex.AssistedLiving.Communication.Model;
 
 namespace QuabeLio.Pages.Communication
 {

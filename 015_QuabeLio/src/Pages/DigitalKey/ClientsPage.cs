@@ -6,11 +6,9 @@ using SharedUI.Controls.SegmentControls;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
-using SharedUI.SharedControls;
+using static SharedUI.SharedControls;
 
-using VelriVex.AbstractVelriVex;
-using VelriVex.AbstractVelriVex.Core;
-using VelriVex.AbstractVelriVex.Core.EventArgs;
+using VelriVex;
 using VelriVex.Appearance;
 using VelriVex.CustomControls;
 using VelriVex.CustomControls.BindingConverters;
@@ -21,7 +19,6 @@ using Xamarin.Forms;
 using EqualityConverter = SharedUI.ValueConveters.EqualityConverter;
 
 using Resource = SharedResources.Resources.SharedResource;
-using StandaloneStyle = QuabeLio.AbstractQuabeLio.Appearance.Styles.DalviDexStandaloneStyles;
 
 namespace QuabeLio.Pages.DigitalKey
 {
@@ -136,9 +133,9 @@ namespace QuabeLio.Pages.DigitalKey
                 RemainingItemsThresholdReachedCommand = clientsViewModel.LoadClientsCommand,
                 BackgroundColor = SharedResources.Styles.SharedStyles.BackgroundGrayColor,
                 ItemTemplate = new DataTemplate(() => new ClientItemLayout(clientsViewModel.OpenClientDetailPageCommand,
-                                                                           AssistedLivingManager.Authorization,
-                                                                           DigitalKeyManager.Authorization,
-                                                                           TimeAndAttendance.Authorization)),
+                                                                           AbstractVelriVex.Core.AssistedLivingManager.Authorization,
+                                                                           AbstractVelriVex.Core.DigitalKeyManager.Authorization,
+                                                                           AbstractVelriVex.Core.TimeAndAttendance.Authorization)),
             };
 
             allContainer.Children.Add(allSearchBar);
@@ -181,9 +178,9 @@ namespace QuabeLio.Pages.DigitalKey
                 ItemsLayout = new LinearItemsLayout(ItemsLayoutOrientation.Vertical) { ItemSpacing = 1 },
                 BackgroundColor = SharedResources.Styles.SharedStyles.BackgroundGrayColor,
                 ItemTemplate = new DataTemplate(() => new ClientItemLayout(clientsViewModel.OpenClientDetailPageCommand,
-                    AssistedLivingManager.Authorization,
-                    DigitalKeyManager.Authorization,
-                    TimeAndAttendance.Authorization)),
+                    AbstractVelriVex.Core.AssistedLivingManager.Authorization,
+                    AbstractVelriVex.Core.DigitalKeyManager.Authorization,
+                    AbstractVelriVex.Core.TimeAndAttendance.Authorization)),
             };
 
             latestContainer.Children.Add(latestSearchBar);
@@ -193,7 +190,7 @@ namespace QuabeLio.Pages.DigitalKey
 
             // Without this permission the Search segment and its container are never created, so
             // only two segments exist and the Search index can never be selected.
-            if (DigitalKeyManager.Authorization.Permissions.IsDigitalKeyManagementEnabled)
+            if (AbstractVelriVex.Core.DigitalKeyManager.Authorization.Permissions.IsDigitalKeyManagementEnabled)
             {
                 //Search
                 clientSegmentControl.AddSegment(Resource.TabSearch);
@@ -239,7 +236,7 @@ namespace QuabeLio.Pages.DigitalKey
                         lockSegment.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
                         lockSegment.SetAutomationBindingWithName();
 
-                        lockSegment.Information.SetBinding(Label.TextProperty, nameof(SearchLockItem.DisplayName));
+                        lockSegment.Information.SetBinding(Label.TextProperty, nameof(RenritoMixedListItem.DisplayName));
 
 
                         return lockSegment;

@@ -5,9 +5,9 @@ using SharedUI.Controls.InformationSegments;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
-using SharedUI.SharedControls;
+using static SharedUI.SharedControls;
 
-using VelriVex.AbstractVelriVex.Core;
+using VelriVex;
 using VelriVex.Appearance;
 using VelriVex.CustomControls;
 using VelriVex.CustomControls.Repeaters.DeviceControlRepeater;
@@ -70,11 +70,11 @@ namespace QuabeLio.Pages.DigitalKey
 
             Label locationLocksLabel = SharedControls.GetHeaderLabel(Resource.TextLocationLocks);
 
-            LockAccessDeniedByScheduleLayout lockAccessDeniedByScheduleLayout = new LockAccessDeniedByScheduleLayout(DigitalKeyManager.CurrentWorkspace);
+            LockAccessDeniedByScheduleLayout lockAccessDeniedByScheduleLayout = new LockAccessDeniedByScheduleLayout(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace);
 
             // The repeater shows the LocationLocks items and raises lock and unlock events that
             // the view model handles.
-            locationLocksRepeater = new DeviceControlRepeater(DigitalKeyManager.CurrentWorkspace, 8);
+            locationLocksRepeater = new DeviceControlRepeater(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
             locationLocksRepeater.UnlockEvent += ViewModel.LocationLocksRepeater_UnlockEvent;
             locationLocksRepeater.LockEvent += ViewModel.LocationLocksRepeater_LockEvent;
             locationLocksRepeater.ItemsSource = ViewModel.LocationLocks;

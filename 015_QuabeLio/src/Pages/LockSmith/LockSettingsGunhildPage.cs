@@ -84,7 +84,7 @@ namespace QuabeLio.Pages.LockSmith
             // The path is taken from LockSettingsViewModel while the BindingContext is a
             // LockSettingsGunhildViewModel. Binding paths are plain strings, so the view model
             // only needs a property with the same name.
-            liftDoorBeforeLockingSwitch.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsViewModel.LiftDoorHandleBeforeLocking), BindingMode.TwoWay);
+            liftDoorBeforeLockingSwitch.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsGunhildViewModel.LiftDoorHandleBeforeLocking), BindingMode.TwoWay);
             liftDoorBeforeLockingSwitch.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsLiftDoorHandleBeforeLocking)));
             // The command runs on every Toggled event, including one raised when the two-way
             // binding sets the value. Its task is not awaited, so a failure is not seen here.
@@ -92,13 +92,13 @@ namespace QuabeLio.Pages.LockSmith
 
             var sluggishDoorSwicth = new SwitchWithText(SharedResource.TextSluggishDoor);
             sluggishDoorSwicth.Switch.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.SluggishDoorSwitch);
-            sluggishDoorSwicth.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsViewModel.SluggishDoor), BindingMode.TwoWay);
+            sluggishDoorSwicth.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsGunhildViewModel.SluggishDoor), BindingMode.TwoWay);
             sluggishDoorSwicth.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsSluggishDoor)));
             sluggishDoorSwicth.Toggled += (sender, e) => lockSettingsViewModel.SwitchSluggishDoorCommand.ExecuteAsync(e);
 
             var latchboltSwitch = new SwitchWithText(SharedResource.TextLatchbolt);
             latchboltSwitch.Switch.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.LatchboltSwitch);
-            latchboltSwitch.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsViewModel.Latchbolt), BindingMode.TwoWay);
+            latchboltSwitch.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsGunhildViewModel.Latchbolt), BindingMode.TwoWay);
             latchboltSwitch.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsLatchbolt)));
             latchboltSwitch.Toggled += (sender, e) => lockSettingsViewModel.SwitchLatchboltCommand.ExecuteAsync(e);
 
@@ -115,7 +115,7 @@ namespace QuabeLio.Pages.LockSmith
             // binding then keeps the two in sync.
             var blerangeSlider = new SliderWithText(-8, 8, lockSettingsViewModel.BLERange);
             blerangeSlider.Slider.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.BLERangeSlider);
-            blerangeSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsViewModel.BLERange), BindingMode.TwoWay);
+            blerangeSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsGunhildViewModel.BLERange), BindingMode.TwoWay);
             blerangeSlider.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsAdjustableBLERange)));
 
             stackLayout.Children.Add(blerangeLabel);
@@ -127,7 +127,7 @@ namespace QuabeLio.Pages.LockSmith
             // Latch bolt hold time is limited to 1 through 15.
             var latchboltHoldTimeSlider = new SliderWithText(1, 15, lockSettingsViewModel.LatchBoltHoldTime);
             latchboltHoldTimeSlider.Slider.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.LatchBoltHoldTimeSlider);
-            latchboltHoldTimeSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsViewModel.LatchBoltHoldTime), BindingMode.TwoWay);
+            latchboltHoldTimeSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsGunhildViewModel.LatchBoltHoldTime), BindingMode.TwoWay);
             latchboltHoldTimeSlider.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsLatchBoltHoldTime)));
 
             stackLayout.Children.Add(latchboltHoldTimeLabel);
@@ -139,7 +139,7 @@ namespace QuabeLio.Pages.LockSmith
             // Release rotation percent runs from 0 to 200, so values above 100 are allowed.
             var releaseRotationPercentSlider = new SliderWithText(0, 200, lockSettingsViewModel.ReleaseRotationPercent);
             releaseRotationPercentSlider.Slider.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.ReleaseRotationPercentSlider);
-            releaseRotationPercentSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsViewModel.ReleaseRotationPercent), BindingMode.TwoWay);
+            releaseRotationPercentSlider.Slider.SetBinding(Slider.ValueProperty, nameof(LockSettingsGunhildViewModel.ReleaseRotationPercent), BindingMode.TwoWay);
             releaseRotationPercentSlider.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsReleaseRotationPercent)));
 
             stackLayout.Children.Add(releaseRotationPercentLabel);

@@ -14,7 +14,7 @@ using SharedUI.Controls.InformationSegments;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
-using SharedUI.SharedControls;
+using static SharedUI.SharedControls;
 using QuabeLio.ValueConverters;
 
 namespace QuabeLio.Pages.LockSmith

@@ -1,5 +1,5 @@
 using Xamarin.Forms;
-using DalviDex.AssistedLiving.DigitalKey.Helpers.FirmwareHelpers;
+using static DalviDex.AssistedLiving.DigitalKey.Helpers.FirmwareHelpers;
 using TellaRen;
 using VelriVex.Appearance;
 using VelriVex.CustomControls;
@@ -18,7 +18,6 @@ using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.ValueConveters;
-using QuabeLio.Viewmodels.Locksmith.SoftwareUpdates;
 using SharedUI.Utils;
 
 namespace QuabeLio.Pages.LockSmith
@@ -77,7 +76,7 @@ namespace QuabeLio.Pages.LockSmith
                     // DisconnectedLockTappedCommand receives the lock object.
                     grid.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
                     grid.SetAutomationBindingWithName("SerialNumber", AutomationIds.HomeCare.Locksmith.StartPage.LockItem.Item);
-                    grid.Information.SetBinding(Label.TextProperty, nameof(LocksmithLock.SerialNumber));
+                    grid.Information.SetBinding(Label.TextProperty, nameof(DalviDex.AssistedLiving.DigitalKey.Model.Lock.SerialNumber));
 
                     return grid;
                 }),
@@ -133,8 +132,8 @@ namespace QuabeLio.Pages.LockSmith
                     var batteryStatusIcon = SharedControls.LoadIconAsImage("\uE90C", SharedStyles.TomatoRed, SharedStyles.ImageSizeMedium);
                     // The battery icon shows only for locks where ShowBatteryStatus is true; its
                     // image is picked by the converter from BatteryStatus.
-                    batteryStatusIcon.SetBinding(IsVisibleProperty, nameof(LocksmithLock.ShowBatteryStatus));
-                    batteryStatusIcon.SetBinding(Image.SourceProperty, new Binding(nameof(LocksmithLock.BatteryStatus), BindingMode.Default, new BatteryStatusImageConverter(SharedStyles.TomatoRed)));
+                    batteryStatusIcon.SetBinding(IsVisibleProperty, nameof(RenritoMixedListItem.ShowBatteryStatus));
+                    batteryStatusIcon.SetBinding(Image.SourceProperty, new Binding(nameof(RenritoMixedListItem.BatteryStatus), BindingMode.Default, new BatteryStatusImageConverter(SharedStyles.TomatoRed)));
 
                     var grid = new InformationSegmentWithMultipleIcons(string.Empty, new Image[] { batteryStatusIcon })
                     {
@@ -145,7 +144,7 @@ namespace QuabeLio.Pages.LockSmith
                     // LockTappedCommand.
                     grid.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
                     grid.SetAutomationBindingWithName("TestAutomationId", null);
-                    grid.Information.SetBinding(Label.TextProperty, nameof(LocksmithLock.DisplayName));
+                    grid.Information.SetBinding(Label.TextProperty, nameof(RenritoMixedListItem.DisplayName));
                     return grid;
                 }),
             };

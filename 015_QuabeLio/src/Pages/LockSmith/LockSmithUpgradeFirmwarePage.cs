@@ -1,4 +1,4 @@
-using DalviDex.AssistedLiving.DigitalKey.Helpers.FirmwareHelpers;
+using static DalviDex.AssistedLiving.DigitalKey.Helpers.FirmwareHelpers;
 using VelriVex.CustomControls.BindingConverters;
 using QuabeLio.CustomControls.Grids;
 using QuabeLio.ValueConverters;

@@ -18,6 +18,7 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving;
+using Settings = DalviDex.AssistedLiving.Settings;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using DalviDex.AssistedLiving.PersonalAssistance.Request;
@@ -52,7 +53,7 @@ namespace QuabeLio.Pages.PersonalAssistance
         /// <summary>
         /// Fallback used when CoreInfo is null and no configured default can be read.
         /// </summary>
-        private readonly Settings.DefaultClientsTab startTab = Settings.DefaultClientsTab.ClientsTab;
+        private readonly Settings.DefaultClientsTab startTab = Settings.DefaultClientsTab.Clients;
 
         // Layouts - Bottom
         private Button startWorkshiftButton;
@@ -122,12 +123,12 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // Only the list that matches the start tab stays visible. The matching layout must
             // already exist, so this has to run after both Get*ListLayout calls.
-            if (startTab != Settings.DefaultClientsTab.ClientsTab)
+            if (startTab != Settings.DefaultClientsTab.Clients)
             {
                 clientsListLayout.IsVisible = false;
             }
 
-            if (startTab != Settings.DefaultClientsTab.LastVisitedTab)
+            if (startTab != Settings.DefaultClientsTab.VisitedClients)
             {
                 latestClientsListLayout.IsVisible = false;
             }

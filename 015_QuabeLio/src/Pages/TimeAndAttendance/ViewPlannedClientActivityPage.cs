@@ -193,7 +193,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
             icon.SetBinding(Image.SourceProperty, nameof(ViewModel.WorstLockBatteryStatus),
                 converter: new BatteryStatusImageConverter(SharedStyles.SnowWhite));
             label.SetBinding(Label.TextProperty, nameof(ViewModel.WorstLockBatteryStatus),
-                converter: new BatteryStatusTextConverter());
+                converter: new BatteryStatusTextConverter(BatteryStatusTextConverter.TextMode.Client));
 
             batteryStatusLayout.Children.Add(icon);
             batteryStatusLayout.Children.Add(label);

@@ -86,13 +86,13 @@ namespace QuabeLio.Viewmodels.Common
 
             this.ClientItem = await ClientItem.CreateClientItem(this.core, this.client);
 
-            var clientKeySafes = await this.client.ClientKeySafes(this.core.DigitalKeyManager.Model, refresh: false);
+            var clientKeySafes = await this.client.ClientKeySafes(this.core.DigitalKeyManager.Model, doRefresh: false);
             KeySafeCollection keySafes = clientKeySafes;
-            var clientLocations = await this.client.ClientLocations(this.core.DigitalKeyManager.Model, refresh: false);
+            var clientLocations = await this.client.ClientLocations(this.core.DigitalKeyManager.Model, doRefresh: false);
             LocationCollection locations = clientLocations;
             var clientLocks = await this.client.GetLocks(this.core.DigitalKeyManager.Model, false);
             LockCollection clientLockCollection = clientLocks;
-            var clientMedicineCabinets = await this.client.ClientMedicineCabinets(this.core.DigitalKeyManager.Model, refresh: false);
+            var clientMedicineCabinets = await this.client.ClientMedicineCabinets(this.core.DigitalKeyManager.Model, doRefresh: false);
             MedicineCabinetCollection mediCabinets = clientMedicineCabinets;
 
             foreach (var lck in clientLockCollection)
@@ -166,11 +166,11 @@ namespace QuabeLio.Viewmodels.Common
                     // The client itself counts as a lock holder alongside its key safes, locations
                     // and medicine cabinets, so client-owned locks are checked as well.
                     var clientLocksWithHolders = new List<RenritoObjectHolder> { client };
-                    var keySafes = await client.ClientKeySafes(core.DigitalKeyManager.Model, refresh: false);
+                    var keySafes = await client.ClientKeySafes(core.DigitalKeyManager.Model, doRefresh: false);
                     clientLocksWithHolders.AddRange(keySafes);
-                    var clientLocations = await client.ClientLocations(core.DigitalKeyManager.Model, refresh: false);
+                    var clientLocations = await client.ClientLocations(core.DigitalKeyManager.Model, doRefresh: false);
                     clientLocksWithHolders.AddRange(clientLocations);
-                    var clientMedCabinets = await client.ClientMedicineCabinets(core.DigitalKeyManager.Model, refresh: false);
+                    var clientMedCabinets = await client.ClientMedicineCabinets(core.DigitalKeyManager.Model, doRefresh: false);
                     clientLocksWithHolders.AddRange(clientMedCabinets);
                     await VelriVex.Helpers.Common.CheckAndShowDischargedBatteryPopup(this.core.DigitalKeyManager.Model, this.core.Settings, clientLocksWithHolders);
                 }

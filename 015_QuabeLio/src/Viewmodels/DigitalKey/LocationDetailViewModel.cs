@@ -49,7 +49,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
             ManageLocksCommand = new Command(execute: () => MangageLocks().ForgetOrThrow(), canExecute: () => !this.IsBusy);
 
-            this.LocationLocks = new ConcurrentObservableList<DeviceControlRepeater.DeviceControlItem>();
+            this.LocationLocks = new ConcurrentObservableList<DeviceControlItem>();
         }
 
         #endregion
@@ -60,7 +60,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
         public Location Location { get; }
 
-        public ConcurrentObservableList<DeviceControlRepeater.DeviceControlItem> LocationLocks { get; }
+        public ConcurrentObservableList<DeviceControlItem> LocationLocks { get; }
 
         #endregion
 
@@ -77,13 +77,13 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
             var locks = await this.Location.GetLocks(core.DigitalKeyManager.Model);
 
-            List<DeviceControlRepeater.DeviceControlItem> deviceControlItems = new List<DeviceControlRepeater.DeviceControlItem>();
+            List<DeviceControlItem> deviceControlItems = new List<DeviceControlItem>();
 
             foreach (var @lock in locks)
             {
                 // Every item carries this location's ObjectId, name and description, so a lock
                 // request always targets this location.
-                var item = DeviceControlRepeater.DeviceControlItem.CreateDeviceControlItem(@lock, this.Location.ObjectId, false, this.Location.Fullname, this.Location.Description);
+                var item = DeviceControlItem.CreateDeviceControlItem(@lock, this.Location.ObjectId, false, this.Location.Fullname, this.Location.Description);
 
                 deviceControlItems.Add(item);
             }
@@ -119,7 +119,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
         /// <param name="e">The <see cref="ItemTappedEventArgs"/> instance containing the event data.</param>
         public async void LocationLocksRepeater_LockEvent(object sender, ItemTappedEventArgs e)
         {
-            var item = (e.Item as DeviceControlRepeater.DeviceControlItem);
+            var item = (e.Item as DeviceControlItem);
             // Taps on anything other than a DeviceControlItem are ignored.
             if (item != null)
                 await HandleLockOperation(item, LockControlRequestType.Lock);
@@ -132,7 +132,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
         /// <param name="e">The <see cref="ItemTappedEventArgs"/> instance containing the event data.</param>
         public async void LocationLocksRepeater_UnlockEvent(object sender, ItemTappedEventArgs e)
         {
-            var item = (e.Item as DeviceControlRepeater.DeviceControlItem);
+            var item = (e.Item as DeviceControlItem);
             if (item != null)
                 await HandleLockOperation(item, LockControlRequestType.Unlock);
         }
@@ -146,7 +146,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
         /// </summary>
         /// <param name="deviceControlItem">The device control item.</param>
         /// <param name="lockControlRequestType">Type of the lock control request.</param>
-        private async Task HandleLockOperation(DeviceControlRepeater.DeviceControlItem deviceControlItem, LockControlRequestType lockControlRequestType)
+        private async Task HandleLockOperation(DeviceControlItem deviceControlItem, LockControlRequestType lockControlRequestType)
         {
             var operationSuccess = false;
 

@@ -13,7 +13,7 @@ using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.Popup;
-using SharedUI.SharedControls;
+using static SharedUI.SharedControls;
 using SharedUI.ViewModels;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;

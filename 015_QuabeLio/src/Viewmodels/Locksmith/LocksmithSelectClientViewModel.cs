@@ -23,7 +23,7 @@ using DalviDex.AssistedLiving.DigitalKey.Model;
 using TellaRen;
 using VelriVex.CustomControls.Repeaters.ClientsRepeater;
 using VelriVex.Helpers;
-using VelriVex.Resources;
+using QuabeLio.Pages.Common;
 
 namespace QuabeLio.Viewmodels.Locksmith
 {
@@ -167,29 +167,29 @@ namespace QuabeLio.Viewmodels.Locksmith
                     ClientId = SelectedClientItem.Client.ObjectId
                 });
 
-                await Navigation.PopToRootAsync();
+                await navigation.PopToRootAsync();
             }
             catch (AssistedLivingException ex)
             {
                 ErrorPage errorpage = new ErrorPage(ex, core, coreToken);
-                await Navigation.PushAsync(errorpage);
+                await navigation.PushAsync(errorpage);
             }
             catch (SharedCoreException ex)
             {
                 // Any open popup is closed before the error page is pushed.
-                Navigation.ForceClosePopup();
-                Page page = await Navigation.GetPageForException(core, coreToken, ex);
+                await navigation.PopAllPopupAsync();
+                Page page = new ErrorPage(ex, core, coreToken);
 
                 bool needRegister = ex.ExceptionMessage.Equals("NeedRegister");
-                await Navigation.PushAsync(page);
+                await navigation.PushAsync(page);
 
                 if (needRegister)
-                    await Navigation.RemovePage(Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.Count - 2]);
+                    navigation.Navigation.RemovePage(Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack[Xamarin.Forms.Application.Current.MainPage.Navigation.NavigationStack.Count - 2]);
             }
             catch (Exception ex)
             {
                 Logger.Error(DEBUG_TAG, ex.Message, ex);
-                await Navigation.PushAsync(new ErrorPage(ex, core, coreToken));
+                await navigation.PushAsync(new ErrorPage(ex, core, coreToken));
             }
         }
 

@@ -17,7 +17,6 @@ using DalviDex.AssistedLiving.Helpers;
 using TellaRen;
 using VelriVex.CustomControls.Repeaters.LocationsRepeater;
 using VelriVex.Helpers;
-using VelriVex.Messages;
 using Xamarin.CommunityToolkit.ObjectModel;
 using DalviDex.AssistedLiving.Model;
 

@@ -19,7 +19,7 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Request;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
-using QuabeLio.CustomControls.Repeaters;
+using BreakRepeaters = QuabeLio.CustomControls.Repeaters.BreakRepeaters;
 using QuabeLio.Helpers;
 using QuabeLio.Pages.Common;
 using QuabeLio.Pages.PersonalAssistance;

@@ -212,9 +212,9 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 if (core.CoreInfo?.IsCriticalBatteryDenyLockCommunication ?? false)
                 {
                     var clientLocksWithHolders = new List<RenritoObjectHolder> { Client };
-                    clientLocksWithHolders.AddRange(await Client.ClientKeySafes(core.DigitalKeyManager.Model, refresh: false));
-                    clientLocksWithHolders.AddRange(await Client.ClientLocations(core.DigitalKeyManager.Model, refresh: false));
-                    clientLocksWithHolders.AddRange(await Client.ClientMedicineCabinets(core.DigitalKeyManager.Model, refresh: false));
+                    clientLocksWithHolders.AddRange(await Client.ClientKeySafes(core.DigitalKeyManager.Model, false));
+                    clientLocksWithHolders.AddRange(await Client.ClientLocations(core.DigitalKeyManager.Model, false));
+                    clientLocksWithHolders.AddRange(await Client.ClientMedicineCabinets(core.DigitalKeyManager.Model, false));
                     await VelriVex.Helpers.Common.CheckAndShowDischargedBatteryPopup(core.DigitalKeyManager.Model, core.Settings, clientLocksWithHolders);
                 }
             }

@@ -6,6 +6,7 @@ using SharedResources.Styles;
 using SharedUI;
 using SharedUI.Helpers;
 using SharedUI.Interfaces;
+using static Xamarin.Forms.VisualElement;
 using Xamarin.Forms;
 using VelriVex.CustomControls.BindingConverters;
 

@@ -1,0 +1,732 @@
+// Stands in for Android itself (package installer, activity manager, screen, touch and keyboard): runs the app's launcher activity and shows its Forms pages as text.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Nfc;
+using Android.OS;
+using Firebase.Messaging;
+using Xamarin.Forms;
+using Activity = Android.App.Activity;
+using Environment = System.Environment;
+using Application = Xamarin.Forms.Application;
+
+namespace AndroidHost
+{
+    /// <summary>
+    /// Installs the app from its manifest and assets (beside the program), creates its Application
+    /// context and launcher activity, drives the activity's lifecycle, and acts as the screen: Render
+    /// shows the current page (title, and each visible view with its AutomationId and text), and
+    /// Execute carries out a user action and shows the page again once the app has settled.
+    /// </summary>
+    public sealed class AppHost
+    {
+        public const string EndMarker = "=== end ===";
+
+        private const string AndroidNamespace = "http://schemas.android.com/apk/res/android";
+        private const string DefaultBackendAddress = "127.0.0.1:5080";
+
+        private static readonly XName AndroidName = XName.Get("name", AndroidNamespace);
+
+        private readonly HostOptions options;
+        private readonly Instrumentation instrumentation = new Instrumentation();
+        private readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+
+        private Activity activity;
+        private string packageName;
+
+        public AppHost(HostOptions options)
+        {
+            this.options = options;
+        }
+
+        /// <summary>The launcher activity the host started.</summary>
+        public Activity Activity => this.activity;
+
+        /// <summary>Installs and launches the app (OnCreate, OnStart, OnResume) and returns its first page.</summary>
+        public string Start()
+        {
+            Directory.CreateDirectory(this.options.DataDirectory);
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, this.options.DataDirectory);
+
+            XDocument manifest = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml"));
+            XElement root = manifest.Root;
+            this.packageName = (string)root.Attribute("package");
+            Android.Content.Res.AssetManager.RootDirectory = this.InstallAssets();
+            Android.App.Application application = new Android.App.Application();
+            application.SetPackageName(this.packageName);
+            PackageManager.InstallPackage(new PackageInfo
+            {
+                PackageName = this.packageName,
+                VersionName = (string)root.Attribute(XName.Get("versionName", AndroidNamespace)),
+                LongVersionCode = (long?)root.Attribute(XName.Get("versionCode", AndroidNamespace)) ?? 1
+            });
+            this.instrumentation.CallApplicationOnCreate(application);
+
+            Type activityType = FindLauncherActivity(root);
+            Intent launch = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            launch.ComponentType = activityType;
+            launch.Component = new ComponentName(this.packageName, activityType.FullName);
+            Instrumentation.RunOnMain(() =>
+            {
+                this.activity = (Activity)Activator.CreateInstance(activityType);
+                this.activity.Intent = launch;
+            });
+            this.instrumentation.CallActivityOnCreate(this.activity, null);
+            this.instrumentation.CallActivityOnStart(this.activity);
+            this.instrumentation.CallActivityOnResume(this.activity);
+            return this.Settle(TimeSpan.FromMilliseconds(1500), TimeSpan.FromSeconds(60));
+        }
+
+        /// <summary>The user leaves the app: pause, stop and destroy.</summary>
+        public void Stop()
+        {
+            if (this.activity == null || this.activity.IsDestroyed)
+                return;
+            this.instrumentation.CallActivityOnPause(this.activity);
+            this.instrumentation.CallActivityOnStop(this.activity);
+            this.instrumentation.CallActivityOnDestroy(this.activity);
+        }
+
+        /// <summary>Carries out one command and returns what it did followed by the page once the app has settled.</summary>
+        public string Execute(string command)
+        {
+            string verb = command.Split(' ')[0];
+            string rest = command.Substring(verb.Length).Trim();
+            string result;
+            try
+            {
+                result = this.Run(verb, rest);
+            }
+            catch (Exception e)
+            {
+                result = "error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message;
+            }
+            return result + Environment.NewLine + this.Settle(TimeSpan.FromMilliseconds(700), TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>The page on screen now.</summary>
+        public string Render()
+        {
+            return this.OnMain(() => string.Join(Environment.NewLine, this.Screen().Select(n => n.Line)), "(the app's main thread does not answer)");
+        }
+
+        private string Run(string verb, string rest)
+        {
+            switch (verb)
+            {
+                case "show":
+                    return "ok";
+                case "tap":
+                    return this.OnMain(() => this.Tap(rest), "error: the main thread does not answer");
+                case "type":
+                    {
+                        int space = rest.IndexOf(' ');
+                        string target = space < 0 ? rest : rest.Substring(0, space);
+                        string text = space < 0 ? string.Empty : rest.Substring(space + 1);
+                        return this.OnMain(() => this.Type(target, text), "error: the main thread does not answer");
+                    }
+                case "back":
+                    this.instrumentation.SendBackPressed(this.activity);
+                    return this.activity.IsFinishing ? "back: the activity finished" : "back";
+                case "flyout":
+                    return this.OnMain(this.OpenFlyout, "error: the main thread does not answer");
+                case "intent":
+                    {
+                        Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest));
+                        intent.ComponentType = this.activity.GetType();
+                        intent.Component = new ComponentName(this.packageName, this.activity.GetType().FullName);
+                        this.instrumentation.CallActivityOnNewIntent(this.activity, intent);
+                        return "intent delivered: " + rest;
+                    }
+                case "nfc":
+                    {
+                        byte[] id = Convert.FromHexString(rest.Replace(":", string.Empty).Replace("-", string.Empty));
+                        bool delivered = NfcAdapter.DeliverTag(new Tag(id, new[] { "android.nfc.tech.NfcA" }));
+                        return delivered ? "tag delivered" : "tag not delivered: no activity has NFC foreground dispatch on";
+                    }
+                case "push":
+                    return FirebaseMessaging.DeliverMessage(BuildMessage(rest)) ? "push delivered" : "push not delivered: the app has no messaging service";
+                case "sleep":
+                    this.instrumentation.CallActivityOnPause(this.activity);
+                    this.instrumentation.CallActivityOnStop(this.activity);
+                    return "sleeping";
+                case "resume":
+                    this.instrumentation.CallActivityOnRestart(this.activity);
+                    this.instrumentation.CallActivityOnStart(this.activity);
+                    this.instrumentation.CallActivityOnResume(this.activity);
+                    return "resumed";
+                default:
+                    return "unknown command: " + verb + Environment.NewLine + Program.Usage;
+            }
+        }
+
+        // ------------------------------------------------------------------ installing and launching
+
+        /// <summary>
+        /// The assets folder beside the program; when the backend runs on another port than the one
+        /// the app's configuration names, a copy with that port is installed in the data folder.
+        /// </summary>
+        private string InstallAssets()
+        {
+            string assets = Path.Combine(AppContext.BaseDirectory, "Assets");
+            string address = "127.0.0.1:" + this.options.Port;
+            if (address == DefaultBackendAddress || !Directory.Exists(assets))
+                return assets;
+            string installed = Path.Combine(this.options.DataDirectory, "installed-assets");
+            foreach (string file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(installed, Path.GetRelativePath(assets, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                if (file.EndsWith(".json", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
+                    File.WriteAllText(target, File.ReadAllText(file).Replace(DefaultBackendAddress, address));
+                else
+                    File.Copy(file, target, true);
+            }
+            return installed;
+        }
+
+        /// <summary>The activity whose intent filter takes MAIN with LAUNCHER; "ns.Class" names the type Ns.Class in assembly Ns.</summary>
+        private static Type FindLauncherActivity(XElement manifest)
+        {
+            XElement launcher = manifest.Descendants("activity").FirstOrDefault(a => a.Elements("intent-filter").Any(f =>
+                f.Elements("action").Any(x => (string)x.Attribute(AndroidName) == Intent.ActionMain) &&
+                f.Elements("category").Any(x => (string)x.Attribute(AndroidName) == Intent.CategoryLauncher)));
+            string name = (string)launcher?.Attribute(AndroidName) ?? throw new InvalidOperationException("The manifest names no launcher activity");
+            string assemblyName = name.Substring(0, name.LastIndexOf('.'));
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                if (!string.Equals(Path.GetFileNameWithoutExtension(file), assemblyName, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                Type type = Assembly.Load(AssemblyName.GetAssemblyName(file)).GetTypes().FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase));
+                if (type != null)
+                    return type;
+            }
+            throw new InvalidOperationException($"The launcher activity {name} is not in the app");
+        }
+
+        private static RemoteMessage BuildMessage(string json)
+        {
+            RemoteMessage.Builder builder = new RemoteMessage.Builder("fcm");
+            using (JsonDocument document = JsonDocument.Parse(json))
+            {
+                JsonElement root = document.RootElement;
+                bool structured = root.TryGetProperty("data", out JsonElement data) | root.TryGetProperty("notification", out JsonElement notification);
+                foreach (JsonProperty pair in (structured ? data : root).ValueKind == JsonValueKind.Object ? (structured ? data : root).EnumerateObject() : Enumerable.Empty<JsonProperty>())
+                    builder.AddData(pair.Name, pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString() : pair.Value.GetRawText());
+                if (notification.ValueKind == JsonValueKind.Object)
+                    builder.SetNotification(Text(notification, "title"), Text(notification, "body"));
+                if (root.TryGetProperty("from", out JsonElement from))
+                    builder.SetFrom(from.GetString());
+                if (root.TryGetProperty("messageId", out JsonElement messageId))
+                    builder.SetMessageId(messageId.GetString());
+            }
+            return builder.Build();
+        }
+
+        private static string Text(JsonElement element, string name)
+        {
+            return element.TryGetProperty(name, out JsonElement value) ? value.GetString() : null;
+        }
+
+        // ------------------------------------------------------------------ main thread
+
+        /// <summary>Runs the function on the app's main thread; if the thread does not get to it in time, gives the fallback.</summary>
+        private T OnMain<T>(Func<T> function, T fallback)
+        {
+            T result = fallback;
+            Exception error = null;
+            ManualResetEventSlim done = new ManualResetEventSlim(false);
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                try
+                {
+                    result = function();
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            if (!done.Wait(TimeSpan.FromSeconds(15)))
+                return fallback;
+            if (error != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
+            return result;
+        }
+
+        /// <summary>Waits until the page has stayed the same for the quiet time (at most the limit) and returns it.</summary>
+        private string Settle(TimeSpan quiet, TimeSpan limit)
+        {
+            Stopwatch total = Stopwatch.StartNew();
+            Stopwatch unchanged = Stopwatch.StartNew();
+            string last = null;
+            while (true)
+            {
+                Thread.Sleep(100);
+                string now = this.Render();
+                if (now != last)
+                {
+                    last = now;
+                    unchanged.Restart();
+                }
+                else if (unchanged.Elapsed >= quiet)
+                {
+                    return now;
+                }
+                if (total.Elapsed >= limit)
+                    return now;
+            }
+        }
+
+        // ------------------------------------------------------------------ the screen
+
+        private sealed class Node
+        {
+            public string Line;
+            public Element Element;
+            public string AutomationId;
+            public string Text;
+            public Func<string> Tap;
+        }
+
+        /// <summary>What is on screen: the top modal page or the main page, open popups on top.</summary>
+        private List<Node> Screen()
+        {
+            List<Node> nodes = new List<Node>();
+            Application application = Application.Current;
+            Page main = application?.MainPage;
+            if (main == null)
+            {
+                nodes.Add(new Node { Line = "=== (no page) ===" });
+                nodes.Add(new Node { Line = EndMarker });
+                return nodes;
+            }
+            IReadOnlyList<Page> modals = main.Navigation.ModalStack;
+            Page top = modals.Count > 0 ? modals[modals.Count - 1] : main;
+            Page shown = Innermost(top);
+            nodes.Add(new Node { Line = $"=== {shown.Title ?? string.Empty} ({shown.GetType().Name}{(modals.Count > 0 ? ", modal" : string.Empty)}) ===" });
+            this.AddPage(top, nodes);
+            foreach (Rg.Plugins.Popup.Pages.PopupPage popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
+            {
+                nodes.Add(new Node { Line = $"--- popup {popup.GetType().Name} ---" });
+                this.Walk(popup, 0, nodes);
+            }
+            nodes.Add(new Node { Line = EndMarker });
+            return nodes;
+        }
+
+        private static Page Innermost(Page page)
+        {
+            switch (page)
+            {
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    return Innermost(navigation.CurrentPage);
+                case TabbedPage tabbed when tabbed.CurrentPage != null:
+                    return Innermost(tabbed.CurrentPage);
+                case FlyoutPage flyout when flyout.Detail != null:
+                    return Innermost(flyout.Detail);
+                case Shell shell when shell.CurrentPage != null:
+                    return Innermost(shell.CurrentPage);
+                default:
+                    return page;
+            }
+        }
+
+        private void AddPage(Page page, List<Node> nodes)
+        {
+            switch (page)
+            {
+                case FlyoutPage flyout:
+                    if (flyout.IsPresented && flyout.Flyout != null)
+                    {
+                        nodes.Add(new Node { Line = "--- flyout ---" });
+                        this.Walk(flyout.Flyout, 0, nodes);
+                        nodes.Add(new Node { Line = "--- detail ---" });
+                    }
+                    if (flyout.Detail != null)
+                        this.AddPage(flyout.Detail, nodes);
+                    return;
+                case NavigationPage navigation:
+                    if (navigation.Navigation.NavigationStack.Count > 1)
+                        nodes.Add(new Node { Line = $"(navigation: {navigation.Navigation.NavigationStack.Count} pages, back goes to {navigation.Navigation.NavigationStack[navigation.Navigation.NavigationStack.Count - 2].GetType().Name})" });
+                    this.AddToolbarItems(navigation, nodes);
+                    if (navigation.CurrentPage != null)
+                        this.AddPage(navigation.CurrentPage, nodes);
+                    return;
+                case TabbedPage tabbed:
+                    foreach (Page child in tabbed.Children)
+                    {
+                        Page tab = child;
+                        string title = child.Title ?? child.GetType().Name;
+                        nodes.Add(new Node
+                        {
+                            Line = $"Tab{Id(child)} \"{title}\"{(tabbed.CurrentPage == child ? " (selected)" : string.Empty)}",
+                            Element = child,
+                            AutomationId = child.AutomationId,
+                            Text = title,
+                            Tap = () => { tabbed.CurrentPage = tab; return "tab selected: " + title; }
+                        });
+                    }
+                    if (tabbed.CurrentPage != null)
+                        this.AddPage(tabbed.CurrentPage, nodes);
+                    return;
+                case Shell shell:
+                    if (shell.FlyoutIsPresented)
+                    {
+                        nodes.Add(new Node { Line = "--- flyout ---" });
+                        foreach (ShellItem item in shell.Items)
+                        {
+                            ShellItem target = item;
+                            nodes.Add(new Node { Line = $"FlyoutItem{Id(item)} \"{item.Title}\"", Element = item, AutomationId = item.AutomationId, Text = item.Title, Tap = () => { shell.CurrentItem = target; shell.FlyoutIsPresented = false; return "flyout item: " + target.Title; } });
+                        }
+                        nodes.Add(new Node { Line = "--- detail ---" });
+                    }
+                    if (shell.CurrentPage != null)
+                        this.AddPage(shell.CurrentPage, nodes);
+                    return;
+                default:
+                    this.AddToolbarItems(page, nodes);
+                    this.Walk(page, 0, nodes);
+                    return;
+            }
+        }
+
+        private void AddToolbarItems(Page page, List<Node> nodes)
+        {
+            foreach (ToolbarItem item in page.ToolbarItems)
+            {
+                ToolbarItem target = item;
+                nodes.Add(new Node
+                {
+                    Line = $"ToolbarItem{Id(item)} \"{item.Text}\"",
+                    Element = item,
+                    AutomationId = item.AutomationId,
+                    Text = item.Text,
+                    Tap = () => { ((IMenuItemController)target).Activate(); return "tapped toolbar item " + target.Text; }
+                });
+            }
+        }
+
+        /// <summary>Adds the element (when it shows text, has an AutomationId or can be tapped) and its visible children.</summary>
+        private void Walk(Element element, int depth, List<Node> nodes)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            (string kind, string text) = Describe(element);
+            bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            int childDepth = depth;
+            if (kind != null || !string.IsNullOrEmpty(element.AutomationId) || tappable)
+            {
+                string line = new string(' ', depth * 2) + (kind ?? element.GetType().Name) + Id(element);
+                if (text != null)
+                    line += $" \"{text.Replace("\n", "\\n")}\"";
+                if (element is VisualElement ve && !ve.IsEnabled)
+                    line += " (disabled)";
+                if (tappable)
+                    line += " (tap)";
+                nodes.Add(new Node { Line = line, Element = element, AutomationId = element.AutomationId, Text = text });
+                childDepth = depth + 1;
+            }
+
+            switch (element)
+            {
+                case ListView listView:
+                    {
+                        ITemplatedItemsList<Cell> cells = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
+                        for (int i = 0; i < cells.Count; i++)
+                        {
+                            Cell cell = cells[i];
+                            int index = i;
+                            if (cell is ViewCell viewCell && viewCell.View != null)
+                            {
+                                nodes.Add(new Node { Line = new string(' ', childDepth * 2) + $"Item {i}", Element = cell, Tap = () => { listView.NotifyRowTapped(index, cell); return $"tapped item {index}"; } });
+                                this.Walk(viewCell.View, childDepth + 1, nodes);
+                            }
+                            else
+                            {
+                                nodes.Add(new Node { Line = new string(' ', childDepth * 2) + $"Item {i}", Element = cell, Tap = () => { listView.NotifyRowTapped(index, cell); return $"tapped item {index}"; } });
+                                this.Walk(cell, childDepth + 1, nodes);
+                            }
+                        }
+                        return;
+                    }
+                case ItemsView itemsView:
+                    {
+                        IEnumerable source = itemsView.ItemsSource;
+                        List<object> items = source == null ? new List<object>() : source.Cast<object>().ToList();
+                        if (items.Count == 0)
+                        {
+                            if (itemsView.EmptyView is View emptyView)
+                                this.Walk(emptyView, childDepth, nodes);
+                            else if (itemsView.EmptyView != null)
+                                nodes.Add(new Node { Line = new string(' ', childDepth * 2) + $"Empty \"{itemsView.EmptyView}\"", Text = itemsView.EmptyView.ToString() });
+                            return;
+                        }
+                        for (int i = 0; i < items.Count; i++)
+                        {
+                            object item = items[i];
+                            View itemView = this.ItemView(itemsView, item);
+                            Func<string> select = SelectItem(itemsView, item, i);
+                            nodes.Add(new Node { Line = new string(' ', childDepth * 2) + $"Item {i}{(itemView == null ? $" \"{item}\"" : string.Empty)}", Element = itemView, Text = itemView == null ? item?.ToString() : null, Tap = select });
+                            if (itemView != null)
+                                this.Walk(itemView, childDepth + 1, nodes);
+                        }
+                        return;
+                    }
+                case Picker _:
+                case Cell _:
+                    return;
+            }
+
+            foreach (Element child in element.LogicalChildren.ToList())
+                this.Walk(child, childDepth, nodes);
+        }
+
+        private static (string kind, string text) Describe(Element element)
+        {
+            switch (element)
+            {
+                case Label label:
+                    return ("Label", label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
+                case Button button:
+                    return ("Button", button.Text);
+                case ImageButton imageButton:
+                    return ("ImageButton", Source(imageButton.Source));
+                case Entry entry:
+                    return ("Entry", entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : (string.IsNullOrEmpty(entry.Text) ? (string.IsNullOrEmpty(entry.Placeholder) ? string.Empty : $"({entry.Placeholder})") : entry.Text));
+                case Editor editor:
+                    return ("Editor", editor.Text ?? string.Empty);
+                case SearchBar searchBar:
+                    return ("SearchBar", searchBar.Text ?? string.Empty);
+                case Picker picker:
+                    return ("Picker", picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : $"({picker.Title})");
+                case DatePicker datePicker:
+                    return ("DatePicker", datePicker.Date.ToString("yyyy-MM-dd"));
+                case TimePicker timePicker:
+                    return ("TimePicker", timePicker.Time.ToString(@"hh\:mm"));
+                case Switch toggle:
+                    return ("Switch", toggle.IsToggled ? "on" : "off");
+                case CheckBox checkBox:
+                    return ("CheckBox", checkBox.IsChecked ? "checked" : "unchecked");
+                case RadioButton radio:
+                    return ("RadioButton", $"{radio.Content} ({(radio.IsChecked ? "checked" : "unchecked")})");
+                case ActivityIndicator indicator when indicator.IsRunning:
+                    return ("ActivityIndicator", "running");
+                case ProgressBar progress:
+                    return ("ProgressBar", progress.Progress.ToString("0.##"));
+                case Slider slider:
+                    return ("Slider", slider.Value.ToString("0.##"));
+                case WebView webView:
+                    return ("WebView", webView.Source is UrlWebViewSource url ? url.Url : "(html)");
+                case TextCell textCell:
+                    return ("Cell", string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " / " + textCell.Detail);
+                case Image image when !string.IsNullOrEmpty(image.AutomationId):
+                    return ("Image", Source(image.Source));
+                default:
+                    return (null, null);
+            }
+        }
+
+        private static string Source(ImageSource source)
+        {
+            switch (source)
+            {
+                case FileImageSource file:
+                    return file.File;
+                case UriImageSource uri:
+                    return uri.Uri?.ToString();
+                case FontImageSource font:
+                    return font.Glyph;
+                default:
+                    return source?.GetType().Name;
+            }
+        }
+
+        private static string Id(Element element)
+        {
+            return string.IsNullOrEmpty(element.AutomationId) ? string.Empty : $" [{element.AutomationId}]";
+        }
+
+        /// <summary>The view an item of a CollectionView or CarouselView shows, made from its template once and kept.</summary>
+        private View ItemView(ItemsView itemsView, object item)
+        {
+            DataTemplate template = itemsView.ItemTemplate;
+            if (template is DataTemplateSelector selector)
+                template = selector.SelectTemplate(item, itemsView);
+            if (template == null || item == null)
+                return null;
+            Dictionary<object, View> views = this.itemViews.GetOrCreateValue(itemsView);
+            if (!views.TryGetValue(item, out View view))
+            {
+                object content = template.CreateContent();
+                view = content as View ?? (content as ViewCell)?.View;
+                if (view == null)
+                    return null;
+                view.BindingContext = item;
+                view.Parent = itemsView;
+                views[item] = view;
+            }
+            return view;
+        }
+
+        private static Func<string> SelectItem(ItemsView itemsView, object item, int index)
+        {
+            return () =>
+            {
+                switch (itemsView)
+                {
+                    case SelectableItemsView selectable when selectable.SelectionMode == SelectionMode.Multiple:
+                        if (!selectable.SelectedItems.Contains(item))
+                            selectable.SelectedItems.Add(item);
+                        return $"selected item {index}";
+                    case SelectableItemsView selectable when selectable.SelectionMode == SelectionMode.Single:
+                        selectable.SelectedItem = item;
+                        return $"selected item {index}";
+                    case CarouselView carousel:
+                        carousel.CurrentItem = item;
+                        return $"showing item {index}";
+                    default:
+                        return $"item {index} cannot be selected";
+                }
+            };
+        }
+
+        private Node Find(string target)
+        {
+            List<Node> nodes = this.Screen().Where(n => n.Element != null || n.Tap != null).ToList();
+            return nodes.FirstOrDefault(n => n.AutomationId == target)
+                ?? nodes.FirstOrDefault(n => n.Text == target)
+                ?? nodes.FirstOrDefault(n => n.Text != null && string.Equals(n.Text.Trim(), target.Trim(), StringComparison.OrdinalIgnoreCase))
+                ?? nodes.FirstOrDefault(n => n.Text != null && target.Length > 0 && n.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
+
+        // ------------------------------------------------------------------ touch and keyboard
+
+        /// <summary>Taps the view: the first of it and its parents that takes a tap gets it.</summary>
+        private string Tap(string target)
+        {
+            Node node = this.Find(target) ?? throw new InvalidOperationException($"nothing on screen is \"{target}\"");
+            if (node.Tap != null)
+                return node.Tap();
+            for (Element element = node.Element; element != null; element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsEnabled)
+                    return $"not tapped: {Describe(element).kind ?? element.GetType().Name} is disabled";
+                switch (element)
+                {
+                    case Button button:
+                        button.SendClicked();
+                        return $"tapped Button \"{button.Text}\"";
+                    case ImageButton imageButton:
+                        imageButton.SendClicked();
+                        return "tapped ImageButton" + Id(imageButton);
+                    case Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        return "switch " + (toggle.IsToggled ? "on" : "off");
+                    case CheckBox checkBox:
+                        checkBox.IsChecked = !checkBox.IsChecked;
+                        return "checkbox " + (checkBox.IsChecked ? "checked" : "unchecked");
+                    case RadioButton radio:
+                        radio.IsChecked = true;
+                        return "radio button checked";
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                        foreach (TapGestureRecognizer recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                            recognizer.SendTapped(view);
+                        return $"tapped {view.GetType().Name}{Id(view)}";
+                    case Cell cell when cell.Parent is ListView listView:
+                        {
+                            ITemplatedItemsList<Cell> cells = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
+                            for (int i = 0; i < cells.Count; i++)
+                            {
+                                if (cells[i] == cell)
+                                {
+                                    listView.NotifyRowTapped(i, cell);
+                                    return $"tapped item {i}";
+                                }
+                            }
+                            break;
+                        }
+                    case View itemView when itemView.Parent is ItemsView itemsView:
+                        return SelectItem(itemsView, itemView.BindingContext, -1)();
+                }
+            }
+            return $"nothing takes a tap on \"{target}\"";
+        }
+
+        /// <summary>Types into an entry, editor, search bar or picker: the text is set (a picker selects the item with that text) and the input completed.</summary>
+        private string Type(string target, string text)
+        {
+            Node node = this.Find(target) ?? throw new InvalidOperationException($"nothing on screen is \"{target}\"");
+            switch (node.Element)
+            {
+                case Entry entry:
+                    entry.Focus();
+                    entry.Text = text;
+                    entry.SendCompleted();
+                    entry.Unfocus();
+                    return "typed into Entry" + Id(entry);
+                case Editor editor:
+                    editor.Focus();
+                    editor.Text = text;
+                    editor.SendCompleted();
+                    editor.Unfocus();
+                    return "typed into Editor" + Id(editor);
+                case SearchBar searchBar:
+                    searchBar.Text = text;
+                    searchBar.OnSearchButtonPressed();
+                    return "searched " + text;
+                case Picker picker:
+                    int index = picker.Items.IndexOf(text);
+                    if (index < 0)
+                        return $"error: the picker has no item \"{text}\" (items: {string.Join(", ", picker.Items)})";
+                    picker.SelectedIndex = index;
+                    return "picked " + text;
+                default:
+                    return $"error: \"{target}\" is not a text field";
+            }
+        }
+
+        private string OpenFlyout()
+        {
+            Page main = Application.Current?.MainPage;
+            for (Page page = main; page != null;)
+            {
+                switch (page)
+                {
+                    case FlyoutPage flyout:
+                        flyout.IsPresented = true;
+                        return "flyout opened";
+                    case Shell shell:
+                        shell.FlyoutIsPresented = true;
+                        return "flyout opened";
+                    case NavigationPage navigation:
+                        page = navigation.CurrentPage;
+                        break;
+                    case TabbedPage tabbed:
+                        page = tabbed.CurrentPage;
+                        break;
+                    default:
+                        page = null;
+                        break;
+                }
+            }
+            return "the page has no flyout";
+        }
+    }
+}
