@@ -2,7 +2,6 @@ using SharedCore.Analytics;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SharedCore.Security;
 using DalviDex.Bluetooth.Interfaces;
 using DalviDex.AssistedLiving.Server;
 using TellaRen.Device;
@@ -12,30 +11,22 @@ using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.Storage;
 using TellaRen.Storage;
 using System.Security.AccessControl;
-using SharedCore.DeviceTime;
 using DalviDex.AssistedLiving.Communication.Server;
 using SharedCore.Logging;
 using SharedCore.Server;
 using SharedCore.Storage;
 using System.Threading;
 using TellaRen.Storage;
-using DalviDex.AssistedLiving.ServiceLogs;
-using DalviDex.AssistedLiving.Download;
-using DalviDex.AssistedLiving.Download.Server;
 using DalviDex.AssistedLiving.TimeAndAttendance;
 using DalviDex.AssistedLiving.TimeAndAttendance.Server;
 using DalviDex.AssistedLiving.DigitalKey;
 using DalviDex.AssistedLiving.DigitalKey.Server;
 using DalviDex.AssistedLiving.Communication.Model;
-using LastConnectedResourcesModel = DalviDex.AssistedLiving.TimeAndAttendance.LastConnectedResources.Model.LastConnectedResources;
-using SharedCore.Hashing;
-using DalviDex.AssistedLiving.Communication.Network;
 using TellaRen.Settings;
 using SharedResources.Resources;
 using DalviDex.AssistedLiving.Settings;
 using TimeManager = SharedCore.Time.TimeManager;
 using static SharedCore.Settings.SharedSettingTypes;
-using SharedCore.Settings.General;
 using SharedCore.ApplicationConfiguration;
 using SharedCore.ResourcePermissions;
 using SharedCore.Settings;
@@ -242,7 +233,7 @@ namespace TellaRen
 			var screenLockDelay = Settings.GetCoreSetting<int>(AssistedLivingSettingTypes.LockScreenDelay);
 			var loginMethod = Settings.GetCoreSetting<LoginMethod>(AssistedLivingSettingTypes.LoginMethodType);
 			// These login methods have no separate unlock step, so the lock never applies to them.
-			if (loginMethod == LoginMethod.FaceOnly || loginMethod == LoginMethod.IdOnly || loginMethod == LoginMethod.PinOnly)
+			if (loginMethod == LoginMethod.Siths || loginMethod == LoginMethod.SoftSiths || loginMethod == LoginMethod.Saml)
 			{
 				return false;
 			}

@@ -28,8 +28,6 @@ using SharedCore.Logging;
 using SharedCore.Model;
 using SharedCore.NFC;
 using SharedCore.Time;
-using SharedCore.Tracking;
-using SharedCore.Extensions;
 using SharedCore.Request;
 using SharedCore.Response;
 using SharedUI;
@@ -315,7 +313,7 @@ namespace QuabeLio
 					// Only the first matching client is used; the count check above means it is
 					// normally not null.
 					var client = getClientByNfcResponse.Clients.FirstOrDefault();
-					if (client == null) { throw new AssistedLivingException(AssistedLivingErrorCode.ClientByNFCNotFound); }
+					if (client == null) { throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient); }
 
 					if (client.ObjectId != Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity.ClientId)
 					{
@@ -345,7 +343,7 @@ namespace QuabeLio
 					}
 
 					var client = getClientByNfcResponse.Clients.FirstOrDefault();
-					if (client == null) { throw new AssistedLivingException(AssistedLivingErrorCode.ClientByNFCNotFound); }
+					if (client == null) { throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient); }
 
 					Logger.Debug(DEBUG_TAG, $"Attempting to Start ClientActivity by autoscanning NFC, ClientID: {client.ObjectId} NFCTag: {e.Id.MaskWithStars()}");
 					var clientNfc = await client.ClientNFC(Core.TimeAndAttendance.Model);

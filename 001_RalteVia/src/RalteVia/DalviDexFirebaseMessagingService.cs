@@ -6,7 +6,6 @@ using SharedCore.Exceptions;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Notifications;
-using SharedCore.Notifications.Message;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,10 +6,10 @@ using SharedCore;
 using SharedCore.Authorization;
 using SharedCore.Exceptions;
 using SharedCore.Helpers;
-using SharedCore.Helpers.DateTimeV2;
 using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Server;
+using SharedCore.Settings;
 using SharedCore.Time;
 using SharedResources.Resources;
 using DalviDex.AssistedLiving;
@@ -74,7 +74,7 @@ namespace TellaRen.Request
 				var logoutRequest = new LogoutRequest
 				{
 					LogoutReason = "Another user is attempting to login, logging out current user.",
-					Token = Core.Settings.GetCoreSetting(SharedSettingTypes.CoreToken)
+					Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken)
 				};
 				logoutRequest.SetExecutingCore(Core);
 				await logoutRequest.Process();
@@ -251,7 +251,7 @@ namespace TellaRen.Request
 			if (EnableOnlineFunctionallityDuringLogin)
 			{
 				UpdateStatus(SharedResource.TextDownloadingLockStatus);
-				var updateLockBatteryStatusRequest = new UpdateLockBatteryStatusRequest { BatteryStatusToCheckFor = BatteryStatus.Adding | BatteryStatus.OK | BatteryStatus.Low | BatteryStatus.Critical };
+				var updateLockBatteryStatusRequest = new UpdateLockBatteryStatusRequest { BatteryStatusToCheckFor = BatteryStatus.Normal };
 				updateLockBatteryStatusRequest.SetExecutingCore(Core);
 				await updateLockBatteryStatusRequest.Process();
 
@@ -297,7 +297,7 @@ namespace TellaRen.Request
 				try
 				{
 					var connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-					if (connectionState == ServerConnectionState.ConnectionOk)
+					if (connectionState == ServerConnectionState.Connected)
 					{
 						await Core.AssistedLivingManager.Cache.SynchronizeClientMessages();
 					}
@@ -330,7 +330,7 @@ namespace TellaRen.Request
 					try
 					{
 						var connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-						if (connectionState == ServerConnectionState.ConnectionOk)
+						if (connectionState == ServerConnectionState.Connected)
 						{
 							await Core.TimeAndAttendance.Cache.SyncPlannedWorkshifts();
 						}
@@ -361,7 +361,7 @@ namespace TellaRen.Request
 			if (EnableOnlineFunctionallityDuringLogin && (Core.AssistedLivingManager.Authorization.Permissions.EnablePushNotifications || Core.TimeAndAttendance.Authorization.Permissions.EnablePushNotifications))
 			{
 				var connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-				if (connectionState == ServerConnectionState.ConnectionOk)
+				if (connectionState == ServerConnectionState.Connected)
 				{
 					await Core.AssistedLivingManager.NotificationManager.RegisterForNotification();
 				}
@@ -385,7 +385,7 @@ namespace TellaRen.Request
 					// When offline or online functionality is disabled, the request still runs but
 					// only from local data.
 					if ((EnableOnlineFunctionallityDuringLogin == false) ||
-						(await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true) != ServerConnectionState.ConnectionOk))
+						(await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true) != ServerConnectionState.Connected))
 					{
 						refreshOnlineResourcesRequest.RefreshFromBackend = false;
 					}
@@ -410,7 +410,7 @@ namespace TellaRen.Request
 					};
 					refreshAdministrationMessagesRequest.SetExecutingCore(Core);
 					if ((EnableOnlineFunctionallityDuringLogin == false) ||
-						(await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true) != ServerConnectionState.ConnectionOk))
+						(await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true) != ServerConnectionState.Connected))
 					{
 						refreshAdministrationMessagesRequest.RefreshFromBackend = false;
 					}
@@ -445,7 +445,7 @@ namespace TellaRen.Request
 				throw new SharedCoreException(SharedCoreErrorCode.NotAllowed);
 
 			var connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-			if (connectionState == ServerConnectionState.ConnectionOk)
+			if (connectionState == ServerConnectionState.Connected)
 			{
 				try
 				{

@@ -55,7 +55,7 @@ namespace TellaRen.Request
                         {
                             Token = this.Core.Settings.GetCoreSetting<string>(SharedCore.Settings.SharedSettingTypes.CoreToken),
                             CurrentResourceId = this.Core.AssistedLivingManager.Authorization.CurrentUserId,
-                            IsSoft = this.Core.Settings.GetCoreSetting<DalviDex.AssistedLiving.Settings.LoginMethod>(DalviDex.AssistedLiving.Settings.AssistedLivingSettingTypes.LoginMethodType) == DalviDex.AssistedLiving.Settings.LoginMethod.Soft,
+                            IsSoft = this.Core.Settings.GetCoreSetting<DalviDex.AssistedLiving.Settings.LoginMethod>(DalviDex.AssistedLiving.Settings.AssistedLivingSettingTypes.LoginMethodType) == DalviDex.AssistedLiving.Settings.LoginMethod.SoftSiths,
                         };
                         request.SetExecutingCore(this.Core);
 
@@ -72,7 +72,7 @@ namespace TellaRen.Request
                             // Only a network failure or a failed server request forces a logout.
                             // These are the cases where the session cannot be renewed right now.
                             if (ex is SharedCoreException sharedCoreException && sharedCoreException.IsErrorCode(SharedCoreErrorCode.NetworkConnectionFailed)
-                                || ex is AssistedLivingException assistedLivingException && assistedLivingException.IsErrorCode(AssistedLivingErrorCode.ServerRequestFailed))
+                                || ex is SharedCoreException offlineException && offlineException.IsErrorCode(SharedCoreErrorCode.SithsNotSupportedOffline))
                             {
                                 Logger.Debug(DEBUG_TAG, $"We're not online, unable to re-authenticate, force user logout.", "ProcessRequest", 60);
                                 // Sets a flag for the logout instead of logging out here. The

@@ -2,18 +2,14 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using Xamarin.Forms;
 using SharedCore;
-using SharedCore.Audit;
-using SharedCore.DataStorage;
 using SharedCore.Device;
 using SharedCore.Exceptions;
-using SharedCore.Exceptions.Model;
 using SharedCore.Helpers;
-using SharedCore.IO;
 using SharedCore.Logging;
-using SharedCore.Push;
 using SharedCore.Request;
 using SharedCore.ResourcePermissions;
 using SharedCore.ResourcePermissions.Model;
+using SharedCore.Settings;
 using SharedCore.Settings.Model;
 using SharedCore.Time;
 using SharedResources.Resources;
@@ -29,8 +25,6 @@ using DalviDex.AssistedLiving.Settings;
 using DalviDex.AssistedLiving.TimeAndAttendance;
 using DalviDex.Bluetooth;
 using DalviDex.Bluetooth.Interfaces;
-using TellaRen.Models;
-using TellaRen.Models.Settings;
 using TellaRen.Response;
 using TellaRen.Settings;
 using TellaRen.Storage;
@@ -199,7 +193,7 @@ namespace TellaRen.Request
             // report.
             if(!SettingsHelpers.IsCoreRegistered(Core.Settings))
             {
-                throw new SharedCoreException(SharedCoreErrorCode.ConsentUnknownError);
+                throw new SharedCoreException(SharedCoreErrorCode.DockerCoreNotActivated);
             }
 
             LogDeviceInfo();

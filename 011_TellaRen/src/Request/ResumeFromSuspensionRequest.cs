@@ -49,7 +49,7 @@ namespace TellaRen.Request
             // silent auto-login.
             bool mustChangePassword = Boolean.Parse(SuspensionData[nameof(IResumeFromSuspensionRequest.MustChangePassword)]);
 			if (mustChangePassword) {
-				throw new AssistedLivingException(AssistedLivingErrorCode.PasswordMustBeChanged);
+				throw new AssistedLivingException(AssistedLivingErrorCode.MustChangePassword);
 			}
 			// A missing or empty resourceId means there is nothing to log in with, and the resume
 			// fails with NoCachedLoginInformation.

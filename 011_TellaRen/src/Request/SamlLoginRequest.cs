@@ -59,7 +59,7 @@ namespace TellaRen.Request
 
 			if (result != ServerConnectionState.Connected)
 			{
-				throw new AssistedLivingException(AssistedLivingErrorCode.SamlServerNotSetup);
+				throw new AssistedLivingException(AssistedLivingErrorCode.LoginOnlineIsRequiredForSaml);
 			}
 		}
 

@@ -6,7 +6,6 @@ using SharedCore.Exceptions;
 using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Request;
-using DalviDex.AssistedLiving.Activation;
 using DalviDex.AssistedLiving.Authorization;
 using DalviDex.AssistedLiving.Exceptions;
 using DalviDex.AssistedLiving.Model;
@@ -33,8 +32,8 @@ namespace TellaRen.Request
             // runs.
             switch (Core.Settings.GetCoreSetting<LoginMethod>(AssistedLivingSettingTypes.LoginMethodType))
             {
-                case LoginMethod.KioskLogin:
-                case LoginMethod.LockScreen:
+                case LoginMethod.Basic:
+                case LoginMethod.YubiKey:
                     {
                         break;
                     }

@@ -29,7 +29,7 @@ namespace TellaRen.Request
             await base.VerifyPreconditions();
 
             ServerConnectionState connectionState = await Core.ConnectionStatus.GetConnectionStatus<ServerConnection>(true);
-            if (connectionState != ServerConnectionState.Online) {
+            if (connectionState != ServerConnectionState.Connected) {
                 throw new SharedCoreException(SharedCoreErrorCode.LastServerCommunicationFailed);
 			}
         }

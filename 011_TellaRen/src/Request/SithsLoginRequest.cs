@@ -39,7 +39,7 @@ namespace TellaRen.Request
 			// Any state other than Connected, including connecting, fails with ServerNotSetup.
 			if (result != ServerConnectionState.Connected)
 			{
-				throw new AssistedLivingException(AssistedLivingErrorCode.ServerNotSetup);
+				throw new AssistedLivingException(AssistedLivingErrorCode.LoginOnlineIsRequiredForSiths);
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace TellaRen.Request
 
 			if (result != ServerConnectionState.Connected)
 			{
-				throw new AssistedLivingException(AssistedLivingErrorCode.YubiKeyServerNotSetup);
+				throw new AssistedLivingException(AssistedLivingErrorCode.LoginOnlineIsRequiredForYubiKey);
 			}
 
 			if (!Core.NfcManager.IsAvailable)

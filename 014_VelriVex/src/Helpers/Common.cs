@@ -772,7 +772,7 @@ namespace VelriVex.Helpers
         /// Gathers the locks of every given holder and lets the battery check decide which popups
         /// to show. An empty holder list checks an empty lock collection.
         /// </summary>
-        public static async Task CheckAndShowDischargedBatteryPopup(ModelManager modelManager, ISettingsManager settingsManager, List<RenritoObjectHolder> renritoObjectHolders)
+        public static async Task CheckAndShowDischargedBatteryPopup(DalviDex.AssistedLiving.DigitalKey.Model.ModelManager modelManager, ISettingsManager settingsManager, List<RenritoObjectHolder> renritoObjectHolders)
         {
             var locks = new LockCollection();
             

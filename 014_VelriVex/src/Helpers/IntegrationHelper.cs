@@ -13,10 +13,10 @@ namespace VelriVex.Helpers
         {
             if (core.AssistedLivingManager.Authorization.Permissions.EnableValmedorDocumentation)
             {
-                if(core.CoreInfo?.LoginMethod == LoginMethod.ValmedorFacility ||  
-                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorRelative ||
-                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorStaff ||
-                    core.CoreInfo?.LoginMethod == LoginMethod.ValmedorClient)
+                if(core.CoreInfo?.LoginMethod == LoginMethod.Siths ||  
+                    core.CoreInfo?.LoginMethod == LoginMethod.SoftSiths ||
+                    core.CoreInfo?.LoginMethod == LoginMethod.YubiKey ||
+                    core.CoreInfo?.LoginMethod == LoginMethod.Saml)
                 {
                     return true;
                 }

@@ -50,7 +50,7 @@ internal static class RenritoViews
 
             // AppState is set to Login before the page becomes root, so code reacting to
             // SetRootPage already sees the new state.
-            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.Login;
+            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.Unregistered;
 
             await navigation.SetRootPage(registrationPage);
         }
@@ -72,7 +72,7 @@ internal static class RenritoViews
             await loginPage.InitializePage();
 
             // On the login page the state is set to Main, not Login.
-            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.Main;
+            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.LoggedOut;
 
             await navigation.SetRootPage(loginPage);
         }
@@ -154,7 +154,7 @@ internal static class RenritoViews
             }
 
             // Build tabbed page from pageList.
-            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.TabbedMain;
+            SharedUI.SharedAppUI.Current.AppState = SharedUI.AppState.LoggedIn;
             // One page is set as root directly, with no tab bar. Two or more are wrapped in the
             // custom tabbed page.
             if (pageList.Count > 1)
@@ -285,7 +285,7 @@ internal static class RenritoViews
                AbstractVelriVex.Core.TimeAndAttendance.Authorization,
                AbstractVelriVex.Core.Settings,
                false) ??
-               throw new AssistedLivingException(AssistedLivingErrorCode.ClientNotFound);
+               throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient);
 
             PaActiveWorkshiftViewModel viewModel = new(client, clientActivity, navigation, AbstractVelriVex.Core, await SharedUI.SharedAppUI.AppToken());
             await viewModel.Init();

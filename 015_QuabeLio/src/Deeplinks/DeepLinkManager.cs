@@ -4,7 +4,6 @@ using Essential;
 using SharedCore.ApplicationConfiguration;
 using SharedCore.Helpers;
 using SharedCore.Logging;
-using SharedCore.SussAuth.Response;
 using SharedResources.Resources;
 using SharedUI.Navigation;
 using DalviDex;

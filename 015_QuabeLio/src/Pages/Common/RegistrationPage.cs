@@ -3,7 +3,6 @@ using SharedResources.AutomationIds;
 using SharedResources.Images;
 using SharedResources.Resources;
 using SharedResources.Styles;
-using SharedCore.Database.Accessors;
 using SharedUI;
 using SharedUI.Controls;
 using SharedUI.Controls.Buttons;

@@ -4,7 +4,6 @@ using DalviDex.AssistedLiving.DigitalKey;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using SharedCore.Logging;
 using SharedCore.Model;
-using SharedCore.EventHandling;
 using SharedResources.AutomationIds;
 using SharedResources.Resources;
 using SharedResources.Styles;

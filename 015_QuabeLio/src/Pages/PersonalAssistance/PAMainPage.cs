@@ -157,7 +157,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                     // Timesheets shouldn't be loaded in the IntroPage. Instead it should be done in the login as PA
                     if (AbstractVelriVex.Core.CoreInfo != null &&
                         !AbstractVelriVex.Core.PersonalAssistanceManager.TimesheetManager.HasLoadedFromServer &&
-                        (await AbstractVelriVex.Core.CoreInfo.Connection.GetConnectionStatus<ServerConnection>()) == SharedCore.Server.ServerConnectionState.CONNECTED)
+                        (await AbstractVelriVex.Core.CoreInfo.Connection.GetConnectionStatus<ServerConnection>()) == SharedCore.Server.ServerConnectionState.Connected)
                     {
                         await AbstractVelriVex.Core.PersonalAssistanceManager.TimesheetManager.LoadTimesheets(AbstractVelriVex.Core.PersonalAssistanceManager.Authorization);
                     }

@@ -383,7 +383,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             // get an ObjectNotFound AssistedLivingException.
             Client client = await detailedTimesheet.GetClient(AbstractVelriVex.Core.AssistedLivingManager.Model, AbstractVelriVex.Core.AssistedLivingManager.Authorization, AbstractVelriVex.Core.Settings, false);
             if (client == null)
-                throw new AssistedLivingException(DalviDex.AssistedLiving.Exceptions.AssistedLivingErrorCode.ObjectNotFound);
+                throw new AssistedLivingException(DalviDex.AssistedLiving.Exceptions.AssistedLivingErrorCode.MissingClient);
 
             clientNameLabel.Text = client.Fullname;
 
@@ -442,7 +442,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             Client client = await detailedTimesheet.GetClient(AbstractVelriVex.Core.AssistedLivingManager.Model, AbstractVelriVex.Core.AssistedLivingManager.Authorization, AbstractVelriVex.Core.Settings, false);
             if (client == null)
-                throw new AssistedLivingException(DalviDex.AssistedLiving.Exceptions.AssistedLivingErrorCode.ObjectNotFound);
+                throw new AssistedLivingException(DalviDex.AssistedLiving.Exceptions.AssistedLivingErrorCode.MissingClient);
 
             // Records that this client's details were displayed on this page, using PATH as the
             // page name.

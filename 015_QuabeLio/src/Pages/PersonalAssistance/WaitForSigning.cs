@@ -7,7 +7,6 @@ using TellaRen;
 using DalviDex.AssistedLiving.Model;
 
 using SharedCore;
-using SharedCore.ExceptionHandling.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Model;
 

@@ -231,9 +231,9 @@ namespace QuabeLio.Viewmodels.Common
 		/// Hidden for the ResourceID-and-password login methods. A null CoreInfo compares unequal
 		/// to all three, so the entry then shows whenever the user is logged in.
 		/// </summary>
-		public bool ShowLockAppSegment => this.IsLoggedIn && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPassword && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPasswordAfterTimer && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPasswordAfterTimerFunction;
+		public bool ShowLockAppSegment => this.IsLoggedIn;
 
-		public bool ShowChangePasswordSegment => this.IsLoggedIn && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPassword && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPasswordAfterTimer && this.core.CoreInfo?.LoginMethod != LoginMethod.ResourceIDAndPasswordAfterTimerFunction;
+		public bool ShowChangePasswordSegment => this.IsLoggedIn;
 
 		/// <summary>
 		/// With a null CoreInfo the comparison with None is true, so on Android the entry shows
@@ -293,17 +293,17 @@ namespace QuabeLio.Viewmodels.Common
 		{
 			switch (e)
 			{
-				case AppState.Registration:
+				case AppState.Unregistered:
 					// IsRegistered is set before IsLoggedIn, so Show* properties that read both
 					// may be raised once with a mixed pair of values before they settle.
 					this.IsRegistered = false;
 					this.IsLoggedIn = false;
 					break;
-				case AppState.Login:
+				case AppState.LoggedOut:
 					this.IsRegistered = true;
 					this.IsLoggedIn = false;
 					break;
-				case AppState.Locked:
+				case AppState.LoggedIn:
 					this.IsRegistered = true;
 					this.IsLoggedIn = true;
 					break;
@@ -631,7 +631,7 @@ namespace QuabeLio.Viewmodels.Common
 				if (this.core.CoreInfo != null)
 				{
 					// enforceRequest forces a fresh round trip instead of a cached status.
-					status = await this.core.CoreInfo.Connection.GetConnectionStatus<ServerConnection>(enforceRequest: true);
+					status = await this.core.CoreInfo.Connection.GetConnectionStatus<ServerConnection>(refreshState: true);
 				}
 			}
 			catch (TellaRenException ex)

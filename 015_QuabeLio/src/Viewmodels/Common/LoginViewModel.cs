@@ -117,7 +117,7 @@ namespace QuabeLio.Viewmodels.Common
 
         public bool ShowUsernameAndPasswordEntries
         {
-            get => core.CoreInfo?.LoginMethod == LoginMethod.UsernameAndPasswordOnCore ||
+            get => core.CoreInfo?.LoginMethod == LoginMethod.Basic ||
                    core.CoreInfo?.LoginMethod == LoginMethod.YubiKey;
         }
 
@@ -181,7 +181,7 @@ namespace QuabeLio.Viewmodels.Common
                 // and otherwise does nothing because the response stays null.
                 switch (core.CoreInfo?.LoginMethod)
                 {
-                    case LoginMethod.UsernameAndPasswordOnCore:
+                    case LoginMethod.Basic:
                         // Login with username and password
                         BasicLoginRequest loginRequest = new BasicLoginRequest
                         {
@@ -197,7 +197,7 @@ namespace QuabeLio.Viewmodels.Common
                         loginResponse = await core.ProcessRequest<BasicLoginRequest, LoginResponse>(loginRequest);
                         break;
                     case LoginMethod.Siths:
-                    case LoginMethod.SithsIntegratedAccountingLogin:
+                    case LoginMethod.SoftSiths:
                         SithsLoginRequest sithsLoginRequest = new SithsLoginRequest
                         {
                             Token = coreToken
@@ -219,7 +219,7 @@ namespace QuabeLio.Viewmodels.Common
                         this.Password = string.Empty;
                         loginResponse = await core.ProcessRequest<YubiKeyLoginRequest, LoginResponse>(yubiKeyLoginRequest);
                         break;
-                    case LoginMethod.SamlSingleSignOn:
+                    case LoginMethod.Saml:
                         SamlLoginRequest loginRequest2 = new SamlLoginRequest()
                         {
                             Token = coreToken
@@ -323,7 +323,7 @@ namespace QuabeLio.Viewmodels.Common
                     // Only the plain core login goes on to the main view after a password change;
                     // every other method shows a notice, logs out with the current stored token
                     // and returns.
-                    if (core.CoreInfo.LoginMethod != LoginMethod.UsernameAndPasswordOnCore)
+                    if (core.CoreInfo.LoginMethod != LoginMethod.Basic)
                     {
                         await navigation.ShowAlert(SharedResource.TextLoginNewPassword, null);
                         LogoutRequest logoutRequest = new LogoutRequest

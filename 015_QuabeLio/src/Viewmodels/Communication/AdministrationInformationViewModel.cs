@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using SharedCore;
 using SharedCore.Exceptions;
+using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedUI.Navigation;
 using SharedUI.ViewModels;

@@ -91,7 +91,7 @@ namespace QuabeLio.Viewmodels.Locksmith
             this.core.DigitalKeyManager.CurrentWorkspace.LockBatteryStatusChanged += ActiveWorkspace_LockBatteryStatusChanged;
             // Subscribed with an empty object id and filtered in OnLockUpdated. StopListen in
             // Dispose must use the same key.
-            this.core.DigitalKeyManager.Model.EventManager.ListenFor<Lock>(this, EventType.Update, string.Empty, OnLockUpdated);
+            this.core.DigitalKeyManager.Model.EventManager.ListenFor<Lock>(this, EventType.Updated, string.Empty, OnLockUpdated);
             
             this.UnlockCommand = new Command(
                 () => Unlock(),
@@ -300,7 +300,7 @@ namespace QuabeLio.Viewmodels.Locksmith
         {
             this.core.DigitalKeyManager.CurrentWorkspace.LockAccessScheduleStateChanged -= this.ActiveWorkspace_LockAccessScheduleStateChanged;
             this.core.DigitalKeyManager.CurrentWorkspace.LockBatteryStatusChanged -= ActiveWorkspace_LockBatteryStatusChanged;
-            this.core.DigitalKeyManager.Model.EventManager.StopListen<Lock>(this, EventType.Update, string.Empty);
+            this.core.DigitalKeyManager.Model.EventManager.StopListen<Lock>(this, EventType.Updated, string.Empty);
         }
 
         #endregion

@@ -13,6 +13,7 @@ using VelriVex.Helpers;
 using SharedCore;
 using SharedCore.Helpers;
 using SharedCore.Model;
+using EventManager = SharedCore.Model.EventManager;
 using SharedResources.AutomationIds;
 using SharedResources.Resources;
 using SharedUI.Controls.InformationSegments;
@@ -61,7 +62,7 @@ namespace QuabeLio.Viewmodels.Locksmith
 
             // Updates for this lock's object id replace SelectedLock, which refreshes the shown
             // software and bootloader versions.
-            core.DigitalKeyManager.Model.EventManager.ListenFor<Lock>(this, EventManager.EventType.Update, SelectedLock.ObjectId, OnLockUpdated, false);
+            core.DigitalKeyManager.Model.EventManager.ListenFor<Lock>(this, EventManager.EventType.Updated, SelectedLock.ObjectId, OnLockUpdated, false);
 
             this.ShowRemoveButton = false;
         }

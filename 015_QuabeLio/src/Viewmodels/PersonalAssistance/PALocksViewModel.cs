@@ -8,7 +8,6 @@ using SharedCore.Request;
 using VelriVex;
 using SharedCore.Logging;
 using SharedCore.Helpers;
-using SharedCore.Model.Enums;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance {
     /// <summary>

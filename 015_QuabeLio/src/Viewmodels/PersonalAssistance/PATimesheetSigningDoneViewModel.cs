@@ -1,7 +1,6 @@
 using SharedUI.Navigation;
 using SharedUI;
 using TellaRen;
-using SharedCore.Model.Enums;
 using DalviDex.AssistedLiving.User.Response;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using QuabeLio.Viewmodels.ClientCentric;

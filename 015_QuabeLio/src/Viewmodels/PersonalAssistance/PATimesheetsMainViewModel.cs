@@ -10,7 +10,6 @@ using SharedResources.Resources;
 using SharedCore.Logging;
 using QuabeLio.Pages.PersonalAssistance;
 using SharedCore.Helpers;
-using SharedCore.Model.Enums;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance
 {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using SharedCore.Logging;
 using SharedCore.Model;
+using EventManager = SharedCore.Model.EventManager;
 using SharedCore.Request;
 using SharedCore.Time;
 using DalviDex.AssistedLiving;
@@ -66,13 +67,13 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             // Client Activity Notes
             core.TimeAndAttendance.Model.EventManager.ListenFor<ActivityNote>(this, EventManager.EventType.Inserted, string.Empty, OnActivityNoteChanged, false);
             core.TimeAndAttendance.Model.EventManager.ListenFor<ActivityNote>(this, EventManager.EventType.Updated, string.Empty, OnActivityNoteChanged, false);
-            core.TimeAndAttendance.Model.EventManager.ListenFor<ActivityNote>(this, EventManager.EventType.Removed, string.Empty, OnActivityNoteChanged, false);
+            core.TimeAndAttendance.Model.EventManager.ListenFor<ActivityNote>(this, EventManager.EventType.Deleted, string.Empty, OnActivityNoteChanged, false);
             core.TimeAndAttendance.Model.EventManager.ListenFor<ActivityNote>(this, EventManager.EventType.Cleared, string.Empty, OnActivityNoteChanged, false);
 
             // Breaks
             core.PersonalAssistanceManager.Model.EventManager.ListenFor<Break>(this, EventManager.EventType.Inserted, string.Empty, OnBreakInserted, true);
             core.PersonalAssistanceManager.Model.EventManager.ListenFor<Break>(this, EventManager.EventType.Updated, string.Empty, OnBreakUpdated, true);
-            core.PersonalAssistanceManager.Model.EventManager.ListenFor<Break>(this, EventManager.EventType.Removed, string.Empty, OnBreakRemoved, false);
+            core.PersonalAssistanceManager.Model.EventManager.ListenFor<Break>(this, EventManager.EventType.Deleted, string.Empty, OnBreakRemoved, false);
             core.PersonalAssistanceManager.Model.EventManager.ListenFor<Break>(this, EventManager.EventType.Cleared, string.Empty, OnBreaksCleared, false);
 
             // Commands

@@ -8,7 +8,6 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.Response;
 using SharedCore.Request;
-using SharedCore.Model.Enums;
 using TellaRen;
 using VelriVex;
 using QuabeLio.Pages.PersonalAssistance;

@@ -309,7 +309,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                                 // If the client can't be resolved, this throws, and the error ends
                                 // up in the finally's error alert instead of opening a page
                                 // without a client.
-                                var client = await performedClientActivity.GetClient(core.TimeAndAttendance.Model, core.TimeAndAttendance.Authorization, core.Settings) ?? throw new AssistedLivingException(AssistedLivingErrorCode.ClientNotFound);
+                                var client = await performedClientActivity.GetClient(core.TimeAndAttendance.Model, core.TimeAndAttendance.Authorization, core.Settings) ?? throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient);
 
                                 DoneClientActivityViewModel viewModel = new DoneClientActivityViewModel(performedClientActivity, client, navigation, core, coreToken);
                                 await viewModel.Init();

@@ -57,12 +57,12 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             TypeNames = new List<string>();
 
             DoneCommand = new Command(
-                execute: () => TaskExtensions.ForgetOrThrow(DoneEditor()),
+                execute: () => SharedCore.Helpers.TaskExtensions.ForgetOrThrow(DoneEditor()),
                 canExecute: () => !IsBusy
             );
 
             CancelCommand = new Command(
-                execute: () => TaskExtensions.ForgetOrThrow(CancelEditor()),
+                execute: () => SharedCore.Helpers.TaskExtensions.ForgetOrThrow(CancelEditor()),
                 canExecute: () => !IsBusy
             );
 

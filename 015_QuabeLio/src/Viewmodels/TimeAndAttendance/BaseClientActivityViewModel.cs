@@ -243,9 +243,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// Same login-method rule as in SetupPageOptions. If the two are changed, they must stay in
         /// step.
         /// </summary>
-        public virtual bool ShowPageOptions => core.CoreInfo?.LoginMethod != LoginMethod.InstantKey &&
-                                               core.CoreInfo?.LoginMethod != LoginMethod.PinCodeOnly &&
-                                               core.CoreInfo?.LoginMethod != LoginMethod.PatternCodeOnly;
+        public virtual bool ShowPageOptions => true;
 
         public bool HasSpecifiedTimes => core.TimeAndAttendance.CurrentWorkspace.AllSpecifiedTimesCategories.Count > 0;
 
@@ -257,7 +255,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // A missing client is treated as a missing activity, which stops Init before any other
             // field is filled in.
-            Client = await ClientActivity.GetClient(core.TimeAndAttendance.Model, core.TimeAndAttendance.Authorization, core.Settings, false) ?? throw new AssistedLivingException(AssistedLivingErrorCode.PerformedClientActivityDoesntExist);
+            Client = await ClientActivity.GetClient(core.TimeAndAttendance.Model, core.TimeAndAttendance.Authorization, core.Settings, false) ?? throw new AssistedLivingException(AssistedLivingErrorCode.MissingClient);
 
             ClientName = Client.Fullname;
             ClientSocialSecurityNumber = Client.NationalIdNumber;
@@ -729,9 +727,6 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// </summary>
         protected virtual void SetupPageOptions(ActionsheetPopupPage actionsheet)
         {
-            if (core.CoreInfo?.LoginMethod != LoginMethod.InstantKey &&
-                core.CoreInfo?.LoginMethod != LoginMethod.PinCodeOnly &&
-                core.CoreInfo?.LoginMethod != LoginMethod.PatternCodeOnly)
             {
                 var lockAppOption = new ActionsheetSegment(TextAccountLockApp, LockScreenLock);
                 lockAppOption.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.EditClientActivityPage.LockAppOption);

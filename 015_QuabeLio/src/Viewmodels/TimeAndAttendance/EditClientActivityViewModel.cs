@@ -7,7 +7,6 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
     using System.Threading.Tasks;
     using Essential.Interfaces;
     using SharedCore.Analytics;
-    using SharedCore.Extensions;
     using SharedCore.Helpers;
     using SharedCore.Logging;
     using SharedUI.LocalizeResources;

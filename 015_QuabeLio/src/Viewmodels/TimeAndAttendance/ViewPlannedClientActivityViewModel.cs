@@ -159,11 +159,9 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         public Color StartActivityColor => core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift == null ? SharedStyles.DirtyWhite : SharedStyles.PayDayGreen;
 
         /// <summary>
-        /// Same login-method rule as BaseClientActivityViewModel: these methods have no lock step.
+        /// Same rule as BaseClientActivityViewModel: every login method of the app has the lock step.
         /// </summary>
-        public bool ShowPageOptions => core.CoreInfo?.LoginMethod != LoginMethod.InstantKey &&
-                                       core.CoreInfo?.LoginMethod != LoginMethod.PinCodeOnly &&
-                                       core.CoreInfo?.LoginMethod != LoginMethod.PatternCodeOnly;
+        public bool ShowPageOptions => true;
 
         public override async Task Init()
         {

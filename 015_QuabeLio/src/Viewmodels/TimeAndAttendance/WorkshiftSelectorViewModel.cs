@@ -1,5 +1,6 @@
 using SharedCore.Logging;
 using SharedCore.Model;
+using EventManager = SharedCore.Model.EventManager;
 using SharedCore.Time;
 using SharedResources.Resources;
 using SharedUI;
@@ -129,12 +130,12 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // Inserts and updates go to the same handler, which reloads the shift by id and
             // rebuilds its entry.
-            core.TimeAndAttendance.Model.EventManager.ListenFor<PerformedWorkshift>(this, EventManager.EventType.InsertOrReplace, string.Empty, this.OnWorkshiftChanged);
-            core.TimeAndAttendance.Model.EventManager.ListenFor<PerformedWorkshift>(this, EventManager.EventType.Update, string.Empty, this.OnWorkshiftChanged);
+            core.TimeAndAttendance.Model.EventManager.ListenFor<PerformedWorkshift>(this, EventManager.EventType.Inserted, string.Empty, this.OnWorkshiftChanged);
+            core.TimeAndAttendance.Model.EventManager.ListenFor<PerformedWorkshift>(this, EventManager.EventType.Updated, string.Empty, this.OnWorkshiftChanged);
             core.TimeAndAttendance.Model.EventManager.ListenFor<PerformedWorkshift>(this, EventManager.EventType.Deleted, string.Empty, this.OnWorkshiftRemoved);
 
-            core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.InsertOrReplace, string.Empty, this.OnPlannedWorkshiftChanged);
-            core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Update, string.Empty, this.OnPlannedWorkshiftChanged);
+            core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Inserted, string.Empty, this.OnPlannedWorkshiftChanged);
+            core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Updated, string.Empty, this.OnPlannedWorkshiftChanged);
             core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Deleted, string.Empty, this.OnPlannedWorkshiftRemoved);
 
             // Only affects the empty-state message, so the handler acts only when both lists are
@@ -223,12 +224,12 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             base.Dispose(disposing);
 
-            this.core.TimeAndAttendance.Model.EventManager.StopListen<PerformedWorkshift>(this, EventManager.EventType.InsertOrReplace, string.Empty);
-            this.core.TimeAndAttendance.Model.EventManager.StopListen<PerformedWorkshift>(this, EventManager.EventType.Update, string.Empty);
+            this.core.TimeAndAttendance.Model.EventManager.StopListen<PerformedWorkshift>(this, EventManager.EventType.Inserted, string.Empty);
+            this.core.TimeAndAttendance.Model.EventManager.StopListen<PerformedWorkshift>(this, EventManager.EventType.Updated, string.Empty);
             this.core.TimeAndAttendance.Model.EventManager.StopListen<PerformedWorkshift>(this, EventManager.EventType.Deleted, string.Empty);
 
-            this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.InsertOrReplace, string.Empty);
-            this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Update, string.Empty);
+            this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Inserted, string.Empty);
+            this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Updated, string.Empty);
             this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Deleted, string.Empty);
 
             this.core.ConnectionStatus.InternetConnectionChanged -= this.ConnectionStatus_InternetConnectionChanged;
@@ -255,15 +256,14 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             switch (await this.core.ConnectionStatus.GetConnectionStatus<DalviDex.AssistedLiving.TimeAndAttendance.Server.ServerConnection>(true))
             {
-                case ServerConnectionState.CONNECTED_TO_SERVER_NO_CUSTOMER_BEARER_AVAILABLE:
-                case ServerConnectionState.CONNECTED_TO_SERVER_NO_RESOURCE_SETTINGS_AVAILABLE:
+                case ServerConnectionState.RenritoCareNotAvailable:
 
                     this.NoWorkshiftImageSource = SharedControls.LoadImageSource(DalviDexImages.WorkshiftNoCareImage);
                     this.NoWorkshiftHeader = SharedResource.TextWorkshiftNoRenritoCareConnection;
                     this.NoWorkshiftDescription = SharedResource.TextWorkshiftNoRenritoCareConnectionDescription;
 
                     break;
-                case ServerConnectionState.COULD_NOT_CONNECT_TO_SERVER_NO_SERVICE:
+                case ServerConnectionState.NoInternet:
 
                     this.NoWorkshiftImageSource = SharedControls.LoadImageSource(DalviDexSharedImages.NoInternet);
                     this.NoWorkshiftHeader = SharedResource.TextWorkshiftNoInternetConnection;

@@ -2,10 +2,8 @@ using System;
 using System.ComponentModel;
 using SharedCore.Logging;
 using SharedResources.AutomationIds;
-using SharedUI.Core;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.DigitalKey.Model;
-using DalviDex.AssistedLiving.DigitalKey.Model.DeviceSyncRelatedRequestTypes;
 
 namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
 {

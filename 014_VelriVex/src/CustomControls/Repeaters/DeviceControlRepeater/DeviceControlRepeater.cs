@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
-using VelriVex.CustomControls.Repeaters.CellRepeaterSample;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using SharedResources.Styles;

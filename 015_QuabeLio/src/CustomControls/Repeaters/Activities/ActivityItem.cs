@@ -11,7 +11,6 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Extensions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using TellaRen;
-using SharedCore.Extensions;
 using SharedCore.Logging;
 using AutomationIds = SharedResources.AutomationIds.AutomationIds;
 using Resources = SharedResources.Resources.SharedResource;

@@ -5,15 +5,12 @@ using SharedUI.Interfaces;
 using System;
 using System.Linq;
 using Xamarin.Forms;
-using QuabeLio.Models;
-using TellaRen.Managers;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using QuabeLio.Helpers;
 using SharedCore.Helpers;
 using SharedResources.Resources;
 using SharedUI;
 using SharedResources.Styles;
-using SharedCore.Enumeration;
 using SharedCore.Logging;
 using SharedCore.Model;
 

@@ -1,9 +1,6 @@
 using System.Threading.Tasks;
 using SharedCore;
 using SharedCore.ApplicationConfiguration;
-using SharedCore.AppSkeleton;
-using SharedCore.AppSkeleton.UserSpecificContent;
-using SharedCore.Database.Features;
 using SharedResources.AutomationIds;
 using SharedResources.Images;
 using SharedResources.Resources;
@@ -24,7 +21,6 @@ using Xamarin.Forms;
 using DalviDex.AssistedLiving.PersonalAssistance.Roster;
 using DalviDex.AssistedLiving.TimeAndAttendance.State;
 using DalviDex.AssistedLiving.Communication.Database.Features.QueueableData.Feedbacks;
-using TellaRen.Core;
 using Rg.Plugins.Popup.Services;
 using DalviDex.AssistedLiving.DigitalKey.Database.Features.PassedActions;
 using DalviDex.AssistedLiving.PersonalAssistance.Controls;
