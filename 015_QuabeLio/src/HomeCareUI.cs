@@ -8,7 +8,7 @@ using DalviDex.AssistedLiving.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Extensions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using QuabeLio.Appearance;
-using QuabeLio.Appearance.RenritoViews;
+using static QuabeLio.Appearance.RenritoViews;
 using QuabeLio.Deeplinks;
 using QuabeLio.Helpers;
 using QuabeLio.Pages.Common;
@@ -331,7 +331,7 @@ namespace QuabeLio
 					var operationHelper = new ActivityOperationHelper(NavigationService, Core, await SharedAppUI.AppToken(), client, ActivityOperation.End);
 					// The scanned tag's receipt is preselected, so the helper does not ask the
 					// user to choose one.
-					await operationHelper.ProcessActivityWithPreselectedReceipt(RenritoObjectType.Receipt, clientNfc.ObjectId); //Preselecting Receipt that we have successfully scanned
+					await operationHelper.ProcessActivityWithPreselectedReceipt(RenritoObjectType.NFC, clientNfc.ObjectId); //Preselecting Receipt that we have successfully scanned
 				}
 				else //Start new activity
 				{
@@ -352,7 +352,7 @@ namespace QuabeLio
 						throw new InvalidOperationException("Missing NFC");
 					}
 					var operationHelper = new ActivityOperationHelper(NavigationService, Core, await SharedAppUI.AppToken(), client, ActivityOperation.Start);
-					await operationHelper.ProcessActivityWithPreselectedReceipt(RenritoObjectType.Receipt, clientNfc.ObjectId); //Preselecting Receipt that we have successfully scanned
+					await operationHelper.ProcessActivityWithPreselectedReceipt(RenritoObjectType.NFC, clientNfc.ObjectId); //Preselecting Receipt that we have successfully scanned
 				}
 			}
 			catch (TellaRenException pe)

@@ -43,6 +43,8 @@ namespace AndroidHost
         private readonly Instrumentation instrumentation = new Instrumentation();
         private readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
 
+        private readonly System.Collections.Concurrent.ConcurrentQueue<string> appeared = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
         private Activity activity;
         private string packageName;
 
@@ -84,9 +86,16 @@ namespace AndroidHost
                 this.activity.Intent = launch;
             });
             this.instrumentation.CallActivityOnCreate(this.activity, null);
+            Instrumentation.RunOnMain(() =>
+            {
+                if (Application.Current != null)
+                    Application.Current.PageAppearing += (sender, page) => this.appeared.Enqueue(page.GetType().Name);
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.Pushed += (sender, e) => this.appeared.Enqueue(e.Page.GetType().Name);
+            });
             this.instrumentation.CallActivityOnStart(this.activity);
             this.instrumentation.CallActivityOnResume(this.activity);
-            return this.Settle(TimeSpan.FromMilliseconds(1500), TimeSpan.FromSeconds(60));
+            string screen = this.Settle(TimeSpan.FromMilliseconds(1500), TimeSpan.FromSeconds(60));
+            return this.Appeared() + screen;
         }
 
         /// <summary>The user leaves the app: pause, stop and destroy.</summary>
@@ -113,7 +122,17 @@ namespace AndroidHost
             {
                 result = "error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message;
             }
-            return result + Environment.NewLine + this.Settle(TimeSpan.FromMilliseconds(700), TimeSpan.FromSeconds(30));
+            string screen = this.Settle(TimeSpan.FromMilliseconds(700), TimeSpan.FromSeconds(30));
+            return result + Environment.NewLine + this.Appeared() + screen;
+        }
+
+        /// <summary>The pages (and popups) that appeared since the last time, as a line; empty when none did.</summary>
+        private string Appeared()
+        {
+            List<string> pages = new List<string>();
+            while (this.appeared.TryDequeue(out string page))
+                pages.Add(page);
+            return pages.Count == 0 ? string.Empty : "pages shown: " + string.Join(", ", pages) + Environment.NewLine;
         }
 
         /// <summary>The page on screen now.</summary>
@@ -320,7 +339,7 @@ namespace AndroidHost
             IReadOnlyList<Page> modals = main.Navigation.ModalStack;
             Page top = modals.Count > 0 ? modals[modals.Count - 1] : main;
             Page shown = Innermost(top);
-            nodes.Add(new Node { Line = $"=== {shown.Title ?? string.Empty} ({shown.GetType().Name}{(modals.Count > 0 ? ", modal" : string.Empty)}) ===" });
+            nodes.Add(new Node { Line = $"=== {shown.Title ?? string.Empty} ({shown.GetType().Name}{(modals.Count > 0 ? ", modal" : string.Empty)}){Id(shown)} ===" });
             this.AddPage(top, nodes);
             foreach (Rg.Plugins.Popup.Pages.PopupPage popup in Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack)
             {
@@ -611,6 +630,7 @@ namespace AndroidHost
         {
             List<Node> nodes = this.Screen().Where(n => n.Element != null || n.Tap != null).ToList();
             return nodes.FirstOrDefault(n => n.AutomationId == target)
+                ?? nodes.FirstOrDefault(n => n.AutomationId != null && n.AutomationId.EndsWith("." + target, StringComparison.Ordinal))
                 ?? nodes.FirstOrDefault(n => n.Text == target)
                 ?? nodes.FirstOrDefault(n => n.Text != null && string.Equals(n.Text.Trim(), target.Trim(), StringComparison.OrdinalIgnoreCase))
                 ?? nodes.FirstOrDefault(n => n.Text != null && target.Length > 0 && n.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);

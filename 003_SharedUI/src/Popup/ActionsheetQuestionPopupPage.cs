@@ -36,6 +36,9 @@ namespace SharedUI.Popup
             segment.OnResult += this.Segment_OnResult;
         }
 
+        /// <summary>
+        /// A tap does not close the sheet: the segment's result decides (see Segment_OnResult).
+        /// </summary>
         protected override Task OnSegmentTapped(ActionsheetWithResultSegment<bool> segment)
         {
             return Task.CompletedTask;

@@ -26,7 +26,7 @@ namespace VelriVex.CustomControls
             IsVisible = false;
             this.SetAutomationId(AutomationIds.DalviDexShared.LockAccessDeniedByScheduleLayout.Layout);
 
-            var textLabel = SharedControls.GetLabel(text: string.Empty, size: NamedSize.Medium, textColor: SharedStyles.SnowWhite);
+            var textLabel = SharedControls.GetLabel(text: string.Empty, fontSize: NamedSize.Medium, textColor: SharedStyles.SnowWhite);
             textLabel.LineBreakMode = LineBreakMode.WordWrap;
 
             var imagePadLock = SharedControls.LoadIconAsImage("\uE950", SharedStyles.SnowWhite, 24);

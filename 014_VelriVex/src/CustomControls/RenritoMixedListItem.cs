@@ -78,7 +78,7 @@ namespace VelriVex.CustomControls
 
                 // A battery that needs replacement is always flagged for permitted users,
                 // regardless of the critical icon setting.
-                if (this.BatteryStatus == BatteryStatus.Replacement)
+                if (this.BatteryStatus == BatteryStatus.Discharged)
                 {
                     return true;
                 }

@@ -28,6 +28,30 @@ namespace VelriVex.Enums
         /// <summary>
         /// <see cref="MedicineCabinet"/>
         /// </summary>
-        MedicineCabinet
+        MedicineCabinet,
+        /// <summary>
+        /// Lock not connected to any holder
+        /// </summary>
+        DisconnectedLock,
+        /// <summary>
+        /// Lock found nearby that is not known yet
+        /// </summary>
+        NewLock,
+        /// <summary>
+        /// Lock of a resident
+        /// </summary>
+        ResidentialLock,
+        /// <summary>
+        /// Lock identified in the search
+        /// </summary>
+        IdentifiedLock,
+        /// <summary>
+        /// Access group
+        /// </summary>
+        AccessGroup,
+        /// <summary>
+        /// Lockbox
+        /// </summary>
+        Lockbox
     }
 }

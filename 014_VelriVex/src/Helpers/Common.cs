@@ -49,24 +49,24 @@ namespace VelriVex.Helpers
                 return new List<string>();
             }
 
-            if (lockDevice.Category == LockCategoryType.WallLock)
+            if (lockDevice.Category == LockCategoryType.ClientLock)
             {
                 return new List<string> { selectedObjectHolderId };
             }
 
-            if (lockDevice.Category == LockCategoryType.KeySafe)
+            if (lockDevice.Category == LockCategoryType.KeySafeLock)
             {
                 var request = new GetClientsByKeySafeRequest { Token = coreToken, KeySafeId = selectedObjectHolderId };
                 var result = await core.ProcessRequest<GetClientsByKeySafeRequest, GetClientsResponse>(request);
                 return result.Clients.Select(client => client.ObjectId).ToList();
             }
             
-            if (lockDevice.Category == LockCategoryType.WristLock)
+            if (lockDevice.Category == LockCategoryType.LocationLock)
             {
                 return new List<string>();
             }
             
-            if (lockDevice.Category == LockCategoryType.CabinetLock)
+            if (lockDevice.Category == LockCategoryType.MedicineCabinetLock)
             {
                 var request = new GetClientsByMedicineCabinetRequest { Token = coreToken, MedicineCabinetId = selectedObjectHolderId };
                 var result = await core.ProcessRequest<GetClientsByMedicineCabinetRequest, GetClientsResponse>(request);
@@ -248,28 +248,28 @@ namespace VelriVex.Helpers
             
             if (exception is DigitalKeyException digitalKeyException)
             {
-                if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoBLEException)
+                if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothConnectionFailed)
                 {
                     // The detailed troubleshooting option is offered only for wall and wrist
                     // locks.
-                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.WallLock || lockDevice.Category == LockCategoryType.WristLock, SharedResource.TextConnectionFailed);
+                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.ClientLock || lockDevice.Category == LockCategoryType.LocationLock, SharedResource.TextConnectionFailed);
                 }
-                else if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoUnableToConnect ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoWrongPin ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoWrongObject ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoUnableToDisconnect ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoNoDataOrTimeOut ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoUnableToSendResetCommand ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoUnableToWakeUpLock ||
-                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.RenritoLowLevelIncompleteWrite)
+                else if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothDeviceNotFound ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothInvalidCommand ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothCommandNotSupported ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothConnectionLost ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothCommandTimeout ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothWriteFailed ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothLockControlEventFailed ||
+                         digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothReadFailed)
                 {
                     // An empty title makes the prompt fall back to the generic Bluetooth-failure
                     // title.
-                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.WallLock || lockDevice.Category == LockCategoryType.WristLock, "");
+                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.ClientLock || lockDevice.Category == LockCategoryType.LocationLock, "");
                 }
-                else if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.NoAccessToLock)
+                else if (digitalKeyException.GetEnumErrorCode() == DigitalKeyErrorCode.MissingAccess)
                 {
-                    var answer = await navigation.AskQuestion(SharedResource.TextNoAccessToLock, SharedResource.TextNoAccessToLockUpdateInformation, SharedResource.TextAppInfoSyncData, SharedResource.ButtonCancel, QuestionPopupPage.Buttons.LeftRight);
+                    var answer = await navigation.AskQuestion(SharedResource.TextNoAccessToLock, SharedResource.TextNoAccessToLockUpdateInformation, SharedResource.TextAppInfoSyncData, SharedResource.ButtonCancel, QuestionPopupPage.Buttons.Both);
 
                     if (answer)
                     {
@@ -292,7 +292,7 @@ namespace VelriVex.Helpers
                 // user may retry it.
                 if (sharedCoreException.GetEnumErrorCode() == SharedCoreErrorCode.UnknownOperation)
                 {
-                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.WallLock || lockDevice.Category == LockCategoryType.WristLock, "");
+                    doRetry = await ShowBluetoothRetryInformation(navigation, lockDevice, lockDevice.Category == LockCategoryType.ClientLock || lockDevice.Category == LockCategoryType.LocationLock, "");
                 }
                 else
                 {
@@ -355,7 +355,7 @@ namespace VelriVex.Helpers
                 {
                     var message = GetLockOperationTroubleshootingMessage(lockDevice);
 
-                    return navigation.AskQuestion(SharedResource.TextLockOperationTroubleshootingTitle, message, SharedResource.TextRetry, SharedResource.ButtonClose, QuestionPopupPage.Buttons.LeftRight);
+                    return navigation.AskQuestion(SharedResource.TextLockOperationTroubleshootingTitle, message, SharedResource.TextRetry, SharedResource.ButtonClose, QuestionPopupPage.Buttons.Both);
                 });
                 questionSegment.SetAutomationId(DalviDexShared.LockControlFailedActionsheetQuestionPopupPage.MoreInfo);
                 actionsheetPage.AddSegment(questionSegment);
@@ -677,7 +677,7 @@ namespace VelriVex.Helpers
 
             // `autoHideInSleepMode` is false, so the progress stays visible while the app sleeps
             // during a long calibration drive.
-            await navigation.ShowProgress(SharedResource.TextReferenceDriveProgress, true, autoHideInSleepMode:false, autoAnimatorString: nameof(DoReferenceDriveOperation));
+            await navigation.ShowProgress(SharedResource.TextReferenceDriveProgress, true);
             
             do
             {
@@ -958,7 +958,7 @@ namespace VelriVex.Helpers
             {
                 // A critical upgrade is offered only after open or unlock operations. For other
                 // operations this returns false and FOTA handling continues.
-                if (op == LockControlRequestType.Open || op == LockControlRequestType.Unlock)
+                if (op == LockControlRequestType.Unlock || op == LockControlRequestType.Unlock)
                 {
                     var firmwareUpgradePopup = new PerformFirmwareUpgradePopup(lockDevice.ObjectId, clientIds);
                     await firmwareUpgradePopup.InitializePage();
@@ -978,7 +978,7 @@ namespace VelriVex.Helpers
             {
                 // Completed transfers are handled only for the NovoB3 protocol. A completed
                 // transfer on any other protocol matches no branch and does nothing.
-                if (response.FotaTransferCompleted && lockDevice.Protocol == LockProtocolType.NovoB3)
+                if (response.FotaTransferCompleted && lockDevice.Protocol == LockProtocolType.Tyra)
                 {
                     // Applying firmware needs both the caller's consent (no skip flag) and the
                     // apply permission. Otherwise the question is never asked.
@@ -1007,7 +1007,7 @@ namespace VelriVex.Helpers
 
                         // The remaining transfer is started only after open or unlock, and it runs
                         // as a background task that is not awaited.
-                        if (op == LockControlRequestType.Open || op == LockControlRequestType.Unlock)
+                        if (op == LockControlRequestType.Unlock || op == LockControlRequestType.Unlock)
                         {
                             Logger.Debug(DEBUG_TAG, $"Inject B3FOTA subseq. transfer");
                             var request = new LockFotaTransferRequest(lockDevice.ObjectId)

@@ -81,13 +81,13 @@ namespace VelriVex.Helpers
                     // The exceptions thrown below are caught by this method's own handler and
                     // shown as an error alert, so callers only see false.
                     LockAccessScheduleState activeAccessScheduleState = await AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
-                    if (activeAccessScheduleState == LockAccessScheduleState.RestrictedAccess)
+                    if (activeAccessScheduleState == LockAccessScheduleState.DeniedAccordningToSchedule)
                     {
-                        throw new DigitalKeyException(DigitalKeyErrorCode.RestrictedAccessScheduleActive);
+                        throw new DigitalKeyException(DigitalKeyErrorCode.MissingAccessByLockAccessSchedule);
                     }
-                    else if (activeAccessScheduleState == LockAccessScheduleState.NoAccess)
+                    else if (activeAccessScheduleState == LockAccessScheduleState.DeniedUnableToVerifyTime)
                     {
-                        throw new DigitalKeyException(DigitalKeyErrorCode.NoAccessScheduleActive);
+                        throw new DigitalKeyException(DigitalKeyErrorCode.MissingAccessByLockAccessScheduleTimeValidationFailed);
                     }
 
                     return true;
@@ -349,7 +349,8 @@ namespace VelriVex.Helpers
                 //Create the firmware transfer request
                 gunhildFirmwareTransferRequest = new LockTransferFirmwareGunhildRequest(
                     selectedLock.ObjectId,
-                    firmwareFile)
+                    firmwareFile,
+                    false)
                 {
                     Token = coreToken,
                     ClientIds = await GetClientsConnectedToLock(),
@@ -450,18 +451,18 @@ namespace VelriVex.Helpers
                 // You are missing Access Rights to perform the action
                 // Unexpected result, read and compare proccess failed
                 // Unexpected result, authorization proccess failed
-                if (ex.GetEnumErrorCode() == DigitalKeyErrorCode.Connectionfailed)
+                if (ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothConnectionFailed)
                 {
                     return await navigation.AskQuestion(SharedResource.TextConnectionFailed, SharedResource.TextConnectionFailedRetry, SharedResource.TextRetry, SharedResource.TextNo);
                 }
-                else if (ex.GetEnumErrorCode() == DigitalKeyErrorCode.EncodedSideWrong
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.Timeout
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.TransferError
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.LockReadValueNull
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.InsufficientAccessRights
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.ALReadAndCompareResultError
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.ALAuthorizationResultError
-                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.ALReadAndCompareFailed
+                else if (ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothInvalidCommand
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothCommandTimeout
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothWriteFailed
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothReadFailed
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.MissingAccess
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothCommandNotSupported
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.LockOperationPermissionMissing
+                    || ex.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothLockControlFailed
                     )
                 {
                     return await navigation.AskQuestion(SharedResource.TextBluetoothCommunicationFailedRetry, SharedResource.TextConnectionFailedRetry, SharedResource.TextRetry, SharedResource.TextNo);
@@ -508,11 +509,11 @@ namespace VelriVex.Helpers
                 return new List<string>();
             }
 
-            if (selectedLock.Category == LockCategoryType.Electric)
+            if (selectedLock.Category == LockCategoryType.ClientLock)
             {
                 return new List<string> { selectedObjectHolderId };
             }
-            else if (selectedLock.Category == LockCategoryType.Mechanic_KeySafe)
+            else if (selectedLock.Category == LockCategoryType.KeySafeLock)
             {
                 GetClientsByKeySafeRequest gcbksr = new GetClientsByKeySafeRequest
                 {
@@ -525,11 +526,11 @@ namespace VelriVex.Helpers
                 // server returns.
                 return gcbksreps.Clients.Select(client => client.ObjectId).ToList();
             }
-            else if (selectedLock.Category == LockCategoryType.Mechanic_MedicineCabinet)
+            else if (selectedLock.Category == LockCategoryType.LocationLock)
             {
                 return new List<string>();
             }
-            else if (selectedLock.Category == LockCategoryType.Medication_Test)
+            else if (selectedLock.Category == LockCategoryType.MedicineCabinetLock)
             {
                 GetClientsByMedicineCabinetRequest gcbmcr = new GetClientsByMedicineCabinetRequest()
                 {

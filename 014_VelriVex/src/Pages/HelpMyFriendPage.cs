@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace VelriVex.Pages
 {
     /// <summary>
@@ -63,13 +65,13 @@ namespace VelriVex.Pages
             description.Margin = SharedResources.Styles.SharedStyles.GetThickness08();
             // The binding replaces the initial help text once the view model supplies
             // DescriptionText.
-            _ = description.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(this.viewModel.DescriptionText));
-            _ = description.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowDescription));
+            description.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(this.viewModel.DescriptionText));
+            description.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowDescription));
 
             Xamarin.Forms.Label status = SharedUI.SharedControls.GetLabel(string.Empty, fontSize: Xamarin.Forms.NamedSize.Small);
             status.Margin = new Xamarin.Forms.Thickness(4);
             status.HorizontalOptions = Xamarin.Forms.LayoutOptions.Center;
-            _ = status.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(this.viewModel.StatusText));
+            status.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(this.viewModel.StatusText));
 
             SharedUI.Controls.Buttons.NegativeRenritoButton button = new SharedUI.Controls.Buttons.NegativeRenritoButton
             {
@@ -78,10 +80,10 @@ namespace VelriVex.Pages
             };
             // Label.IsVisibleProperty is the shared VisualElement.IsVisible property, so it binds
             // on non-label controls too.
-            _ = button.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowCancel));
+            button.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowCancel));
 
             FFImageLoading.Forms.CachedImage icon = SharedUI.SharedControls.LoadImage(SharedResources.Images.SharedImages.SuccessIcon, 48, 48);
-            _ = icon.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowStatusImage));
+            icon.SetBinding(Xamarin.Forms.Label.IsVisibleProperty, nameof(this.viewModel.ShowStatusImage));
 
             grid.Children.Add(description, 0, 1);
             grid.Children.Add(icon, 0, 2);

@@ -108,7 +108,7 @@ namespace VelriVex.Pages
                 mainLayout.Children.Add(checkCriticalLockUpgradeAction);
             }
 
-            if (this.lockItem.Protocol == LockProtocolType.Tengil)
+            if (this.lockItem.Protocol == LockProtocolType.Gunhild)
             {
                 InformationSegmentWithIcons logDownloadAction = new InformationSegmentWithIcons(SharedResource.TextGetLogsFromLock, SharedControls.LoadIconAsSource("\uE961", default));
                 logDownloadAction.SetAutomationId(DalviDexShared.ManageLockPage.GetLogsFromLockButton);
@@ -200,7 +200,7 @@ namespace VelriVex.Pages
             try
             {
                 // Show progress
-                await this.navigation.ShowProgress(string.Empty, localizeMessage: false);
+                await this.navigation.ShowProgress(string.Empty);
 
                 // Sends true, which switches the USB port on.
                 LockGunhildSetUsbStateRequest request = new LockGunhildSetUsbStateRequest(lockDevice.ObjectId, true)
@@ -261,11 +261,11 @@ namespace VelriVex.Pages
                     LockAccessScheduleState lockAccessScheduleState = await AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
                     switch (lockAccessScheduleState)
                     {
-                        case LockAccessScheduleState.Deny:
+                        case LockAccessScheduleState.DeniedAccordningToSchedule:
                             AbstractVelriVex.Core.Analytics.TrackEvent("Lock Access Denied By Schedule");
                             await this.navigation.ShowAlert(SharedResource.TextLockAccessDeniedBySchedule, null, SharedResource.ButtonOk);
                             break;
-                        case LockAccessScheduleState.NoTimeCheck:
+                        case LockAccessScheduleState.DeniedUnableToVerifyTime:
                             await this.navigation.ShowAlert(SharedResource.TextLockAccessDeniedByNoTimeCheck, null, SharedResource.ButtonOk);
                             break;
                         // Every state other than Deny and NoTimeCheck, including Allow, proceeds
@@ -304,11 +304,11 @@ namespace VelriVex.Pages
                 {
                     // User-category locks get no client id here, unlike ChangeBattery, which sends
                     // the holder id for Client, Visitor and User.
-                    if (this.lockItem.Category == LockCategoryType.Client || this.lockItem.Category == LockCategoryType.Visitor)
+                    if (this.lockItem.Category == LockCategoryType.ClientLock || this.lockItem.Category == LockCategoryType.ClientLock)
                     {
                         clientId = this.objectHolderId;
                     }
-                    else if (this.lockItem.Category == LockCategoryType.Location)
+                    else if (this.lockItem.Category == LockCategoryType.LocationLock)
                     {
                         locationId = this.objectHolderId;
                     }
@@ -350,13 +350,13 @@ namespace VelriVex.Pages
                 // LocationId unset.
                 if (this.objectHolderId != null)
                 {
-                    if (this.lockItem.Category == LockCategoryType.Client ||
-                        this.lockItem.Category == LockCategoryType.Visitor ||
-                        this.lockItem.Category == LockCategoryType.User)
+                    if (this.lockItem.Category == LockCategoryType.ClientLock ||
+                        this.lockItem.Category == LockCategoryType.ClientLock ||
+                        this.lockItem.Category == LockCategoryType.ClientLock)
                     {
                         request.ClientId = this.objectHolderId;
                     }
-                    else if (this.lockItem.Category == LockCategoryType.Location)
+                    else if (this.lockItem.Category == LockCategoryType.LocationLock)
                     {
                         request.LocationId = this.objectHolderId;
                     }
@@ -368,7 +368,7 @@ namespace VelriVex.Pages
 
                 try
                 {
-                    await this.navigation.ShowProgress(SharedResource.TextLocksmithBatteryChangeInProgress, localizeMessage: false);
+                    await this.navigation.ShowProgress(SharedResource.TextLocksmithBatteryChangeInProgress);
 
                     await AbstractVelriVex.Core.ProcessRequest<BatteryChangeRequest, BatteryChangeResponse>(request);
                 }
@@ -395,11 +395,11 @@ namespace VelriVex.Pages
                     else
                     {
                         var batteryChangeDonePopup = new MessagePopupPage(
-                            headerText: SharedResource.TextBatteryChangeDoneHeader,
-                            message: SharedResource.TextBatteryChangeDoneMessage,
-                            okText: SharedResource.ButtonOk,
+                            messageTitle: SharedResource.TextBatteryChangeDoneHeader,
+                            messageText: SharedResource.TextBatteryChangeDoneMessage,
+                            buttonText: SharedResource.ButtonOk,
                             image: SharedControls.LoadImageSource(DalviDexSharedImages.GetLockAppCommunicationCloseImage),
-                            successAutomationId: DalviDexShared.ManageLockPage.BatteryChangeTestLockPopup);
+                            customAutomationId: DalviDexShared.ManageLockPage.BatteryChangeTestLockPopup);
 
                         await this.navigation.PushPopupAsync(batteryChangeDonePopup);
                         // Waits on a background thread for the popup's handle so the UI thread is
@@ -451,7 +451,7 @@ namespace VelriVex.Pages
             LockAccessScheduleState lockAccessScheduleState = await AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
             // Any state other than Allow, including NoTimeCheck, disables these actions. Battery
             // change, log download and USB are not covered here.
-            if (lockAccessScheduleState != LockAccessScheduleState.Allow)
+            if (lockAccessScheduleState != LockAccessScheduleState.Granted)
             {
                 if (depassivationAction != null)
                 {

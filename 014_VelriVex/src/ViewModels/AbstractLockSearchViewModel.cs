@@ -47,7 +47,7 @@ namespace VelriVex.Viewmodels
                 SharedCore.Logging.Logger.Debug(AbstractLockSearchViewModel.DEBUG_TAG, "Known lock found in discovery: " + e.SerialNumber);
 
                 // Clients
-                if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.ClientRoom || lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.KeySafe)
+                if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.ClientLock || lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.KeySafeLock)
                 {
                     SharedCore.Logging.Logger.Debug(AbstractLockSearchViewModel.DEBUG_TAG, "This is a Client lock/keysafe, adding as a Client to list");
 
@@ -74,7 +74,7 @@ namespace VelriVex.Viewmodels
                         }
                     }
                 }
-                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.Location)
+                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.LocationLock)
                 {
                     SharedCore.Logging.Logger.Debug(AbstractLockSearchViewModel.DEBUG_TAG, "This is a Location lock, adding as a Location to list");
 
@@ -98,7 +98,7 @@ namespace VelriVex.Viewmodels
                         }
                     }
                 }
-                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.MedicineCabinet)
+                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.MedicineCabinetLock)
                 {
                     SharedCore.Logging.Logger.Debug(AbstractLockSearchViewModel.DEBUG_TAG, "This is a MedicineCabinet lock, adding as a MedicinCabinet to list");
 
@@ -133,7 +133,7 @@ namespace VelriVex.Viewmodels
                         }
                     }
                 }
-                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.Undefined)
+                else if (lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.Unknown)
                 {
                     this.SearchResult.Add(new VelriVex.CustomControls.RenritoMixedListItem(lockObject)
                     {

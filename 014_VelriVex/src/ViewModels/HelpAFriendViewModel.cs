@@ -7,6 +7,7 @@ using SharedUI.ViewModels;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
+using DalviDex.AssistedLiving.Settings;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using TellaRen;
@@ -131,8 +132,8 @@ namespace VelriVex.ViewModels
                 {
                     // request help with bluetooth address
                     var response =
-                        await core.ProcessRequest<RegisterBluetoothAddressRequest, RegisterBluetoothAddressResponse>(
-                            new RegisterBluetoothAddressRequest());
+                        await core.ProcessRequest<RegisterBluetoothAddressAndSetupServerRequest, RegisterBluetoothAddressResponse>(
+                            new RegisterBluetoothAddressAndSetupServerRequest(core.Settings.GetCoreSetting<string>(AssistedLivingSettingTypes.DeviceBluetoothAddress)));
 
                     // A failed response is reported on screen and the popup stays open; only
                     // success reaches the navigation below.
@@ -182,18 +183,18 @@ namespace VelriVex.ViewModels
 
                 switch (nkex.GetEnumErrorCode())
                 {
-                    case DigitalKeyErrorCode.HELPFRIEND_BLUETOOTH_GAVE_UP:
+                    case DigitalKeyErrorCode.BluetoothDeviceNotFound:
                         // For known Help-A-Friend codes the status and description both show the
                         // same localized text.
                         StatusText = DescriptionText = SharedResource.TextHelpAFriendBluetoothGaveUp;
                         break;
-                    case DigitalKeyErrorCode.HELPFRIEND_CALL_FAILED:
+                    case DigitalKeyErrorCode.BluetoothConnectionFailed:
                         StatusText = DescriptionText = SharedResource.TextHelpAFriendCallFailed;
                         break;
-                    case DigitalKeyErrorCode.HELPFRIEND_CALL_DID_NOT_START:
+                    case DigitalKeyErrorCode.BluetoothCommandTimeout:
                         StatusText = DescriptionText = SharedResource.TextHelpAFriendCallFailedToStart;
                         break;
-                    case DigitalKeyErrorCode.HELPFRIEND_CALL_FOLDED:
+                    case DigitalKeyErrorCode.BluetoothConnectionLost:
                         StatusText = DescriptionText = SharedResource.TextHelpAFriendCallFolded;
                         break;
                     default:

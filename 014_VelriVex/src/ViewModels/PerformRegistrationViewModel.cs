@@ -103,12 +103,12 @@ namespace VelriVex.ViewModels
                 return token;
             }
             catch (DigitalKeyException dke) when (dke.GetEnumErrorCode() ==
-                                                  DigitalKeyErrorCode.HELPFRIEND_BLUETOOTH_GAVE_UP ||
+                                                  DigitalKeyErrorCode.BluetoothDeviceNotFound ||
                                                   dke.GetEnumErrorCode() ==
-                                                  DigitalKeyErrorCode.HELPFRIEND_CALL_FOLDED ||
-                                                  dke.GetEnumErrorCode() == DigitalKeyErrorCode.HELPFRIEND_CALL_FAILED
+                                                  DigitalKeyErrorCode.BluetoothConnectionLost ||
+                                                  dke.GetEnumErrorCode() == DigitalKeyErrorCode.BluetoothConnectionFailed
                                                   || dke.GetEnumErrorCode() ==
-                                                  DigitalKeyErrorCode.HELPFRIEND_CALL_DID_NOT_START)
+                                                  DigitalKeyErrorCode.BluetoothCommandTimeout)
             {
                 Logger.Error(DEBUG_TAG,
                     $"DigitalKeyException when requesting Help-A-Friend: {dke.Message}", dke);

@@ -55,7 +55,7 @@ namespace VelriVex.ViewModels
             {
                 // Uses the simulated provider, and ConfigureClientConnection asks for the
                 // resident's connection setup rather than a plain open.
-                OpenFenrarenMcssRequest openFenrarenRequest = new OpenFenrarenMcssRequest(client.SyncId, FenrarenProvider.Simulated);
+                OpenFenrarenMcssRequest openFenrarenRequest = new OpenFenrarenMcssRequest(client.SyncId, FenrarenProvider.RenritoHomeCare);
                 openFenrarenRequest.Token = coreToken;
                 openFenrarenRequest.ConfigureClientConnection = true;
                 await core.ProcessRequest<OpenFenrarenMcssRequest, OpenFenrarenMcssResponse>(openFenrarenRequest);

@@ -20,6 +20,7 @@ using DalviDex.AssistedLiving.DigitalKey;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.DigitalKey.Extensions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.Exceptions;
@@ -172,7 +173,7 @@ namespace QuabeLio.Helpers
 				clientLocks = await client.GetLocks(core.DigitalKeyManager.Model);
 				// Locks whose last known battery status is Empty are never offered, so a lock
 				// option appears only when at least one usable lock remains.
-				clientLocks = clientLocks.FindAll(x => x.LastKnownBatteryStatus != BatteryStatus.Empty);
+				clientLocks = clientLocks.FindAll(x => x.LastKnownBatteryStatus != BatteryStatus.Discharged);
 
 				clientKeySafes = await client.ClientKeySafes(core.DigitalKeyManager.Model);
 
@@ -181,7 +182,7 @@ namespace QuabeLio.Helpers
 					case LockAccessScheduleState.Granted:
 						if (clientLocks.Any())
 						{
-							var wakeUpText = clientLocks.Any(clientLock => clientLock.WakeUp == LockWakeUpType.KnockForActivation) ? $"{SharedResources.Resources.SharedResource.TextWithLock} ({SharedResources.Resources.SharedResource.TextKnockToWakeupDevice})" : SharedResources.Resources.SharedResource.TextWithLock;
+							var wakeUpText = clientLocks.Any(clientLock => clientLock.WakeUp == LockWakeUpType.Knock) ? $"{SharedResources.Resources.SharedResource.TextWithLock} ({SharedResources.Resources.SharedResource.TextKnockToWakeupDevice})" : SharedResources.Resources.SharedResource.TextWithLock;
 							var segment = new ActionsheetSegment(wakeUpText,
 								async () =>
 								{
@@ -196,7 +197,7 @@ namespace QuabeLio.Helpers
 						{
 							clientKeySafeLocks.AddRange(await clientKeySafe.GetLocks(core.DigitalKeyManager.Model));
 						}
-						clientKeySafeLocks = clientKeySafeLocks.FindAll(x => x.LastKnownBatteryStatus != BatteryStatus.Empty);
+						clientKeySafeLocks = clientKeySafeLocks.FindAll(x => x.LastKnownBatteryStatus != BatteryStatus.Discharged);
 						if (clientKeySafeLocks.Count > 0)
 						{
 							// The push-to-wake hint is added only when exactly one usable key-safe
@@ -215,7 +216,7 @@ namespace QuabeLio.Helpers
 						break;
 					// When the schedule denies access, no lock or key-safe options are added. The
 					// alert is shown only if the client actually has locks or key safes.
-					case LockAccessScheduleState.Denied:
+					case LockAccessScheduleState.DeniedAccordningToSchedule:
 						if ((clientLocks.Count > 0 || clientKeySafes.Count > 0))
 						{
 							core.Analytics.TrackEvent("Lock Access Denied By Schedule");
@@ -224,7 +225,7 @@ namespace QuabeLio.Helpers
 						}
 						break;
 					// As with Denied, no lock options are added here. Only the alert differs.
-					case LockAccessScheduleState.NoTimeCheck:
+					case LockAccessScheduleState.DeniedUnableToVerifyTime:
 						if ((clientLocks.Count > 0 || clientKeySafes.Count > 0))
 						{
 							await navigation.ShowAlert(SharedResources.Resources.SharedResource.TextLockAccessDeniedByNoTimeCheckForActivities, SharedResources.Resources.SharedResource.TextGenericImportant, SharedResources.Resources.SharedResource.ButtonOk);
@@ -252,7 +253,7 @@ namespace QuabeLio.Helpers
 						var segment = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextWithNFC,
 							async () =>
 							{
-								recieptType = RenritoObjectType.Nfc;
+								recieptType = RenritoObjectType.NFC;
 								await ScanNFCTag();
 							}, navigation);
 						segment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.WithNFCOption);
@@ -288,7 +289,7 @@ namespace QuabeLio.Helpers
 						var segment = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextWithQR,
 							async () =>
 							{
-								recieptType = RenritoObjectType.Qr;
+								recieptType = RenritoObjectType.QRCode;
 								await ScanQRCode();
 							});
 						segment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.WithQRCodeOption);
@@ -393,7 +394,7 @@ namespace QuabeLio.Helpers
 				{
 					startActivityResponse = await core.ProcessRequest<StartClientActivityRequest, StartActivityResponse>(startActivityRequest);
 				}
-				catch (DigitalKeyException e) when (e.GetEnumErrorCode() == DigitalKeyErrorCode.OperationCancelledByUser) // cancelled
+				catch (DigitalKeyException e) when (e.GetEnumErrorCode() == DigitalKeyErrorCode.LockControlCancelled) // cancelled
 				{
 					doRetry = false;
 					Logger.Info(DEBUG_TAG, "User aborted StartRequest");
@@ -531,7 +532,7 @@ namespace QuabeLio.Helpers
 				{
 					endActivityResponse = await core.ProcessRequest<EndClientActivityRequest, EndActivityResponse>(endActivityRequest);
 				}
-				catch (DigitalKeyException e) when (e.GetEnumErrorCode() == DigitalKeyErrorCode.OperationCancelledByUser) // cancelled
+				catch (DigitalKeyException e) when (e.GetEnumErrorCode() == DigitalKeyErrorCode.LockControlCancelled) // cancelled
 				{
 					doRetry = false;
 					Logger.Info(DEBUG_TAG, "User aborted EndRequest");
@@ -662,7 +663,7 @@ namespace QuabeLio.Helpers
 
 				foreach (var lockDevice in locks)
 				{
-					string actionSheetText = lockDevice.WakeUp == LockWakeUpType.PhysicalAction ? lockDevice.SerialNumber : $"{lockDevice.SerialNumber} ({SharedResources.Resources.SharedResource.TextKnockToWakeupDevice})";
+					string actionSheetText = lockDevice.WakeUp == LockWakeUpType.None ? lockDevice.SerialNumber : $"{lockDevice.SerialNumber} ({SharedResources.Resources.SharedResource.TextKnockToWakeupDevice})";
 
 					var segment = new ActionsheetSegment(actionSheetText,
 						async () =>
@@ -705,7 +706,7 @@ namespace QuabeLio.Helpers
 					var lockDevice = (await keysafe.GetLocks(core.DigitalKeyManager.Model)).FirstOrDefault();
 					if (lockDevice != null)
 					{
-						string actionSheetText = lockDevice.WakeUp == LockWakeUpType.PhysicalAction ? lockDevice.SerialNumber : $"{lockDevice.SerialNumber} ({SharedResources.Resources.SharedResource.TextPushToWakeupDevice})";
+						string actionSheetText = lockDevice.WakeUp == LockWakeUpType.None ? lockDevice.SerialNumber : $"{lockDevice.SerialNumber} ({SharedResources.Resources.SharedResource.TextPushToWakeupDevice})";
 
 						var segment = new ActionsheetSegment(actionSheetText,
 							async () =>
@@ -1076,7 +1077,7 @@ namespace QuabeLio.Helpers
 				var segment = new ActionsheetSegment(SharedResources.Resources.SharedResource.ButtonUnlock,
 					async () =>
 					{
-						lockControlType = LockControlRequestType.UnlockLockForClient;
+						lockControlType = LockControlRequestType.Unlock;
 						await RunRequest();
 					}, navigation);
 				segment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.UnlockOption);
@@ -1085,7 +1086,7 @@ namespace QuabeLio.Helpers
 				var segment2 = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextClientArriveOp,
 					async () =>
 					{
-						lockControlType = LockControlRequestType.ClientArriveAndUnlockLock;
+						lockControlType = LockControlRequestType.Arrive;
 						await RunRequest();
 					}, navigation);
 				segment2.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.ArrivalOption);
@@ -1106,7 +1107,7 @@ namespace QuabeLio.Helpers
 					var segment = new ActionsheetSegment(lockText,
 						async () =>
 						{
-							lockControlType = LockControlRequestType.LockLockForClientAndEndActivity;
+							lockControlType = LockControlRequestType.Lock;
 							await RunRequest();
 						}, navigation);
 					segment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.LockOption);
@@ -1116,7 +1117,7 @@ namespace QuabeLio.Helpers
 				var segment2 = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextClientLeaveOp,
 					async () =>
 					{
-						lockControlType = LockControlRequestType.ClientDepartAndEndActivityWithoutUnlockLock;
+						lockControlType = LockControlRequestType.Depart;
 						await RunRequest();
 					}, navigation);
 				segment2.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.DepartureOption);
@@ -1139,7 +1140,7 @@ namespace QuabeLio.Helpers
 			var segment = new ActionsheetSegment(SharedResources.Resources.SharedResource.ButtonUnlock,
 				async () =>
 				{
-					lockControlType = LockControlRequestType.UnlockLockForClient;
+					lockControlType = LockControlRequestType.Unlock;
 					await RunRequest();
 				}, navigation);
 			segment.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.UnlockOption);
@@ -1151,7 +1152,7 @@ namespace QuabeLio.Helpers
 				var segment2 = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextClientArriveOp,
 					async () =>
 					{
-						lockControlType = LockControlRequestType.ClientArriveAndUnlockLock;
+						lockControlType = LockControlRequestType.Arrive;
 						await RunRequest();
 					}, navigation);
 
@@ -1164,7 +1165,7 @@ namespace QuabeLio.Helpers
 				var segment2 = new ActionsheetSegment(SharedResources.Resources.SharedResource.TextClientLeaveOp,
 					async () =>
 					{
-						lockControlType = LockControlRequestType.ClientDepartAndEndActivityWithoutUnlockLock;
+						lockControlType = LockControlRequestType.Depart;
 						await RunRequest();
 					}, navigation);
 				segment2.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ActivityOperationHelper.DepartureOption);

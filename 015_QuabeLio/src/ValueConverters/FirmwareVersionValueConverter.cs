@@ -29,7 +29,7 @@ namespace QuabeLio.ValueConverters
             if (value is string)
             {
                 version = FirmwareHelpers.ExtractFirmwareVersion(value as string, firmwareVersionCategory);
-                if (firmwareVersionCategory == FirmwareVersionCategory.Firmware)
+                if (firmwareVersionCategory == FirmwareVersionCategory.Application)
                 {
                     if (version.IsValid)
                     {
@@ -49,7 +49,7 @@ namespace QuabeLio.ValueConverters
             else if (value is SoftwareVersion)
             {
                 version = (SoftwareVersion)value;
-                if (firmwareVersionCategory == FirmwareVersionCategory.Firmware)
+                if (firmwareVersionCategory == FirmwareVersionCategory.Application)
                 {
                     // A parsed version object also counts as absent when it reads "0.0.0", and
                     // then shows the "unknown" text instead.

@@ -1,7 +1,6 @@
 using DalviDex.AssistedLiving.Utils;
 using TellaRen.Request;
 using TellaRen.Response;
-using TellaRen.Model.UIData;
 using TellaRen;
 using SharedUI;
 using SharedUI.Analytics;

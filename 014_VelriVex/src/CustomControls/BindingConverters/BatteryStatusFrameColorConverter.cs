@@ -21,7 +21,7 @@ namespace VelriVex.CustomControls.BindingConverters
 
             // Only NeedToChange turns the stripe red. Error and Critical still leave it
             // background-colored.
-            if (batteryStatus == BatteryStatus.NeedToChange)
+            if (batteryStatus == BatteryStatus.Discharged)
                 return SharedStyles.TomatoRed;
 
             return SharedStyles.BackgroundColor;

@@ -25,9 +25,9 @@ namespace VelriVex.CustomControls.BindingConverters
             {
                 var status = (BatteryStatus)value;
 
-                if (status == BatteryStatus.NeedToChange)
+                if (status == BatteryStatus.Discharged)
                     return SharedControls.LoadIconAsSource("\uE950", color, 24);
-                if (status == BatteryStatus.Error || status == BatteryStatus.Critical)
+                if (status == BatteryStatus.Acute || status == BatteryStatus.Critical)
                     return SharedControls.LoadIconAsSource("\uE90C", color, 24);
             }
 

@@ -35,7 +35,7 @@ namespace VelriVex.CustomControls.BindingConverters
 
             var batteryStatus = ((BatteryStatus)value);
 
-            if (batteryStatus == BatteryStatus.NeedToChange)
+            if (batteryStatus == BatteryStatus.Discharged)
             {
                 if (currentTextMode == TextMode.Lock)
                 {
@@ -46,7 +46,7 @@ namespace VelriVex.CustomControls.BindingConverters
                     return SharedResource.TextClientLockBatteryIsDischarged;
                 }
             }
-            else if (batteryStatus == BatteryStatus.Error || batteryStatus == BatteryStatus.Critical)
+            else if (batteryStatus == BatteryStatus.Acute || batteryStatus == BatteryStatus.Critical)
             {
                 if (currentTextMode == TextMode.Lock)
                 {

@@ -1,3 +1,4 @@
+using SharedUI;
 using SharedUI.Helpers;
 using System;
 using Xamarin.Forms;

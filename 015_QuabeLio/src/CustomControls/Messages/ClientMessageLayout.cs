@@ -17,7 +17,6 @@ using Xamarin.Forms;
 using DalviDex.AssistedLiving.Model;
 using TellaRen;
 using QuabeLio.CustomControls.Repeaters.MessageRepeaters;
-using QuabeLio.Extensions;
 using QuabeLio.Pages.Common;
 using QuabeLio.Viewmodels.Common;
 
@@ -132,8 +131,7 @@ namespace QuabeLio.CustomControls.Messages
         /// </summary>
         public async Task LoadClientMessages()
         {
-            ClientMessageCollection messages = await selectedClient.GetClientMessages(assistedLivingModel: core.AssistedLivingManager.Model,
-                                                                                      activeOnly: true);
+            ClientMessageCollection messages = await selectedClient.GetClientMessages(modelManager: core.AssistedLivingManager.Model);
             // Sorted before the hop to the main thread so only the collection changes run there.
             IOrderedEnumerable<ClientMessage> orderedClientMessages = messages.OrderByDescending(x => x.WrittenAt);
             // Items are added on the main thread because the collection is bound to the repeater.

@@ -6,7 +6,6 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.ViewModels;
 using Xamarin.Forms;
-using QuabeLio.ViewModels.Common;
 
 namespace QuabeLio.Pages.Common
 {

@@ -10,6 +10,7 @@ using SharedUI.Navigation;
 using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.DigitalKey.Extensions;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using SharedCore.Request;
 using TellaRen;
@@ -80,7 +81,7 @@ namespace QuabeLio.Pages.Common {
 
 		public override async Task Init() {
 			await base.Init();
-			await this.navigation.ShowProgress("Setting up...", exitCommandName: nameof(this.Init));
+			await this.navigation.ShowProgress("Setting up...", caller: nameof(this.Init));
 			var request = new DalviDex.AssistedLiving.Request.GetClientsRequest() {
 				Token = this.coreToken,
 			};
@@ -128,7 +129,7 @@ namespace QuabeLio.Pages.Common {
 
 				this.ClientsAndLocks.Add(listLock);
             }
-			await this.navigation.HideProgress(exitCommandName: nameof(this.Init));
+			await this.navigation.HideProgress(caller: nameof(this.Init));
 		}
 
 		protected override void Dispose(bool disposing) {
@@ -231,7 +232,7 @@ namespace QuabeLio.Pages.Common {
 				try {
 					var request = new ControlClientLockRequest(checkedLock.Lock.ObjectId) {
 						Token = this.coreToken,
-						Type = loop % 2 == 1 ? LockControlRequestType.Open : LockControlRequestType.Close,
+						Type = loop % 2 == 1 ? LockControlRequestType.Unlock : LockControlRequestType.Lock,
 					};
 
 					await this.core.ProcessRequest<ControlClientLockRequest, DalviDex.AssistedLiving.DigitalKey.Response.LockControlResponse>(request);

@@ -208,7 +208,7 @@ namespace QuabeLio.Pages.Common
 
         private async void RemoveClientMessageButton_Clicked(object sender, EventArgs e)
         {
-            await navigation.ShowProgress(SharedResource.TextDeletingClientMessage, reportMinimumBlockedTime: true);
+            await navigation.ShowProgress(SharedResource.TextDeletingClientMessage);
 
             Exception exception = null;
             try

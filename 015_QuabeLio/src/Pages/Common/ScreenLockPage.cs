@@ -13,13 +13,11 @@ using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 using Xamarin.Forms;
-using TellaRen.Database.Accessors;
 using TellaRen.Request;
 using TellaRen.Response;
 using VelriVex;
 using QuabeLio.CustomControls;
 using QuabeLio.Helpers;
-using QuabeLio.MainPages;
 using QuabeLio.Viewmodels.Common;
 
 namespace QuabeLio.Pages.Common
@@ -113,7 +111,7 @@ namespace QuabeLio.Pages.Common
 		{
 			try
 			{
-				await navigation.ShowProgress(SharedResource.UnlockingApplicationLock, cancellationActive: false, showCloseButton: true, source: nameof(LoginButton_Clicked));
+				await navigation.ShowProgress(SharedResource.UnlockingApplicationLock, showCancel: false, caller: nameof(LoginButton_Clicked));
 				// Disabled during the request so a second tap cannot send a parallel unlock.
 				loginButton.IsEnabled = false;
 				var req = new ScreenLockRequest();
@@ -133,7 +131,7 @@ namespace QuabeLio.Pages.Common
 			finally
             {
 				// Runs on success and on error, so the progress indicator is always removed.
-				await navigation.HideProgress(source: nameof(LoginButton_Clicked));
+				await navigation.HideProgress(caller: nameof(LoginButton_Clicked));
 			}
 			// Re-enabled after either outcome so the user can retry.
 			loginButton.IsEnabled = true;

@@ -695,7 +695,7 @@ namespace QuabeLio.Pages.Common
                      // A fresh app token is fetched on every try, so a long run of 1000 tries does
                      // not depend on one token staying valid.
                      string token = await SharedAppUI.AppToken();
-                     await AbstractVelriVex.Core.ProcessRequest<ControlClientLockRequest, LockControlResponse>(new ControlClientLockRequest(lockId) { Token = token, Type = LockControlRequestType.Open });
+                     await AbstractVelriVex.Core.ProcessRequest<ControlClientLockRequest, LockControlResponse>(new ControlClientLockRequest(lockId) { Token = token, Type = LockControlRequestType.Unlock });
                      connectionSuccess++;
                 }
                 catch (Exception ex)

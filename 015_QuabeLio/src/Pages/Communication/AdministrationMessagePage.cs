@@ -29,7 +29,7 @@ namespace QuabeLio.Pages.Communication
             ViewModel = viewModel;
             // The binding path is resolved against BindingContext, which is only assigned at the
             // end of the constructor.
-            SetBinding(TitleProperty, nameof(ViewModel.Title));
+            this.SetBinding(TitleProperty, nameof(ViewModel.Title));
             this.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.Communication.AdministrationMessagePage.Page);
 
             var grid = new Grid

@@ -1,3 +1,4 @@
+using SharedUI;
 using SharedCore.Logging;
 
 using SharedUI.Controls;

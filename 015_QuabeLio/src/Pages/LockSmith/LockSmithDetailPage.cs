@@ -1,3 +1,4 @@
+using SharedUI;
 using VelriVex.CustomControls.Repeaters.DeviceControlRepeater;
 using QuabeLio.Viewmodels.Locksmith;
 using Xamarin.Forms;
@@ -122,7 +123,7 @@ namespace QuabeLio.Pages.LockSmith
                 new Binding(
                     "FirmwareVersion",
                     BindingMode.Default,
-                    new FirmwareVersionValueConverter(FirmwareHelpers.FirmwareVersionCategory.Firmware)));
+                    new FirmwareVersionValueConverter(FirmwareHelpers.FirmwareVersionCategory.Application)));
 
             localMainLayout.Children.Add(localInfoSegment);
             localMainLayout.Children.Add(SharedControls.GetLineHorizontal(null));

@@ -41,7 +41,7 @@ namespace QuabeLio.Pages.LockSmith
             var currentVersionsGrid = new SoftwareBootloaderVersionsGrid();
             // The same converter type is used for both versions; the category tells it whether to
             // format the software or the bootloader version.
-            currentVersionsGrid.ApplicationVersion.SetBinding(Label.TextProperty, new Binding(nameof(viewModel.SelectedLockSoftwareVersion), BindingMode.Default, new FirmwareVersionValueConverter(FirmwareVersionCategory.Software)));
+            currentVersionsGrid.ApplicationVersion.SetBinding(Label.TextProperty, new Binding(nameof(viewModel.SelectedLockSoftwareVersion), BindingMode.Default, new FirmwareVersionValueConverter(FirmwareVersionCategory.Application)));
             currentVersionsGrid.BootloaderVersion.SetBinding(Label.TextProperty, new Binding(nameof(viewModel.SelectedLockBootloaderVersion), BindingMode.Default, new FirmwareVersionValueConverter(FirmwareVersionCategory.Bootloader)));
             // The right margin equals the large button width, keeping the versions clear of the
             // button area.

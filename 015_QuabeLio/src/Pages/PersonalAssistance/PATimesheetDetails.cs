@@ -343,7 +343,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             Exception exception = null;
             try
             {
-                await navigation.ShowProgress(SharedResource.TextLoadingFromServer, uniqueId: "ResetTimesheet");
+                await navigation.ShowProgress(SharedResource.TextLoadingFromServer);
 
                 // The field is reassigned before LoadTimesheet so the labels and item list are
                 // rebuilt from the reset sheet, not the old one.
@@ -524,7 +524,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             Exception exception = null;
             // The progress indicator is shown before the try block, and the finally block hides it
             // on every path, including failures.
-            await navigation.ShowProgress(SharedResource.TextSavingToRenritoCare, uniqueId: "SaveButton_Clicked");
+            await navigation.ShowProgress(SharedResource.TextSavingToRenritoCare);
             try
             {
                 await AbstractVelriVex.Core.PersonalAssistanceManager.TimesheetManager.Savetimesheet(detailedTimesheet, AbstractVelriVex.Core.AssistedLivingManager.Authorization);
@@ -559,7 +559,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             // opened.
             if(detailedTimesheet.UnsavedChanges || detailedTimesheet.Status != TimesheetStatus.Open)
             {
-                await navigation.ShowProgress(SharedResource.TextSavingToRenritoCare, uniqueId: "DoSigningButton_Clicked");
+                await navigation.ShowProgress(SharedResource.TextSavingToRenritoCare);
                 try
                 {
                     await AbstractVelriVex.Core.PersonalAssistanceManager.TimesheetManager.Savetimesheet(detailedTimesheet, AbstractVelriVex.Core.AssistedLivingManager.Authorization);

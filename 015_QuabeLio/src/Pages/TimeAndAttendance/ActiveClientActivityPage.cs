@@ -1,6 +1,5 @@
 using System;
 using SharedUI;
-using VelriVex.Pages.TimeAndAttendance;
 using Xamarin.Forms;
 using SharedUI.Controls.Buttons;
 using SharedUI.Controls.NamedCells;

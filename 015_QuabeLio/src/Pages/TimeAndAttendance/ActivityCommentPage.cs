@@ -74,10 +74,10 @@ namespace QuabeLio.Pages.TimeAndAttendance
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            await navigation.ShowProgress(string.Empty, logName: nameof(OnAppearing));
+            await navigation.ShowProgress(string.Empty, caller: nameof(OnAppearing));
             await viewModel.RefreshNotes();
             await ReloadUI();
-            await navigation.HideProgress(logName: nameof(OnAppearing));
+            await navigation.HideProgress(caller: nameof(OnAppearing));
         }
 
 

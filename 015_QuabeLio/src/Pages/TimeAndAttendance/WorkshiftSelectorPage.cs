@@ -6,7 +6,6 @@ using SharedResources.Styles;
 using Xamarin.Forms;
 using SharedStyles = SharedResources.Styles.SharedStyles;
 using QuabeLio.Appearance;
-using QuabeLio.AppMode;
 using QuabeLio.CustomControls.Repeaters.Workshifts;
 using QuabeLio.Viewmodels.TimeAndAttendance;
 using SharedResource = SharedResources.Resources.SharedResource;

@@ -239,9 +239,9 @@ namespace QuabeLio.Viewmodels.Common
 		/// With a null CoreInfo the comparison with None is true, so on Android the entry shows
 		/// even before CoreInfo is available.
 		/// </summary>
-		public bool ShowHelpAFriendSegment => this.isAndroidDevice && this.core.CoreInfo?.SystemLockProtocol != SystemLockProtocols.None;
+		public bool ShowHelpAFriendSegment => this.isAndroidDevice && this.core.CoreInfo?.SystemLockProtocol != SystemLockProtocols.Unkown;
 
-		public bool ShowLegacyModeSegment => this.isAndroidDevice && this.core.CoreInfo?.SystemLockProtocol != SystemLockProtocols.None && this.IsRegistered && !this.IsLoggedIn;
+		public bool ShowLegacyModeSegment => this.isAndroidDevice && this.core.CoreInfo?.SystemLockProtocol != SystemLockProtocols.Unkown && this.IsRegistered && !this.IsLoggedIn;
 
         /// <summary>
         /// Unsubscribes from both events subscribed in the constructor so the app-wide HomeCareUI
@@ -393,7 +393,7 @@ namespace QuabeLio.Viewmodels.Common
 			{
 				try
 				{
-					await this.navigation.ShowProgress(SharedResource.TextAppInfoErasingData, cancellable: false, debugSource: nameof(DeleteData));
+					await this.navigation.ShowProgress(SharedResource.TextAppInfoErasingData, showCancel: false, caller: nameof(DeleteData));
 
 					ClearSettingsRequest request = new ClearSettingsRequest
 					{
@@ -421,7 +421,7 @@ namespace QuabeLio.Viewmodels.Common
 				{
 					// The progress overlay is hidden before any error alert is shown, so the alert
 					// is not covered by it.
-					await this.navigation.HideProgress(debugSource: nameof(DeleteData));
+					await this.navigation.HideProgress(caller: nameof(DeleteData));
 
 					if (error != null)
 					{
@@ -458,7 +458,7 @@ namespace QuabeLio.Viewmodels.Common
 			{
 				try
 				{
-					await this.navigation.ShowProgress(SharedResource.TextAppInfoSyncing, cancellable: false, debugSource: nameof(SyncData));
+					await this.navigation.ShowProgress(SharedResource.TextAppInfoSyncing, showCancel: false, caller: nameof(SyncData));
 					Stopwatch time = new Stopwatch();
 					time.Start();
 
@@ -486,7 +486,7 @@ namespace QuabeLio.Viewmodels.Common
 				}
 				finally
 				{
-					await this.navigation.HideProgress(debugSource: nameof(SyncData));
+					await this.navigation.HideProgress(caller: nameof(SyncData));
 
 					if (error != null)
 					{
@@ -620,7 +620,7 @@ namespace QuabeLio.Viewmodels.Common
 		{
 			this.IsBusy = true;
 
-			await this.navigation.ShowProgress(SharedResource.TextCheckingServer, cancellable: false, debugSource: nameof(CheckServerConnection));
+			await this.navigation.ShowProgress(SharedResource.TextCheckingServer, showCancel: false, caller: nameof(CheckServerConnection));
 
 			Exception? error = null;
 			// Stays Undetermined when CoreInfo is null or the check throws, which leads to the
@@ -646,7 +646,7 @@ namespace QuabeLio.Viewmodels.Common
 			}
 			finally
 			{
-				await this.navigation.HideProgress(debugSource: nameof(CheckServerConnection));
+				await this.navigation.HideProgress(caller: nameof(CheckServerConnection));
 
 				if (error != null)
 				{

@@ -201,7 +201,7 @@ namespace QuabeLio.Viewmodels.Common
         {
             this.IsBusy = true;
 
-            await navigation.ShowProgress(string.Empty, enableUserInteraction: false, showIndicator: true, caller: nameof(ManageLocks));
+            await navigation.ShowProgress(string.Empty, caller: nameof(ManageLocks));
             var viewModel = new SelectLockToManageViewModel(this.navigation, this.core, this.coreToken, this.Client)
             {
                 EnableFenrarenConfiguration = true
@@ -235,9 +235,9 @@ namespace QuabeLio.Viewmodels.Common
             this.IsBusy = true;
             
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientLeaveInProgress} {client.Fullname}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocksRepeater_DepartureEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientLeaveInProgress} {client.Fullname}", caller: nameof(this.ClientLocksRepeater_DepartureEvent));
 
-            await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Departure).ConfigureAwait(true);
+            await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Depart).ConfigureAwait(true);
             this.IsBusy = false;
         }
 
@@ -248,9 +248,9 @@ namespace QuabeLio.Viewmodels.Common
             this.IsBusy = true;
             
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientArriveInProgress} {client.Fullname}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocksRepeater_ArrivalEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientArriveInProgress} {client.Fullname}", caller: nameof(this.ClientLocksRepeater_ArrivalEvent));
 
-            await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Arrival).ConfigureAwait(true);
+            await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Arrive).ConfigureAwait(true);
             this.IsBusy = false;
         }
 
@@ -263,7 +263,7 @@ namespace QuabeLio.Viewmodels.Common
             bool operationSuccess = false;
 
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextLocationLockingInProgress} {lockItem.Description}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocationsRepeater_LockEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextLocationLockingInProgress} {lockItem.Description}", caller: nameof(this.ClientLocationsRepeater_LockEvent));
 
             try
             {
@@ -301,7 +301,7 @@ namespace QuabeLio.Viewmodels.Common
             bool operationSuccess = false;
 
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextLocationUnlockingInProgress} {lockItem.Description}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocationsRepeater_UnlockEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextLocationUnlockingInProgress} {lockItem.Description}", caller: nameof(this.ClientLocationsRepeater_UnlockEvent));
 
             try
             {
@@ -332,7 +332,7 @@ namespace QuabeLio.Viewmodels.Common
             this.IsBusy = true;
 
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientLockingInProgress} {client.Fullname}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocksRepeater_LockEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientLockingInProgress} {client.Fullname}", caller: nameof(this.ClientLocksRepeater_LockEvent));
 
             await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Lock).ConfigureAwait(true);
             this.IsBusy = false;
@@ -345,7 +345,7 @@ namespace QuabeLio.Viewmodels.Common
             this.IsBusy = true;
 
             var lockItem = (DeviceControlItem)e.Item;
-            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientUnlockingInProgress} {client.Fullname}", enableUserInteraction: false, showIndicator: true, caller: nameof(this.ClientLocksRepeater_UnlockEvent));
+            await navigation.ShowProgress($"{SharedResources.Resources.SharedResource.TextClientUnlockingInProgress} {client.Fullname}", caller: nameof(this.ClientLocksRepeater_UnlockEvent));
 
             await this.DoClientLockOperation(lockItem.Item, LockControlRequestType.Unlock).ConfigureAwait(true);
             this.IsBusy = false;

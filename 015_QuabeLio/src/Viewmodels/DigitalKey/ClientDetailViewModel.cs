@@ -11,6 +11,7 @@ using SharedCore.Response;
 using SharedResources;
 using SharedResources.AutomationIds;
 using SharedResources.Resources;
+using Resources = SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI.Controls.InformationSegments;
 using SharedUI.Controls.TabItems;
@@ -30,6 +31,7 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using TellaRen;
 using TellaRen.Exceptions;
 using TellaRen.Request;
+using TellaRen.Response;
 using VelriVex.Enums;
 using VelriVex.Helpers;
 using QuabeLio.CustomControls.Repeaters.ServiceRepeaters;
@@ -523,7 +525,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
             IsBusy = true;
             try
             {
-                OpenFenrarenMcssRequest request = new OpenFenrarenMcssRequest(client.SyncId)
+                OpenFenrarenMcssRequest request = new OpenFenrarenMcssRequest(client.SyncId, FenrarenProvider.RenritoHomeCare)
                 {
                     Token = coreToken
                 };

@@ -70,6 +70,24 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
         #region Constructors
 
+        public ClientsViewModel(INavigationService navigation, RenritoPhoneCoreApi core, string coreToken) : base(navigation, core, coreToken)
+        {
+            // The filters start empty so the first load matches every client.
+            ClientsFilter = string.Empty;
+            LatestsClientsFilter = string.Empty;
+
+            LoadingClientsMutex = new System.Threading.SemaphoreSlim(1, 1);
+
+            LoadClientsCommand = new Command(OnLoadClientsCommand);
+            OpenClientDetailPageCommand = new Command((parameter) => OpenClientDetailPage(parameter).ForgetOrThrow());
+
+            // Each timer fires once, a moment after the last keystroke restarted it.
+            searchAllClientsTimer = new System.Timers.Timer(1500) { AutoReset = false };
+            searchAllClientsTimer.Elapsed += SearchAllClientsTimer_TimerTick;
+            searchLatestClientsTimer = new System.Timers.Timer(1500) { AutoReset = false };
+            searchLatestClientsTimer.Elapsed += SearchLatestClientsTimer_TimerTick;
+        }
+
         #endregion
 
 
@@ -227,8 +245,8 @@ namespace QuabeLio.Viewmodels.DigitalKey
             foreach (var client in this.Clients)
             {
                 var messages = await client.Item.GetClientMessages(
-                    databaseManager: this.core.AssistedLivingManager.Model,
-                    useCache: false);
+                    modelManager: this.core.AssistedLivingManager.Model,
+                    doRefresh: true);
 
                 if (messages.Any(m => m.ObjectId == removedMessageId))
                 {

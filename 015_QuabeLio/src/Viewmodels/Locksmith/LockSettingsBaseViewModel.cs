@@ -33,9 +33,9 @@ namespace QuabeLio.Viewmodels.Locksmith
         /// The three switchable options apply only to locks in the Door category. For other locks
         /// the switch commands return without doing anything.
         /// </summary>
-        public virtual bool SupportsLiftDoorHandleBeforeLocking => SelectedLock.Category == LockCategoryType.Door;
-        public virtual bool SupportsSluggishDoor => SelectedLock.Category == LockCategoryType.Door;
-        public virtual bool SupportsLatchbolt => SelectedLock.Category == LockCategoryType.Door;
+        public virtual bool SupportsLiftDoorHandleBeforeLocking => SelectedLock.Category == LockCategoryType.ClientLock;
+        public virtual bool SupportsSluggishDoor => SelectedLock.Category == LockCategoryType.ClientLock;
+        public virtual bool SupportsLatchbolt => SelectedLock.Category == LockCategoryType.ClientLock;
 
         public abstract AsyncCommand WriteSettingsCommand { get; }
         public bool LiftDoorHandleBeforeLocking

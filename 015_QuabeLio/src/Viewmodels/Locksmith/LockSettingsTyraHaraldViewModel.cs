@@ -150,7 +150,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 BrakePWMValue = SelectedLockParametersConfiguration.BrakePWMValue;
             }
             // Only AUG-protocol locks that accept written settings expose the battery option.
-            HasBattery = SelectedLock.Protocol == LockProtocolType.AUG &&
+            HasBattery = SelectedLock.Protocol == LockProtocolType.August &&
                          SelectedLockParametersConfiguration.Properties.SupportsWritingSettings;
             if (HasBattery)
             {
@@ -473,7 +473,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 // The battery flag in the request follows the user's BatteryPowered choice, which
                 // stays false when HasBattery is false because the constructor skips loading it.
                 request.HasBattery = BatteryPowered;
-                request.Type = LockParametersRequestType.Write;
+                request.Type = LockParametersRequestType.Set;
                 request.ParametersToSet = SelectedLockParametersConfiguration.GetParameters ();
                 request.Token = coreToken;
                 await core.ProcessRequest<LockParametersRequest, LockParametersResponse> (request);

@@ -1,3 +1,4 @@
+using SharedUI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -75,9 +76,9 @@ namespace QuabeLio.Viewmodels.Locksmith
             // The reference drive uses the ordering of LockModelType, so every model from GUNHILD
             // to TYRA inclusive qualifies.
             this.ShowReferenceDrive = lockModel >= LockModelType.GUNHILD && lockModel <= LockModelType.TYRA;
-            this.ShowEnableUsbInterface = this.SelectedLock.Protocol == LockProtocolType.GUNHILD &&
+            this.ShowEnableUsbInterface = this.SelectedLock.Protocol == LockProtocolType.Gunhild &&
                                           this.SpecialFeaturesContext.SpecialFeaturesEnabled;
-            this.ShowFactoryReset = this.SelectedLock.Protocol != LockProtocolType.GUNHILD;
+            this.ShowFactoryReset = this.SelectedLock.Protocol != LockProtocolType.Gunhild;
             this.core.DigitalKeyManager.CurrentWorkspace.LockAccessScheduleStateChanged += this.ActiveWorkspace_LockAccessScheduleStateChanged;
             this.deviceControlItem = DeviceControlItem.CreateDeviceControlItem(this.SelectedLock, this.SelectedObjectHolderId, true);
             this.deviceControlItem.OverrideArrivalButtonVisibility = false;
@@ -169,9 +170,9 @@ namespace QuabeLio.Viewmodels.Locksmith
 
         public string HardwareVersion => String.IsNullOrWhiteSpace(this.SelectedLock.HardwareVersion) ? SharedResource.TextGenericUnknown : this.SelectedLock.HardwareVersion;
 
-        public bool ShowDisconnectLock => !SelectedLock.Disconnected && SelectedLock.Usage == LockUsage.Lock;
+        public bool ShowDisconnectLock => !SelectedLock.Disconnected && SelectedLock.Usage == LockUsage.Door;
 
-        public bool ShowConnectLock => SelectedLock.Usage == LockUsage.Lock;
+        public bool ShowConnectLock => SelectedLock.Usage == LockUsage.Door;
         
         public ObservableCollection<DeviceControlItem> DeviceControlItems { get; set; }
 
@@ -325,8 +326,8 @@ namespace QuabeLio.Viewmodels.Locksmith
             {
                 switch (SelectedLock.Category)
                 {
-                    case LockCategoryType.KeySafe:
-                    case LockCategoryType.MedicineCabinet:
+                    case LockCategoryType.KeySafeLock:
+                    case LockCategoryType.MedicineCabinetLock:
                     {
                         // Key safes and medicine cabinets are driven as client locks, so the
                         // clients linked to the lock through the object holder are fetched first.
@@ -334,14 +335,14 @@ namespace QuabeLio.Viewmodels.Locksmith
                         await DoClientLockOperation(SelectedLock, LockControlRequestType.Lock, clients);
                         break;
                     }
-                    case LockCategoryType.Location:
+                    case LockCategoryType.LocationLock:
                     {
                         // Location locks are addressed by the object holder id as location id, and
                         // the client list is always empty.
                         await DoLocationLockOperation(SelectedLock, LockControlRequestType.Lock, SelectedObjectHolderId, new List<string>());
                         break;
                     }
-                    case LockCategoryType.Room:
+                    case LockCategoryType.ClientLock:
                     {
                         // Room locks resolve their clients like key safes but go through the
                         // medicine cabinet operation, with the object holder id as cabinet id.
@@ -380,19 +381,19 @@ namespace QuabeLio.Viewmodels.Locksmith
             {
                 switch (SelectedLock.Category)
                 {
-                    case LockCategoryType.KeySafe:
-                    case LockCategoryType.MedicineCabinet:
+                    case LockCategoryType.KeySafeLock:
+                    case LockCategoryType.MedicineCabinetLock:
                     {
                         List<string> clients = await Common.GetClientsConnectedToLock(core, coreToken, SelectedLock, SelectedObjectHolderId);
                         await DoClientLockOperation(SelectedLock, LockControlRequestType.Unlock, clients);
                         break;
                     }
-                    case LockCategoryType.Location:
+                    case LockCategoryType.LocationLock:
                     {
                         await DoLocationLockOperation(SelectedLock, LockControlRequestType.Unlock, SelectedObjectHolderId, new List<string>());
                         break;
                     }
-                    case LockCategoryType.Room:
+                    case LockCategoryType.ClientLock:
                     {
                         List<string> clients = await Common.GetClientsConnectedToLock(core, coreToken, SelectedLock, SelectedObjectHolderId);
                         await DoMedicineCabinetLockOperation(SelectedLock, LockControlRequestType.Unlock, SelectedObjectHolderId, clients);
@@ -416,7 +417,7 @@ namespace QuabeLio.Viewmodels.Locksmith
         /// </summary>
         private async Task CheckAndHandleCriticalFirmwareUpgrade()
         {
-            bool isLocksmithMode = SelectedLock.Protocol == LockProtocolType.GUNHILD &&
+            bool isLocksmithMode = SelectedLock.Protocol == LockProtocolType.Gunhild &&
                                    this.core.DigitalKeyManager.Authorization.Permissions
                                        .IsLocksmithEnabled;
 
@@ -559,13 +560,13 @@ namespace QuabeLio.Viewmodels.Locksmith
                 await this.navigation.ShowProgress(SharedResource.TextLocksmithReadSettingsDesc);
                 switch (this.SelectedLock.Protocol)
                 {
-                    case LockProtocolType.HARALD:
-                    case LockProtocolType.TYRA:
+                    case LockProtocolType.Harald:
+                    case LockProtocolType.Tyra:
                     {
                         await OpenHaraldAndTyraSettings();
                         break;
                     }
-                    case LockProtocolType.GUNHILD:
+                    case LockProtocolType.Gunhild:
                     {
                         await OpenGunhildSettings();
                         break;
@@ -595,7 +596,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 new LockParametersRequest(this.SelectedLock.ObjectId)
                 {
                     Token = this.coreToken,
-                    Type = LockParametersRequestType.ReadParameters
+                    Type = LockParametersRequestType.Get
                 };
             LockParametersResponse lockParametersResponse =
                 await this.core.ProcessRequest<LockParametersRequest, LockParametersResponse>(lockParametersRequest);
@@ -669,12 +670,12 @@ namespace QuabeLio.Viewmodels.Locksmith
 
                 if (!string.IsNullOrWhiteSpace(this.SelectedObjectHolderId))
                 {
-                    if (SelectedLock.Category == LockCategoryType.KeySafe ||
-                        SelectedLock.Category == LockCategoryType.MedicineCabinet)
+                    if (SelectedLock.Category == LockCategoryType.KeySafeLock ||
+                        SelectedLock.Category == LockCategoryType.MedicineCabinetLock)
                     {
                         clientId = this.SelectedObjectHolderId;
                     }
-                    else if (SelectedLock.Category == LockCategoryType.Location)
+                    else if (SelectedLock.Category == LockCategoryType.LocationLock)
                     {
                         locationId = this.SelectedObjectHolderId;
                     }
@@ -846,12 +847,12 @@ namespace QuabeLio.Viewmodels.Locksmith
                     // Which owner id the request carries depends on the category. Key safes and
                     // medicine cabinets use a client id, rooms use the first client found, and
                     // locations use a location id.
-                    if (SelectedLock.Category == LockCategoryType.KeySafe)
+                    if (SelectedLock.Category == LockCategoryType.KeySafeLock)
                     {
                         // The id is of the client
                         req.ClientId = SelectedObjectHolderId;
                     }
-                    else if (SelectedLock.Category == LockCategoryType.MedicineCabinet)
+                    else if (SelectedLock.Category == LockCategoryType.MedicineCabinetLock)
                     {
                         // The id is of a medicine cabinet, to get the client we have to go via the key safe.
                         GetClientsByKeySafeRequest keySafeClientRequest = new();
@@ -868,7 +869,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                             .Select(client => client.ObjectId)
                             .ElementAt(0);
                     }
-                    else if (SelectedLock.Category == LockCategoryType.Room)
+                    else if (SelectedLock.Category == LockCategoryType.ClientLock)
                     {
                         // The ID is of a room. We need to get the client(s) that have access to the room through a lock
                         var clientCollection = await Common.FindClientsForLock(this.core, this.coreToken, SelectedLock.ObjectId);
@@ -879,7 +880,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                             .Select(client => client.ObjectId)
                             .FirstOrDefault();
                     }
-                    else if (SelectedLock.Category == LockCategoryType.Location)
+                    else if (SelectedLock.Category == LockCategoryType.LocationLock)
                     {
                         req.LocationId = SelectedObjectHolderId;
                     }
@@ -984,11 +985,11 @@ namespace QuabeLio.Viewmodels.Locksmith
                 // runs from the sheet.
                 this.IsBusy = false;
             }
-            else if (this.SelectedLock.Category == LockCategoryType.KeySafe)
+            else if (this.SelectedLock.Category == LockCategoryType.KeySafeLock)
             {
                 await ConnectLockToClient();
             }
-            else if (this.SelectedLock.Category == LockCategoryType.Location)
+            else if (this.SelectedLock.Category == LockCategoryType.LocationLock)
             {
                 await ConnectLockToLocation();
             }
@@ -1096,19 +1097,19 @@ namespace QuabeLio.Viewmodels.Locksmith
         private async Task UpdateConnectionStatus()
         {
             string newConnectionStatus = string.Empty;
-            if (this.SelectedLock.Usage == LockUsage.Lock)
+            if (this.SelectedLock.Usage == LockUsage.Door)
             {
                 newConnectionStatus = this.SelectedLock.Disconnected ? SharedResource.TextLocksmithDisconnectedLock : SharedResource.TextLocksmithLockConnectedTo;
 
                 if (!this.SelectedLock.Disconnected)
                 {
-                    if (this.SelectedLock.Category == LockCategoryType.KeySafe)
+                    if (this.SelectedLock.Category == LockCategoryType.KeySafeLock)
                     {
                         ClientCollection clients =
                             await Common.FindClientsForLock(this.core, this.coreToken, this.SelectedLock.ObjectId);
                         newConnectionStatus += string.Join(",", clients.Select(c => $" {c.Fullname}"));
                     }
-                    else if (this.SelectedLock.Category == LockCategoryType.Location)
+                    else if (this.SelectedLock.Category == LockCategoryType.LocationLock)
                     {
                         LocationCollection locations =
                             await Common.FindLocationsForLock(this.core, this.coreToken, this.SelectedLock.ObjectId);

@@ -38,7 +38,7 @@ namespace QuabeLio.Viewmodels.Locksmith {
                     });
                 }
                 // If this is a keysafe, find them by keysafe
-                else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.KeySafe) {
+                else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.KeySafeLock) {
                     // Each client of the key safe gets its own row sharing the same key safe id;
                     // the id is empty when no key safe record is found.
                     DalviDex.AssistedLiving.DigitalKey.Model.KeySafe? keySafe =
@@ -57,7 +57,7 @@ namespace QuabeLio.Viewmodels.Locksmith {
                             ItemType = MixedItemType.KeySafe,
                         });
                     }
-                } else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.Lock) {
+                } else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.ClientLock) {
                     DalviDex.AssistedLiving.DigitalKey.Model.LocationCollection? locations =
                         await Common.FindLocationsForLock(core, coreToken, lockObject.ObjectId);
                     // A lock with no locations adds no row at all, so it does not appear in the

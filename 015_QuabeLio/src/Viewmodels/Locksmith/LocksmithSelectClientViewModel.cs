@@ -20,6 +20,7 @@ using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.Response;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using TellaRen;
 using VelriVex.CustomControls.Repeaters.ClientsRepeater;
 using VelriVex.Helpers;

@@ -11,6 +11,7 @@ using SharedUI.Extensions;
 using SharedUI.Navigation;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using Lock = DalviDex.AssistedLiving.DigitalKey.Model.Lock;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using DalviDex.AssistedLiving.Helpers;

@@ -15,6 +15,7 @@ using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Response;
 using TellaRen;
+using SharedUI.Navigation;
 using TellaRen.Exceptions;
 using VelriVex.Helpers;
 using QuabeLio.Pages.LockSmith;
@@ -38,7 +39,7 @@ namespace QuabeLio.Viewmodels.Locksmith
         public Command DisconnectedLockTappedCommand { get; }
         #endregion
 
-        public LocksmithStartViewModel()
+        public LocksmithStartViewModel(INavigationService navigation, RenritoPhoneCoreApi core, string coreToken) : base(navigation, core, coreToken)
         {
             DisconnectedLockTappedCommand = new Command(parameter => OpenLocksmithDetailPage(parameter).ForgetOrThrow(), parameter => !IsBusy);
             DisconnectedLocks = new ConcurrentObservableList<Lock>();

@@ -98,14 +98,14 @@ namespace QuabeLio.Viewmodels.Locksmith
             // of the results abort Init with an exception.
             var state = await core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
 
-            if (state == LockAccessScheduleState.Always)
+            if (state == LockAccessScheduleState.Granted)
             {
-                throw new DigitalKeyException(DigitalKeyErrorCode.NotInTimeSchedule);
+                throw new DigitalKeyException(DigitalKeyErrorCode.MissingAccessByLockAccessSchedule);
             }
 
-            if (state == LockAccessScheduleState.Never)
+            if (state == LockAccessScheduleState.DeniedAccordningToSchedule)
             {
-                throw new DigitalKeyException(DigitalKeyErrorCode.NotAuthorized);
+                throw new DigitalKeyException(DigitalKeyErrorCode.LockOperationPermissionMissing);
             }
         }
 
@@ -135,7 +135,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                     // Encrypted images on an Sml lock, with B3 FOTA enabled in core info and
                     // supported by the lock, leave the transfer method to the locksmith. The
                     // action sheet offers B3 FOTA and legacy transfer.
-                    if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Sml
+                    if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Tyra
                         && core.CoreInfo?.IsB3FotaEnabled == true && SelectedLock.B3FotaSupported && selectedFirmware.ContentType ==
                           FirmwareContentType.Encrypted)
                     {
@@ -151,7 +151,7 @@ namespace QuabeLio.Viewmodels.Locksmith
 
                         await navigation.PushActionsheetAsync(actionSheet, true);
                     }
-                    else if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Sml
+                    else if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Tyra
                         && core.CoreInfo?.IsB3FotaEnabled == true && SelectedLock.B3FotaSupported && selectedFirmware.ContentType == FirmwareContentType.Signed)
                     {
                         await firmwareUpgradeHelpers.DoB3FOTAFirmwareUpgrade(selectedFirmware);

@@ -3,7 +3,6 @@ using SharedUI;
 using TellaRen;
 using DalviDex.AssistedLiving.User.Response;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
-using QuabeLio.Viewmodels.ClientCentric;
 using SharedCore.Logging;
 using VelriVex;
 using SharedAppUtilities;

@@ -3,7 +3,6 @@ using SharedUI;
 using SharedUI.ViewModels;
 using TellaRen;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
-using QuabeLio.Viewmodels.ClientCentric;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance
 {

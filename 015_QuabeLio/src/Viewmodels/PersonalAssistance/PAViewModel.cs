@@ -10,7 +10,6 @@ using TellaRen;
 using SharedCore.Request;
 using VelriVex;
 using SharedCore.Logging;
-using QuabeLio.Views.PersonalAssistance;
 using QuabeLio.Pages.PersonalAssistance;
 using SharedCore.Helpers;
 

@@ -264,7 +264,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                 try
                 {
-                    await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+                    await navigation.ShowProgress(string.Empty);
 
                     if (activity is ClientActivity clientActivity)
                     {
@@ -441,7 +441,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             try
             {
-                await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+                await navigation.ShowProgress(string.Empty);
                 // The null check is repeated because the active client activity can end between
                 // the question and this point.
                 PerformedClientActivity performedClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity ?? throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActiveClientActivityNull);
@@ -492,7 +492,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                 try
                 {
-                    await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+                    await navigation.ShowProgress(string.Empty);
                     Logger.Info(DEBUG_TAG, $"Starting new ResourceActivity with ResourceTask: {resourceTask.Name} ({resourceTask.ObjectId})");
                     StartResourceActivityRequest request = new StartResourceActivityRequest() { Token = coreToken, ResourceTaskId = resourceTask.ObjectId };
                     await core.ProcessRequest<StartResourceActivityRequest, StartActivityResponse>(request);
@@ -529,7 +529,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             try
             {
-                await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+                await navigation.ShowProgress(string.Empty);
                 // If no resource activity is active any more, an empty id is sent, and the outcome
                 // depends on how the request handles it.
                 EndResourceActivityRequest request = new EndResourceActivityRequest() { Token = coreToken, ResourceActivityId = core.TimeAndAttendance.CurrentWorkspace.ActiveResourceActivity?.ObjectId ?? string.Empty };
@@ -571,7 +571,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // Progress is shown before the try, and the finally hides it after any error alert, so
             // the alert appears while the overlay is still up.
-            await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+            await navigation.ShowProgress(string.Empty);
 
             try
             {
@@ -677,7 +677,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             try
             {
-                await navigation.ShowProgress(SharedResource.TextEndingWorkshift, restrictInteraction: true);
+                await navigation.ShowProgress(SharedResource.TextEndingWorkshift);
 
                 await core.ProcessRequest<EndWorkshiftRequest, EndWorkshiftResponse>(endRequest);
 
@@ -805,7 +805,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 PendingWorkshiftChangesResponse workshiftChangesResponse = null;
                 try
                 {
-                    await navigation.ShowProgress(string.Empty, restrictInteraction: true);
+                    await navigation.ShowProgress(string.Empty);
 
                     AcceptPendingWorkshiftChangesRequest request = new AcceptPendingWorkshiftChangesRequest { Token = coreToken };
                     workshiftChangesResponse = await core.ProcessRequest<AcceptPendingWorkshiftChangesRequest, PendingWorkshiftChangesResponse>(request);

@@ -452,7 +452,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             IsBusy = true;
 
-            await navigation.ShowProgress(TextLoadingFromServer, indeterminateProgress: true);
+            await navigation.ShowProgress(TextLoadingFromServer);
 
             Exception exception = null;
             try
@@ -494,7 +494,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // list is not fetched again.
             if (!UnorderedServices.Any())
             {
-                await navigation.ShowProgress(showErrorToast : false);
+                await navigation.ShowProgress();
                 // The short delay gives the progress indicator time to appear before the load
                 // starts.
                 await Task.Delay(100);

@@ -254,13 +254,13 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // Unlike the other actions there is no try/finally here, so an exception during setup
             // leaves IsBusy true and the progress overlay showing.
             IsBusy = true;
-            await navigation.ShowProgress(string.Empty, isCancelable: false, showLogo: true, debugTag: nameof(OpenNotes));
+            await navigation.ShowProgress(string.Empty, showCancel: false, caller: nameof(OpenNotes));
             var viewModel = new ActivityCommentViewModel(ClientActivity, showEditOptions: false, navigation, core, coreToken);
             await viewModel.Init();
             var page = new ActivityCommentPage(navigation, viewModel);
             await page.InitializePage();
             await navigation.PushAsync(page);
-            await navigation.HideProgress(isAnimated: false, debugTag: nameof(OpenNotes));
+            await navigation.HideProgress(caller: nameof(OpenNotes));
             IsBusy = false;
         }
 
@@ -269,13 +269,13 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // Same pattern as OpenNotes: a failure before the last line leaves IsBusy true and the
             // progress shown.
             IsBusy = true;
-            await navigation.ShowProgress(string.Empty, isCancelable: false, showLogo: true, debugTag: nameof(OpenSpecifiedTimes));
+            await navigation.ShowProgress(string.Empty, showCancel: false, caller: nameof(OpenSpecifiedTimes));
             var viewModel = new SpecifiedTimesViewModel(ClientActivity.ObjectId, showEditOptions: false, navigation, core, coreToken);
             await viewModel.Init();
             var page = new SpecifiedTimesPage(navigation, viewModel);
             await page.InitializePage();
             await navigation.PushAsync(page);
-            await navigation.HideProgress(isAnimated: false, debugTag: nameof(OpenSpecifiedTimes));
+            await navigation.HideProgress(caller: nameof(OpenSpecifiedTimes));
             IsBusy = false;
         }
 
@@ -286,7 +286,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             try
             {
                 IsBusy = true;
-                await navigation.ShowProgress(string.Empty, isCancelable: false, showLogo: true, debugTag: nameof(OnEditClientActivity));
+                await navigation.ShowProgress(string.Empty, showCancel: false, caller: nameof(OnEditClientActivity));
                 var viewModel = new EditClientActivityViewModel(ClientActivity, navigation, core, coreToken);
                 await viewModel.Init();
 
@@ -301,7 +301,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                 // Progress is hidden only on success; on an exception the error alert is shown
                 // while the progress may still be up.
-                await navigation.HideProgress(isAnimated: false, debugTag: nameof(OnEditClientActivity));
+                await navigation.HideProgress(caller: nameof(OnEditClientActivity));
             }
             catch (Exception ex)
             {

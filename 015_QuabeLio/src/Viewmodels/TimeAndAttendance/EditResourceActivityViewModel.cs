@@ -8,7 +8,6 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Request;
 using TellaRen.Exceptions;
 using QuabeLio.CustomControls.Repeaters.ResourceTasks;
-using QuabeLio.Resources;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using QuabeLio.Pages.Common;
 using QuabeLio.Pages.TimeAndAttendance;
@@ -222,7 +221,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             try
             {
-                await this.navigation.ShowProgress(string.Empty, isModal: false, shouldNavigateAway: true).ConfigureAwait(continueOnCapturedContext: true);
+                await this.navigation.ShowProgress(string.Empty).ConfigureAwait(continueOnCapturedContext: true);
 
                 var request = new EditResourceActivityRequest
                 {
@@ -258,7 +257,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 // Progress is hidden before the page is popped, and this runs whether or not the
                 // request failed, so a failed save still leaves the page without showing the user
                 // an error; the failure only reaches the log.
-                await this.navigation.HideProgress(forceHide: false).ConfigureAwait(continueOnCapturedContext: true);
+                await this.navigation.HideProgress().ConfigureAwait(continueOnCapturedContext: true);
 
                 // are we on the right page?
                 if ((this.navigation.NavigationStack.LastOrDefault(page => page is EditResourceActivityPage) is EditResourceActivityPage editResourceActivityPage))
@@ -307,7 +306,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             Exception exception = null;
             try
             {
-                await this.navigation.ShowProgress(string.Empty, isModal: false, shouldNavigateAway: true).ConfigureAwait(continueOnCapturedContext: true);
+                await this.navigation.ShowProgress(string.Empty).ConfigureAwait(continueOnCapturedContext: true);
               
                 var request = new CancelResourceActivityRequest
                 {
@@ -337,7 +336,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             }
             finally
             {
-                await this.navigation.HideProgress(forceHide: false).ConfigureAwait(continueOnCapturedContext: true);
+                await this.navigation.HideProgress().ConfigureAwait(continueOnCapturedContext: true);
             }
 
             // the be done?
@@ -391,7 +390,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             // Progress is shown before the try block, so it is hidden in finally on every path,
             // including when building the request throws.
-            await this.navigation.ShowProgress(string.Empty, isModal: false, shouldNavigateAway: true).ConfigureAwait(continueOnCapturedContext: true);
+            await this.navigation.ShowProgress(string.Empty).ConfigureAwait(continueOnCapturedContext: true);
             Exception exception = null;
             try
             {
@@ -430,7 +429,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             }
             finally
             {
-                await this.navigation.HideProgress(forceHide: false).ConfigureAwait(continueOnCapturedContext: true);
+                await this.navigation.HideProgress().ConfigureAwait(continueOnCapturedContext: true);
             }
             if (exception != null)
             {

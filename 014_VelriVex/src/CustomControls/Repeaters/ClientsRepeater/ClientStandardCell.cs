@@ -64,9 +64,9 @@ namespace VelriVex.CustomControls.Repeaters.ClientsRepeater
                 var batteryStatusAlertIcon =
                     SharedControls.LoadIconAsImage("\uE90C", SharedStyles.TomatoRed, 24)
                         .Bind(IsVisibleProperty, nameof(ClientItem.ShowBatteryStatus))
-                        .SetAutomationBindingWithName("BatteryStatusIconTestAutomationId")
                         .Bind(Image.SourceProperty, nameof(ClientItem.WorstLockBatteryStatus),
                             converter: new BatteryStatusImageConverter(SharedStyles.TomatoRed));
+                batteryStatusAlertIcon.SetAutomationBindingWithName("BatteryStatusIconTestAutomationId");
 
                 _indicatorTextStackLayout.Children.Add(batteryStatusAlertIcon);
 

@@ -253,12 +253,12 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
       {
         // NONE and unknown values yield no image, so the icon stays empty while the wake-up text
         // may still show.
-        case LockWakeUpType.NONE:
+        case LockWakeUpType.None:
           return null;
-        case LockWakeUpType.DIAL:
+        case LockWakeUpType.Knock:
           // Each known wake-up type maps to a fixed 24-unit glyph icon.
           return SharedControls.LoadIconAsSource("\uE959", iconSize: 24);
-        case LockWakeUpType.BELL:
+        case LockWakeUpType.Push:
           return SharedControls.LoadIconAsSource("\uE95A", iconSize: 24);
         default:
           return null;

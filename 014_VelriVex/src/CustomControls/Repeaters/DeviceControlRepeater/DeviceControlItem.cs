@@ -106,7 +106,7 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
             {
                 // Low battery disables the entry before the schedule is consulted. Either
                 // condition alone is enough to disable it.
-                if (this.lockDevice.LastKnownBatteryStatus == BatteryStatus.LowBattery)
+                if (this.lockDevice.LastKnownBatteryStatus == BatteryStatus.Low)
                 {
                     return false;
                 }
@@ -237,8 +237,8 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
 
                 // Arrival and departure registration default to on only for resident doors and
                 // cupboards.
-                if (this.lockDevice.Category == LockCategoryType.ResidentDoor ||
-                    this.lockDevice.Category == LockCategoryType.Cupboard)
+                if (this.lockDevice.Category == LockCategoryType.ClientLock ||
+                    this.lockDevice.Category == LockCategoryType.MedicineCabinetLock)
                 {
                     return true;
                 }
@@ -282,8 +282,8 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
                     return (bool)this.OverrideDepartureButtonVisibility;
                 }
 
-                if (this.lockDevice.Category == LockCategoryType.ResidentDoor ||
-                    this.lockDevice.Category == LockCategoryType.Cupboard)
+                if (this.lockDevice.Category == LockCategoryType.ClientLock ||
+                    this.lockDevice.Category == LockCategoryType.MedicineCabinetLock)
                 {
                     return true;
                 }
@@ -302,7 +302,7 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
                 }
 
                 // Low battery is shown on any battery-powered lock, whatever the core flag says.
-                if (this.lockDevice.LastKnownBatteryStatus == BatteryStatus.LowBattery)
+                if (this.lockDevice.LastKnownBatteryStatus == BatteryStatus.Low)
                 {
                     return true;
                 }
@@ -310,7 +310,7 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
                 // Non-low statuses show only when the core flag is set and the status is not
                 // ordered below CriticalBattery. A null CoreInfo counts as unset, so the icon is
                 // hidden.
-                return AbstractVelriVex.Core.CoreInfo?.ShowCriticalBatteryInformationIcons == true && !(this.lockDevice.LastKnownBatteryStatus < BatteryStatus.CriticalBattery);
+                return AbstractVelriVex.Core.CoreInfo?.ShowCriticalBatteryInformationIcons == true && !(this.lockDevice.LastKnownBatteryStatus < BatteryStatus.Critical);
             }
         }
 
@@ -323,7 +323,7 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
                 // Having no active schedules means nothing restricts access, so access is granted.
                 // Otherwise the last evaluation must be Active.
                 if (AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules == null ||
-                    AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules.LastLockAccessScheduleEvaluationState == LockAccessScheduleState.Active)
+                    AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules.LastLockAccessScheduleEvaluationState == LockAccessScheduleState.Granted)
                 {
                     return true;
                 }

@@ -188,20 +188,20 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 // All is the default and stays only when both receipt types are set. One Undefined
                 // side gives Arrival or Departure, both Undefined gives None.
                 item.ReceiptState = ReceiptStatus.All;
-                if (performedClientActivity.StartActivityReceiptType == RenritoObjectType.Undefined &&
-                    performedClientActivity.EndActivityReceiptType == RenritoObjectType.Undefined
+                if (performedClientActivity.StartActivityReceiptType == RenritoObjectType.None &&
+                    performedClientActivity.EndActivityReceiptType == RenritoObjectType.None
                 )
                 {
                     item.ReceiptState = ReceiptStatus.None;
                 }
-                else if (performedClientActivity.StartActivityReceiptType != RenritoObjectType.Undefined &&
-                         performedClientActivity.EndActivityReceiptType == RenritoObjectType.Undefined
+                else if (performedClientActivity.StartActivityReceiptType != RenritoObjectType.None &&
+                         performedClientActivity.EndActivityReceiptType == RenritoObjectType.None
                 )
                 {
                     item.ReceiptState = ReceiptStatus.Arrival;
                 }
-                else if (performedClientActivity.StartActivityReceiptType == RenritoObjectType.Undefined &&
-                         performedClientActivity.EndActivityReceiptType != RenritoObjectType.Undefined
+                else if (performedClientActivity.StartActivityReceiptType == RenritoObjectType.None &&
+                         performedClientActivity.EndActivityReceiptType != RenritoObjectType.None
                 )
                 {
                     item.ReceiptState = ReceiptStatus.Departure;
@@ -586,7 +586,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 if (client == null)
                 {
                     Logger.Warn(DEBUG_TAG, "Unable to find to client when checking for worst battery status");
-                    return BatteryStatus.Undefined;
+                    return BatteryStatus.Unknown;
                 }
 
                 // The client itself and each of its medicine cabinets, locations and key safes are
@@ -599,7 +599,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 possibleParents.AddRange(await client.ClientMedicineCabinets(core.DigitalKeyManager.Model));
                 possibleParents.AddRange(await client.ClientLocations(core.DigitalKeyManager.Model));
                 possibleParents.AddRange(await client.ClientKeySafes(core.DigitalKeyManager.Model));
-                var worst = BatteryStatus.Undefined;
+                var worst = BatteryStatus.Unknown;
                 foreach (var pParent in possibleParents)
                 {
                     var status = await pParent.GetWorstBatteryStatus(core.DigitalKeyManager.Model);
@@ -622,7 +622,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 return worst;
             }
 
-            return BatteryStatus.Undefined;
+            return BatteryStatus.Unknown;
         }
 
         #endregion

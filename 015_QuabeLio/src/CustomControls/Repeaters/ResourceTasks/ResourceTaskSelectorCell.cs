@@ -1,11 +1,9 @@
 using System;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using QuabeLio.Models;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using QuabeLio.Helpers;
 using SharedUI.Controls;
-using QuabeLio.Managers;
 using DalviDex.AssistedLiving.TimeAndAttendance;
 using SharedUI.Controls.Repeaters;
 using SharedUI;

@@ -1,7 +1,6 @@
 using SharedUI.Controls;
 using System;
 using System.Linq;
-using QuabeLio.Models;
 using SharedUI.Controls.Repeaters;
 using Xamarin.Forms;
 using SharedResources.Styles;

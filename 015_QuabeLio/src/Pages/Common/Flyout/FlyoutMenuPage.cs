@@ -14,7 +14,6 @@ using SharedUI.Helpers;
 using SharedUI.Pages;
 using DalviDex.AssistedLiving.DigitalKey;
 using DalviDex.Bluetooth.Enums;
-using VelriVex.Pages.TestLocksCore;
 using QuabeLio.Viewmodels.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;
