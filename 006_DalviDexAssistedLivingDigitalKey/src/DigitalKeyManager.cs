@@ -7,6 +7,7 @@ using SharedCore.Server;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.Authorization;
@@ -23,6 +24,8 @@ using DalviDex.AssistedLiving.DigitalKey.Workspace;
 using DalviDex.AssistedLiving.Model.Cache;
 using DalviDex.Bluetooth.Interfaces;
 using DalviDex.Bluetooth.Legacy.Sessions.Transports;
+
+[assembly: InternalsVisibleTo("RalteVia.Tests")]
 
 namespace DalviDex.AssistedLiving.DigitalKey
 {

@@ -276,7 +276,7 @@ internal static class RenritoViews
         {
             // Init PAActiveWorkshiftPage.
             PerformedClientActivity clientActivity = AbstractVelriVex.Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity
-                ?? throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.TaActiveActivityNotFound);
+                ?? throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
 
             // The client lookup is required for both the workshift and locks view models. A null
             // client aborts the whole main view with an exception.

@@ -441,7 +441,7 @@ namespace QuabeLio.Helpers
                 {
 					// Success, move on with the process.
 					var activeClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity ??
-						throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoCurrentActiveClientActivityError);
+						throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
 
 					var viewModel = new ActiveClientActivityViewModel(activeClientActivity, navigation, core, coreToken);
 					await viewModel.Init();

@@ -3,7 +3,6 @@ using System.Globalization;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using SharedResources.Resources;
-using SharedUI.Converters;
 using static DalviDex.AssistedLiving.DigitalKey.Helpers.FirmwareHelpers;
 using SharedCore.Model;
 

@@ -3,8 +3,6 @@ using TellaRen.Request;
 using TellaRen.Response;
 using TellaRen;
 using SharedUI;
-using SharedUI.Analytics;
-using SharedUI.Extensions;
 using SharedUI.Navigation;
 using SharedUI.ViewModels;
 using SharedUI.Helpers;

@@ -12,6 +12,18 @@ namespace SharedCore.Response
         /// Set when the request was cancelled while it ran.
         /// </summary>
         public bool HasBeenCancelled { get; set; }
+
+        /// <summary>
+        /// A request that fails throws, so a response that reaches its caller is a success unless
+        /// the request says otherwise.
+        /// </summary>
+        public bool IsSuccess { get; set; } = true;
+
+        public string ErrorTitle { get; set; } = string.Empty;
+
+        public string ErrorText { get; set; } = string.Empty;
+
+        public string ErrorPosition { get; set; } = string.Empty;
     }
 
     /// <summary>

@@ -44,8 +44,8 @@ namespace QuabeLio.CustomControls.Layouts
                         
             // Both buttons start hidden; the caller shows at most the one that fits the firmware
             // state.
-            RemoveButton = new RenritoImageButton(string.Empty, string.Empty, icon:SharedControls.LoadIconAsSource("\ue94b"), width:24, height:24) { IsVisible = false, VerticalOptions = LayoutOptions.Center};
-            DownloadButton = new RenritoImageButton(string.Empty, string.Empty, icon: SharedControls.LoadIconAsSource("\ue97d"), width: 24, height: 24) { IsVisible = false, VerticalOptions = LayoutOptions.Center };
+            RemoveButton = new RenritoImageButton(string.Empty, string.Empty, icon:SharedControls.LoadIconAsSource("\ue94b"), iconHeight: 24) { IsVisible = false, VerticalOptions = LayoutOptions.Center};
+            DownloadButton = new RenritoImageButton(string.Empty, string.Empty, icon: SharedControls.LoadIconAsSource("\ue97d"), iconHeight: 24) { IsVisible = false, VerticalOptions = LayoutOptions.Center };
 
             Children.Add(Versions, 0, 1, 0, 1);
             Children.Add(SharedControls.GetSpacerSmall(), 0, 1, 1, 2);

@@ -1,7 +1,5 @@
 using System.Threading.Tasks;
 using SharedUI.Controls;
-using SharedUI.Extensions;
-using SharedUI.Model;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.ViewModels;

@@ -111,8 +111,7 @@ namespace QuabeLio.Pages.Common
                 },
                 0, 4);
             var phoneNameEntry = new EntryWithIcon(SharedControls.LoadIconAsSource("\ue93f"),
-                SharedControls.LoadIconAsSource("\ue93f", SharedStyles.RenritoBlue), SharedStyles.RenritoBlue,
-                isReadOnly: false)
+                SharedControls.LoadIconAsSource("\ue93f", SharedStyles.RenritoBlue), SharedStyles.RenritoBlue)
             {
                 Placeholder = SharedResource.TextRegisterPhoneName
             };
@@ -127,8 +126,7 @@ namespace QuabeLio.Pages.Common
             grid.Children.Add(phoneNameEntry, 0, 5);
         
             var phoneNumberEntry = new EntryWithIcon(SharedControls.LoadIconAsSource("\ue958"),
-                SharedControls.LoadIconAsSource("\ue958", SharedStyles.RenritoBlue), SharedStyles.RenritoBlue,
-                isReadOnly: false)
+                SharedControls.LoadIconAsSource("\ue958", SharedStyles.RenritoBlue), SharedStyles.RenritoBlue)
             {
                 Placeholder = SharedResource.TextRegisterPhoneNumber
             };

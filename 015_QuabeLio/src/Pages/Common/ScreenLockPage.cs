@@ -50,8 +50,7 @@ namespace QuabeLio.Pages.Common
 				SharedStyles.RenritoBlue);
 			passwordEdit = new EntryWithIcon(SharedControls.LoadIconAsSource("\ue905", SharedStyles.PidgeonGray),
 				SharedControls.LoadIconAsSource("\ue905", SharedStyles.RenritoBlue),
-				SharedStyles.RenritoBlue,
-				isReadOnly: false)
+				SharedStyles.RenritoBlue)
 			{
 				WidthRequest = 250,
 				IsPassword = true,

@@ -21,7 +21,6 @@ using SharedCore.Device;
 using SharedUI;
 using SharedUI.Controls;
 using SharedUI.Controls.Buttons;
-using SharedUI.Extensions;
 using SharedUI.Popup;
 using Xamarin.Forms;
 using SharedCore.Helpers;

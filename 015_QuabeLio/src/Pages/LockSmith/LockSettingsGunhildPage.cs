@@ -12,11 +12,9 @@ using SharedUI.Controls.InformationSegments;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
-using SharedUI.Popups;
 using SharedUI.ViewModels;
 using QuabeLio.Viewmodels.Locksmith;
 using SharedUI;
-using SharedUI.Logging;
 using SharedUI.Controls;
 
 namespace QuabeLio.Pages.LockSmith

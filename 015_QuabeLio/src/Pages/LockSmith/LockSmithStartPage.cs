@@ -18,7 +18,6 @@ using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.ValueConveters;
-using SharedUI.Utils;
 
 namespace QuabeLio.Pages.LockSmith
 {

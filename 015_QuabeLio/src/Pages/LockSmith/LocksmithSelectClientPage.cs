@@ -8,7 +8,6 @@ using SharedResources.Styles;
 using SharedUI;
 using SharedUI.Controls;
 using SharedUI.Controls.Buttons;
-using SharedUI.Controls.Tappable;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;

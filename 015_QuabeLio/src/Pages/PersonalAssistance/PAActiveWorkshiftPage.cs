@@ -242,7 +242,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             stackLayout.Children.Add(label);
 
-            var plusButton = new RenritoImageButton(string.Empty, "", ImageSource: SharedControls.LoadIconAsSource("\ue968", SharedStyles.BlueMonday, 48))
+            var plusButton = new RenritoImageButton(string.Empty, "", icon: SharedControls.LoadIconAsSource("\ue968", SharedStyles.BlueMonday, 48))
             {
                 BackgroundColor = Color.Transparent
             };
@@ -299,7 +299,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             stackLayout.Children.Add(label);
 
-            var plusButton = new RenritoImageButton(string.Empty, "", ImageSource: SharedControls.LoadIconAsSource("\ue942", SharedStyles.BlueMonday, 48))
+            var plusButton = new RenritoImageButton(string.Empty, "", icon: SharedControls.LoadIconAsSource("\ue942", SharedStyles.BlueMonday, 48))
             {
                 BackgroundColor = Color.Transparent
             };
@@ -353,7 +353,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 new ColumnDefinition(){ Width = new GridLength(1, GridUnitType.Star)},
             };
 
-            var clientName = SharedControls.GetLabel(textColor: SharedStyles.PrimaryTextColorLightPermanent, labelSize: NamedSize.Large);
+            var clientName = SharedControls.GetLabel(textColor: SharedStyles.PrimaryTextColorLightPermanent, fontSize: NamedSize.Large);
             clientName.SetBinding(Label.TextProperty, nameof(PaActiveWorkshiftViewModel.ClientName));
 
             var clientNumberSsnStackLayout = SharedControls.GetStackLayout();

@@ -309,7 +309,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             infoLayout.Padding = new Thickness(16, 0, 0, 0);
 
             // Label
-            var selectClientLabel = SharedControls.GetLabelCenter(SharedResource.TextSelectClientToStartWorkshift, size: NamedSize.Medium, height: 50);
+            var selectClientLabel = SharedControls.GetLabelCenter(SharedResource.TextSelectClientToStartWorkshift, fontSize: NamedSize.Medium, height: 50);
             infoLayout.Children.Add(selectClientLabel);
 
             // Return View
@@ -571,7 +571,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 var getOrderedServicesResponse = await AbstractVelriVex.Core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(getOrderedServicesRequest);
 
                 // Contains service with usage assistance
-                if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.Assistance) is Service)
+                if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService) is Service)
                 {
                     clientViewItems.Add(await ClientItem.CreateClientItem(AbstractVelriVex.Core, client));
                 }
@@ -630,7 +630,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                     };
                     var getOrderedServicesResponse = await AbstractVelriVex.Core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(getOrderedServicesRequest);
 
-                    if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.Assistance) is Service)
+                    if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService) is Service)
                     {
                         // CreateClientItem is awaited per client, so the items keep the order the
                         // server returned.

@@ -236,7 +236,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 var errorCode = ex.GetEnumErrorCode();
                 // A too-short period gets its own message; any other error code shows the
                 // exception itself.
-                if (errorCode == TimeAndAttendanceErrorCode.ClientActivityLengthTooShort)
+                if (errorCode == TimeAndAttendanceErrorCode.InvalidActivityLength)
                 {
                     await navigation.ShowErrorAlert(SharedResource.TextClientActivityLenghtTooShort);
                 }
@@ -321,7 +321,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                         //Is it edited AFTER the end workshift time?
                         if (clientActivitiesItems.LastOrDefault().Item.EndTime.ToUniversalTime() > AbstractVelriVex.Core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift?.EndTime)
                         {
-                            throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ClientActivityIsNotBetweenWorkShiftStartAndEndTime);
+                            throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActivityStartTimeOutsideWorkshift);
                         }
                     }
 
@@ -469,7 +469,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 // Without an active client activity there is no client to end the shift for, so
                 // this is reported as a time error.
                 if (AbstractVelriVex.Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity == null)
-                    throw new DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceException(TimeAndAttendanceErrorCode.ClientActivityIsOutSideBetweenWorkShiftStartAndEndTime);
+                    throw new DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActivityStartTimeOutsideWorkshift);
 
                 // Every period is checked again before ending, and the first rejected one stops
                 // the whole action. The return still runs the finally block, so the progress

@@ -21,7 +21,6 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.Platforms;
 using QuabeLio.Viewmodels.PersonalAssistance;
-using SharedUI.Logging;
 using Essential.Interfaces;
 using DalviDex.AssistedLiving;
 using SharedCore.Device;
@@ -71,7 +70,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             };
             #endregion ColumnDefinition
 
-            var headerLabel = SharedControls.GetHeaderLabel(waitForSigningViewModel.SigningMethod == SigningMethod.BankIdMobile ? SharedResource.TextWaitingForBankIDSigning : SharedResource.TextWaitingForBasicSigning);
+            var headerLabel = SharedControls.GetHeaderLabel(waitForSigningViewModel.SigningMethod == SigningMethod.BankId ? SharedResource.TextWaitingForBankIDSigning : SharedResource.TextWaitingForBasicSigning);
             headerLabel.FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
             headerLabel.HorizontalOptions = LayoutOptions.CenterAndExpand;
             grid.Children.Add(headerLabel, 0, 0);
@@ -84,7 +83,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // The web view and the QR callback exist only for BankIdMobile. For other methods
             // bankIdQRCodeWebView stays null, and UpdateImageSource checks for that.
-            if (waitForSigningViewModel.SigningMethod == SigningMethod.BankIdMobile)
+            if (waitForSigningViewModel.SigningMethod == SigningMethod.BankId)
             {
                 #region QRCodeWebview
                 var htmlWebViewSource = new HtmlWebViewSource

@@ -2,7 +2,6 @@ using System;
 using SharedUI;
 using Xamarin.Forms;
 using SharedUI.Controls.Buttons;
-using SharedUI.Controls.NamedCells;
 using SharedResources.Styles;
 using QuabeLio.Viewmodels.TimeAndAttendance;
 using SharedResources.Resources;
@@ -17,7 +16,6 @@ using QuabeLio.CustomControls.Messages;
 using QuabeLio.CustomControls.Layouts;
 using SharedUI.Navigation;
 using SharedUI.Popup;
-using SharedUI.Controls.Layout;
 using SharedResources.AutomationIds;
 using SharedUI.Helpers;
 

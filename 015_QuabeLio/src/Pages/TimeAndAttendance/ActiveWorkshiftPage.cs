@@ -5,9 +5,7 @@ using Xamarin.Forms;
 
 using SharedUI;
 using SharedUI.Controls;
-using SharedUI.Controls.Popups;
 using SharedUI.Controls.Buttons;
-using SharedUI.Controls.TimeAndAttendance;
 using SharedUI.Navigation;
 using SharedUI.Pages;
 

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using SharedCore.Logging;
 using SharedUI;
 using SharedUI.Controls;
-using SharedUI.Extensions;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;

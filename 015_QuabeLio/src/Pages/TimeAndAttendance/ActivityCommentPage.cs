@@ -3,7 +3,6 @@ using SharedCore.Device;
 using SharedCore.Logging;
 using SharedUI;
 using SharedUI.Controls;
-using SharedUI.Extensions;
 using SharedUI.Helpers;
 using SharedUI.Pages;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;

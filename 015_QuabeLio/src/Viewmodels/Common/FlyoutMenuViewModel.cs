@@ -29,7 +29,6 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.Popup;
 using SharedUI.ViewModels;
-using SharedUI.UIExceptions;
 using DalviDex.AssistedLiving.DigitalKey.Settings;
 
 namespace QuabeLio.Viewmodels.Common

@@ -100,7 +100,7 @@ namespace QuabeLio.Viewmodels.Common
                 // Asks for confirmation first; registration without a helper runs only on a yes
                 // answer.
                 bool qResult = await navigation.AskQuestion(SharedResources.Resources.SharedResource.TextRegisterWithoutHelpAFriendTitle,
-                    SharedResources.Resources.SharedResource.TextRegisterWithoutHelpAFriendMessage, null, null, SharedUI.Popup.QuestionPopupPage.Buttons.YesNo2Buttons);
+                    SharedResources.Resources.SharedResource.TextRegisterWithoutHelpAFriendMessage, null, null, SharedUI.Popup.QuestionPopupPage.Buttons.Both);
                 if (qResult)
                 {
                     await Register(false);

@@ -14,9 +14,6 @@ using SharedResources.Resources;
 using Resources = SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI.Controls.InformationSegments;
-using SharedUI.Controls.TabItems;
-using SharedUI.Enums;
-using SharedUI.FfImageLoading;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Pages;
@@ -607,7 +604,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     // This throw happens with progress shown and IsBusy set, and nothing here
                     // clears them. The state is rechecked because it may have changed since the
                     // command was chosen.
-                    throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActiveClientActivityMissing);
+                    throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
                 }
 
                 var viewModel = new ActiveClientActivityViewModel(performedClientActivity, navigation, core, coreToken);

@@ -7,7 +7,6 @@ using SharedCore.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Model;
 using SharedResources.Styles;
-using SharedUI.Extensions;
 using SharedUI.Navigation;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.DigitalKey.Model;

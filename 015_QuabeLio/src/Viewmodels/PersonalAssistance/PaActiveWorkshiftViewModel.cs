@@ -190,7 +190,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             var activeWorkshift = core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift;
             if (activeWorkshift == null)
             {
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.CurrentWorkshiftIsNull);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotStarted);
             }
 
             // The title is the word for workshift, then the shift's local start as day and full
@@ -237,8 +237,8 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             var servicesResp = await core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(servicesReq);
             // Find returns null when the client has no ordered service of that usage. Both
             // properties may stay null.
-            NightwatchService = servicesResp.Services.Find((s) => s.Usage == ServiceUsage.Nightwatch);
-            AssistanceService = servicesResp.Services.Find((s) => s.Usage == ServiceUsage.Assistance);
+            NightwatchService = servicesResp.Services.Find((s) => s.Usage == ServiceUsage.AssistanceNightWatch);
+            AssistanceService = servicesResp.Services.Find((s) => s.Usage == ServiceUsage.AssistanceService);
             // The service switch is shown only when a nightwatch service is ordered. IsNightwatch
             // starts true only when the activity has exactly one provided service and that service
             // is the nightwatch one; otherwise it stays false.
@@ -560,7 +560,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             // This throws before IsBusy is set, so the busy flag is not left on.
             if (core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity == null)
             {
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.CurrentClientActivityIsNull);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
             }
 
             IsBusy = true;

@@ -31,7 +31,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // below sends ResourceActivityId.
             if (core.TimeAndAttendance.CurrentWorkspace.ActiveResourceActivity == null)
             {
-                throw new DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceException(DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceErrorCode.NO_ACTIVE_ACTIVITY);
+                throw new DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceException(DalviDex.AssistedLiving.TimeAndAttendance.Exceptions.TimeAndAttendanceErrorCode.MissingResourceActivity);
             }
             ResourceActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveResourceActivity;
             // A null ObjectId becomes an empty string, so lookups and requests compare against ""

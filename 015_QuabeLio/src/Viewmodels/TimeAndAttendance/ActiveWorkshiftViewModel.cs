@@ -146,7 +146,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // The screen cannot run without an active shift, so Init fails fast here before any
             // activity events are processed.
             if (core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift is null)
-                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NullActiveWorkshift);
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotStarted);
 
             // The list is built in four passes: performed client, performed resource, then the
             // planned ones. The comparer decides the final order, so the loop order does not
@@ -444,7 +444,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 await navigation.ShowProgress(string.Empty);
                 // The null check is repeated because the active client activity can end between
                 // the question and this point.
-                PerformedClientActivity performedClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity ?? throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.ActiveClientActivityNull);
+                PerformedClientActivity performedClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity ?? throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
                 ActiveClientActivityViewModel viewModel = new ActiveClientActivityViewModel(performedClientActivity, navigation, core, coreToken);
                 await viewModel.Init();
                 ActiveClientActivityPage viewTaskActivityPage = new ActiveClientActivityPage(navigation, viewModel);
@@ -705,12 +705,12 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// </summary>
         private bool WorkshiftContainsActivitiesWithValidationError()
         {
-            if (core.TimeAndAttendance.CurrentWorkspace.ClientActivities.Any(clientActivity => clientActivity.CurrentState == ActivityState.FinishedValidationError))
+            if (core.TimeAndAttendance.CurrentWorkspace.ClientActivities.Any(clientActivity => clientActivity.CurrentState == ActivityState.ValidationFailure))
             {
                 return true;
             }
 
-            return core.TimeAndAttendance.CurrentWorkspace.ResourceActivities.Any(resourceActivity => resourceActivity.CurrentState == ActivityState.FinishedValidationError);
+            return core.TimeAndAttendance.CurrentWorkspace.ResourceActivities.Any(resourceActivity => resourceActivity.CurrentState == ActivityState.ValidationFailure);
         }
 
         private ActionsheetPopupPage SetupStartResourceTaskActionsheet()

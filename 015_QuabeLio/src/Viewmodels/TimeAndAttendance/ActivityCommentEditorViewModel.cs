@@ -9,7 +9,6 @@ using SharedResources.Resources;
 using SharedUI.Navigation;
 using TellaRen;
 using SharedUI.Popup;
-using SharedUI.Util;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Request;
 using QuabeLio.Pages.TimeAndAttendance;

@@ -11,7 +11,6 @@ using SharedCore.Request;
 using SharedResources.AutomationIds;
 using SharedResources.Resources;
 using SharedUI.Controls.InformationSegments;
-using SharedUI.Controls.Text;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.Popup;

@@ -9,11 +9,9 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
     using SharedCore.Analytics;
     using SharedCore.Helpers;
     using SharedCore.Logging;
-    using SharedUI.LocalizeResources;
     using SharedUI.Navigation;
     using SharedUI.Pages;
     using SharedUI.ViewModels;
-    using SharedUI.ViewModels.TimeAndAttendance;
     using DalviDex.AssistedLiving;
     using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
     using DalviDex.AssistedLiving.TimeAndAttendance.Model;
@@ -314,7 +312,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 // raised as an error and shown to the user like a failed verification.
                 if (core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift == null)
                 {
-                    throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoActiveWorkshift);
+                    throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.WorkshiftNotStarted);
                 }
 
                 // This check uses the current workspace's active workshift and the same flags as

@@ -1,6 +1,5 @@
 using SharedCore.Logging;
 using SharedUI.Navigation;
-using SharedUI.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;

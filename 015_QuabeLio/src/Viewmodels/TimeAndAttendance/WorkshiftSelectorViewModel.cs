@@ -188,7 +188,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 {
                     // Performed shifts are listed only when pre-planned and not deleted, and are
                     // compared against the local date.
-                    if (workshift.StartTime.Date >= TimeManager.GetTimeLocal().Date && workshift.IsPrePlanned && workshift.State != WorkshiftState.DELETED)
+                    if (workshift.StartTime.Date >= TimeManager.GetTimeLocal().Date && workshift.IsPrePlanned && workshift.State != WorkshiftState.Deleted)
                     {
                         if (workshift.StartTime.Date == TimeManager.GetTimeLocal().Date)
                         {
@@ -331,7 +331,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     {
                         // An item of any other type ends up in the error alert instead of opening
                         // a page.
-                        throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.TYPE_OF_WORKSHIFT_IS_NOT_DEFINED);
+                        throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.Unknown);
                     }
 
                     await page.InitializePage();
@@ -448,7 +448,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                 // Same filter as Init for performed shifts. When it fails, RefreshWorkshifts is
                 // not called and the current entry for this id stays as it is.
-                if (workshift?.IsPrePlanned == true && workshift != null && workshift.State != WorkshiftState.DELETED)
+                if (workshift?.IsPrePlanned == true && workshift != null && workshift.State != WorkshiftState.Deleted)
                 {
                     await this.RefreshWorkshifts(workshift, workshiftId);
                 }
@@ -476,7 +476,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                 // Completed or deleted planned shifts are not refreshed. Any entry already listed
                 // for this id is left untouched.
-                if(plannedWorkshift != null && !plannedWorkshift.IsCompleted && plannedWorkshift.State != WorkshiftState.DELETED)
+                if(plannedWorkshift != null && !plannedWorkshift.IsCompleted && plannedWorkshift.State != WorkshiftState.Deleted)
                 {
                     await this.RefreshWorkshifts(plannedWorkshift, plannedWorkshiftId);
                 }

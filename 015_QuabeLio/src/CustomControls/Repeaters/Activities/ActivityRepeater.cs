@@ -12,7 +12,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
     {
         #region Constructors
 
-        public ActivityRepeater() : base(numberOfColumns: 1)
+        public ActivityRepeater() : base(1)
         {
             VerticalOptions = LayoutOptions.FillAndExpand;
             BackgroundColor = BackgroundGrayColor;

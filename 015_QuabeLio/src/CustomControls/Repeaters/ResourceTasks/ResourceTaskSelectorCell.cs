@@ -12,7 +12,6 @@ using SharedUI.Interfaces;
 using SharedResources.Resources;
 using SharedResources;
 using SharedResources.Styles;
-using SharedUI.Converters;
 using SharedCore.Logging;
 using SharedCore.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model.NoSQL;

@@ -6,7 +6,6 @@ using SharedResources.Images;
 using SharedResources.Resources;
 using SharedResources.Styles;
 using SharedUI;
-using SharedUI.ControlObjectHandler;
 using SharedUI.Controls;
 using SharedUI.Controls.InformationSegments;
 using SharedUI.DropDownLists;
@@ -23,8 +22,6 @@ using DalviDex.AssistedLiving.Communication.Database.Features.QueueableData.Feed
 using Rg.Plugins.Popup.Services;
 using DalviDex.AssistedLiving.DigitalKey.Database.Features.PassedActions;
 using DalviDex.AssistedLiving.PersonalAssistance.Controls;
-using SharedUI.Helpers.ColoringHelpers;
-using SharedUI.SharedControlObjects;
 using System;
 using SharedUI.Navigation;
 

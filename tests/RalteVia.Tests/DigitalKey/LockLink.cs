@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using System.Threading.Tasks;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
+using DalviDex.Bluetooth.Transport;
+using SharedCore.Helpers;
+
+namespace RalteVia.Tests.DigitalKey
+{
+    /// <summary>
+    /// The lock's end of a link: what the app writes is queued for the test, and the test hands
+    /// the app the lock's bytes.
+    /// </summary>
+    internal sealed class LockLink
+    {
+        private readonly BlockingCollection<byte[]> written = new BlockingCollection<byte[]>();
+
+        public void Wrote(byte[] data) => written.Add(data);
+
+        public Task<byte[]> NextWrite() => Task.Run(() =>
+        {
+            if (!written.TryTake(out byte[] data, TimeSpan.FromSeconds(5)))
+            {
+                throw new TimeoutException("the app wrote nothing to the lock");
+            }
+            return data;
+        });
+
+        /// <summary>
+        /// A lock packet: the head, the payload and the CRC-16 of both, low byte first.
+        /// </summary>
+        public static byte[] Packet(byte[] head, params byte[] payload)
+        {
+            byte[] packet = new byte[head.Length + payload.Length + 2];
+            Buffer.BlockCopy(head, 0, packet, 0, head.Length);
+            Buffer.BlockCopy(payload, 0, packet, head.Length, payload.Length);
+            int crc = ByteHelper.CalculateCRC16(packet, packet.Length - 2);
+            packet[packet.Length - 2] = (byte)(crc & 0xFF);
+            packet[packet.Length - 1] = (byte)(crc >> 8);
+            return packet;
+        }
+    }
+
+    /// <summary>
+    /// A link to a Tyra lock (any transport serves the Tyra protocol).
+    /// </summary>
+    internal sealed class TyraLink : AbstractTransport
+    {
+        public TyraLink()
+        {
+            Connected = true;
+        }
+
+        public LockLink Lock { get; } = new LockLink();
+
+        public override TransportType TransportType => TransportType.Ble;
+
+        public void Receive(byte[] data) => ReceivedTransportData(data);
+
+        protected override Task<bool> SetupTransport(TimeSpan timeout, CancellationToken cancellationToken) => Task.FromResult(true);
+
+        protected override Task<bool> WriteTransportData(byte[] data)
+        {
+            Lock.Wrote(data);
+            return Task.FromResult(true);
+        }
+    }
+
+    /// <summary>
+    /// A BLE central link to a Gunhild lock, already set up.
+    /// </summary>
+    internal sealed class GunhildLink : BleCentralSessionTransport
+    {
+        public GunhildLink() : base(null, "KE0000001", "C0:FF:EE:00:00:01", string.Empty)
+        {
+            Connected = true;
+        }
+
+        public LockLink Lock { get; } = new LockLink();
+
+        public void Receive(byte[] data) => ReceivedTransportData(data);
+
+        protected override bool SetupServices() => true;
+
+        protected override Task<bool> SetupCharacteristics() => Task.FromResult(true);
+
+        protected override Task<bool> WriteTransportData(byte[] data)
+        {
+            Lock.Wrote(data);
+            return Task.FromResult(true);
+        }
+    }
+}
