@@ -23,6 +23,8 @@ using SharedCore.Settings;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RalteVia.Tests")]
+
 namespace DalviDex.AssistedLiving.TimeAndAttendance
 {
 	public class TimeAndAttendanceManager
@@ -58,6 +60,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance
 				this.ConnectionStatus);
 			
 			this.CurrentWorkspace = new WorkspaceManager(this.Authorization, this.cacheManager, this.Model, notificationManager);
+			assistedLivingSyncManager.OnCacheSynchronizeCompleted += this.OnCacheUpdate;
 			
 			connectionStatusManager.InternetConnectionChanged += this.ConnectionStatus_InternetConnectionChanged;
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Essential;
 using SharedCore.ApplicationConfiguration;
 using SharedCore.Helpers;
 using SharedCore.Logging;

@@ -1,4 +1,3 @@
-using DalviDex.AssistedLiving.Utils;
 using TellaRen.Request;
 using TellaRen.Response;
 using TellaRen;

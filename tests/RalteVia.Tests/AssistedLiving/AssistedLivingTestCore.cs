@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.Settings;
 using SharedCore;
+using SharedCore.Analytics;
 using SharedCore.ResourcePermissions;
 using SharedCore.Settings;
 
@@ -13,14 +14,14 @@ namespace RalteVia.Tests.AssistedLiving
     /// MainActivity does. Registered is what the app checks:
     /// an app token, a device id and a backend URL stored in the settings.
     /// </summary>
-    internal sealed class AssistedLivingTestCore : Core, IAssistedLivingSupportedCore
+    internal class AssistedLivingTestCore : Core, IAssistedLivingSupportedCore
     {
         static AssistedLivingTestCore()
         {
             Xamarin.Forms.Forms.Init(new Android.App.Activity(), null);
         }
 
-        private AssistedLivingTestCore() : base(null, null, "1.0.0", false)
+        protected AssistedLivingTestCore(IAnalytics analytics = null) : base(analytics, null, "1.0.0", false)
         {
             AssistedLivingManager = new AssistedLivingManager(BaseStorage, Settings, ConnectionStatus, Analytics, NativeImplementations, new PermissionManager(BaseStorage));
             InitCompleted = true;
@@ -34,12 +35,20 @@ namespace RalteVia.Tests.AssistedLiving
         public static async Task<AssistedLivingTestCore> CreateRegistered()
         {
             var core = new AssistedLivingTestCore();
-            await core.AssistedLivingManager.Initialize();
-            await core.Settings.UpdateCoreSetting(SharedSettingTypes.AppToken, "app-token");
-            await core.Settings.UpdateCoreSetting(SharedSettingTypes.DeviceId, "17");
-            await core.Settings.UpdateCoreSetting(AssistedLivingSettingTypes.WebServiceURL, "http://127.0.0.1:9");
-            core.AssistedLivingManager.Server.Setup();
+            await core.Register("http://127.0.0.1:9");
             return core;
+        }
+
+        /// <summary>
+        /// Stores a registered device's settings, with the backend at webServiceUrl.
+        /// </summary>
+        protected async Task Register(string webServiceUrl)
+        {
+            await AssistedLivingManager.Initialize();
+            await Settings.UpdateCoreSetting(SharedSettingTypes.AppToken, "app-token");
+            await Settings.UpdateCoreSetting(SharedSettingTypes.DeviceId, "17");
+            await Settings.UpdateCoreSetting(AssistedLivingSettingTypes.WebServiceURL, webServiceUrl);
+            AssistedLivingManager.Server.Setup();
         }
 
         public override bool IsCoreRegistered() =>

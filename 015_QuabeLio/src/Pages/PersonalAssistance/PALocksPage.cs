@@ -10,7 +10,6 @@ using SharedUI.Controls.InformationSegments;
 using SharedUI.Helpers;
 using SharedUI.Navigation;
 using SharedUI.ValueConveters;
-using DalviDex.AssistedLiving.DigitalKey.Bluetooth.Lock;
 using static VelriVex.AbstractVelriVex;
 using VelriVex.Appearance;
 using VelriVex.CustomControls;

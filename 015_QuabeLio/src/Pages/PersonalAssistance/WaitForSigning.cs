@@ -21,7 +21,6 @@ using SharedUI.Navigation;
 using SharedUI.Pages;
 using SharedUI.Platforms;
 using QuabeLio.Viewmodels.PersonalAssistance;
-using Essential.Interfaces;
 using DalviDex.AssistedLiving;
 using SharedCore.Device;
 

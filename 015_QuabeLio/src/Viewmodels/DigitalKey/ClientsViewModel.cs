@@ -21,7 +21,6 @@ using SharedUI;
 using SharedUI.Navigation;
 using DalviDex.AssistedLiving;
 using DalviDex.AssistedLiving.DigitalKey;
-using DalviDex.AssistedLiving.DigitalKey.Interfaces;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
 using QuabeLio.Viewmodels.Common;

@@ -4,14 +4,12 @@ using SharedUI.ViewModels;
 using TellaRen;
 using Xamarin.Forms;
 using SharedResources.Resources;
-using SharedAppUtilities;
 using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.Response;
 using SharedCore.Request;
 using Xamarin.Essentials;
 using DalviDex.AssistedLiving.Communication;
 using DalviDex.AssistedLiving.Model;
-using DalviDex.AssistedLiving.Model.Enums;
 using SharedCore.Logging;
 using VelriVex;
 

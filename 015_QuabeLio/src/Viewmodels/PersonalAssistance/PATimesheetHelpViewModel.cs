@@ -4,7 +4,6 @@ using SharedUI.ViewModels;
 using TellaRen;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using VelriVex;
-using SharedAppUtilities;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance
 {

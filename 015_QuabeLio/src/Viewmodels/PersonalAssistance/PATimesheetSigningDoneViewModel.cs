@@ -1,11 +1,9 @@
 using SharedUI.Navigation;
 using SharedUI;
 using TellaRen;
-using DalviDex.AssistedLiving.User.Response;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using SharedCore.Logging;
 using VelriVex;
-using SharedAppUtilities;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance
 {

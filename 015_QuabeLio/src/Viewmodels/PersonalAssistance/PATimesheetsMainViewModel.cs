@@ -4,7 +4,6 @@ using SharedUI.ViewModels;
 using TellaRen;
 using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using VelriVex;
-using SharedAppUtilities;
 using SharedResources.Resources;
 using SharedCore.Logging;
 using QuabeLio.Pages.PersonalAssistance;

@@ -15,7 +15,6 @@ using DalviDex.AssistedLiving.PersonalAssistance.Request;
 using DalviDex.AssistedLiving.PersonalAssistance.Response;
 using SharedCore.Logging;
 using System.Net;
-using SharedAppUtilities;
 
 namespace QuabeLio.Viewmodels.PersonalAssistance {
     /// <summary>

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
-using DalviDex.AssistedLiving.TimeAndAttendance.Time;
 using static VelriVex.AbstractVelriVex;
 
 namespace QuabeLio.CustomControls.Repeaters.PlannedActivities

@@ -14,8 +14,6 @@ using SharedResources.Styles;
 using SharedCore.Logging;
 using SharedCore.Model;
 
-using DalviDexConstants = DalviDex.AssistedLiving.Constants;
-using DalviDexKeyValues = DalviDex.AssistedLiving.Constants.KeyValues;
 
 namespace QuabeLio.CustomControls.Repeaters.ResourceTasks
 {

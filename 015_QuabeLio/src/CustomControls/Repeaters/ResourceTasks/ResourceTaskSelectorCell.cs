@@ -14,11 +14,7 @@ using SharedResources;
 using SharedResources.Styles;
 using SharedCore.Logging;
 using SharedCore.Model;
-using DalviDex.AssistedLiving.TimeAndAttendance.Model.NoSQL;
-using DalviDex.AssistedLiving.TimeAndAttendance.Calculators;
 
-using DalviDexConstants = DalviDex.AssistedLiving.Constants;
-using DalviDexKeyValues = DalviDex.AssistedLiving.Constants.KeyValues;
 
 namespace QuabeLio.CustomControls.Repeaters.ResourceTasks
 {

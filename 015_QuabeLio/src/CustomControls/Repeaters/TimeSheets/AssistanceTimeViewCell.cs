@@ -7,7 +7,6 @@ using DalviDex.AssistedLiving.PersonalAssistance.Model;
 
 using VelriVex.CustomControls;
 
-using static DalviDex.AssistedLiving.PersonalAssistance.PersonalAssistanceSupportedApp;
 
 using Xamarin.Forms;
 

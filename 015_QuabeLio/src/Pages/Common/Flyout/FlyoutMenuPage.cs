@@ -12,16 +12,10 @@ using SharedUI.DropDownLists;
 using SharedUI.Helpers;
 using SharedUI.Pages;
 using DalviDex.AssistedLiving.DigitalKey;
-using DalviDex.Bluetooth.Enums;
 using QuabeLio.Viewmodels.Common;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using DalviDex.AssistedLiving.PersonalAssistance.Roster;
-using DalviDex.AssistedLiving.TimeAndAttendance.State;
-using DalviDex.AssistedLiving.Communication.Database.Features.QueueableData.Feedbacks;
 using Rg.Plugins.Popup.Services;
-using DalviDex.AssistedLiving.DigitalKey.Database.Features.PassedActions;
-using DalviDex.AssistedLiving.PersonalAssistance.Controls;
 using System;
 using SharedUI.Navigation;
 

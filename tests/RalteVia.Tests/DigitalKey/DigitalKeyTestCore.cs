@@ -1,0 +1,37 @@
+using System;
+using System.Threading.Tasks;
+using DalviDex.AssistedLiving.DigitalKey;
+using DalviDex.AssistedLiving.DigitalKey.Configuration;
+using RalteVia.Tests.AssistedLiving;
+using RalteVia.Tests.SharedCore;
+using SharedCore.ResourcePermissions;
+
+namespace RalteVia.Tests.DigitalKey
+{
+    /// <summary>
+    /// The digital key module as the app's InitRequest builds it, over a registered
+    /// assisted-living core, in a data folder of the test's own.
+    /// </summary>
+    internal static class DigitalKeyTestCore
+    {
+        public static async Task Run(Func<AssistedLivingTestCore, DigitalKeyManager, Task> test)
+        {
+            using var folder = new TempFolder();
+            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
+            try
+            {
+                var core = await AssistedLivingTestCore.CreateRegistered();
+                var digitalKey = new DigitalKeyManager(core.AssistedLivingManager.Authorization, new DigitalKeyConfiguration(),
+                    core.BaseStorage, core.Settings, core.ConnectionStatus, core.AssistedLivingManager.NotificationManager,
+                    new PermissionManager(core.BaseStorage), core.AssistedLivingManager.Cache, null, core.Analytics);
+                await digitalKey.Initialize();
+                await test(core, digitalKey);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
+            }
+        }
+    }
+}
