@@ -151,7 +151,7 @@ namespace QuabeLio
 				// Sleep state is cleared before the focus request, so a failing request still
 				// leaves the app marked awake.
 				Core.IsInSleep = false;
-				Core.EnteredSleepAt = null;
+				Core.EnteredSleepAt = default;
 				var req = new FocusChangeRequest { Token = await SharedAppUI.AppToken(), GotFocus = true };
 				await Core.ProcessRequest<FocusChangeRequest, FocusChangeResponse>(req);
 			}

@@ -78,6 +78,20 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         {
             parameters[Lock.Protocol == LockProtocolType.Tyra ? 5 : 8] = System.Convert.ToByte(value);
         }
+        /// <summary>
+        /// Tyra byte 1 records the locksmith version (LOCKSMITH) that wrote the block; Kiwa has no
+        /// such byte (its byte 1 is the knock sensitivity), so it reads 0 and is not written there.
+        /// </summary>
+        public short LockSmithVersion
+        {
+            get { return Lock.Protocol == LockProtocolType.Tyra ? parameters[TyraParameterPositions.LockSmithVersion] : (short)0; }
+            set
+            {
+                if (Lock.Protocol == LockProtocolType.Tyra)
+                    parameters[TyraParameterPositions.LockSmithVersion] = (byte)value;
+                // Not supported for Kiwa
+            }
+        }
         public short NumberOfKnocks
         {
             get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? 12 : 7]; }

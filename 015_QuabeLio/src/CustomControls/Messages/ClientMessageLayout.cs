@@ -17,6 +17,7 @@ using Xamarin.Forms;
 using DalviDex.AssistedLiving.Model;
 using TellaRen;
 using QuabeLio.CustomControls.Repeaters.MessageRepeaters;
+using QuabeLio.Helpers;
 using QuabeLio.Pages.Common;
 using QuabeLio.Viewmodels.Common;
 

@@ -27,7 +27,7 @@ namespace QuabeLio.Pages.Common
                 StackLayout specialFeatures = new StackLayout();
                 // The entry and button hide while a run is in progress, so the run count and the
                 // start command can't change mid-run.
-                specialFeatures.SetBinding(Layout.IsVisibleProperty, "IsTesting", BindingMode.Default, new SharedUI.ValueConveters.NotValueConverter());
+                specialFeatures.SetBinding(Xamarin.Forms.Layout.IsVisibleProperty, "IsTesting", BindingMode.Default, new SharedUI.ValueConveters.NotValueConverter());
 
                 CustomEntry amountOfCyclesEntry = new CustomEntry
                 {
@@ -52,7 +52,7 @@ namespace QuabeLio.Pages.Common
                     VerticalOptions = LayoutOptions.FillAndExpand
                 };
                 resultSegment.Information.SetBinding(Label.TextProperty, "ResultText", BindingMode.Default);
-                resultSegment.SetBinding(Layout.IsVisibleProperty, "IsTesting", BindingMode.Default, new SharedUI.ValueConveters.NotValueConverter());
+                resultSegment.SetBinding(Xamarin.Forms.Layout.IsVisibleProperty, "IsTesting", BindingMode.Default, new SharedUI.ValueConveters.NotValueConverter());
 
 
 

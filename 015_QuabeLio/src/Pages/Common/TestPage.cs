@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU;
+using DFU = DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.DFU;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.Response;
@@ -315,7 +316,7 @@ namespace QuabeLio.Pages.Common
 
         private void ButtonSendNotification_Clicked(object sender, EventArgs e)
         {
-            AbstractVelriVex.Core.AssistedLivingManager.NotificationManager.DisplayLocalNotification("Testnotfikation", "Detta är en test notifikation", NotificationContentType.DownloadFota);
+            AbstractVelriVex.Core.AssistedLivingManager.NotificationManager.DisplayLocalNotification("Testnotfikation", "Detta är en test notifikation", NotificationContentType.DownloadFota, null);
         }
 
         /// <summary>

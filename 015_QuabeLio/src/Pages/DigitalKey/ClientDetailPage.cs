@@ -59,7 +59,7 @@ namespace QuabeLio.Pages.DigitalKey
             LockViewModel = lockViewModel;
             IconImageSource = SharedControls.LoadIconAsSource("\uE91E", SharedStyles.RenritoBlue);
             AutomationExtension.SetAutomationId(this, string.Format(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.Page, clientDetailViewModel.Client.ObjectId));
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             var segmentControl = new SegmentControl
             {

@@ -235,7 +235,7 @@ namespace QuabeLio.Pages.DigitalKey
                         // Each lock item passes its own SearchLockItem as the tap command
                         // parameter.
                         lockSegment.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
-                        lockSegment.SetAutomationBindingWithName();
+                        lockSegment.SetAutomationBindingWithName("TestAutomationId");
 
                         lockSegment.Information.SetBinding(Label.TextProperty, nameof(RenritoMixedListItem.DisplayName));
 

@@ -82,7 +82,7 @@ namespace QuabeLio.Pages.LockSmith
 
             localMainLayout.Children.Add(localLayout);
 
-            deviceControlRepeater = new DeviceControlRepeater(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace);
+            deviceControlRepeater = new DeviceControlRepeater(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
 
             // The repeater's lock and unlock events are forwarded to the view model commands with
             // a null parameter. CanExecute is not checked here.

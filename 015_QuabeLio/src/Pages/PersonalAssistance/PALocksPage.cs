@@ -35,7 +35,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // The title is copied once at construction; it does not follow later changes to Title.
             PageTitle = pALocksViewModel.Title;
-            SetAutomationId(AutomationIds.HomeCare.PersonalAssistance.PALocksPage.Page);
+            this.SetAutomationId(AutomationIds.HomeCare.PersonalAssistance.PALocksPage.Page);
 
             // The focused and unfocused tab icons use the same glyph and differ only in colour,
             // which marks the selected state.
@@ -52,44 +52,44 @@ namespace QuabeLio.Pages.PersonalAssistance
             Label clientTitle = SharedControls.GetHeaderLabel(SharedResource.TextClientLock.ToUpper());
             // Each header and its list bind IsVisible to the same flag, so a section is shown or
             // hidden as a whole.
-            clientTitle.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowClientLocks));
+            clientTitle.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowClientLocks));
 
             DeviceControlRepeater clientLocksListView = new(VelriVex.AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
-            clientLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(PALocksViewModel.ClientLocks));
-            clientLocksListView.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowClientLocks));
+            clientLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(LockViewModel.ClientLocks));
+            clientLocksListView.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowClientLocks));
             clientLocksListView.UnlockEvent += lockViewModel.ClientLocksRepeater_UnlockEvent;
             clientLocksListView.LockEvent += lockViewModel.ClientLocksRepeater_LockEvent;
             clientLocksListView.ArrivalEvent += lockViewModel.ClientLocksRepeater_ArrivalEvent;
             clientLocksListView.DepartureEvent += lockViewModel.ClientLocksRepeater_DepartureEvent;
 
             Label keysafeTitle = SharedControls.GetHeaderLabel(SharedResource.TextKeySafe.ToUpper());
-            keysafeTitle.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowKeysafes));
+            keysafeTitle.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowKeysafes));
 
             DeviceControlRepeater keysafeLocksListView = new(VelriVex.AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
-            keysafeLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(PALocksViewModel.Keysafes));
-            keysafeLocksListView.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowKeysafes));
+            keysafeLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(LockViewModel.Keysafes));
+            keysafeLocksListView.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowKeysafes));
             keysafeLocksListView.UnlockEvent += lockViewModel.ClientLocksRepeater_UnlockEvent;
             keysafeLocksListView.LockEvent += lockViewModel.ClientLocksRepeater_LockEvent;
             keysafeLocksListView.DepartureEvent += lockViewModel.ClientLocksRepeater_DepartureEvent;
             keysafeLocksListView.ArrivalEvent += lockViewModel.ClientLocksRepeater_ArrivalEvent;
 
             Label medicineCabinetTitle = SharedControls.GetHeaderLabel(SharedResource.TextMedicineCabinets.ToUpper());
-            medicineCabinetTitle.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowMedicineCabinets));
+            medicineCabinetTitle.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowMedicineCabinets));
 
             DeviceControlRepeater medicineCabinetsRepeater = new(VelriVex.AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
-            medicineCabinetsRepeater.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(PALocksViewModel.MedicineCabinets));
-            medicineCabinetsRepeater.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowMedicineCabinets));
+            medicineCabinetsRepeater.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(LockViewModel.MedicineCabinets));
+            medicineCabinetsRepeater.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowMedicineCabinets));
             // Medicine cabinets raise only lock and unlock. Arrival and departure are wired only
             // for client locks and key safes.
             medicineCabinetsRepeater.UnlockEvent += lockViewModel.ClientLocksRepeater_UnlockEvent;
             medicineCabinetsRepeater.LockEvent += lockViewModel.ClientLocksRepeater_LockEvent;
 
             Label locationLockTitle = SharedControls.GetHeaderLabel(SharedResource.TextClientPlaceLock.ToUpper());
-            locationLockTitle.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowLocationLocks));
+            locationLockTitle.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowLocationLocks));
 
             DeviceControlRepeater placeLocksListView = new(VelriVex.AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace, 8);
-            placeLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(PALocksViewModel.LocationLocks));
-            placeLocksListView.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowLocationLocks));
+            placeLocksListView.SetBinding(DeviceControlRepeater.ItemsSourceProperty, nameof(LockViewModel.LocationLocks));
+            placeLocksListView.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowLocationLocks));
             // Location locks use the ClientLocations handlers rather than the ClientLocks ones
             // used by the other three lists. Keep this distinction if handlers are added or
             // swapped.
@@ -116,7 +116,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             };
 
             emptyLayout.SetAutomationId(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.NoClientDeviceLayout);
-            emptyLayout.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowEmptyState));
+            emptyLayout.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowEmptyState));
             // This assignment repeats the page-level context set below, so the empty-state notice
             // resolves ShowEmptyState against lockViewModel even if it is moved out of the page
             // tree. The nameof expressions only supply property-name strings; they do not tie the
@@ -143,7 +143,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // NotValueConverter inverts ShowEmptyState. As a result, exactly one of the
             // empty-state notice and the manage-locks button is visible at any time.
-            manageLocksButtonLayout.SetBinding(IsVisibleProperty, nameof(PALocksViewModel.ShowEmptyState), 
+            manageLocksButtonLayout.SetBinding(IsVisibleProperty, nameof(LockViewModel.ShowEmptyState), 
                 converter: new NotValueConverter());
 
             InformationSegmentWithIcons manageLocksLayout = new InformationSegmentWithIcons(

@@ -65,7 +65,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             stackLayout01.Children.Add(SharedControls.GetLabel(string.Format(SharedResource.TextTimesheetHelpBody01, Environment.NewLine), NamedSize.Small));
             // Placed with no row or column given, unlike the later sections, which name rows 1 to
             // 4 in order.
-            mainGrid.AddChild(SharedControls.GetFrame(stackLayout01));
+            mainGrid.AddChild(SharedControls.GetFrame(stackLayout01), 0);
 
             var stackLayout02 = SharedControls.GetStackLayout();
             stackLayout02.VerticalOptions = LayoutOptions.StartAndExpand;

@@ -133,7 +133,8 @@ namespace QuabeLio.Pages.TimeAndAttendance
                 Margin = SharedResources.Styles.SharedStyles.GetThickness08(),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Command = viewModel.StartVisitCommand
-            }.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedResourceActivityPage.StartButton);
+            };
+            startVisitButton.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedResourceActivityPage.StartButton);
 
             startActivityButtonLayout.Children.Add(startVisitButton);
 

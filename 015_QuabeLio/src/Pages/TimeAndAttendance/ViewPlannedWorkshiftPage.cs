@@ -53,7 +53,8 @@ namespace QuabeLio.Pages.TimeAndAttendance
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Command = viewModel.StartPlannedWorkshiftCommand,
                 IsVisible = !viewModel.IsWorkshiftCompleted
-            }.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedWorkshiftPage.StartWorkshiftButton);
+            };
+            startPlannedShiftButton.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedWorkshiftPage.StartWorkshiftButton);
 
             startPlannedShiftLayout.Children.Add(startPlannedShiftButton);
 

@@ -6,6 +6,7 @@ using DalviDex.AssistedLiving.Server;
 using TellaRen;
 using TellaRen.Exceptions;
 using TellaRen.Request;
+using TellaRen.Response;
 using VelriVex;
 using VelriVex.Appearance;
 using VelriVex.Pages;

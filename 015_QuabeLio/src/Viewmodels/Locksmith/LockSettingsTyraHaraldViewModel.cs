@@ -512,7 +512,7 @@ namespace QuabeLio.Viewmodels.Locksmith
 
                 if (result)
                 {
-                    await VelriVex.Helpers.Common.DoReferenceDriveOperation(navigation, core, coreToken, SelectedLock);
+                    await VelriVex.Helpers.Common.DoReferenceDriveOperation(navigation, core, coreToken, SelectedLock, null);
                 }
             }
 

@@ -16,6 +16,7 @@ using SharedUI.Pages;
 using SharedUI.Popup;
 using static SharedUI.SharedControls;
 using SharedUI.ViewModels;
+using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Request;

@@ -165,7 +165,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 {
                     Token = coreToken,
                     LockId = SelectedLock.ObjectId,
-                    ClientId = SelectedClientItem.Client.ObjectId
+                    ClientId = int.Parse(SelectedClientItem.Client.ObjectId)
                 });
 
                 await navigation.PopToRootAsync();

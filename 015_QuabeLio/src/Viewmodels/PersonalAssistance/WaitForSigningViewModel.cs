@@ -52,7 +52,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance {
                 );
 
             // Cancel is offered only for the default signing method.
-            ShowCancel = SigningMethod == SigningMethod.Default;
+            ShowCancel = SigningMethod == SigningMethod.BankId;
             ShowClose = false;
             // Starts with the placeholder image; real codes arrive later through the status event.
             Html = CreateHtml(NO_QRCODE);

@@ -294,7 +294,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                                 await navigation.PushAsync(viewTaskActivityPage);
                             }
-                            else if (activityItem.ActivityState == ActivityState.Created && clientActivity is PlannedClientActivity plannedActivity)
+                            else if (activityItem.ActivityState == ActivityState.Planned && clientActivity is PlannedClientActivity plannedActivity)
                             {
                                 ViewPlannedClientActivityViewModel viewModel = new ViewPlannedClientActivityViewModel(plannedActivity, navigation, core, coreToken);
                                 await viewModel.Init();
@@ -353,7 +353,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                                 await navigation.PushAsync(viewActiveResourceActivityPage);
                             }
-                            else if (activity.CurrentState == ActivityState.Created && activity is PlannedResourceActivity plannedResourceActivity)
+                            else if (activity.CurrentState == ActivityState.Planned && activity is PlannedResourceActivity plannedResourceActivity)
                             {
                                 Logger.Info(DEBUG_TAG, "Selected activity was a planned reosurce activity");
 
@@ -1042,7 +1042,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // A planned activity is re-added only while it is still Created. Once it is started or
             // finished, its performed counterpart represents it and the planned row stays out.
-            if (plannedClientActivity.CurrentState == ActivityState.Created)
+            if (plannedClientActivity.CurrentState == ActivityState.Planned)
             {
                 Activities.Add(await ActivityItem.CreateFromClientActivity(plannedClientActivity, core));
             }
@@ -1076,7 +1076,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // This follows the same rule as planned client activities. A planned resource row is
             // shown only while its state is Created.
-            if (plannedResourceActivity.CurrentState == ActivityState.Created)
+            if (plannedResourceActivity.CurrentState == ActivityState.Planned)
             {
                 Activities.Add(await ActivityItem.CreateFromResourceActivity(plannedResourceActivity, core));
             }

@@ -29,6 +29,7 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using DalviDex.AssistedLiving.TimeAndAttendance.Settings;
 using TellaRen;
 using TellaRen.Request;
+using TellaRen.Exceptions;
 using TellaRen.Response;
 using VelriVex.Enums;
 using VelriVex.Helpers;

@@ -5,7 +5,6 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
     using System.ComponentModel;
     using System.Linq;
     using System.Threading.Tasks;
-    using Essential.Interfaces;
     using SharedCore.Analytics;
     using SharedCore.Helpers;
     using SharedCore.Logging;

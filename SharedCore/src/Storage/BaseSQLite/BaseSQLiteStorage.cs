@@ -463,15 +463,23 @@ namespace SharedCore.Storage.BaseSQLite
         }
 
         /// <summary>
-        /// Stores one row; true when a row was written.
+        /// Stores one row; true when a row was written. Such a row is built from its model object
+        /// (new SQLiteX(model)), so the stored row is reported as an insert of the model type its
+        /// constructor takes.
         /// </summary>
-        public Task<bool> StoreStorageObject<S>(S row) where S : SQLiteBaseObject, new()
+        public async Task<bool> StoreStorageObject<S>(S row) where S : SQLiteBaseObject, new()
         {
-            return Run(c =>
+            bool stored = await Run(c =>
             {
                 EnsureTable<S>(c);
                 return (row is SQLiteMappingObject mapping && mapping.Id == 0 ? c.Insert(row) : c.InsertOrReplace(row)) > 0;
             });
+            Type modelType = typeof(S).GetConstructors().Select(k => k.GetParameters()).Where(p => p.Length == 1).Select(p => p[0].ParameterType).FirstOrDefault();
+            if (stored && modelType != null && row is SQLiteIdentifiableObject identifiable)
+            {
+                Notify(modelType, EventType.Inserted, identifiable.ObjectId);
+            }
+            return stored;
         }
 
         /// <summary>

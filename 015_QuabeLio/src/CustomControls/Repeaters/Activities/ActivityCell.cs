@@ -345,44 +345,44 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
             // Unboxing throws if the bound value is not an ActivityState.
             ActivityState activityState = (ActivityState)value;
 
-            if (activityState == ActivityState.TEXT_READY_TO_START) {
+            if (activityState == ActivityState.Planned) {
                 return SharedControls.LoadIconAsSource("\uE910", null, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_STOP) {
+            if (activityState == ActivityState.Ongoing) {
                 return SharedControls.LoadIconAsSource("\uE976", null, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_STOP_GREEN) {
+            if (activityState == ActivityState.OngoingReported) {
                 return SharedControls.LoadIconAsSource("\uE976", SharedStyles.PayDayGreen, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_START_LATE) {
+            if (activityState == ActivityState.Ended) {
                 return SharedControls.LoadIconAsSource("\uE913", null, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_START_LATE_GREEN) {
+            if (activityState == ActivityState.EndedReported) {
                 return SharedControls.LoadIconAsSource("\uE913", SharedStyles.PayDayGreen, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_STOP_LATE) {
+            if (activityState == ActivityState.Declined) {
                 return SharedControls.LoadIconAsSource("\uE912", null, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READY_TO_STOP_LATE_GREEN) {
+            if (activityState == ActivityState.DeclinedReported) {
                 return SharedControls.LoadIconAsSource("\uE912", SharedStyles.PayDayGreen, 24);
             }
 
             // Both alert states share one glyph. TEXT_ALERT is orange and TEXT_ALERT_ON is red.
-            if (activityState == ActivityState.TEXT_ALERT) {
+            if (activityState == ActivityState.Conflict) {
                 return SharedControls.LoadIconAsSource("\uE950", SharedStyles.RoadConeOrange, 24);
             }
 
-            if (activityState == ActivityState.TEXT_ALERT_ON) {
+            if (activityState == ActivityState.ValidationFailure) {
                 return SharedControls.LoadIconAsSource("\uE950", SharedStyles.TomatoRed, 24);
             }
 
-            if (activityState == ActivityState.TEXT_READ_ONLY) {
+            if (activityState == ActivityState.Deleted) {
                 return SharedControls.LoadIconAsSource("\uE94B", null, 24);
             }
 

@@ -10,6 +10,7 @@ using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Extensions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
+using Activity = DalviDex.AssistedLiving.TimeAndAttendance.Model.Activity;
 using TellaRen;
 using SharedCore.Logging;
 using AutomationIds = SharedResources.AutomationIds.AutomationIds;
@@ -213,8 +214,8 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 {
                     // Only pre-planned visits that have not started show planned times; later
                     // states show edited or actual times.
-                    if (performedClientActivity.CurrentState == ActivityState.Scheduled ||
-                        performedClientActivity.CurrentState == ActivityState.NotStarted)
+                    if (performedClientActivity.CurrentState == ActivityState.Planned ||
+                        performedClientActivity.CurrentState == ActivityState.Planned)
                     {
                         // Not started activity, use planned times
                         var startTime = performedClientActivity.PlannedStartTime?.ToLocalTime() ?? DateTime.MinValue;
@@ -311,8 +312,8 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
                 item.LowerTextLine = performedResourceActivity.Description;
                 if (performedResourceActivity.IsPrePlanned)
                 {
-                    if (performedResourceActivity.CurrentState == ActivityState.Scheduled ||
-                        performedResourceActivity.CurrentState == ActivityState.NotStarted)
+                    if (performedResourceActivity.CurrentState == ActivityState.Planned ||
+                        performedResourceActivity.CurrentState == ActivityState.Planned)
                     {
                         // Not started activity, use planned times
                         var startTime = performedResourceActivity.StartTime?.ToLocalTime() ?? DateTime.MinValue;
@@ -433,7 +434,7 @@ namespace QuabeLio.CustomControls.Repeaters.Activities
         /// Relies on the ActivityState declaration order: only states ordered before Executing show
         /// the address.
         /// </summary>
-        public bool ShowAddress => Item.CurrentState < ActivityState.Executing;
+        public bool ShowAddress => Item.CurrentState < ActivityState.Ongoing;
 
         public bool ShowLowerLine
         {

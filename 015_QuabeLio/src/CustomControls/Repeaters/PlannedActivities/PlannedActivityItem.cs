@@ -48,7 +48,7 @@ namespace QuabeLio.CustomControls.Repeaters.PlannedActivities
         {
             PlannedActivityItem retVal = new PlannedActivityItem(clientActivity);
 
-            Resource resource = await clientActivity.GetResource(Core.AssistedLivingManager.Model, false);
+            Resource resource = await clientActivity.GetResource(Core.TimeAndAttendance.Model, false);
             if (resource != null)
             {
                 retVal.ResourceName = resource.Fullname;

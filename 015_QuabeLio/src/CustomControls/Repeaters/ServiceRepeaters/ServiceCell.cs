@@ -29,13 +29,13 @@ namespace QuabeLio.CustomControls.Repeaters.ServiceRepeaters
 
             grid.TextLabel.SetBinding(Label.TextProperty, "Name");
             grid.ToggleSwitch.SetAutomationBinding("TestAutomationId");
-            grid.ToggleSwitch.SetBinding(IsVisibleProperty, nameof(ServiceItem.ToggleVisible));
+            grid.ToggleSwitch.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.ToggleVisible));
             grid.ToggleSwitch.SetBinding(Switch.IsToggledProperty, nameof(ServiceItem.IsToggled));
             grid.ToggleSwitch.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
 
             grid.QuantityPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.QuantityPicker.SetAutomationBinding("QuantityPickerTestAutomationId");
-            grid.QuantityPicker.SetBinding(IsVisibleProperty, nameof(ServiceItem.QuantityEnabled));
+            grid.QuantityPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.QuantityEnabled));
 
             // Hours and minutes have no visibility binding of their own; TimeSelectorLayout below
             // shows or hides both together.
@@ -45,9 +45,9 @@ namespace QuabeLio.CustomControls.Repeaters.ServiceRepeaters
             grid.MinutesPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.MinutesPicker.SetAutomationBinding("MinutesPickerTestAutomationId");
 
-            grid.TimeSelectorLayout.SetBinding(IsVisibleProperty, nameof(ServiceItem.TimeEnabled));
+            grid.TimeSelectorLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.TimeEnabled));
             // The status picker is shown only while the item is toggled on.
-            grid.ServiceStatusPicker.SetBinding(IsVisibleProperty, nameof(ServiceItem.IsToggled));
+            grid.ServiceStatusPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.IsToggled));
             grid.ServiceStatusPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.ServiceStatusPicker.SetAutomationBinding("ServiceStatusPickerTestAutomationId");
 

@@ -25,16 +25,16 @@ namespace QuabeLio.CustomControls.Repeaters.SpecifiedTimes
             grid.MinutesPicker.SelectedIndexChanged += MinutesPicker_SelectedIndexChanged;
 
             grid.TextLabel.SetBinding(Label.TextProperty, "Name");
-            grid.ToggleSwitch.SetBinding(IsVisibleProperty, nameof(SpecifiedTimesItem.ToggleVisible));
+            grid.ToggleSwitch.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.ToggleVisible));
             grid.ToggleSwitch.SetBinding(Switch.IsToggledProperty, nameof(SpecifiedTimesItem.IsToggled));
             grid.ToggleSwitch.SetAutomationBinding("TestAutomationId");
             grid.ToggleSwitch.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
 
-            grid.HoursPicker.SetBinding(IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
+            grid.HoursPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
             grid.HoursPicker.SetAutomationBinding("HoursPickerTestAutomationId");
             grid.HoursPicker.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
 
-            grid.MinutesPicker.SetBinding(IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
+            grid.MinutesPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
             grid.MinutesPicker.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
             grid.MinutesPicker.SetAutomationBinding("MinutesPickerTestAutomationId");
 

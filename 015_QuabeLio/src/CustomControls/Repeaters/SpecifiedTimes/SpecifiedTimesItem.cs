@@ -101,6 +101,7 @@ namespace QuabeLio.CustomControls.Repeaters.SpecifiedTimes
 		public bool AllowEdit { get; set; }
 		public bool TimeEnabled { get; set; }
 		public bool TimeVisible { get; set; }
+		public bool ToggleVisible { get; set; } = true;
 		public bool IsToggled { get; set; }
 
 		public int SortOrder => Item.SortOrder;

@@ -71,7 +71,8 @@ namespace SharedCore.Storage.BaseSQLite.Model
     }
 
     /// <summary>
-    /// A row of a mapping object; it has a running number as its key.
+    /// A row of a mapping object (a MappingObject, or a plain BaseObject such as a client
+    /// convenience-list entry); it has a running number as its key.
     /// </summary>
     public abstract class SQLiteMappingObject : SQLiteBaseObject
     {
@@ -80,12 +81,12 @@ namespace SharedCore.Storage.BaseSQLite.Model
 
         public override bool MapFromModel(object modelObject)
         {
-            return base.MapFromModel(modelObject) && modelObject is MappingObject;
+            return base.MapFromModel(modelObject) && modelObject is BaseObject;
         }
 
         public override bool MapToModel(object modelObject)
         {
-            return base.MapToModel(modelObject) && modelObject is MappingObject;
+            return base.MapToModel(modelObject) && modelObject is BaseObject;
         }
     }
 }
