@@ -25,7 +25,8 @@ namespace CareBackend
             m.WrittenAt,
             m.VisibleTo,
             m.LastChangedAt,
-            SentTo = m.SentTo.Select(r => new { RecipientId = r }),
+            // A message to the whole organization names each of its resources: the app lists only the messages sent to its user.
+            SentTo = (m.SentTo.Count > 0 ? m.SentTo : state.Resources.Where(r => r.OrganizationRoles.Any(o => o.OrganizationId == m.OrganizationId)).Select(r => r.Id)).Select(r => new { RecipientId = r }),
             ReadBy = m.ReadBy.Select(r => new { RecipientId = r }),
         };
 

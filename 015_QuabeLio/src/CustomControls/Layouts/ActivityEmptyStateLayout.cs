@@ -26,15 +26,15 @@ namespace QuabeLio.CustomControls.Layouts
 
             Label labelShowplanningHere = GetLabelCenter(
                                                         text: SharedResource.TextActivitiesWillBeShownHere,
-                                                        size: NamedSize.Large,
-                                                        color: BlueMonday,
+                                                        fontSize: NamedSize.Large,
+                                                        textColor: BlueMonday,
                                                         fontAttributes: FontAttributes.Bold
                                                         );
 
             Label labelNoPlanning = GetLabelCenter(
                                                         text: SharedResource.TextHowToStartActivitiesDescription,
-                                                        size: NamedSize.Medium,
-                                                        color: null
+                                                        fontSize: NamedSize.Medium,
+                                                        textColor: null
                                                         );
             // Only the longer description gets side margins, so its wrapped text stays off the
             // screen edges.

@@ -50,8 +50,8 @@ namespace QuabeLio.CustomControls.Layouts
             };
 
             // Both pickers start with empty text; the caller fills them with the times.
-            StartTimePicker = new RenritoTimeDateLabel(text: string.Empty, backColor: SharedResources.Styles.SharedStyles.BlueMonday);
-            EndTimePicker = new RenritoTimeDateLabel(text: string.Empty, backColor: SharedResources.Styles.SharedStyles.BlueMonday);
+            StartTimePicker = new RenritoTimeDateLabel(labelText: string.Empty, textColor: SharedResources.Styles.SharedStyles.BlueMonday);
+            EndTimePicker = new RenritoTimeDateLabel(labelText: string.Empty, textColor: SharedResources.Styles.SharedStyles.BlueMonday);
 
             // Plain " - " label between start and end; it is not exposed.
             var dddSeparator = SharedControls.GetLabel(" - ", NamedSize.Medium);

@@ -16,7 +16,7 @@ namespace QuabeLio.CustomControls.Layouts
     {
         public NotesLayout()
         {
-            NotesButton = new ImageButtonWithInformation(image: new Image() { Source = SharedUI.SharedControls.LoadImageSource(QuabeLio.Appearance.DalviDexImages.ClientNotes) }, text: SharedResources.Resources.SharedResource.ButtonNotes, true);
+            NotesButton = new ImageButtonWithInformation(image: new Image() { Source = SharedUI.SharedControls.LoadImageSource(QuabeLio.Appearance.DalviDexImages.ClientNotes) }, information: SharedResources.Resources.SharedResource.ButtonNotes, true);
             // The automation id is set on the button, not the frame.
             NotesButton.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.OpenNotesButton);
             

@@ -51,14 +51,14 @@ namespace QuabeLio.CustomControls.Messages
             this.SetAutomationId(AutomationIds.HomeCare.CommonHomeCare.ClientMessageLayout.Layout);
             HasShadow = false;
 
-            InformationSegmentWithIconAndButton headerSegment = new InformationSegmentWithIconAndButton(headerText: SharedResource.TextClientMessagesHeader,
-                                                                                                        headerIconSource: SharedControls.LoadIconAsSource(text: "\uE947",
-                                                                                                                                                          color: null,
-                                                                                                                                                          size: 24),
-                                                                                                        iconSource: SharedControls.LoadIconAsSource(text: "\uE942",
-                                                                                                                                                    color: SharedStyles.BlueMonday,
-                                                                                                                                                    size: 24),
-                                                                                                        iconSize: 40)
+            InformationSegmentWithIconAndButton headerSegment = new InformationSegmentWithIconAndButton(information: SharedResource.TextClientMessagesHeader,
+                                                                                                        icon: SharedControls.LoadIconAsSource(glyph: "\uE947",
+                                                                                                                                                          iconColor: null,
+                                                                                                                                                          iconSize: 24),
+                                                                                                        buttonIcon: SharedControls.LoadIconAsSource(glyph: "\uE942",
+                                                                                                                                                    iconColor: SharedStyles.BlueMonday,
+                                                                                                                                                    iconSize: 24),
+                                                                                                        buttonMinimumSizeRequest: 40)
             { Padding = new Thickness(left: 16, top: 8, right: 8, bottom: 8) };
             headerSegment.IconButton.Command = new Command(WriteMessage);
 
@@ -120,7 +120,7 @@ namespace QuabeLio.CustomControls.Messages
 
                 ReadClientMessagesViewModel viewModel = new ReadClientMessagesViewModel(navigation, core, await SharedAppUI.AppToken());
                 await viewModel.Init();
-                ReadClientMessagesPage readClientMesagesPage = new ReadClientMessagesPage(navigation, viewModel, messages, index: e.ItemIndex);
+                ReadClientMessagesPage readClientMesagesPage = new ReadClientMessagesPage(navigation, viewModel, messages, indexToShow: e.ItemIndex);
                 await readClientMesagesPage.InitializePage();
                 await navigation.PushAsync(readClientMesagesPage);
             }

@@ -271,7 +271,7 @@ namespace QuabeLio.Pages.Common {
             }
             catch (TellaRenException e) {
 
-                if (e.GetEnumErrorCode() == TellaRenErrorCode.HomeCareAppInconsistentVersionDetected) {
+                if (e.GetEnumErrorCode() == TellaRenErrorCode.ForcedSoftwareUpgrade) {
 
                     // The status label is hidden so no progress text remains behind the alert
                     // before the app closes. isRunning stays set because the app exits.

@@ -431,7 +431,7 @@ namespace QuabeLio.Pages.Common
            await HomeCareUI.Current.NavigationService.AskQuestion(SharedResource.TextServerSyncTitle,
                 "Some description test",
                  Device.RuntimePlatform == "iOS" ? SharedResource.TextServerSyncLater : SharedResource.TextServerSyncNow,
-                  Device.RuntimePlatform == "iOS" ? SharedResource.TextServerSyncNow : SharedResource.TextServerSyncLater, QuestionPopupPage.Buttons.OtherCancel_Cancel);
+                  Device.RuntimePlatform == "iOS" ? SharedResource.TextServerSyncNow : SharedResource.TextServerSyncLater, QuestionPopupPage.Buttons.Negative);
         }
 
         /// <summary>

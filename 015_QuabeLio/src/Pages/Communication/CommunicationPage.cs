@@ -282,7 +282,7 @@ namespace QuabeLio.Pages.Communication
             Logger.Info(DEBUG_TAG, "Page is initializing");
 
             // Index 0 with group index -1 means the first item of an ungrouped list.
-            messageList?.ScrollTo(0, -1, position: ScrollToPosition.MakeVisible, animated: true);
+            messageList?.ScrollTo(0, -1, position: ScrollToPosition.MakeVisible, animate: true);
 
             return Task.CompletedTask;
         }

@@ -34,7 +34,7 @@ namespace QuabeLio.Pages.LockSmith
         private readonly LockSettingsTyraHaraldViewModel lockSettingsViewModel;
 
         public LockSettingsPage(INavigationService navigation, LockSettingsTyraHaraldViewModel viewModel) 
-            : base(navigation, viewModel, navigationBarIsVisible: true, backgroundGradientIsVisible: true)
+            : base(navigation, viewModel, enableNavigationBar: true)
         {
             lockSettingsViewModel = viewModel;
             PageTitle = lockSettingsViewModel.Title;

@@ -98,7 +98,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             // Items are editable only while the status is not Confirmed, NeedsAlteration or
             // Signed. The same three-status test appears again below and in AddToolbarItems, and
             // all three copies must stay in sync.
-            timesheetTimeItems = new AssistanceTimesRepeater(detailedTimesheet.Status != TimesheetStatus.Confirmed && detailedTimesheet.Status != TimesheetStatus.NeedsAlteration && detailedTimesheet.Status != TimesheetStatus.Signed);
+            timesheetTimeItems = new AssistanceTimesRepeater(detailedTimesheet.Status != TimesheetStatus.Cosigned && detailedTimesheet.Status != TimesheetStatus.Locked && detailedTimesheet.Status != TimesheetStatus.Signed);
 
             mainLayout.AddChild(timesheetTimeItems, 5);
 
@@ -111,7 +111,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // Editable sheets get the help text in row 0 and the add button in row 6. For
             // read-only sheets those rows stay empty and, being Auto height, collapse to nothing.
-            if (detailedTimesheet.Status != TimesheetStatus.Confirmed && detailedTimesheet.Status != TimesheetStatus.NeedsAlteration && detailedTimesheet.Status != TimesheetStatus.Signed)
+            if (detailedTimesheet.Status != TimesheetStatus.Cosigned && detailedTimesheet.Status != TimesheetStatus.Locked && detailedTimesheet.Status != TimesheetStatus.Signed)
             {
                 StackLayout helpLayout = new StackLayout() { Padding = SharedStyles.GetThickness16() };
                 helpLayout.BackgroundColor = SharedStyles.BackgroundColor;
@@ -259,17 +259,17 @@ namespace QuabeLio.Pages.PersonalAssistance
             ImageSource statusimagesource = null;
             switch (detailedTimesheet.Status)
             {
-                case TimesheetStatus.NoVisit:
-                case TimesheetStatus.Open:
+                case TimesheetStatus.Awaiting:
+                case TimesheetStatus.Unsigned:
                 case TimesheetStatus.Pending:
                     statusimagesource = SharedControls.LoadIconAsSource("\uE91E", SharedStyles.BlueMonday, 48);
                     break;
-                case TimesheetStatus.Confirmed:
-                case TimesheetStatus.NeedsAlteration:
+                case TimesheetStatus.Cosigned:
+                case TimesheetStatus.Locked:
                 case TimesheetStatus.Signed:
                     statusimagesource = SharedControls.LoadIconAsSource("\uE936", SharedStyles.PayDayGreen, 48);
                     break;
-                case TimesheetStatus.ExternallyReceived:
+                case TimesheetStatus.Rejected:
                     statusimagesource = SharedControls.LoadIconAsSource("\uE983", SharedStyles.BlueMonday, 48);
                     break;
             }
@@ -324,8 +324,8 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             // The reset action is only offered while the sheet is still editable. Help is always
             // offered.
-            if (detailedTimesheet.Status != TimesheetStatus.Confirmed
-                && detailedTimesheet.Status != TimesheetStatus.NeedsAlteration
+            if (detailedTimesheet.Status != TimesheetStatus.Cosigned
+                && detailedTimesheet.Status != TimesheetStatus.Locked
                 && detailedTimesheet.Status != TimesheetStatus.Signed)
             {
                 ToolbarItems.Add(resetTimesheetButton);
@@ -557,7 +557,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             // The sheet is saved first when it has unsaved edits or its status is anything other
             // than Open. If that save fails, the error is shown and the signing page is not
             // opened.
-            if(detailedTimesheet.UnsavedChanges || detailedTimesheet.Status != TimesheetStatus.Open)
+            if(detailedTimesheet.UnsavedChanges || detailedTimesheet.Status != TimesheetStatus.Unsigned)
             {
                 await navigation.ShowProgress(SharedResource.TextSavingToRenritoCare);
                 try

@@ -40,7 +40,7 @@ namespace QuabeLio.Pages.PersonalAssistance
         /// Back is hidden in both the base page and the navigation bar, so the bottom button is the
         /// only way to leave.
         /// </summary>
-        public PATimesheetSigningDone(INavigationService navigation, PATimesheetSigningDoneViewModel viewModel, string timesheetObjectId) : base(navigation, viewModel, showBack: false, showTimer: true)
+        public PATimesheetSigningDone(INavigationService navigation, PATimesheetSigningDoneViewModel viewModel, string timesheetObjectId) : base(navigation, viewModel, enableBackButton: false)
         {
             this.SetAutomationId(AutomationIds.HomeCare.PersonalAssistance.TimesheetSigningDonePage.Page);
 

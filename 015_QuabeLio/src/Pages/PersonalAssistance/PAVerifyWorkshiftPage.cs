@@ -51,7 +51,7 @@ namespace QuabeLio.Pages.PersonalAssistance
         private BreakCollection orignalBreakCollection = new BreakCollection();
 
         public PAVerifyWorkshiftPage(INavigationService navigation, PAVerifyWorkshiftViewModel viewModel, bool isNightWatch)
-            : base(navigation, viewModel, showPageTitle: false, useNativeBackButton: true)
+            : base(navigation, viewModel, enableBackButton: true)
         {
             AutomationExtension.SetAutomationId(this, AutomationIds.HomeCare.PersonalAssistance.VerifyWorkshiftPage.Page);
             IsNightWatch = isNightWatch;

@@ -27,7 +27,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
         readonly Editor notesEditor;
         readonly Picker noteTypePicker;
 
-        public ActivityCommentEditorPage(INavigationService navigation, ActivityCommentEditorViewModel viewModel) : base(navigation, viewModel, viewModelOwnsData: false, showBackButtonInNavigationBar: true)
+        public ActivityCommentEditorPage(INavigationService navigation, ActivityCommentEditorViewModel viewModel) : base(navigation, viewModel, enableBackButton: true)
         {
             this.viewModel = viewModel;
             this.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.ActivityCommentEditorPage.Page);

@@ -35,7 +35,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
         /// The page is cached, so the constructor runs once and the list is rebuilt in OnAppearing
         /// every time the page is shown.
         /// </summary>
-        public ActivityCommentPage(INavigationService navigation, ActivityCommentViewModel viewModel) : base(navigation, viewModel, allowCaching: true, showBackButtonInNavigationBar: true)
+        public ActivityCommentPage(INavigationService navigation, ActivityCommentViewModel viewModel) : base(navigation, viewModel, enableBackButton: true)
         {
             this.viewModel = viewModel;
             this.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.ActivityCommentPage.Page);

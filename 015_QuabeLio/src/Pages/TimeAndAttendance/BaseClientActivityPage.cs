@@ -477,13 +477,13 @@ namespace QuabeLio.Pages.TimeAndAttendance
             // then shows no service repeater.
             switch (AbstractVelriVex.Core.CoreInfo?.ServicesDisplayMode)
             {
-                case ServicesDisplayMode.AllServices:
+                case ServicesDisplayMode.All:
                     innerLayout.Children.Add(SetupAllServicesLayout());
                     break;
-                case ServicesDisplayMode.OrderedServices:
+                case ServicesDisplayMode.Granted:
                     innerLayout.Children.Add(SetupOrderedServiceLayout());
                     break;
-                case ServicesDisplayMode.OrderedAndUnOrderedServices:
+                case ServicesDisplayMode.Grouped:
                     innerLayout.Children.Add(SetupOrderedServiceLayout());
                     innerLayout.Children.Add(SetupNotOrderedServicesLayout());
                     break;

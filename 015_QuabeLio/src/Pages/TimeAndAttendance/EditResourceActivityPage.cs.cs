@@ -29,7 +29,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
 
         private readonly EditResourceActivityViewModel viewModel;
 
-        public EditResourceActivityPage(INavigationService navigation, EditResourceActivityViewModel viewModel) : base(navigation, viewModel, showTopLevelMenuButton: false, showPhoneHeader: true)
+        public EditResourceActivityPage(INavigationService navigation, EditResourceActivityViewModel viewModel) : base(navigation, viewModel, enableNavigationBar: true)
         {
             this.viewModel = viewModel;
 

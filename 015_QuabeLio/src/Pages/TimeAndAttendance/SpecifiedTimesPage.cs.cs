@@ -21,7 +21,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
     {
         private const string DEBUG_TAG = nameof(SpecifiedTimesPage);
 
-        public SpecifiedTimesPage(INavigationService navigation, SpecifiedTimesViewModel viewModel) : base(navigation, viewModel, showTopLevelMenuButton: true, showPhoneHeader: true)
+        public SpecifiedTimesPage(INavigationService navigation, SpecifiedTimesViewModel viewModel) : base(navigation, viewModel, enableNavigationBar: true)
         {
             this.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.SpecifiedTimePage.Page);
 

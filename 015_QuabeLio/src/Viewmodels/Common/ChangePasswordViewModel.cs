@@ -143,7 +143,7 @@ namespace QuabeLio.Viewmodels.Common
             {
                 // The confirmation closes itself after 1.5 seconds; waiting for it keeps
                 // OnPasswordChanged from firing while it is still visible.
-                ShowStatusPopupPage showStatusPopupPage = new ShowStatusPopupPage(SharedResource.TextPasswordHasBeenChanged, durationInMilliseconds: 1500);
+                ShowStatusPopupPage showStatusPopupPage = new ShowStatusPopupPage(SharedResource.TextPasswordHasBeenChanged, autoCloseAfter: 1500);
                 await navigation.PushPopupAndWaitForFinish(showStatusPopupPage);
 
                 OnPasswordChanged?.Invoke();

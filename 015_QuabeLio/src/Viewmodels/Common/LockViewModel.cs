@@ -100,7 +100,7 @@ namespace QuabeLio.Viewmodels.Common
                 // A serial number is shown only when the client has more than one lock, so a
                 // single lock gets an empty description instead of a redundant identifier.
                 var desc = clientLockCollection.Count > 1 ? lck.SerialNumber : string.Empty;
-                this.ClientLocks.Add(DeviceControlItem.CreateDeviceControlItem(lck, client.ObjectId, enableControl: true, description: desc));
+                this.ClientLocks.Add(DeviceControlItem.CreateDeviceControlItem(lck, client.ObjectId, showWakeUpInfo: true, description: desc));
             }
             // The Show* properties are computed from list counts and raise no notification of
             // their own, so each group raises its change here once its list is filled.
@@ -114,7 +114,7 @@ namespace QuabeLio.Viewmodels.Common
                     // Serial numbers are compared within one key safe's locks, not across all key
                     // safes, so two safes with one lock each show no serial numbers.
                     var desc = ksLocks.Count > 1 ? lck.SerialNumber : string.Empty;
-                    this.Keysafes.Add(DeviceControlItem.CreateDeviceControlItem(lck, ks.ObjectId, enableControl: true, description: ks.Description, argText: desc));
+                    this.Keysafes.Add(DeviceControlItem.CreateDeviceControlItem(lck, ks.ObjectId, showWakeUpInfo: true, header: ks.Description, description: desc));
                 }
             }
             OnPropertyChanged(nameof(this.ShowKeysafes));
@@ -125,7 +125,7 @@ namespace QuabeLio.Viewmodels.Common
                 foreach (var lck in mediCabLocks)
                 {
                     var desc = mediCabLocks.Count > 1 ? lck.SerialNumber : string.Empty;
-                    this.MedicineCabinets.Add(DeviceControlItem.CreateDeviceControlItem(lck, mc.ObjectId, enableControl: true, description: mc.Description, argText: desc));
+                    this.MedicineCabinets.Add(DeviceControlItem.CreateDeviceControlItem(lck, mc.ObjectId, showWakeUpInfo: true, header: mc.Description, description: desc));
                 }
             }
             OnPropertyChanged(nameof(this.ShowMedicineCabinets));
@@ -140,11 +140,11 @@ namespace QuabeLio.Viewmodels.Common
                     // description always goes into the secondary text.
                     this.LocationLocks.Add(DeviceControlItem.CreateDeviceControlItem(lck,
                         loc.ObjectId,
-                        enableControl: true,
-                        description: !this.client.IsConfidentialityFlagged
+                        showWakeUpInfo: true,
+                        header: !this.client.IsConfidentialityFlagged
                             ? loc.Fullname
                             : loc.LockPlacement,
-                        argText: loc.Description));
+                        description: loc.Description));
                 }
             }
             OnPropertyChanged(nameof(this.ShowLocationLocks));

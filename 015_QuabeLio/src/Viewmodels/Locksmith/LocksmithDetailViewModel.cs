@@ -76,7 +76,7 @@ namespace QuabeLio.Viewmodels.Locksmith
             LockModelType lockModel = LockHelpers.GetLockModel(selectedLock);
             // The reference drive uses the ordering of LockModelType, so every model from GUNHILD
             // to TYRA inclusive qualifies.
-            this.ShowReferenceDrive = lockModel >= LockModelType.GUNHILD && lockModel <= LockModelType.TYRA;
+            this.ShowReferenceDrive = this.SelectedLock.Protocol == LockProtocolType.Gunhild || this.SelectedLock.Protocol == LockProtocolType.Tyra;
             this.ShowEnableUsbInterface = this.SelectedLock.Protocol == LockProtocolType.Gunhild &&
                                           this.SpecialFeaturesContext.SpecialFeaturesEnabled;
             this.ShowFactoryReset = this.SelectedLock.Protocol != LockProtocolType.Gunhild;
@@ -574,7 +574,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                     }
                     default:
                     {
-                        throw new TellaRenException(TellaRenErrorCode.LOCKSETTINGS_NOT_AVAILABLE_FOR_PROTOCOL);
+                        throw new TellaRenException(TellaRenErrorCode.FunctionNotSupported);
                     }
                 }
             }

@@ -128,7 +128,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 // The prompt shows firmware name and lock serial number, so the locksmith confirms
                 // the exact pairing. Cancel skips every upgrade path but still clears busy.
                 bool shouldUpgrade = await navigation.AskQuestion(SharedResource.TextDoYouWantToUpdate, $"{selectedFirmware.Name} --> {SelectedLock.SerialNumber}?",
-                    buttons: QuestionPopupPage.Buttons.OkCancel);
+                    hightlightedButtons: QuestionPopupPage.Buttons.Both);
 
                 if (shouldUpgrade)
                 {
@@ -137,7 +137,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                     // action sheet offers B3 FOTA and legacy transfer.
                     if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Tyra
                         && core.CoreInfo?.IsB3FotaEnabled == true && SelectedLock.B3FotaSupported && selectedFirmware.ContentType ==
-                          FirmwareContentType.Encrypted)
+                          FirmwareContentType.Firmware)
                     {
                         var actionSheet = new ActionsheetPopupPage(navigation, SharedResource.TextSelectFirmwareTransferType, "", "");
 
@@ -152,7 +152,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                         await navigation.PushActionsheetAsync(actionSheet, true);
                     }
                     else if (SelectedLock.Protocol == DalviDex.AssistedLiving.DigitalKey.Model.LockProtocolType.Tyra
-                        && core.CoreInfo?.IsB3FotaEnabled == true && SelectedLock.B3FotaSupported && selectedFirmware.ContentType == FirmwareContentType.Signed)
+                        && core.CoreInfo?.IsB3FotaEnabled == true && SelectedLock.B3FotaSupported && selectedFirmware.ContentType == FirmwareContentType.BootloaderOnly)
                     {
                         await firmwareUpgradeHelpers.DoB3FOTAFirmwareUpgrade(selectedFirmware);
                     }

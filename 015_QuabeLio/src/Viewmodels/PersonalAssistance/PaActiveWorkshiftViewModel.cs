@@ -521,7 +521,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
         {
             IsBusy = true;
             // Only an explicit true answer logs out. Cancel or no answer keeps the session.
-            if (await navigation.AskQuestion(SharedResource.TextQuestion, SharedResource.TextAccountVerifyLogout, SharedResource.TextLogout, SharedResource.ButtonCancel, QuestionPopupPage.Buttons.OKCancel) == true)
+            if (await navigation.AskQuestion(SharedResource.TextQuestion, SharedResource.TextAccountVerifyLogout, SharedResource.TextLogout, SharedResource.ButtonCancel, QuestionPopupPage.Buttons.Both) == true)
             {
                 await Helpers.Common.DoLogout(navigation);
             }

@@ -276,7 +276,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // mode loads no services here.
             switch (core.CoreInfo?.ServicesDisplayMode)
             {
-                case ServicesDisplayMode.TickValue:
+                case ServicesDisplayMode.All:
                 {
                     var orderedServiceItems = await LoadOrderedServices();
                     foreach (var service in orderedServiceItems)
@@ -292,8 +292,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
                     break;
                 }
-                case ServicesDisplayMode.EstimatedTime:
-                case ServicesDisplayMode.QuantityValue:
+                case ServicesDisplayMode.Granted:
+                case ServicesDisplayMode.Grouped:
                     OrderedServices = await LoadOrderedServices();
                     break;
             }
@@ -671,7 +671,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     // Outside TickValue mode, a service that is neither planned nor ordered for
                     // this client is sent as an extra service. In TickValue mode the flag is never
                     // set.
-                    if (core.CoreInfo?.ServicesDisplayMode != ServicesDisplayMode.TickValue)
+                    if (core.CoreInfo?.ServicesDisplayMode != ServicesDisplayMode.All)
                     {
                         var plannedServices = await ClientActivity.GetPlannedServices(core.TimeAndAttendance.Model, false);
 

@@ -194,15 +194,15 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             ExtraProvidedServices.Clear();
             DeclinedProvidedServices.Clear();
 
-            var providedServices = await ClientActivity.GetProvidedServices(core.TimeAndAttendance.Model, showInactiveServices: false);
+            var providedServices = await ClientActivity.GetProvidedServices(core.TimeAndAttendance.Model, doRefresh: false);
             foreach (var providedService in providedServices)
             {
                 if (providedService.Status == ServiceStatus.Accepted)
-                    AcceptedProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, isStartService: false));
-                else if (providedService.Status == ServiceStatus.Added)
-                    ExtraProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, isStartService: false));
+                    AcceptedProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, allowEdit: false));
+                else if (providedService.Status == ServiceStatus.Extra)
+                    ExtraProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, allowEdit: false));
                 else if (providedService.Status == ServiceStatus.Declined)
-                    DeclinedProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, isStartService: false));
+                    DeclinedProvidedServices.Add(ServiceItem.CreateServiceViewItem(providedService, allowEdit: false));
             }
 
             return providedServices;
@@ -255,7 +255,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // leaves IsBusy true and the progress overlay showing.
             IsBusy = true;
             await navigation.ShowProgress(string.Empty, showCancel: false, caller: nameof(OpenNotes));
-            var viewModel = new ActivityCommentViewModel(ClientActivity, showEditOptions: false, navigation, core, coreToken);
+            var viewModel = new ActivityCommentViewModel(ClientActivity, allowEdit: false, navigation, core, coreToken);
             await viewModel.Init();
             var page = new ActivityCommentPage(navigation, viewModel);
             await page.InitializePage();
@@ -270,7 +270,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // progress shown.
             IsBusy = true;
             await navigation.ShowProgress(string.Empty, showCancel: false, caller: nameof(OpenSpecifiedTimes));
-            var viewModel = new SpecifiedTimesViewModel(ClientActivity.ObjectId, showEditOptions: false, navigation, core, coreToken);
+            var viewModel = new SpecifiedTimesViewModel(ClientActivity.ObjectId, allowEdit: false, navigation, core, coreToken);
             await viewModel.Init();
             var page = new SpecifiedTimesPage(navigation, viewModel);
             await page.InitializePage();

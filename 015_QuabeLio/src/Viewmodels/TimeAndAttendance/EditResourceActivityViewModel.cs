@@ -173,7 +173,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             this.IsPrePlanned = this.resourceActivity.IsPrePlanned;
 
             // Add the current task
-            var resourceTask = await this.resourceActivity.GetResourceTask(this.core.TimeAndAttendance.Model, doColdCacheRequestIfNotFoundLocally: false).ConfigureAwait(continueOnCapturedContext: true);
+            var resourceTask = await this.resourceActivity.GetResourceTask(this.core.TimeAndAttendance.Model, doRefresh: false).ConfigureAwait(continueOnCapturedContext: true);
             if (resourceTask != null)
             {
                 var item = ResourceTaskItem.CreateResourceTaskItem(resourceTask);

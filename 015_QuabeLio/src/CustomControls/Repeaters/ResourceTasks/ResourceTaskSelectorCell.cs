@@ -90,7 +90,7 @@ namespace QuabeLio.CustomControls.Repeaters.ResourceTasks
 
             View = mainView;
 
-            cellView.SetAutomationBinding(appNameAutomationId: "TestAutomationId");
+            cellView.SetAutomationBinding(path: "TestAutomationId");
         }
 
         /// <summary>

@@ -58,11 +58,11 @@ namespace QuabeLio.CustomControls.Repeaters.ServiceRepeaters
             };
 
             // At most one editor is enabled, chosen by type. Other types enable neither.
-            if (providedService.Type == ServiceType.CompleteQuantity)
+            if (providedService.Type == ServiceType.Quantifiable)
             {
                 serviceItem.QuantityEnabled = true;
             }
-            else if (providedService.Type == ServiceType.ProvidedTime)
+            else if (providedService.Type == ServiceType.IncludeEstimatedTime)
             {
                 serviceItem.TimeEnabled = true;
             }
@@ -108,12 +108,12 @@ namespace QuabeLio.CustomControls.Repeaters.ServiceRepeaters
 
                     // The editor is enabled only when its value is present; otherwise the earlier
                     // editor flags and values stay as they were.
-                    if (providedService.Type == ServiceType.CompleteQuantity && providedService.Quantity != null)
+                    if (providedService.Type == ServiceType.Quantifiable && providedService.Quantity != null)
                     {
                         QuantityEnabled = true;
                         Quantity= providedService.Quantity.Value;
                     }
-                    else if (providedService.Type == ServiceType.ProvidedTime && providedService.EstimatedTime != null)
+                    else if (providedService.Type == ServiceType.IncludeEstimatedTime && providedService.EstimatedTime != null)
                     {
                         TimeEnabled = true;
                         Hours = providedService.EstimatedTime / 60 ?? default;

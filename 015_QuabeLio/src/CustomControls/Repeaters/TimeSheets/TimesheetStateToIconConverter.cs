@@ -26,32 +26,32 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             TimesheetStatus state = (TimesheetStatus)value;
 
             // Confirm Late
-            if(state == TimesheetStatus.ConfirmLateException)
+            if(state == TimesheetStatus.Awaiting)
             {
                 // This status and Verified share one icon.
                 return SharedControls.LoadIconAsSource("\ue941");
             }
 
             // Start/End Shift Late
-            if(state == TimesheetStatus.Verified)
+            if(state == TimesheetStatus.Pending)
             {
                 return SharedControls.LoadIconAsSource("\ue941");
             }
 
             // Modified
-            if(state == TimesheetStatus.ServerModified)
+            if(state == TimesheetStatus.Rejected)
             {
                 return SharedControls.LoadIconAsSource("\ue983");
             }
 
             // Ready to Upload
-            if(state == TimesheetStatus.Unwritten)
+            if(state == TimesheetStatus.Unsigned)
             {
                 return SharedControls.LoadIconAsSource("\ue964");
             }
 
             // Waiting for Confirmation
-            if(state == TimesheetStatus.WaitingConfirmation)
+            if(state == TimesheetStatus.Signed)
             {
                 // WaitingConfirmation, AllWritten and Applied share one icon, so those three
                 // statuses look alike in the list.
@@ -59,13 +59,13 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             }
 
             // Waiting for Approval
-            if(state == TimesheetStatus.AllWritten)
+            if(state == TimesheetStatus.Locked)
             {
                 return SharedControls.LoadIconAsSource("\ue936");
             }
 
             // Approved
-            if(state == TimesheetStatus.Applied)
+            if(state == TimesheetStatus.Cosigned)
             {
                 return SharedControls.LoadIconAsSource("\ue936");
             }

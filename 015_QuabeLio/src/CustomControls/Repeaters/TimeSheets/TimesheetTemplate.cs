@@ -57,13 +57,13 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
 			Icon.SetBinding(Image.SourceProperty, "Status", BindingMode.Default, new TimesheetStateToIconConverter());
             // The status icon is visible only when ContainsUnapprovedClientActivities is false, so
             // it is never shown together with the warning icon in the same cell.
-            Icon.SetBinding(IsVisibleProperty, $"{nameof(Timesheet.ContainsUnapprovedClientActivities)}", BindingMode.Default, new NotValueConverter());
+            Icon.SetBinding(IsVisibleProperty, $"{nameof(Timesheet.UnapprovedClientActivities)}", BindingMode.Default, new NotValueConverter());
 			this.Children.Add(Icon, 0, 0);
 
 
             WarningIcon = SharedControls.LoadIconAsImage("\ue950", SharedStyles.RoadConeOrange, imageSize);
             WarningIcon.Margin = new Thickness(16, 16, 16, 16);
-            WarningIcon.SetBinding(IsVisibleProperty, $"{nameof(Timesheet.ContainsUnapprovedClientActivities)}");
+            WarningIcon.SetBinding(IsVisibleProperty, $"{nameof(Timesheet.UnapprovedClientActivities)}");
             // Both icons share cell 0,0 and their visibility bindings are opposites, so only one
             // of them is drawn at a time.
             this.Children.Add(WarningIcon, 0, 0);

@@ -27,51 +27,51 @@ namespace QuabeLio.CustomControls.Repeaters.Workshifts
             // Any non-null value must be a WorkshiftState; other types throw on the cast.
             var state = (WorkshiftState)value;
 
-            if (state == WorkshiftState.Clocked_IN)
+            if (state == WorkshiftState.Planned)
             {
                 return SharedControls.LoadIconAsSource("\uE997");
             }
 
-            if (state == WorkshiftState.Clocked_OUT)
+            if (state == WorkshiftState.Ongoing)
             {
                 return SharedControls.LoadIconAsSource("\uE976");
             }
 
             // Paid shares the clocked-out glyph and differs only by the green color.
-            if (state == WorkshiftState.Paid)
+            if (state == WorkshiftState.OngoingReported)
             {
                 return SharedControls.LoadIconAsSource("\uE976", SharedStyles.PayDayGreen);
             }
 
-            if (state == WorkshiftState.Sleeping)
+            if (state == WorkshiftState.Ended)
             {
                 return SharedControls.LoadIconAsSource("\uE913");
             }
 
             // Sleeping shifts reuse one glyph; the clocked-in and paid variants are green, while
             // sleeping and clocked-out use the default color.
-            if (state == WorkshiftState.Sleeping_clocked_IN)
+            if (state == WorkshiftState.EndedReported)
             {
                 return SharedControls.LoadIconAsSource("\uE913", SharedStyles.PayDayGreen);
             }
 
-            if (state == WorkshiftState.Sleeping_clocked_OUT)
+            if (state == WorkshiftState.Approved)
             {
                 return SharedControls.LoadIconAsSource("\uE913");
             }
 
-            if (state == WorkshiftState.Sleeping_clocked_Paid)
+            if (state == WorkshiftState.ApprovedReported)
             {
                 return SharedControls.LoadIconAsSource("\uE913", SharedStyles.PayDayGreen);
             }
 
             // Submitted and Saved share one glyph, told apart by orange versus red.
-            if (state == WorkshiftState.Submitted)
+            if (state == WorkshiftState.Conflict)
             {
                 return SharedControls.LoadIconAsSource("\uE950", SharedStyles.RoadConeOrange);
             }
 
-            if (state == WorkshiftState.Saved)
+            if (state == WorkshiftState.ValidationFailure)
             {
                 return SharedControls.LoadIconAsSource("\uE950", SharedStyles.TomatoRed);
             }
