@@ -1,6 +1,7 @@
 // Stands in for the care backend (and, under /License, the licence server): an ASP.NET Core minimal API on 127.0.0.1.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -107,7 +108,27 @@ namespace CareBackend
                 }
             });
 
+            // --parent-pid: the stand-in ends with the process that started it, also when that one is killed.
+            if (int.TryParse(builder.Configuration["parent-pid"], out int parentId))
+            {
+                _ = EndWithParent(parentId);
+            }
+
             app.Run();
+        }
+
+        private static async Task EndWithParent(int parentId)
+        {
+            try
+            {
+                using Process parent = Process.GetProcessById(parentId);
+                await parent.WaitForExitAsync();
+            }
+            catch (ArgumentException)
+            {
+                // Already gone.
+            }
+            Environment.Exit(0);
         }
     }
 

@@ -8,7 +8,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage.SQLite.Model
     /// Comment attached to a planned client activity. It is linked only by the id string, not by an
     /// enforced foreign key.
     /// </summary>
-    class SQLitePlannedClientActivityComment : SQLiteBaseObject
+    class SQLitePlannedClientActivityComment : SQLiteIdentifiableObject
     {
         internal static readonly string TABLE_NAME = "PlannedClientActivityComment";
         internal static readonly string COLUMN_ACTIVITY_ID = "PlannedClientActivityId";
