@@ -450,7 +450,7 @@ namespace AndroidHost
             (string kind, string text) = Describe(element);
             bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             int childDepth = depth;
-            if (kind != null || !string.IsNullOrEmpty(element.AutomationId) || tappable)
+            if (!(element is Page) && (kind != null || !string.IsNullOrEmpty(element.AutomationId) || tappable))
             {
                 string line = new string(' ', depth * 2) + (kind ?? element.GetType().Name) + Id(element);
                 if (text != null)

@@ -14,14 +14,20 @@ namespace SharedUI.Controls.InformationSegments
 
         #region Public Constructors
 
+        /// <summary>
+        /// An icon that is not given is an empty image, so its column stays in the grid.
+        /// </summary>
         public InformationSegmentWithIcons(string information, ImageSource icon = null, ImageSource optionalIcon = null) : base(information)
         {
+            Icon = new Image();
+            OptionalIcon = new Image();
             CreateSegment(icon, optionalIcon);
         }
 
         public InformationSegmentWithIcons(string information, Image icon, ImageSource optionalIcon = null) : base(information)
         {
-            Icon = icon;
+            Icon = icon ?? new Image();
+            OptionalIcon = new Image();
             CreateSegment(null, optionalIcon);
         }
 
