@@ -18,6 +18,7 @@ using Android.Nfc;
 using Android.OS;
 using Firebase.Messaging;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Activity = Android.App.Activity;
 using Environment = System.Environment;
 using Application = Xamarin.Forms.Application;
@@ -47,6 +48,7 @@ namespace AndroidHost
 
         private Activity activity;
         private string packageName;
+        private bool stopped;
 
         public AppHost(HostOptions options)
         {
@@ -90,7 +92,11 @@ namespace AndroidHost
             {
                 if (Application.Current != null)
                     Application.Current.PageAppearing += (sender, page) => this.appeared.Enqueue(page.GetType().Name);
-                Rg.Plugins.Popup.Services.PopupNavigation.Instance.Pushed += (sender, e) => this.appeared.Enqueue(e.Page.GetType().Name);
+                Rg.Plugins.Popup.Services.PopupNavigation.Instance.Pushed += (sender, e) =>
+                {
+                    // As the popup's renderer does: a popup on screen is platform enabled, so its alerts show.
+                    e.Page.IsPlatformEnabled = true;
+                };
             });
             this.instrumentation.CallActivityOnStart(this.activity);
             this.instrumentation.CallActivityOnResume(this.activity);
@@ -103,8 +109,11 @@ namespace AndroidHost
         {
             if (this.activity == null || this.activity.IsDestroyed)
                 return;
-            this.instrumentation.CallActivityOnPause(this.activity);
-            this.instrumentation.CallActivityOnStop(this.activity);
+            if (!this.stopped)
+            {
+                this.instrumentation.CallActivityOnPause(this.activity);
+                this.instrumentation.CallActivityOnStop(this.activity);
+            }
             this.instrumentation.CallActivityOnDestroy(this.activity);
         }
 
@@ -157,6 +166,15 @@ namespace AndroidHost
                         return this.OnMain(() => this.Type(target, text), "error: the main thread does not answer");
                     }
                 case "back":
+                    string dismissed = this.OnMain(() =>
+                    {
+                        // A dialog is a window above the activity: it takes the back key first.
+                        PlatformDialog top = PlatformDialogs.Open.LastOrDefault();
+                        top?.Cancel();
+                        return top == null ? null : $"back: {top.Kind.ToString().ToLowerInvariant()} dismissed";
+                    }, null);
+                    if (dismissed != null)
+                        return dismissed;
                     this.instrumentation.SendBackPressed(this.activity);
                     return this.activity.IsFinishing ? "back: the activity finished" : "back";
                 case "flyout":
@@ -178,10 +196,16 @@ namespace AndroidHost
                 case "push":
                     return FirebaseMessaging.DeliverMessage(BuildMessage(rest)) ? "push delivered" : "push not delivered: the app has no messaging service";
                 case "sleep":
+                    if (this.stopped)
+                        return "already sleeping";
                     this.instrumentation.CallActivityOnPause(this.activity);
                     this.instrumentation.CallActivityOnStop(this.activity);
+                    this.stopped = true;
                     return "sleeping";
                 case "resume":
+                    if (!this.stopped)
+                        return "not sleeping";
+                    this.stopped = false;
                     this.instrumentation.CallActivityOnRestart(this.activity);
                     this.instrumentation.CallActivityOnStart(this.activity);
                     this.instrumentation.CallActivityOnResume(this.activity);
@@ -322,6 +346,7 @@ namespace AndroidHost
             public string AutomationId;
             public string Text;
             public Func<string> Tap;
+            public Func<string, string> TypeInto;
         }
 
         /// <summary>What is on screen: the top modal page or the main page, open popups on top.</summary>
@@ -345,6 +370,20 @@ namespace AndroidHost
             {
                 nodes.Add(new Node { Line = $"--- popup {popup.GetType().Name} ---" });
                 this.Walk(popup, 0, nodes);
+            }
+            foreach (PlatformDialog dialog in PlatformDialogs.Open)
+            {
+                PlatformDialog shownDialog = dialog;
+                nodes.Add(new Node { Line = $"--- {dialog.Kind.ToString().ToLowerInvariant()} \"{dialog.Title}\" ---" });
+                if (!string.IsNullOrEmpty(dialog.Message))
+                    nodes.Add(new Node { Line = $"Message \"{dialog.Message.Replace("\n", "\\n")}\"", Text = dialog.Message });
+                if (dialog.Kind == PlatformDialogKind.Prompt)
+                    nodes.Add(new Node { Line = $"DialogEntry \"{(string.IsNullOrEmpty(dialog.Text) ? $"({dialog.Placeholder})" : dialog.Text)}\"", AutomationId = "DialogEntry", Text = dialog.Text, TypeInto = text => { shownDialog.Text = text; return "typed into the dialog"; } });
+                foreach (string button in dialog.Buttons)
+                {
+                    string pressed = button;
+                    nodes.Add(new Node { Line = $"DialogButton \"{button}\"", Text = button, Tap = () => { shownDialog.Press(pressed); return $"pressed \"{pressed}\""; } });
+                }
             }
             nodes.Add(new Node { Line = EndMarker });
             return nodes;
@@ -628,7 +667,10 @@ namespace AndroidHost
 
         private Node Find(string target)
         {
-            List<Node> nodes = this.Screen().Where(n => n.Element != null || n.Tap != null).ToList();
+            List<Node> nodes = this.Screen().Where(n => n.Element != null || n.Tap != null || n.TypeInto != null).ToList();
+            // While a dialog is open, only the dialog can be touched.
+            if (PlatformDialogs.Open.Count > 0)
+                nodes = nodes.Where(n => n.Element == null).ToList();
             return nodes.FirstOrDefault(n => n.AutomationId == target)
                 ?? nodes.FirstOrDefault(n => n.AutomationId != null && n.AutomationId.EndsWith("." + target, StringComparison.Ordinal))
                 ?? nodes.FirstOrDefault(n => n.Text == target)
@@ -693,6 +735,8 @@ namespace AndroidHost
         private string Type(string target, string text)
         {
             Node node = this.Find(target) ?? throw new InvalidOperationException($"nothing on screen is \"{target}\"");
+            if (node.TypeInto != null)
+                return node.TypeInto(text);
             switch (node.Element)
             {
                 case Entry entry:

@@ -72,7 +72,17 @@ namespace AndroidHost
             }
 
             Directory.CreateDirectory(options.DataDirectory);
-            using (BackendProcess backend = options.StartBackend ? BackendProcess.Start(options.Port, options.DataDirectory) : null)
+            BackendProcess backend;
+            try
+            {
+                backend = options.StartBackend ? BackendProcess.Start(options.Port, options.DataDirectory) : null;
+            }
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is TimeoutException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 1;
+            }
+            using (backend)
             {
                 AppHost host = new AppHost(options);
                 Console.Error.WriteLine($"App data folder: {options.DataDirectory}");

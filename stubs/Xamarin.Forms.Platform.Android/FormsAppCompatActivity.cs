@@ -44,6 +44,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnCreate(savedInstanceState);
             this.activityCreated = true;
+            PlatformDialogs.Subscribe(this);
             this.SetState(LifecycleState.OnCreate);
         }
 
@@ -96,6 +97,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             this.presenter?.Detach();
             this.presenter = null;
+            PlatformDialogs.Unsubscribe();
             base.OnDestroy();
             this.SetState(LifecycleState.OnDestroy);
         }
@@ -225,6 +227,9 @@ namespace Xamarin.Forms.Platform.Android
             List<Page> came = now.Where(p => !this.visible.Contains(p)).ToList();
             this.visible.Clear();
             this.visible.AddRange(now);
+            // A page that gets a renderer is platform enabled; its queued alerts are shown then.
+            foreach (Page page in came)
+                page.IsPlatformEnabled = true;
             foreach (Page page in left)
                 page.SendDisappearing();
             foreach (Page page in came)

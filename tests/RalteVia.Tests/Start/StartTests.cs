@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace RalteVia.Tests.Start
+{
+    /// <summary>
+    /// The app as the README starts it: the host program (stubs/AndroidHost) with the backend
+    /// stand-in, driven through standard input, on a data folder of the test's own.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void NewDeviceGoesFromTheSplashPageToRegistrationAndTypingChangesThePage()
+        {
+            using (HostProcess host = new HostProcess())
+            {
+                string first = host.ReadScreen();
+                Assert.Matches("pages shown: .*SplashPage.*RegistrationPage", first);
+                Assert.Contains("(RegistrationPage) [com.renrito.Id.RegistrationPage]", first);
+                Assert.DoesNotContain("\"Test phone\"", first);
+
+                string typed = host.Send("type com.renrito.Id.PhoneNameEntry Test phone");
+                Assert.Contains("typed into Entry [com.renrito.Id.PhoneNameEntry]", typed);
+                Assert.Contains("Entry [com.renrito.Id.PhoneNameEntry] \"Test phone\"", typed);
+            }
+        }
+
+        /// <summary>The built host (same configuration as the tests) in its own process.</summary>
+        private sealed class HostProcess : IDisposable
+        {
+            private const string EndMarker = "=== end ===";
+
+            private readonly Process process;
+            private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+            private readonly string dataDirectory = Path.Combine(Path.GetTempPath(), "raltevia-start-" + Guid.NewGuid().ToString("N"));
+
+            public HostProcess()
+            {
+                // The tests run from <repo>/tests/RalteVia.Tests/bin/<configuration>/<framework>/.
+                DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+                string framework = output.Name;
+                string configuration = output.Parent.Name;
+                DirectoryInfo root = output;
+                while (root != null && !File.Exists(Path.Combine(root.FullName, "RalteVia.sln")))
+                    root = root.Parent;
+                Assert.NotNull(root);
+                string host = Path.Combine(root.FullName, "stubs", "AndroidHost", "bin", configuration, framework, "AndroidHost.dll");
+                Assert.True(File.Exists(host), $"The host is not built: {host}");
+
+                ProcessStartInfo start = new ProcessStartInfo("dotnet")
+                {
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                    UseShellExecute = false,
+                    StandardOutputEncoding = Encoding.UTF8
+                };
+                foreach (string argument in new[] { host, "--data-dir", this.dataDirectory, "--port", FreePort().ToString() })
+                    start.ArgumentList.Add(argument);
+                this.process = Process.Start(start);
+                this.process.OutputDataReceived += (sender, e) => { if (e.Data != null) this.lines.Add(e.Data); else this.lines.CompleteAdding(); };
+                this.process.ErrorDataReceived += (sender, e) => { };
+                this.process.BeginOutputReadLine();
+                this.process.BeginErrorReadLine();
+            }
+
+            /// <summary>What the host writes up to the end of the next page.</summary>
+            public string ReadScreen()
+            {
+                StringBuilder screen = new StringBuilder();
+                Stopwatch waited = Stopwatch.StartNew();
+                while (true)
+                {
+                    TimeSpan left = TimeSpan.FromSeconds(120) - waited.Elapsed;
+                    if (left <= TimeSpan.Zero || !this.lines.TryTake(out string line, left))
+                        throw new TimeoutException("No page from the host; so far:\n" + screen);
+                    screen.AppendLine(line);
+                    if (line == EndMarker)
+                        return screen.ToString();
+                }
+            }
+
+            public string Send(string command)
+            {
+                this.process.StandardInput.WriteLine(command);
+                this.process.StandardInput.Flush();
+                return this.ReadScreen();
+            }
+
+            public void Dispose()
+            {
+                try
+                {
+                    this.process.StandardInput.WriteLine("quit");
+                    this.process.StandardInput.Flush();
+                    if (!this.process.WaitForExit(20000))
+                        this.process.Kill(true);
+                }
+                catch (Exception)
+                {
+                }
+                this.process.Dispose();
+                try
+                {
+                    Directory.Delete(this.dataDirectory, true);
+                }
+                catch (IOException)
+                {
+                }
+            }
+
+            private static int FreePort()
+            {
+                TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+            }
+        }
+    }
+}
