@@ -91,15 +91,7 @@ namespace SharedUI
         /// </summary>
         public static CachedImage LoadImage(string name, int imageWidth = 0, int imageHeight = 0)
         {
-            var image = new CachedImage
-            {
-                Source = LoadImageSource(name),
-                Aspect = Aspect.AspectFit,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            SetImageSize(image, imageWidth, imageHeight);
-            return image;
+            return ShowImage(new CachedImage(), name, imageWidth, imageHeight);
         }
 
         /// <summary>
@@ -107,13 +99,18 @@ namespace SharedUI
         /// </summary>
         public static Image LoadImage2(string name, int imageWidth = 0, int imageHeight = 0)
         {
-            var image = new Image
-            {
-                Source = LoadImageSource(name),
-                Aspect = Aspect.AspectFit,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
+            return ShowImage(new Image(), name, imageWidth, imageHeight);
+        }
+
+        /// <summary>
+        /// Shows an image file of the app (by file name) in the image view, fitted and centred.
+        /// </summary>
+        private static T ShowImage<T>(T image, string name, int imageWidth, int imageHeight) where T : Image
+        {
+            image.Source = LoadImageSource(name);
+            image.Aspect = Aspect.AspectFit;
+            image.HorizontalOptions = LayoutOptions.Center;
+            image.VerticalOptions = LayoutOptions.Center;
             SetImageSize(image, imageWidth, imageHeight);
             return image;
         }

@@ -35,6 +35,9 @@ namespace CareBackend
             return requested.Count == 0 ? allowed : allowed.Intersect(requested).ToList();
         }
 
+        /// <summary>A client the call may see: one of the scope's organizations holds it.</summary>
+        public static bool Visible(Client client, List<string> scope) => client != null && client.OrganizationIds.Intersect(scope).Any();
+
         public static int Number(string id) => int.TryParse(id, out int n) ? n : 0;
 
         public static object ClientJson(Client c) => new
@@ -94,7 +97,7 @@ namespace CareBackend
                 lock (S().Gate)
                 {
                     List<string> scope = Scope(ctx);
-                    return Api.Ok(new { Clients = S().Clients.Where(c => c.OrganizationIds.Intersect(scope).Any()).Select(ClientJson) });
+                    return Api.Ok(new { Clients = S().Clients.Where(c => Visible(c, scope)).Select(ClientJson) });
                 }
             });
 
@@ -175,7 +178,7 @@ namespace CareBackend
                     if (!string.IsNullOrEmpty(clientId))
                     {
                         Client client = S().Client(clientId);
-                        if (client == null || !client.OrganizationIds.Intersect(scope).Any())
+                        if (!Visible(client, scope))
                         {
                             return Api.NotFound("Unknown client " + clientId);
                         }
@@ -183,7 +186,7 @@ namespace CareBackend
                     }
                     else
                     {
-                        var clients = S().Clients.Where(c => c.OrganizationIds.Intersect(scope).Any()).Select(c => c.Id).ToHashSet();
+                        var clients = S().Clients.Where(c => Visible(c, scope)).Select(c => c.Id).ToHashSet();
                         messages = S().ClientMessages.Where(m => clients.Contains(m.ClientId));
                     }
                     return Api.Ok(new { ClientMessages = messages.OrderBy(m => m.WrittenAt).Select(MessageJson) });
@@ -203,7 +206,7 @@ namespace CareBackend
                     var failures = new List<string>();
                     Client client = S().Client(request.ClientId);
                     DateTime? writtenAt = Times.Parse(request.WrittenAt);
-                    if (client == null || !client.OrganizationIds.Intersect(Scope(ctx)).Any()) failures.Add("Unknown client " + request.ClientId);
+                    if (!Visible(client, Scope(ctx))) failures.Add("Unknown client " + request.ClientId);
                     if (request.ResourceId != caller.Resource.Id) failures.Add("A message is written by the logged-in resource");
                     if (string.IsNullOrWhiteSpace(request.Text)) failures.Add("The message has no text");
                     if (writtenAt == null) failures.Add("WrittenAt is not a time");

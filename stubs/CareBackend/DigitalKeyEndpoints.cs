@@ -36,6 +36,10 @@ namespace CareBackend
 
         private static object KeyJson(LockKey k) => k with { DeviceId = null };
 
+        /// <summary>Writes what the calling phone reported about or did with a lock to the lock log.</summary>
+        private static void Log(Lock l, string report, Caller caller, JsonElement body) =>
+            S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = report, DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = body });
+
         /// <summary>Checks the report's *At times and changes the lock by what the report says.</summary>
         private static string ApplyReport(Lock l, string report, JsonElement body)
         {
@@ -327,7 +331,7 @@ namespace CareBackend
                     if (!l.Backend.Disconnected && !InScope(l, ClientEndpoints.Scope(ctx))) return Api.Error(403, "Forbidden", "The resource has no access to lock " + id);
                     if (!KeysFor(caller, new[] { l }).Any() && !l.Backend.Disconnected) return Api.Error(403, "Forbidden", "The phone holds no valid key for lock " + id);
                     string passthru = Secrets.Hmac(l.Backend.PassthruSecret, challenge + ":" + caller.Device.Id);
-                    S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = "PassthruIssued", DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = JsonSerializer.SerializeToElement(new { ChallengeCode = challenge }) });
+                    Log(l, "PassthruIssued", caller, JsonSerializer.SerializeToElement(new { ChallengeCode = challenge }));
                     return Api.Ok(new { Passthru = passthru });
                 }
             });
@@ -344,7 +348,7 @@ namespace CareBackend
                         if (l == null) return Api.NotFound("Unknown lock " + id);
                         string failure = ApplyReport(l, name, body);
                         if (failure != null) return Api.Invalid(failure);
-                        S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = name, DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = body });
+                        Log(l, name, caller, body);
                         return Api.Ok(new { LockId = l.Id, Report = name });
                     }
                 });
@@ -364,7 +368,7 @@ namespace CareBackend
                         string failure = ApplyReport(l, "Blacklist/" + name, body);
                         if (failure != null) return Api.Invalid(failure);
                         l.Backend.InstalledBlacklistVersions[blacklist.Id] = body.TryGetProperty("InstalledVersion", out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : blacklist.Version;
-                        S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = "Blacklist/" + name, DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = body });
+                        Log(l, "Blacklist/" + name, caller, body);
                         return Api.Ok(new { LockId = l.Id, BlacklistId = blacklist.Id, Version = l.Backend.InstalledBlacklistVersions[blacklist.Id] });
                     }
                 });
@@ -394,7 +398,7 @@ namespace CareBackend
                     l.Backend.Disconnected = false;
                     l.Backend.ConnectedAt = Times.Parse(r.ConnectedAt);
                     l.Backend.OrganizationIds = clients.SelectMany(c => c.OrganizationIds).Distinct().ToList();
-                    S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = "ConnectClients", DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = JsonSerializer.SerializeToElement(r, Json.Options) });
+                    Log(l, "ConnectClients", caller, JsonSerializer.SerializeToElement(r, Json.Options));
                     return Api.Ok(LockJson(l));
                 }
             });
@@ -421,7 +425,7 @@ namespace CareBackend
                     l.Backend.Disconnected = false;
                     l.Backend.ConnectedAt = Times.Parse(r.ConnectedAt);
                     l.Backend.OrganizationIds = location.OrganizationIds.ToList();
-                    S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = "ConnectLocation", DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = JsonSerializer.SerializeToElement(r, Json.Options) });
+                    Log(l, "ConnectLocation", caller, JsonSerializer.SerializeToElement(r, Json.Options));
                     return Api.Ok(LockJson(l));
                 }
             });
@@ -437,7 +441,7 @@ namespace CareBackend
                     l.LocationId = string.Empty;
                     l.Backend.Disconnected = true;
                     l.Backend.ConnectedAt = null;
-                    S.LockLog.Add(new LockLogEntry { LockId = l.Id, Report = "Disconnect", DeviceId = caller.Device.Id, ResourceId = caller.Resource.Id, ReceivedAt = DateTime.UtcNow, Body = JsonSerializer.SerializeToElement(new { }) });
+                    Log(l, "Disconnect", caller, JsonSerializer.SerializeToElement(new { }));
                     return Api.Ok(LockJson(l));
                 }
             });

@@ -390,7 +390,13 @@ namespace CareBackend
         public int Duration { get; set; }
     }
 
-    public class PerformedClientActivity
+    /// <summary>What the workshift endpoints find a client or resource activity by.</summary>
+    public interface IPerformedActivity
+    {
+        string Id { get; }
+    }
+
+    public class PerformedClientActivity : IPerformedActivity
     {
         public string Id { get; set; } = string.Empty;
         public string ClientId { get; set; } = string.Empty;
@@ -407,7 +413,7 @@ namespace CareBackend
         public List<SpecifiedTime> SpecifiedTimes { get; set; } = new List<SpecifiedTime>();
     }
 
-    public class PerformedResourceActivity
+    public class PerformedResourceActivity : IPerformedActivity
     {
         public string Id { get; set; } = string.Empty;
         public string OrganizationId { get; set; } = string.Empty;

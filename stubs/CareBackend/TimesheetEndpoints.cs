@@ -66,41 +66,34 @@ namespace CareBackend
             return seeded.Concat(visits).OrderBy(i => i.Day).ThenBy(i => i.From);
         }
 
+        /// <summary>Answers a resource's list of its own timesheets (resourceId), oldest month first, grouped as <paramref name="answer"/> says.</summary>
+        private static IResult OwnTimesheets(HttpContext ctx, Func<List<Timesheet>, object> answer)
+        {
+            string resourceId = ctx.Query("resourceId");
+            lock (S.Gate)
+            {
+                if (S.Resource(resourceId) == null) return Api.NotFound("Unknown resource " + resourceId);
+                if (resourceId != ctx.Caller().Resource.Id) return Api.Error(403, "Forbidden", "A resource reads only its own timesheets");
+                var mine = S.Timesheets.Where(t => t.ResourceId == resourceId).OrderBy(t => t.Year).ThenBy(t => t.Month).ToList();
+                return Api.Ok(answer(mine));
+            }
+        }
+
         public static void Map(Routes routes)
         {
-            routes.Session.MapGet("/AssistanceTimesheets/Todo", (HttpContext ctx) =>
+            routes.Session.MapGet("/AssistanceTimesheets/Todo", (HttpContext ctx) => OwnTimesheets(ctx, mine => new
             {
-                string resourceId = ctx.Query("resourceId");
-                lock (S.Gate)
-                {
-                    if (S.Resource(resourceId) == null) return Api.NotFound("Unknown resource " + resourceId);
-                    if (resourceId != ctx.Caller().Resource.Id) return Api.Error(403, "Forbidden", "A resource reads only its own timesheets");
-                    var mine = S.Timesheets.Where(t => t.ResourceId == resourceId).OrderBy(t => t.Year).ThenBy(t => t.Month).ToList();
-                    return Api.Ok(new
-                    {
-                        Rejected = mine.Where(t => t.Status == Rejected).Select(BaseJson),
-                        Unsigned = mine.Where(t => t.Status == Unsigned).Select(BaseJson),
-                        Pending = mine.Where(t => t.Status == Pending).Select(BaseJson),
-                        Awaiting = mine.Where(t => t.Status == Awaiting).Select(BaseJson),
-                    });
-                }
-            });
+                Rejected = mine.Where(t => t.Status == Rejected).Select(BaseJson),
+                Unsigned = mine.Where(t => t.Status == Unsigned).Select(BaseJson),
+                Pending = mine.Where(t => t.Status == Pending).Select(BaseJson),
+                Awaiting = mine.Where(t => t.Status == Awaiting).Select(BaseJson),
+            }));
 
-            routes.Session.MapGet("/AssistanceTimesheets/Done", (HttpContext ctx) =>
+            routes.Session.MapGet("/AssistanceTimesheets/Done", (HttpContext ctx) => OwnTimesheets(ctx, mine => new
             {
-                string resourceId = ctx.Query("resourceId");
-                lock (S.Gate)
-                {
-                    if (S.Resource(resourceId) == null) return Api.NotFound("Unknown resource " + resourceId);
-                    if (resourceId != ctx.Caller().Resource.Id) return Api.Error(403, "Forbidden", "A resource reads only its own timesheets");
-                    var mine = S.Timesheets.Where(t => t.ResourceId == resourceId).OrderBy(t => t.Year).ThenBy(t => t.Month).ToList();
-                    return Api.Ok(new
-                    {
-                        Signed = mine.Where(t => t.Status == Signed).Select(BaseJson),
-                        Cosigned = mine.Where(t => t.Status == Cosigned).Select(BaseJson),
-                    });
-                }
-            });
+                Signed = mine.Where(t => t.Status == Signed).Select(BaseJson),
+                Cosigned = mine.Where(t => t.Status == Cosigned).Select(BaseJson),
+            }));
 
             routes.Session.MapGet("/AssistanceTimesheets/Items", (HttpContext ctx) =>
             {

@@ -136,6 +136,68 @@ namespace CareBackend
 
         private static Receipt ReceiptOf(ActivityRequest r) => new Receipt { LockId = r.LockId, NFCTagId = r.NFCTagId, BluetoothTagId = r.BluetoothTagId, ClientQRCode = r.ClientQRCode };
 
+        /// <summary>The activity with this id (any case) among a workshift's activities; null without a workshift.</summary>
+        private static T ActivityById<T>(List<T> activities, string id) where T : class, IPerformedActivity =>
+            activities == null ? null : activities.FirstOrDefault(x => string.Equals(x.Id, id, StringComparison.OrdinalIgnoreCase));
+
+        /// <summary>An activity's StartTime: a time, not before its workshift began.</summary>
+        private static DateTime? CheckStart(List<string> failures, ActivityRequest r, WorkShift workshift)
+        {
+            DateTime? start = Time(r.StartTime);
+            if (start == null) failures.Add("StartTime is missing or not a time");
+            else if (start.Value < workshift.StartTime.AddMinutes(-1)) failures.Add("The activity starts before its workshift");
+            return start;
+        }
+
+        /// <summary>An activity's EndTime: a time, not before the activity's start.</summary>
+        private static DateTime? CheckEnd(List<string> failures, ActivityRequest r, DateTime startTime)
+        {
+            DateTime? end = Time(r.EndTime);
+            if (end == null) failures.Add("EndTime is missing or not a time");
+            else if (end.Value < startTime) failures.Add("EndTime is before the activity's start");
+            return end;
+        }
+
+        /// <summary>The StartTime and EndTime of an edit: both times, the end not before the start.</summary>
+        private static void CheckTimes(List<string> failures, ActivityRequest r, out DateTime? start, out DateTime? end)
+        {
+            start = Time(r.StartTime);
+            end = Time(r.EndTime);
+            if (start == null || end == null) failures.Add("StartTime and EndTime must be times");
+            else if (end.Value < start.Value) failures.Add("EndTime is before StartTime");
+        }
+
+        /// <summary>The performed task of a resource activity: none, or a known task.</summary>
+        private static string CheckTask(List<string> failures, ActivityRequest r)
+        {
+            string taskId = r.PerformedTask?.TaskId ?? string.Empty;
+            if (!string.IsNullOrEmpty(taskId) && S.Tasks.All(t => t.Id != taskId)) failures.Add($"Unknown task {taskId}");
+            return taskId;
+        }
+
+        /// <summary>What a client visit reports when it ends or is edited: double manning, notes, services and specified times.</summary>
+        private static void SetDetails(PerformedClientActivity activity, ActivityRequest r)
+        {
+            activity.DoubleManned = r.DoubleManned;
+            activity.Notes = r.Notes ?? new List<ActivityNote>();
+            activity.ProvidedServices = r.ProvidedServices ?? new List<ProvidedService>();
+            activity.SpecifiedTimes = r.SpecifiedTimes ?? new List<SpecifiedTime>();
+        }
+
+        /// <summary>Removes an activity ("client" or "resource") of one of the caller's workshifts that is not signed.</summary>
+        private static IResult DeleteActivity<T>(HttpContext ctx, string w, string a, string kind, Func<WorkShift, List<T>> activitiesOf) where T : class, IPerformedActivity
+        {
+            lock (S.Gate)
+            {
+                WorkShift workshift = OwnWorkshift(ctx, w);
+                T activity = ActivityById(workshift == null ? null : activitiesOf(workshift), a);
+                if (activity == null) return Api.NotFound($"Unknown {kind} activity {a} in workshift {w}");
+                if (workshift.SignedAt != null) return Api.Conflict("Workshift " + w + " is signed");
+                activitiesOf(workshift).Remove(activity);
+                return Api.Ok(new { Deleted = activity.Id });
+            }
+        }
+
         public static void Map(Routes routes)
         {
             // ------------------------------------------------------------ planning and catalogues
@@ -145,7 +207,7 @@ namespace CareBackend
                 lock (S.Gate)
                 {
                     List<string> scope = ClientEndpoints.Scope(ctx);
-                    var tags = S.NfcTags.Where(t => scope.Contains(t.OrganizationId) || (S.Client(t.ClientId)?.OrganizationIds.Intersect(scope).Any() ?? false));
+                    var tags = S.NfcTags.Where(t => scope.Contains(t.OrganizationId) || ClientEndpoints.Visible(S.Client(t.ClientId), scope));
                     return Api.Ok(new { NFCTags = tags.Select(t => new { t.Id, t.Identifier, t.ClientId }) });
                 }
             });
@@ -188,7 +250,7 @@ namespace CareBackend
                 {
                     List<string> scope = ClientEndpoints.Scope(ctx);
                     Client client = S.Client(id);
-                    if (client == null || !client.OrganizationIds.Intersect(scope).Any())
+                    if (!ClientEndpoints.Visible(client, scope))
                     {
                         return Api.NotFound("Unknown client " + id);
                     }
@@ -207,7 +269,7 @@ namespace CareBackend
                 lock (S.Gate)
                 {
                     Client client = S.Client(id);
-                    if (client == null || !client.OrganizationIds.Intersect(ClientEndpoints.Scope(ctx)).Any())
+                    if (!ClientEndpoints.Visible(client, ClientEndpoints.Scope(ctx)))
                     {
                         return Api.NotFound("Unknown client " + id);
                     }
@@ -333,17 +395,15 @@ namespace CareBackend
                     WorkShift workshift = OwnWorkshift(ctx, w);
                     if (workshift == null) return Api.NotFound("Unknown workshift " + w);
                     var failures = new List<string>();
-                    DateTime? start = Time(r.StartTime);
                     Client client = S.Client(r.ClientId);
-                    if (start == null) failures.Add("StartTime is missing or not a time");
-                    else if (start.Value < workshift.StartTime.AddMinutes(-1)) failures.Add("The activity starts before its workshift");
+                    DateTime? start = CheckStart(failures, r, workshift);
                     if (client == null) failures.Add($"Unknown client {r.ClientId}");
                     if (!string.IsNullOrEmpty(r.PlannedActivityId) && !S.PlannedWorkshifts.SelectMany(p => p.PlannedClientActivities).Any(p => p.Id == r.PlannedActivityId))
                         failures.Add($"Unknown planned activity {r.PlannedActivityId}");
                     CheckReceipt(failures, r, client);
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
                     if (workshift.EndTime != null) return Api.Conflict("Workshift " + w + " has ended");
-                    PerformedClientActivity existing = workshift.ClientActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedClientActivity existing = ActivityById(workshift.ClientActivities, a);
                     if (existing != null)
                     {
                         return existing.ClientId == r.ClientId && Same(existing.StartTime, start) ? Api.Ok(existing) : Api.Conflict("Client activity " + a + " was already started with other data");
@@ -367,13 +427,10 @@ namespace CareBackend
                 ActivityRequest r = await Api.Body<ActivityRequest>(ctx);
                 lock (S.Gate)
                 {
-                    WorkShift workshift = OwnWorkshift(ctx, w);
-                    PerformedClientActivity activity = workshift?.ClientActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedClientActivity activity = ActivityById(OwnWorkshift(ctx, w)?.ClientActivities, a);
                     if (activity == null) return Api.NotFound($"Unknown client activity {a} in workshift {w}");
                     var failures = new List<string>();
-                    DateTime? end = Time(r.EndTime);
-                    if (end == null) failures.Add("EndTime is missing or not a time");
-                    else if (end.Value < activity.StartTime) failures.Add("EndTime is before the activity's start");
+                    DateTime? end = CheckEnd(failures, r, activity.StartTime);
                     CheckReceipt(failures, r, S.Client(activity.ClientId));
                     CheckDetails(failures, r);
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
@@ -382,11 +439,8 @@ namespace CareBackend
                         return Same(activity.EndTime, end) ? Api.Ok(activity) : Api.Conflict("Client activity " + a + " has already ended");
                     }
                     activity.EndTime = end.Value;
-                    activity.DoubleManned = r.DoubleManned;
                     activity.EndReceipt = ReceiptOf(r);
-                    activity.Notes = r.Notes ?? new List<ActivityNote>();
-                    activity.ProvidedServices = r.ProvidedServices ?? new List<ProvidedService>();
-                    activity.SpecifiedTimes = r.SpecifiedTimes ?? new List<SpecifiedTime>();
+                    SetDetails(activity, r);
                     return Api.Ok(activity);
                 }
             });
@@ -397,40 +451,24 @@ namespace CareBackend
                 lock (S.Gate)
                 {
                     WorkShift workshift = OwnWorkshift(ctx, w);
-                    PerformedClientActivity activity = workshift?.ClientActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedClientActivity activity = ActivityById(workshift?.ClientActivities, a);
                     if (activity == null) return Api.NotFound($"Unknown client activity {a} in workshift {w}");
                     var failures = new List<string>();
-                    DateTime? start = Time(r.StartTime);
-                    DateTime? end = Time(r.EndTime);
-                    if (start == null || end == null) failures.Add("StartTime and EndTime must be times");
-                    else if (end.Value < start.Value) failures.Add("EndTime is before StartTime");
+                    CheckTimes(failures, r, out DateTime? start, out DateTime? end);
                     CheckDetails(failures, r);
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
                     if (activity.EndTime == null) return Api.Conflict("Client activity " + a + " has not ended");
                     if (workshift.SignedAt != null) return Api.Conflict("Workshift " + w + " is signed");
                     activity.StartTime = start.Value;
                     activity.EndTime = end.Value;
-                    activity.DoubleManned = r.DoubleManned;
                     activity.EditedAt = Time(r.EditedAt) ?? DateTime.UtcNow;
-                    activity.Notes = r.Notes ?? new List<ActivityNote>();
-                    activity.ProvidedServices = r.ProvidedServices ?? new List<ProvidedService>();
-                    activity.SpecifiedTimes = r.SpecifiedTimes ?? new List<SpecifiedTime>();
+                    SetDetails(activity, r);
                     return Api.Ok(activity);
                 }
             });
 
             routes.Session.MapDelete("/WorkShifts/{w}/ClientActivities/{a}", (HttpContext ctx, string w, string a) =>
-            {
-                lock (S.Gate)
-                {
-                    WorkShift workshift = OwnWorkshift(ctx, w);
-                    PerformedClientActivity activity = workshift?.ClientActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
-                    if (activity == null) return Api.NotFound($"Unknown client activity {a} in workshift {w}");
-                    if (workshift.SignedAt != null) return Api.Conflict("Workshift " + w + " is signed");
-                    workshift.ClientActivities.Remove(activity);
-                    return Api.Ok(new { Deleted = activity.Id });
-                }
-            });
+                DeleteActivity(ctx, w, a, "client", workshift => workshift.ClientActivities));
 
             // ------------------------------------------------------------ resource activities
 
@@ -442,14 +480,12 @@ namespace CareBackend
                     WorkShift workshift = OwnWorkshift(ctx, w);
                     if (workshift == null) return Api.NotFound("Unknown workshift " + w);
                     var failures = new List<string>();
-                    DateTime? start = Time(r.StartTime);
-                    if (start == null) failures.Add("StartTime is missing or not a time");
-                    else if (start.Value < workshift.StartTime.AddMinutes(-1)) failures.Add("The activity starts before its workshift");
+                    DateTime? start = CheckStart(failures, r, workshift);
                     if (!string.IsNullOrEmpty(r.PlannedActivityId) && !S.PlannedWorkshifts.SelectMany(p => p.PlannedResourceActivities).Any(p => p.Id == r.PlannedActivityId))
                         failures.Add($"Unknown planned resource activity {r.PlannedActivityId}");
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
                     if (workshift.EndTime != null) return Api.Conflict("Workshift " + w + " has ended");
-                    PerformedResourceActivity existing = workshift.ResourceActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedResourceActivity existing = ActivityById(workshift.ResourceActivities, a);
                     if (existing != null)
                     {
                         return Same(existing.StartTime, start) ? Api.Ok(existing) : Api.Conflict("Resource activity " + a + " was already started with other data");
@@ -471,14 +507,11 @@ namespace CareBackend
                 ActivityRequest r = await Api.Body<ActivityRequest>(ctx);
                 lock (S.Gate)
                 {
-                    PerformedResourceActivity activity = OwnWorkshift(ctx, w)?.ResourceActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedResourceActivity activity = ActivityById(OwnWorkshift(ctx, w)?.ResourceActivities, a);
                     if (activity == null) return Api.NotFound($"Unknown resource activity {a} in workshift {w}");
                     var failures = new List<string>();
-                    DateTime? end = Time(r.EndTime);
-                    string taskId = r.PerformedTask?.TaskId ?? string.Empty;
-                    if (end == null) failures.Add("EndTime is missing or not a time");
-                    else if (end.Value < activity.StartTime) failures.Add("EndTime is before the activity's start");
-                    if (!string.IsNullOrEmpty(taskId) && S.Tasks.All(t => t.Id != taskId)) failures.Add($"Unknown task {taskId}");
+                    DateTime? end = CheckEnd(failures, r, activity.StartTime);
+                    string taskId = CheckTask(failures, r);
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
                     if (activity.EndTime != null)
                     {
@@ -496,15 +529,11 @@ namespace CareBackend
                 lock (S.Gate)
                 {
                     WorkShift workshift = OwnWorkshift(ctx, w);
-                    PerformedResourceActivity activity = workshift?.ResourceActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
+                    PerformedResourceActivity activity = ActivityById(workshift?.ResourceActivities, a);
                     if (activity == null) return Api.NotFound($"Unknown resource activity {a} in workshift {w}");
                     var failures = new List<string>();
-                    DateTime? start = Time(r.StartTime);
-                    DateTime? end = Time(r.EndTime);
-                    string taskId = r.PerformedTask?.TaskId ?? string.Empty;
-                    if (start == null || end == null) failures.Add("StartTime and EndTime must be times");
-                    else if (end.Value < start.Value) failures.Add("EndTime is before StartTime");
-                    if (!string.IsNullOrEmpty(taskId) && S.Tasks.All(t => t.Id != taskId)) failures.Add($"Unknown task {taskId}");
+                    CheckTimes(failures, r, out DateTime? start, out DateTime? end);
+                    string taskId = CheckTask(failures, r);
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
                     if (activity.EndTime == null) return Api.Conflict("Resource activity " + a + " has not ended");
                     if (workshift.SignedAt != null) return Api.Conflict("Workshift " + w + " is signed");
@@ -517,17 +546,7 @@ namespace CareBackend
             });
 
             routes.Session.MapDelete("/WorkShifts/{w}/ResourceActivities/{a}", (HttpContext ctx, string w, string a) =>
-            {
-                lock (S.Gate)
-                {
-                    WorkShift workshift = OwnWorkshift(ctx, w);
-                    PerformedResourceActivity activity = workshift?.ResourceActivities.FirstOrDefault(x => string.Equals(x.Id, a, StringComparison.OrdinalIgnoreCase));
-                    if (activity == null) return Api.NotFound($"Unknown resource activity {a} in workshift {w}");
-                    if (workshift.SignedAt != null) return Api.Conflict("Workshift " + w + " is signed");
-                    workshift.ResourceActivities.Remove(activity);
-                    return Api.Ok(new { Deleted = activity.Id });
-                }
-            });
+                DeleteActivity(ctx, w, a, "resource", workshift => workshift.ResourceActivities));
 
             // ------------------------------------------------------------ tag reports
 

@@ -200,21 +200,15 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         }
 
         /// <summary>
-        /// Same check as LockViewModel: with critical-battery blocking on, every lock of the client,
-        /// its key safes, locations and medicine cabinets is checked and the warnings are shown.
+        /// The check of LockViewModel for the client: with critical-battery blocking on, every lock of
+        /// the client, its key safes, locations and medicine cabinets is checked and the warnings are
+        /// shown. Before Init there is no client to check.
         /// </summary>
         public async Task CheckAndShowDischargedBatteryPopup()
         {
-            if (core.DigitalKeyManager.Authorization.Permissions.IsDigitalKeyManagementEnabled && Client != null)
+            if (Client != null)
             {
-                if (core.CoreInfo?.IsCriticalBatteryDenyLockCommunication ?? false)
-                {
-                    var clientLocksWithHolders = new List<RenritoObjectHolder> { Client };
-                    clientLocksWithHolders.AddRange(await Client.ClientKeySafes(core.DigitalKeyManager.Model, false));
-                    clientLocksWithHolders.AddRange(await Client.ClientLocations(core.DigitalKeyManager.Model, false));
-                    clientLocksWithHolders.AddRange(await Client.ClientMedicineCabinets(core.DigitalKeyManager.Model, false));
-                    await VelriVex.Helpers.Common.CheckAndShowDischargedBatteryPopup(core.DigitalKeyManager.Model, core.Settings, clientLocksWithHolders);
-                }
+                await new LockViewModel(Client, navigation, core, coreToken).CheckAndShowDischargedBatteryPopup();
             }
         }
 
@@ -307,26 +301,11 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// <summary>
         /// One number is dialled at once; several are offered in an action sheet, labelled by type.
         /// </summary>
-        private async Task OnMakeCall()
+        private Task OnMakeCall()
         {
-            if (clientPhoneNumbers.Count == 1)
-            {
-                await CallPhoneNumber(clientPhoneNumbers[0]);
-            }
-            else if (clientPhoneNumbers.Count > 1)
-            {
-                var actionsheet = new ActionsheetPopupPage(navigation, SharedResource.TextClientPhone);
-                for (int i = 0; i < clientPhoneNumbers.Count; i++)
-                {
-                    var phoneNumber = clientPhoneNumbers[i];
-                    var type = SharedResource.ResourceManager.GetString("PhoneNumberType" + phoneNumber.PhoneNumberType.ToString(), SharedResource.Culture);
-                    var segment = new ActionsheetSegment($"{type}: {phoneNumber.Number}", () => CallPhoneNumber(phoneNumber), navigation);
-                    segment.SetAutomationId(string.Format(AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.PhoneOption, i));
-                    actionsheet.AddSegment(segment);
-                }
-
-                await navigation.PushActionsheetAsync(actionsheet);
-            }
+            return ChooseAndRun(clientPhoneNumbers, SharedResource.TextClientPhone,
+                phoneNumber => $"{SharedResource.ResourceManager.GetString("PhoneNumberType" + phoneNumber.PhoneNumberType.ToString(), SharedResource.Culture)}: {phoneNumber.Number}",
+                CallPhoneNumber, AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.PhoneOption);
         }
 
         private async Task CallPhoneNumber(ClientPhoneNumber phoneNumber)
@@ -346,21 +325,31 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// One address opens the map at once; several are offered in an action sheet, labelled by
         /// type and street.
         /// </summary>
-        private async Task OnOpenMap()
+        private Task OnOpenMap()
         {
-            if (clientAddresses.Count == 1)
+            return ChooseAndRun(clientAddresses, SharedResource.TextChooseOperation,
+                address => $"{SharedResource.ResourceManager.GetString("AddressType" + address.AddressType.ToString(), SharedResource.Culture)}: {address.MainAddress}",
+                NavigateToAddress, AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.AddressOption);
+        }
+
+        /// <summary>
+        /// Runs the action for the only item at once; several items are offered in an action sheet
+        /// under the title, one option (text, automation id with its index) an item. No item: nothing.
+        /// </summary>
+        private async Task ChooseAndRun<T>(List<T> items, string title, Func<T, string> optionText, Func<T, Task> action, string optionAutomationId)
+        {
+            if (items.Count == 1)
             {
-                await NavigateToAddress(clientAddresses[0]);
+                await action(items[0]);
             }
-            else if (clientAddresses.Count > 1)
+            else if (items.Count > 1)
             {
-                var actionsheet = new ActionsheetPopupPage(navigation, SharedResource.TextChooseOperation);
-                for (int i = 0; i < clientAddresses.Count; i++)
+                var actionsheet = new ActionsheetPopupPage(navigation, title);
+                for (int i = 0; i < items.Count; i++)
                 {
-                    var address = clientAddresses[i];
-                    var type = SharedResource.ResourceManager.GetString("AddressType" + address.AddressType.ToString(), SharedResource.Culture);
-                    var segment = new ActionsheetSegment($"{type}: {address.MainAddress}", () => NavigateToAddress(address), navigation);
-                    segment.SetAutomationId(string.Format(AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.AddressOption, i));
+                    var item = items[i];
+                    var segment = new ActionsheetSegment(optionText(item), () => action(item), navigation);
+                    segment.SetAutomationId(string.Format(optionAutomationId, i));
                     actionsheet.AddSegment(segment);
                 }
 
