@@ -12,7 +12,8 @@ namespace AndroidHost
     /// <summary>
     /// The host's settings: --port (the backend stand-in's port on 127.0.0.1, default 5080), --data-dir
     /// (the app's data folder; else RALTEVIA_DATA_DIR, else a folder under the temp dir) and
-    /// --no-backend (a backend is started elsewhere, or none is wanted).
+    /// --no-backend (a backend is started elsewhere, or none is wanted) and --registered-device
+    /// (the id of a device in the backend's seed whose registration is stored before the app starts).
     /// </summary>
     public sealed class HostOptions
     {
@@ -23,6 +24,8 @@ namespace AndroidHost
         public string DataDirectory { get; set; }
 
         public bool StartBackend { get; set; } = true;
+
+        public string RegisteredDeviceId { get; set; }
 
         public static HostOptions Parse(string[] args)
         {
@@ -43,8 +46,11 @@ namespace AndroidHost
                     case "--no-backend":
                         options.StartBackend = false;
                         break;
+                    case "--registered-device":
+                        options.RegisteredDeviceId = args[++i];
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend)");
+                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>)");
                 }
             }
             if (string.IsNullOrWhiteSpace(options.DataDirectory))
@@ -84,6 +90,19 @@ namespace AndroidHost
             }
             using (backend)
             {
+                if (options.RegisteredDeviceId != null)
+                {
+                    try
+                    {
+                        RegisteredDevice.Store(options.DataDirectory, RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.RegisteredDeviceId, $"http://127.0.0.1:{options.Port}").GetAwaiter().GetResult();
+                    }
+                    catch (Exception e) when (e is ArgumentException || e is IOException)
+                    {
+                        Console.Error.WriteLine(e.Message);
+                        return 2;
+                    }
+                    Console.Error.WriteLine($"Registered device {options.RegisteredDeviceId} of the backend's seed stored in the data folder");
+                }
                 AppHost host = new AppHost(options);
                 Console.Error.WriteLine($"App data folder: {options.DataDirectory}");
                 Console.Error.WriteLine(Usage);
@@ -100,6 +119,8 @@ namespace AndroidHost
                 }
                 host.Stop();
             }
+            // Android ends the app's process: threads the app left running (its Bluetooth thread) end with it.
+            Environment.Exit(0);
             return 0;
         }
     }
@@ -116,6 +137,12 @@ namespace AndroidHost
         {
         }
 
+        /// <summary>The built backend stand-in.</summary>
+        public static string DllPath => typeof(BackendProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "CareBackendPath")?.Value;
+
+        /// <summary>The seed beside the built backend stand-in.</summary>
+        public static string SeedPath => Path.Combine(Path.GetDirectoryName(DllPath), "seed.json");
+
         public static BackendProcess Start(int port, string logDirectory)
         {
             BackendProcess backend = new BackendProcess();
@@ -126,7 +153,7 @@ namespace AndroidHost
                 return backend;
             }
 
-            string dll = typeof(BackendProcess).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "CareBackendPath")?.Value;
+            string dll = DllPath;
             if (dll == null || !File.Exists(dll))
                 throw new FileNotFoundException($"The backend stand-in is not built (looked for {dll})");
 

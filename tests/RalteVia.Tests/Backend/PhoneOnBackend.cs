@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
-using DalviDex.AssistedLiving.Settings;
 using DalviDex.Bluetooth.Android;
 using Newtonsoft.Json.Linq;
 using RalteVia.Tests.SharedCore;
@@ -11,7 +10,6 @@ using SharedCore.Device;
 using SharedCore.Exceptions;
 using SharedCore.Identification;
 using SharedCore.Settings;
-using SharedCore.Storage.BaseSQLite;
 using TellaRen;
 using TellaRen.Analytics;
 using TellaRen.Configuration;
@@ -110,19 +108,12 @@ namespace RalteVia.Tests.Backend
         }
 
         /// <summary>
-        /// What a registration stores in the app's settings (contents.db3), for a phone of the seed.
+        /// What a registration stores in the app's settings (contents.db3), for a phone of the seed:
+        /// stored as the host program stores it for --registered-device.
         /// </summary>
-        private async Task StoreRegistration(string deviceId)
+        private Task StoreRegistration(string deviceId)
         {
-            JObject seed = Backend.Seed;
-            JToken device = seed.SelectToken($"Devices[?(@.Id == '{deviceId}')]");
-            var settings = new SettingsManager(new BaseSQLiteStorage(Path.Combine(folder.Path, BaseSQLiteStorage.DATABASE_FILENAME)));
-            await settings.UpdateCoreSetting(SharedSettingTypes.AppToken, (string)device["AppToken"]);
-            await settings.UpdateCoreSetting(SharedSettingTypes.DeviceId, deviceId);
-            await settings.UpdateCoreSetting(SharedSettingTypes.Identifier, (string)device["Identifier"]);
-            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.WebServiceURL, Backend.Url);
-            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.ApiKey, (string)seed["Settings"]["ApiKey"]);
-            await BaseSettingsHelpers.GenerateNewToken(settings);
+            return AndroidHost.RegisteredDevice.Store(folder.Path, Backend.Seed, deviceId, Backend.Url);
         }
 
         private void StartCore()

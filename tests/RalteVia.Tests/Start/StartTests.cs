@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -31,6 +32,31 @@ namespace RalteVia.Tests.Start
             }
         }
 
+        [Fact]
+        public void RegisteredDeviceLogsInThroughTheLoginPageAndShowsTheSyncedWorkshiftsAndClients()
+        {
+            using (HostProcess host = new HostProcess("--registered-device", "501"))
+            {
+                string first = host.ReadScreen();
+                Assert.Matches("pages shown: .*SplashPage.*LoginPage", first);
+                Assert.DoesNotContain("RegistrationPage", first);
+
+                host.Send("type com.renrito.Id.UsernameInput anna");
+                host.Send("type com.renrito.Id.PasswordInput wrong password");
+                string refused = host.Send("tap com.renrito.Id.LoginButton");
+                Assert.Contains("INVALID_USER_CREDENTIALS", refused);
+                Assert.Contains("(LoginPage)", host.Send("tap Close"));
+
+                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
+                string main = host.Send("tap com.renrito.Id.LoginButton");
+                Assert.Contains("(WorkshiftSelectorPage)", main);
+                Assert.Contains("[com.renrito.Id.PlannedWorkshift_7001]", main);
+
+                string clients = host.Send("tap com.renrito.Id.ClientsPage");
+                Assert.Contains("Label \"Elsa Ek\"", clients);
+            }
+        }
+
         /// <summary>The built host (same configuration as the tests) in its own process.</summary>
         private sealed class HostProcess : IDisposable
         {
@@ -40,7 +66,7 @@ namespace RalteVia.Tests.Start
             private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
             private readonly string dataDirectory = Path.Combine(Path.GetTempPath(), "raltevia-start-" + Guid.NewGuid().ToString("N"));
 
-            public HostProcess()
+            public HostProcess(params string[] hostArguments)
             {
                 // The tests run from <repo>/tests/RalteVia.Tests/bin/<configuration>/<framework>/.
                 DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
@@ -61,7 +87,7 @@ namespace RalteVia.Tests.Start
                     UseShellExecute = false,
                     StandardOutputEncoding = Encoding.UTF8
                 };
-                foreach (string argument in new[] { host, "--data-dir", this.dataDirectory, "--port", FreePort().ToString() })
+                foreach (string argument in new[] { host, "--data-dir", this.dataDirectory, "--port", FreePort().ToString() }.Concat(hostArguments))
                     start.ArgumentList.Add(argument);
                 this.process = Process.Start(start);
                 this.process.OutputDataReceived += (sender, e) => { if (e.Data != null) this.lines.Add(e.Data); else this.lines.CompleteAdding(); };

@@ -37,7 +37,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
             // this page alive and could swap tabs from a page that is gone.
             viewModel.OnUnplannedWorkshiftStarted += ViewModel_OnUnplannedWorkshiftStarted;
 
-            PageTitle = Title;
+            PageTitle = viewModel.Title;
 
             FocusedIconImageSource = (ImageSource)SharedControls.LoadIconAsSource("\uE997", SharedStyles.RenritoBlue, 24);
             UnfocusedIconImageSource = (ImageSource)SharedControls.LoadIconAsSource("\uE997", SharedStyles.PidgeonGray, 24);
