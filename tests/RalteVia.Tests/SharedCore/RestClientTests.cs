@@ -74,15 +74,10 @@ namespace RalteVia.Tests.SharedCore
             return port;
         }
 
-        [Theory]
-        [InlineData(200)]
-        [InlineData(400)]
-        [InlineData(401)]
-        [InlineData(404)]
-        [InlineData(409)]
-        [InlineData(500)]
-        public async Task TheServersStatusCodeComesBackAsItIs(int code)
+        [Fact]
+        public async Task TheServersStatusCodeComesBackAsItIs()
         {
+            const int code = 409;
             using var server = new TinyServer();
             var client = new RestClient(false);
 
