@@ -563,7 +563,8 @@ namespace AndroidHost
                 case Label label:
                     return ("Label", label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
                 case Button button:
-                    return ("Button", button.Text);
+                    // A button that shows only an icon is seen by its icon, as an image button is.
+                    return ("Button", string.IsNullOrEmpty(button.Text) && button.ImageSource != null ? Source(button.ImageSource) : button.Text);
                 case ImageButton imageButton:
                     return ("ImageButton", Source(imageButton.Source));
                 case Entry entry:
@@ -694,7 +695,7 @@ namespace AndroidHost
                 {
                     case Button button:
                         button.SendClicked();
-                        return $"tapped Button \"{button.Text}\"";
+                        return $"tapped Button \"{Describe(button).text}\"";
                     case ImageButton imageButton:
                         imageButton.SendClicked();
                         return "tapped ImageButton" + Id(imageButton);

@@ -34,6 +34,25 @@ namespace CareBackend
         {
             BackendState S() => Api.State;
 
+            // For tests and the host: the office writes a message (to SentTo, or to the whole organization); the phone learns of it by a push.
+            routes.Root.MapPost("/Admin/ResourceMessages", async (HttpContext ctx) =>
+            {
+                ResourceMessage written = await Api.Body<ResourceMessage>(ctx);
+                lock (S().Gate)
+                {
+                    if (S().Organization(written.OrganizationId) == null)
+                    {
+                        return Api.Invalid("Unknown organization " + written.OrganizationId);
+                    }
+                    written.Id = (S().ResourceMessages.Select(m => long.TryParse(m.Id, out long id) ? id : 0).DefaultIfEmpty(9000).Max() + 1).ToString();
+                    written.WrittenAt = written.LastChangedAt = DateTime.UtcNow;
+                    written.VisibleTo = written.VisibleTo > written.WrittenAt ? written.VisibleTo : written.WrittenAt.AddDays(1);
+                    written.ReadBy.Clear();
+                    S().ResourceMessages.Add(written);
+                    return Api.Ok(MessageJson(written, S()));
+                }
+            });
+
             // Phones of these organizations that someone is logged in on right now.
             routes.Session.MapGet("/Devices", (HttpContext ctx) =>
             {

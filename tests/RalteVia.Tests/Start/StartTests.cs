@@ -58,13 +58,16 @@ namespace RalteVia.Tests.Start
         }
 
         /// <summary>The built host (same configuration as the tests) in its own process.</summary>
-        private sealed class HostProcess : IDisposable
+        internal sealed class HostProcess : IDisposable
         {
             private const string EndMarker = "=== end ===";
 
             private readonly Process process;
             private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
             private readonly string dataDirectory = Path.Combine(Path.GetTempPath(), "raltevia-start-" + Guid.NewGuid().ToString("N"));
+
+            /// <summary>The port of this host's backend stand-in on 127.0.0.1.</summary>
+            public int Port { get; } = FreePort();
 
             public HostProcess(params string[] hostArguments)
             {
@@ -87,7 +90,7 @@ namespace RalteVia.Tests.Start
                     UseShellExecute = false,
                     StandardOutputEncoding = Encoding.UTF8
                 };
-                foreach (string argument in new[] { host, "--data-dir", this.dataDirectory, "--port", FreePort().ToString() }.Concat(hostArguments))
+                foreach (string argument in new[] { host, "--data-dir", this.dataDirectory, "--port", this.Port.ToString() }.Concat(hostArguments))
                     start.ArgumentList.Add(argument);
                 this.process = Process.Start(start);
                 this.process.OutputDataReceived += (sender, e) => { if (e.Data != null) this.lines.Add(e.Data); else this.lines.CompleteAdding(); };
