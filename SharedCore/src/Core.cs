@@ -24,9 +24,9 @@ namespace SharedCore
         private const string DEBUG_TAG = "SharedCore";
 
         /// <summary>
-        /// How often the timer ticks.
+        /// How often the timer ticks: often enough for the work that the modules schedule five seconds ahead.
         /// </summary>
-        public static readonly TimeSpan TimerInterval = TimeSpan.FromSeconds(60);
+        public static readonly TimeSpan TimerInterval = TimeSpan.FromSeconds(5);
 
         private readonly object timerLock = new object();
         private Timer timer;

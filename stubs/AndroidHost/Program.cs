@@ -27,6 +27,9 @@ namespace AndroidHost
 
         public string RegisteredDeviceId { get; set; }
 
+        /// <summary>--lock-in-range: the id of a lock in the backend's seed that is within Bluetooth range (a simulated Tyra lock).</summary>
+        public string LockInRangeId { get; set; }
+
         public static HostOptions Parse(string[] args)
         {
             HostOptions options = new HostOptions
@@ -49,8 +52,11 @@ namespace AndroidHost
                     case "--registered-device":
                         options.RegisteredDeviceId = args[++i];
                         break;
+                    case "--lock-in-range":
+                        options.LockInRangeId = args[++i];
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>)");
+                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>)");
                 }
             }
             if (string.IsNullOrWhiteSpace(options.DataDirectory))
@@ -102,6 +108,19 @@ namespace AndroidHost
                         return 2;
                     }
                     Console.Error.WriteLine($"Registered device {options.RegisteredDeviceId} of the backend's seed stored in the data folder");
+                }
+                if (options.LockInRangeId != null)
+                {
+                    try
+                    {
+                        Android.Bluetooth.BluetoothAdapter.RegisterDevice(SimulatedTyraLock.FromSeed(RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.LockInRangeId));
+                    }
+                    catch (ArgumentException e)
+                    {
+                        Console.Error.WriteLine(e.Message);
+                        return 2;
+                    }
+                    Console.Error.WriteLine($"Lock {options.LockInRangeId} of the backend's seed is in Bluetooth range");
                 }
                 AppHost host = new AppHost(options);
                 Console.Error.WriteLine($"App data folder: {options.DataDirectory}");

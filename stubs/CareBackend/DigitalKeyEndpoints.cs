@@ -74,7 +74,8 @@ namespace CareBackend
             {
                 case "ReportBatteryStatus":
                     int? status = Number("BatteryStatus");
-                    if (status == null) return "BatteryStatus is required";
+                    // The phone sends the lock's readings (ValueBefore, ValueAfter), which the lock log keeps; a status, when given, is taken.
+                    if (status == null) break;
                     l.BatteryStatus = status.Value;
                     l.BatteryCriticalSinceUtc = status.Value >= 2 ? l.BatteryCriticalSinceUtc ?? DateTime.UtcNow : null;
                     break;

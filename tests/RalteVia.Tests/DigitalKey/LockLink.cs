@@ -28,18 +28,10 @@ namespace RalteVia.Tests.DigitalKey
         });
 
         /// <summary>
-        /// A lock packet: the head, the payload and the CRC-16 of both, low byte first.
+        /// A lock packet: the head, the payload and the CRC-16 of both, low byte first (framed as the
+        /// host's simulated lock frames it).
         /// </summary>
-        public static byte[] Packet(byte[] head, params byte[] payload)
-        {
-            byte[] packet = new byte[head.Length + payload.Length + 2];
-            Buffer.BlockCopy(head, 0, packet, 0, head.Length);
-            Buffer.BlockCopy(payload, 0, packet, head.Length, payload.Length);
-            int crc = ByteHelper.CalculateCRC16(packet, packet.Length - 2);
-            packet[packet.Length - 2] = (byte)(crc & 0xFF);
-            packet[packet.Length - 1] = (byte)(crc >> 8);
-            return packet;
-        }
+        public static byte[] Packet(byte[] head, params byte[] payload) => AndroidHost.LockPackets.Packet(head, payload);
     }
 
     /// <summary>

@@ -472,10 +472,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model.Cache
 
                 locks.Add(locallock);
 
-                // The order of these branches sets precedence. A location lock with any client ids
-                // is tied to each client and never reaches the location branch further down. That
-                // branch runs only for location locks with an empty client list and a location id.
-                if (locallock.Category == LockCategoryType.LocationLock && jsonlock.ClientIds.Any())
+                // The order of these branches sets precedence. A client lock is tied to each of its
+                // clients; a location lock reaches the location branch further down, which ties it
+                // to its location and the location to its clients.
+                if (locallock.Category == LockCategoryType.ClientLock && jsonlock.ClientIds.Any())
                 {
                     foreach (string clientId in jsonlock.ClientIds)
                     {

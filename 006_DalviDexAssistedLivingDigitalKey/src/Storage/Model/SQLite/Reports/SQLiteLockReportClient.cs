@@ -8,7 +8,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
 	/// <summary>
 	/// Link row joining a lock report id to a client id; one report can appear with many clients.
 	/// </summary>
-	class SQLiteLockReportClient : SQLiteBaseObject
+	class SQLiteLockReportClient : SQLiteMappingObject
 	{
 		#region Constants
 

@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace RalteVia.Tests.Start
+{
+    /// <summary>
+    /// The Time &amp; Attendance job through the host: anna starts today's planned workshift, starts
+    /// the planned visit at Elsa with her NFC tag, ends it with the tag, ends the workshift (which logs
+    /// her out) and logs in again; the core's timer then reports the workshift and the visit, and the
+    /// backend holds them started and ended.
+    /// </summary>
+    public class TimeAndAttendanceJobTests
+    {
+        private const string ElsasTag = "04A1B2C3D4E501";
+
+        [Fact]
+        public async Task APlannedWorkshiftAndAVisitByNfcAreStartedAndEndedAndReachTheBackend()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                LogIn(host);
+                Assert.Contains("(ViewPlannedWorkshiftPage)", host.Send("tap com.renrito.Id.PlannedWorkshift_7001"));
+                string active = host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton");
+                Assert.Contains("(ActiveWorkshiftPage)", active);
+                Assert.Contains("[com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101]", active);
+
+                // The planned visit, started with Elsa's tag as the receipt.
+                Assert.Contains("(ViewPlannedClientActivityPage)", host.Send("tap com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101"));
+                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton"));
+                host.Send("tap com.renrito.Id.WithNFCOption");
+                string visit = host.Send("nfc " + ElsasTag);
+                Assert.Contains("(ActiveClientActivityPage) [com.renrito.Id.ActiveClientActivityPage_7101]", visit);
+                Assert.Contains("Label \"Morgonhjälp\"", visit);
+
+                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.ActiveClientActivityEndActivityButton"));
+                host.Send("tap com.renrito.Id.WithNFCOption");
+                string ended = host.Send("nfc " + ElsasTag);
+                Assert.Contains("(ActiveWorkshiftPage)", ended);
+                Assert.Contains("[com.renrito.Id.EndedClientActivityItem_Elsa-Ek_7101]", ended);
+
+                Assert.Contains("[com.renrito.ID.EndWorkshiftWithoutApprovalOption]", host.Send("tap com.renrito.ID.LogoutWorkShiftIcon"));
+                Assert.Contains("End workshift and log out", host.Send("tap com.renrito.ID.EndWorkshiftWithoutApprovalOption"));
+                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton"));
+
+                // Back in, the ended workshift is listed as performed; the reports go out from the
+                // core's timer, which needs the new session.
+                Assert.Contains("[com.renrito.Id.PerformedWorkshift_7001]", LogIn(host));
+
+                JsonElement workshift = await Eventually(backend, w => w.GetProperty("EndTime").ValueKind == JsonValueKind.String);
+                Assert.Equal("1001", workshift.GetProperty("ResourceId").GetString());
+                Assert.Equal("501", workshift.GetProperty("DeviceId").GetString());
+                JsonElement activity = Assert.Single(workshift.GetProperty("ClientActivities").EnumerateArray());
+                Assert.Equal("7101", activity.GetProperty("PlannedActivityId").GetString());
+                Assert.Equal("2001", activity.GetProperty("ClientId").GetString());
+                Assert.Equal(JsonValueKind.String, activity.GetProperty("EndTime").ValueKind);
+                Assert.Equal("6001", activity.GetProperty("StartReceipt").GetProperty("NFCTagId").GetString());
+                Assert.Equal("6001", activity.GetProperty("EndReceipt").GetProperty("NFCTagId").GetString());
+                Assert.Equal(new[] { "8001", "8002" }, activity.GetProperty("ProvidedServices").EnumerateArray().Select(s => s.GetProperty("ServiceId").GetString()).OrderBy(s => s).ToArray());
+            }
+        }
+
+        private static string LogIn(StartTests.HostProcess host)
+        {
+            host.Send("type com.renrito.Id.UsernameInput anna");
+            host.Send("type com.renrito.Id.PasswordInput Anna!2024");
+            string main = host.Send("tap com.renrito.Id.LoginButton");
+            Assert.Contains("(WorkshiftSelectorPage)", main);
+            return main;
+        }
+
+        /// <summary>
+        /// The backend's workshift for planned workshift 7001 once it fits; the core reports on its
+        /// timer, so this waits up to two of its ticks.
+        /// </summary>
+        private static async Task<JsonElement> Eventually(HttpClient backend, Func<JsonElement, bool> reported)
+        {
+            Stopwatch waited = Stopwatch.StartNew();
+            while (true)
+            {
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                {
+                    JsonElement[] workshifts = state.RootElement.GetProperty("WorkShifts").EnumerateArray()
+                        .Where(w => w.GetProperty("PlannedWorkShiftId").GetString() == "7001").ToArray();
+                    if (workshifts.Length == 1 && reported(workshifts[0]))
+                        return workshifts[0].Clone();
+                    Assert.True(waited.Elapsed < TimeSpan.FromSeconds(130), "the backend holds no ended workshift for 7001: " + state.RootElement.GetProperty("WorkShifts"));
+                }
+                await Task.Delay(500);
+            }
+        }
+    }
+}
