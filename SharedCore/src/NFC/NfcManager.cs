@@ -93,9 +93,23 @@ namespace SharedCore.NFC
         public bool IsActivated { get; set; }
 
         /// <summary>
-        /// Tags read outside a precision scan go to MainNFCScan.
+        /// Tags read outside a precision scan go to MainNFCScan; switching it on connects to the
+        /// native reader, so a tag can come before any precision scan has run.
         /// </summary>
-        public bool IsBackgroundNFCScanActivated { get; set; }
+        public bool IsBackgroundNFCScanActivated
+        {
+            get => isBackgroundNFCScanActivated;
+            set
+            {
+                isBackgroundNFCScanActivated = value;
+                if (value)
+                {
+                    _ = Native;
+                }
+            }
+        }
+
+        private bool isBackgroundNFCScanActivated;
 
         /// <summary>
         /// Waits for the next tag (for a precision scan) until the timeout or cancellation; null
