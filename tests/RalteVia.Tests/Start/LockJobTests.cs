@@ -6,6 +6,7 @@ namespace RalteVia.Tests.Start
     /// The digital-key job from the start: the host puts the seed's Tyra lock 4001 (Elsa Ek's door)
     /// in Bluetooth range, anna logs in, opens Elsa and unlocks her door through the UI.
     /// </summary>
+    [Collection("Host")]
     public class LockJobTests
     {
         [Fact]
@@ -16,8 +17,8 @@ namespace RalteVia.Tests.Start
                 host.ReadScreen();
                 host.Send("type com.renrito.Id.UsernameInput anna");
                 host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton");
-                host.Send("tap com.renrito.Id.ClientsPage");
+                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.Send("tap com.renrito.Id.ClientsPage", "Elsa Ek");
                 Assert.Contains("(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2001]", host.Send("tap Elsa Ek"));
 
                 string devices = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");

@@ -15,6 +15,7 @@ namespace RalteVia.Tests.Start
     /// messages the backend holds for the user, opening one marks it read at the backend, and a push
     /// about a new message makes the app fetch it.
     /// </summary>
+    [Collection("Host")]
     public class MessagesJobTests
     {
         [Fact]
@@ -26,7 +27,7 @@ namespace RalteVia.Tests.Start
                 host.ReadScreen();
                 host.Send("type com.renrito.Id.UsernameInput anna");
                 host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton"));
+                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)"));
                 Assert.Contains("(CommunicationPage)", host.Send("tap com.renrito.Id.CommunicationPage"));
 
                 // The segment with the megaphone icon: the administration messages.

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
@@ -14,6 +15,7 @@ namespace RalteVia.Tests.Start
     /// The app as the README starts it: the host program (stubs/AndroidHost) with the backend
     /// stand-in, driven through standard input, on a data folder of the test's own.
     /// </summary>
+    [Collection("Host")]
     public class StartTests
     {
         [Fact]
@@ -48,11 +50,11 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("(LoginPage)", host.Send("tap Close"));
 
                 host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                string main = host.Send("tap com.renrito.Id.LoginButton");
+                string main = host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
                 Assert.Contains("(WorkshiftSelectorPage)", main);
                 Assert.Contains("[com.renrito.Id.PlannedWorkshift_7001]", main);
 
-                string clients = host.Send("tap com.renrito.Id.ClientsPage");
+                string clients = host.Send("tap com.renrito.Id.ClientsPage", "Label \"Elsa Ek\"");
                 Assert.Contains("Label \"Elsa Ek\"", clients);
             }
         }
@@ -120,6 +122,22 @@ namespace RalteVia.Tests.Start
                 this.process.StandardInput.WriteLine(command);
                 this.process.StandardInput.Flush();
                 return this.ReadScreen();
+            }
+
+            /// <summary>
+            /// Sends the command, then shows the page again until it holds the expected text: a slow
+            /// machine may print the page before the app has finished the command's work.
+            /// </summary>
+            public string Send(string command, string expected)
+            {
+                string screen = this.Send(command);
+                Stopwatch waited = Stopwatch.StartNew();
+                while (!screen.Contains(expected) && waited.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    Thread.Sleep(500);
+                    screen = this.Send("show");
+                }
+                return screen;
             }
 
             public void Dispose()

@@ -14,6 +14,7 @@ namespace RalteVia.Tests.Start
     /// her out) and logs in again; the core's timer then reports the workshift and the visit, and the
     /// backend holds them started and ended.
     /// </summary>
+    [Collection("Host")]
     public class TimeAndAttendanceJobTests
     {
         private const string ElsasTag = "04A1B2C3D4E501";
@@ -70,7 +71,7 @@ namespace RalteVia.Tests.Start
         {
             host.Send("type com.renrito.Id.UsernameInput anna");
             host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-            string main = host.Send("tap com.renrito.Id.LoginButton");
+            string main = host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
             Assert.Contains("(WorkshiftSelectorPage)", main);
             return main;
         }
