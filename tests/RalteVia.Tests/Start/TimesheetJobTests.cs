@@ -53,5 +53,38 @@ namespace RalteVia.Tests.Start
             }
         }
 
+        [Fact]
+        public async Task APersonalAssistantStartsAWorkshiftWithHerClientAndTheBackendHoldsIt()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput cecilia");
+                host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
+                Assert.Contains("[com.renrito.Id.ClientItem_Gustav-Gran]", host.Send("tap com.renrito.Id.LoginButton", "ClientItem_Gustav-Gran"));
+
+                host.Send("tap com.renrito.Id.ClientItem_Gustav-Gran");
+                Assert.Contains("(PAActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPAWorkshiftButton", "(PAActiveWorkshiftPage)"));
+
+                System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+                while (true)
+                {
+                    using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                    {
+                        JsonElement workshift = state.RootElement.GetProperty("WorkShifts").EnumerateArray().FirstOrDefault(w => w.GetProperty("ResourceId").GetString() == "1003");
+                        if (workshift.ValueKind == JsonValueKind.Object && workshift.GetProperty("ClientActivities").GetArrayLength() == 1)
+                        {
+                            Assert.Equal(JsonValueKind.Null, workshift.GetProperty("EndTime").ValueKind);
+                            Assert.Equal("2002", workshift.GetProperty("ClientActivities")[0].GetProperty("ClientId").GetString());
+                            break;
+                        }
+                        Assert.True(waited.Elapsed < TimeSpan.FromSeconds(60), "the backend holds no PA workshift for cecilia: " + state.RootElement.GetProperty("WorkShifts"));
+                    }
+                    await Task.Delay(500);
+                }
+            }
+        }
+
     }
 }
