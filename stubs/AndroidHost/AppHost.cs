@@ -45,6 +45,10 @@ namespace AndroidHost
         private readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
 
         private readonly System.Collections.Concurrent.ConcurrentQueue<string> appeared = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        private readonly System.Collections.Concurrent.ConcurrentQueue<Uri> opened = new System.Collections.Concurrent.ConcurrentQueue<Uri>();
+
+        /// <summary>The page the app last opened in another app (a sign-in page), for signin.</summary>
+        private Uri lastOpened;
 
         private Activity activity;
         private string packageName;
@@ -77,6 +81,7 @@ namespace AndroidHost
                 LongVersionCode = (long?)root.Attribute(XName.Get("versionCode", AndroidNamespace)) ?? 1
             });
             this.instrumentation.CallApplicationOnCreate(application);
+            Xamarin.Essentials.Launcher.Opened += uri => { this.lastOpened = uri; this.opened.Enqueue(uri); };
 
             Type activityType = FindLauncherActivity(root);
             Intent launch = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
@@ -141,7 +146,10 @@ namespace AndroidHost
             List<string> pages = new List<string>();
             while (this.appeared.TryDequeue(out string page))
                 pages.Add(page);
-            return pages.Count == 0 ? string.Empty : "pages shown: " + string.Join(", ", pages) + Environment.NewLine;
+            StringBuilder text = new StringBuilder();
+            while (this.opened.TryDequeue(out Uri uri))
+                text.AppendLine("app opened: " + uri);
+            return text + (pages.Count == 0 ? string.Empty : "pages shown: " + string.Join(", ", pages) + Environment.NewLine);
         }
 
         /// <summary>The page on screen now.</summary>
@@ -180,17 +188,16 @@ namespace AndroidHost
                 case "flyout":
                     return this.OnMain(this.OpenFlyout, "error: the main thread does not answer");
                 case "intent":
-                    {
-                        Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest));
-                        intent.ComponentType = this.activity.GetType();
-                        intent.Component = new ComponentName(this.packageName, this.activity.GetType().FullName);
-                        this.instrumentation.CallActivityOnNewIntent(this.activity, intent);
-                        return "intent delivered: " + rest;
-                    }
+                    return this.DeliverIntent(rest);
+                case "signin":
+                    return this.SignIn(rest);
                 case "nfc":
                     {
-                        byte[] id = Convert.FromHexString(rest.Replace(":", string.Empty).Replace("-", string.Empty));
-                        bool delivered = NfcAdapter.DeliverTag(new Tag(id, new[] { "android.nfc.tech.NfcA" }));
+                        string[] parts = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                        byte[] id = Convert.FromHexString(parts[0].Replace(":", string.Empty).Replace("-", string.Empty));
+                        bool delivered = NfcAdapter.DeliverTag(parts.Length > 1
+                            ? new Tag(id, new[] { "android.nfc.tech.NfcA", "android.nfc.tech.Ndef" }, new NdefMessage(new[] { UriRecord(parts[1]) }))
+                            : new Tag(id, new[] { "android.nfc.tech.NfcA" }));
                         return delivered ? "tag delivered" : "tag not delivered: no activity has NFC foreground dispatch on";
                     }
                 case "push":
@@ -212,6 +219,58 @@ namespace AndroidHost
                     return "resumed";
                 default:
                     return "unknown command: " + verb + Environment.NewLine + Program.Usage;
+            }
+        }
+
+        private string DeliverIntent(string uri)
+        {
+            Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri));
+            intent.ComponentType = this.activity.GetType();
+            intent.Component = new ComponentName(this.packageName, this.activity.GetType().FullName);
+            this.instrumentation.CallActivityOnNewIntent(this.activity, intent);
+            return "intent delivered: " + uri;
+        }
+
+        /// <summary>
+        /// An NFC Forum URI record (well-known type "U"), as a YubiKey sends its one-time password:
+        /// the first byte abbreviates "https://" (4) or "http://" (3).
+        /// </summary>
+        private static NdefRecord UriRecord(string uri)
+        {
+            byte code = uri.StartsWith("https://") ? (byte)4 : uri.StartsWith("http://") ? (byte)3 : (byte)0;
+            string rest = uri.Substring(code == 4 ? 8 : code == 3 ? 7 : 0);
+            return new NdefRecord(1, new[] { (byte)'U' }, new byte[0], new[] { code }.Concat(Encoding.UTF8.GetBytes(rest)).ToArray());
+        }
+
+        /// <summary>
+        /// The user at the sign-in page the app opened (in its web view on screen, else in the other app the
+        /// launcher opened): "signin [loginName]" completes it, "signin cancel" cancels it. The page's answer
+        /// sends the browser on to the app's callback, which goes back to the web view, or to the app as an intent.
+        /// </summary>
+        private string SignIn(string rest)
+        {
+            WebView webView = this.OnMain(() => this.Screen().Select(n => n.Element).OfType<WebView>().FirstOrDefault(w => w.Source is UrlWebViewSource), null);
+            string page = webView != null ? ((UrlWebViewSource)webView.Source).Url : this.lastOpened?.ToString();
+            if (page == null)
+                return "error: the app opened no sign-in page";
+            int query = page.IndexOf('?');
+            string url = rest == "cancel"
+                ? (query < 0 ? page + "/Cancel" : page.Substring(0, query) + "/Cancel" + page.Substring(query))
+                : rest.Length == 0 ? page : page + (query < 0 ? "?" : "&") + "loginName=" + Uri.EscapeDataString(rest);
+            using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }))
+            {
+                System.Net.Http.HttpResponseMessage response = client.GetAsync(url).Result;
+                string next = response.Headers.Location?.OriginalString;
+                if (next == null)
+                    return $"sign-in page answered {(int)response.StatusCode}: {response.Content.ReadAsStringAsync().Result}";
+                if (webView == null)
+                    return this.DeliverIntent(next);
+                this.OnMain(() =>
+                {
+                    ((IWebViewController)webView).SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, webView.Source, next));
+                    return true;
+                }, false);
+                return "web view goes to: " + next;
             }
         }
 

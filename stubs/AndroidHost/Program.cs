@@ -68,7 +68,7 @@ namespace AndroidHost
 
     public static class Program
     {
-        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | nfc <tagIdHex> | push <json> | sleep | resume | show | quit";
+        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | signin [loginName|cancel] | nfc <tagIdHex> [uri] | push <json> | sleep | resume | show | quit";
 
         public static int Main(string[] args)
         {

@@ -2,10 +2,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
+using DalviDex.AssistedLiving.Server.Objects;
 using DalviDex.AssistedLiving.Settings;
 using Newtonsoft.Json.Linq;
+using SharedCore.Helpers;
 using SharedCore.Settings;
+using SharedCore.Settings.Model;
 using SharedCore.Storage.BaseSQLite;
 
 namespace AndroidHost
@@ -57,6 +61,50 @@ namespace AndroidHost
             await settings.UpdateCoreSetting(SharedSettingTypes.PartnerIdentifier, string.Empty);
             await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LegacyModeActivated, true);
             await BaseSettingsHelpers.GenerateNewToken(settings);
+
+            // Cached last, as the registration caches the app settings it downloaded (the login method among them).
+            await StoreAppSettings(settings, await DownloadAppSettings(backendUrl, (string)backend["ApiKey"], (string)device["AppToken"], deviceId));
+        }
+
+        /// <summary>The device's app settings as the backend answers them (GET /App/Settings), as the registration downloads them.</summary>
+        private static async Task<JsonSettings> DownloadAppSettings(string backendUrl, string apiKey, string appToken, string deviceId)
+        {
+            using HttpClient client = new HttpClient();
+            using HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, $"{backendUrl}/AssistedLiving/V1/App/Settings?deviceId={Uri.EscapeDataString(deviceId)}");
+            request.Headers.Add("Api-Key", apiKey);
+            request.Headers.Add("App-Token", appToken);
+            try
+            {
+                using HttpResponseMessage response = await client.SendAsync(request);
+                string json = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                    throw new IOException($"The backend gives device {deviceId} no app settings: {(int)response.StatusCode} {json}");
+                return JObject.Parse(json)["Settings"].ToObject<JsonSettings>();
+            }
+            catch (HttpRequestException e)
+            {
+                throw new IOException($"The backend at {backendUrl} does not answer for the app settings: {e.Message}");
+            }
+        }
+
+        /// <summary>Stores the app settings as AssistedLivingSyncManager.StoreSettings does.</summary>
+        private static async Task StoreAppSettings(SettingsManager settings, JsonSettings app)
+        {
+            await settings.UpdateCoreSetting(SharedSettingTypes.InitiateSamlSsoUrl, app.InitiateSamlSsoUrl);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.DefaultTab, app.DefaultTab switch { 1 => DefaultClientsTab.SearchLock, 2 => DefaultClientsTab.VisitedClients, _ => DefaultClientsTab.Clients });
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LoginMethodType, app.LoginMethod.ToString().ParseEnum(LoginMethod.Basic));
+            await settings.UpdateCoreSetting(SharedSettingTypes.LoginNameCharactersType, app.LoginNameCharacters.ParseEnum(LoginNameCharacters.Alphanumeric));
+            await settings.UpdateCoreSetting(SharedSettingTypes.PasswordCharactersType, app.PasswordCharacters.ParseEnum(PasswordCharacters.Alphanumeric));
+            await settings.UpdateCoreSetting(SharedSettingTypes.AutoLogoutDelay, TimeSpan.FromHours(app.AutoLogoutDelay));
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.CacheDuration, app.CacheDuration == 0 ? 10080 : app.CacheDuration);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LockScreenDelay, app.LockScreenDelay);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.UpdateHourStart, app.RefreshDataFromHour);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.UpdateHourRandomDelay, app.RefreshDataRandomDelay);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.RequireAutomaticTimeAndTimeZone, app.RequireAutomaticTimeAndTimeZone);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.ServerTimeZoneInfoId, app.ServerTimeZoneInfoId);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LighthouseServerUrl, app.UrlToLogServer);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LighthouseLogLevel, app.LogLevel);
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LighthouseEnabled, app.LogLevel > 0);
         }
     }
 }

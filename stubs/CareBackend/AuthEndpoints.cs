@@ -138,7 +138,7 @@ namespace CareBackend
                 lock (S().Gate)
                 {
                     var settings = new Dictionary<string, object>();
-                    foreach (var pair in S().Settings.AppSettings)
+                    foreach (var pair in S().Settings.AppSettings.Concat(caller.Device.AppSettings))
                     {
                         settings[pair.Key] = pair.Value.ValueKind == JsonValueKind.String ? pair.Value.GetString().Replace("{root}", root) : pair.Value;
                     }
@@ -266,7 +266,8 @@ namespace CareBackend
                             return Refused("The card holder is not a resource of this phone's organizations");
                         }
                         session.Status = "Used";
-                        return Api.Ok(StartSession(caller.Device, resource, kind, true));
+                        // The card app's re-login of the signed-in user (the app keeps its session) renews the session the phone holds.
+                        return Api.Ok(StartSession(caller.Device, resource, kind, true, ctx.Request.Headers["Session-Token"].FirstOrDefault()));
                     }
                 });
             }
@@ -408,24 +409,33 @@ namespace CareBackend
         }
 
         /// <summary>Opens a session of the resource on the phone and answers like JsonLoginResponse (plus ResourceId for the sign-in services).</summary>
-        private static object StartSession(Device device, Resource resource, string method, bool withResourceId)
+        /// <remarks>A live session of the same resource on the phone, named by <paramref name="heldToken"/>, is kept and renewed instead.</remarks>
+        private static object StartSession(Device device, Resource resource, string method, bool withResourceId, string heldToken = null)
         {
             DateTime now = DateTime.UtcNow;
-            var session = new Session
+            Session session = Api.State.ActiveSession(heldToken ?? string.Empty, now);
+            if (session != null && session.DeviceId == device.Id && session.ResourceId == resource.Id)
             {
-                Token = Secrets.NewToken(),
-                ResourceId = resource.Id,
-                DeviceId = device.Id,
-                Method = method,
-                CreatedAt = now,
-                ExpiresAt = now.AddMinutes(Api.State.Settings.SessionLifetimeMinutes),
-            };
-            // A phone holds one session at a time: a new login ends the one before.
-            foreach (Session old in Api.State.Sessions.Where(s => s.DeviceId == device.Id && s.EndedAt == null))
-            {
-                old.EndedAt = now;
+                session.ExpiresAt = now.AddMinutes(Api.State.Settings.SessionLifetimeMinutes);
             }
-            Api.State.Sessions.Add(session);
+            else
+            {
+                session = new Session
+                {
+                    Token = Secrets.NewToken(),
+                    ResourceId = resource.Id,
+                    DeviceId = device.Id,
+                    Method = method,
+                    CreatedAt = now,
+                    ExpiresAt = now.AddMinutes(Api.State.Settings.SessionLifetimeMinutes),
+                };
+                // A phone holds one session at a time: a new login ends the one before.
+                foreach (Session old in Api.State.Sessions.Where(s => s.DeviceId == device.Id && s.EndedAt == null))
+                {
+                    old.EndedAt = now;
+                }
+                Api.State.Sessions.Add(session);
+            }
             var answer = new Dictionary<string, object>
             {
                 ["Session-Token"] = session.Token,

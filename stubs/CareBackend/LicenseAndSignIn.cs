@@ -1,4 +1,4 @@
-// Stands in for the licence server (it always refuses) and for the sign-in services the app sends people to: SITHS, SAML identity provider, BankID.
+// Stands in for the licence server (it always refuses) and for the sign-in services the app sends people to: SITHS (the card app), SAML identity provider, BankID.
 using System;
 using System.Linq;
 using System.Net;
@@ -50,7 +50,8 @@ namespace CareBackend
                 return Api.Error(403, "LicenseRefused", "The licence server refuses: no licence can be activated for this key.");
             });
 
-            // SITHS: the card reader app the phone opens (RedirectUrl). Opening it signs the card holder in and returns to the app.
+            // SITHS: the card reader app the phone opens (RedirectUrl). Signing in there approves the card holder (a resource id or
+            // login name, else the default one) and returns to the app's callback, which it sent encoded as a query value.
             routes.Root.MapGet("/SignIn/Siths/{id}", (HttpContext ctx, string id) =>
             {
                 lock (S.Gate)
@@ -59,18 +60,29 @@ namespace CareBackend
                     if (session == null) return Api.NotFound("Unknown SITHS session " + id);
                     if (session.Status != "Pending") return Api.Conflict($"The SITHS session is {session.Status.ToLowerInvariant()}");
                     string resourceId = ctx.Query("resourceId");
+                    string loginName = ctx.Query("loginName");
+                    if (!string.IsNullOrEmpty(loginName)) resourceId = S.Resources.FirstOrDefault(r => string.Equals(r.LoginName, loginName, StringComparison.OrdinalIgnoreCase))?.Id ?? loginName;
                     if (string.IsNullOrEmpty(resourceId)) resourceId = S.Settings.SignIn.SithsResourceId;
                     if (S.Resource(resourceId) == null) return Api.Invalid("Unknown card holder " + resourceId);
                     session.ResourceId = resourceId;
                     session.Status = "Approved";
-                    return Results.Redirect(session.CallbackUrl);
+                    return Results.Redirect(WebUtility.UrlDecode(session.CallbackUrl));
                 }
             });
 
-            routes.Root.MapGet("/SignIn/Siths/{id}/Cancel", (string id) => Cancel(id, "Siths"));
+            // Cancelling in the card app also returns to the app, whose login then finds the session cancelled.
+            routes.Root.MapGet("/SignIn/Siths/{id}/Cancel", (string id) =>
+            {
+                lock (S.Gate)
+                {
+                    SignInSession session = Current(id, "Siths");
+                    IResult cancelled = Cancel(id, "Siths");
+                    return session?.Status == "Cancelled" ? Results.Redirect(WebUtility.UrlDecode(session.CallbackUrl)) : cancelled;
+                }
+            });
 
-            // SAML identity provider: InitiateSamlSsoUrl. It signs the user in and hands the app a SAML token
-            // through its own scheme; the token is good for one /Login/Saml.
+            // SAML identity provider: InitiateSamlSsoUrl, with the app's callbackUrl. It signs the user in and sends the browser
+            // to the callback with a samlToken added; the token is good for one /Login/Saml.
             routes.Root.MapMethods("/SignIn/Saml", new[] { "GET", "POST" }, async (HttpContext ctx) =>
             {
                 string loginName = ctx.Query("loginName");
@@ -78,7 +90,8 @@ namespace CareBackend
                 {
                     loginName = (await ctx.Request.ReadFormAsync())["loginName"].FirstOrDefault() ?? string.Empty;
                 }
-                string scheme = ctx.Query("scheme");
+                string callbackUrl = ctx.Query("callbackUrl");
+                if (string.IsNullOrEmpty(callbackUrl)) return Api.Invalid("callbackUrl is required");
                 lock (S.Gate)
                 {
                     Resource resource = string.IsNullOrEmpty(loginName)
@@ -87,9 +100,13 @@ namespace CareBackend
                     if (resource == null) return Api.Error(401, "Unauthorized", "The identity provider does not know this user");
                     var assertion = new SignInSession { Id = Secrets.NewToken(), Kind = "Saml", ResourceId = resource.Id, Status = "Approved", CreatedAt = DateTime.UtcNow };
                     S.SignInSessions.Add(assertion);
-                    return Results.Redirect($"{(string.IsNullOrEmpty(scheme) ? "dalvidex" : scheme)}://saml?token={WebUtility.UrlEncode(assertion.Id)}");
+                    return Results.Redirect($"{callbackUrl}{(callbackUrl.Contains('?') ? "&" : "?")}samlToken={WebUtility.UrlEncode(assertion.Id)}");
                 }
             });
+
+            // The user cancels at the identity provider: back to the callback without a token.
+            routes.Root.MapMethods("/SignIn/Saml/Cancel", new[] { "GET", "POST" }, (HttpContext ctx) =>
+                string.IsNullOrEmpty(ctx.Query("callbackUrl")) ? Api.Invalid("callbackUrl is required") : Results.Redirect(ctx.Query("callbackUrl")));
 
             // BankID: the signer approves or cancels in the BankID app (also approved after a delay, see SignInSettings).
             routes.Root.MapMethods("/SignIn/BankID/{id}/Approve", new[] { "GET", "POST" }, (string id) =>

@@ -145,6 +145,8 @@ namespace CareBackend
         public int? PushPlatform { get; set; }
         public string RegistrationIdentifier { get; set; } = string.Empty;
         public List<string> UsedNonces { get; set; } = new List<string>();
+        /// <summary>The app settings this device gets over the backend's (e.g. its own LoginMethod).</summary>
+        public Dictionary<string, JsonElement> AppSettings { get; set; } = new Dictionary<string, JsonElement>();
     }
 
     public class RoleType
