@@ -13,6 +13,7 @@ namespace SharedResources.AutomationIds.QuabeLio
         public string AddressOption => "com.renrito.Id.AddressOption{0}";
         public string HomeAddress => "com.renrito.Id.HomeAddress_{0}";
         public string PhoneOption => "com.renrito.Id.PhoneOption{0}";
+        public string PageOptions => "com.renrito.Id.PlannedClientActivityPageOptions";
         public string DeclineVisitOption => "com.renrito.Id.DeclineVisitOption";
         public string LockAppOption => "com.renrito.Id.LockAppOption";
         /// <summary>

@@ -326,7 +326,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 
         internal async Task<Boolean> RemovePerformedSpecifiedTimeById(string id)
         {
-            return await storage.RemoveObjectById<SQLitePerformedSpecifiedTime>(id);
+            return await storage.RemoveObjectById<SQLitePerformedSpecifiedTime, Model.PerformedSpecifiedTime>(id);
         }
 
 
@@ -380,7 +380,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 
         internal async Task<bool> RemovePlannedWorkshiftById(string plannedWorkshiftId)
         {
-            return await storage.RemoveObjectById<SQLitePlannedWorkshift>(plannedWorkshiftId);
+            return await storage.RemoveObjectById<SQLitePlannedWorkshift, Model.PlannedWorkshift>(plannedWorkshiftId);
         }
 
         #endregion
@@ -412,7 +412,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 
         internal async Task<bool> RemovePlannedClientActivityById(string id)
         {
-            return await storage.RemoveObjectById<SQLitePlannedClientActivity>(id);
+            return await storage.RemoveObjectById<SQLitePlannedClientActivity, Model.PlannedClientActivity>(id);
         }
 
         #endregion
@@ -445,7 +445,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
 
         internal async Task<bool> RemovePlannedResourceActivityById(string id)
         {
-            return await storage.RemoveObjectById<SQLitePlannedResourceActivity>(id);
+            return await storage.RemoveObjectById<SQLitePlannedResourceActivity, Model.PlannedResourceActivity>(id);
         }
 
         #endregion

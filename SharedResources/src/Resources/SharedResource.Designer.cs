@@ -2221,6 +2221,15 @@ namespace SharedResources.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cancel visit.
+        /// </summary>
+        public static string TextCancelVisit {
+            get {
+                return ResourceManager.GetString("TextCancelVisit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Checking for app updates....
         /// </summary>
         public static string TextCheckingForAppUpdates {
@@ -2631,6 +2640,15 @@ namespace SharedResources.Resources {
         public static string TextCurrentPassword {
             get {
                 return ResourceManager.GetString("TextCurrentPassword", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Decline visit.
+        /// </summary>
+        public static string TextDeclineVisit {
+            get {
+                return ResourceManager.GetString("TextDeclineVisit", resourceCulture);
             }
         }
         

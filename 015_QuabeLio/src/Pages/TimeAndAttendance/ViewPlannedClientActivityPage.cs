@@ -373,9 +373,11 @@ namespace QuabeLio.Pages.TimeAndAttendance
             {
                 IconImageSource = SharedControls.LoadIconAsSource("\ue935", SharedStyles.NavigationBarContentColor),
                 Command = ViewModel.PageOptionsCommand,
+                Text = AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.PageOptions,
                 Order = ToolbarItemOrder.Primary,
                 Parent = this
             };
+            pageOptionsItem.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.PageOptions);
             pageOptionsItem.SetBinding(BindableToolbarItem.IsVisibleProperty, nameof(ViewModel.ShowPageOptions));
             ToolbarItems.Add(pageOptionsItem);
         }

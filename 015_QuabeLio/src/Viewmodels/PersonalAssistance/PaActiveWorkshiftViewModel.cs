@@ -414,10 +414,12 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
                     EndTime = TimeManager.GetTimeLocal().Add(new TimeSpan(1, 0, 0))
                 };
 
-                // The new interval is checked against the breaks currently held in BreakItems.
-                await CheckTimeAndDate(new TimeInterval { StartTime = saveBreakReq.StartTime.Value, EndTime = saveBreakReq.EndTime.Value });
-
-                await core.ProcessRequest<SaveBreakRequest, SaveBreakResponse>(saveBreakReq);
+                // The new interval is checked against the breaks currently held in BreakItems; an
+                // overlapping one is not saved.
+                if (await CheckTimeAndDate(new TimeInterval { StartTime = saveBreakReq.StartTime.Value, EndTime = saveBreakReq.EndTime.Value }))
+                {
+                    await core.ProcessRequest<SaveBreakRequest, SaveBreakResponse>(saveBreakReq);
+                }
             }
             catch (Exception e)
             {

@@ -2,9 +2,16 @@ using System;
 using System.Threading.Tasks;
 using SharedCore.Helpers;
 using SharedCore.Logging;
+using SharedResources.AutomationIds;
+using SharedResources.Resources;
+using SharedUI.Controls.InformationSegments;
+using SharedUI.Helpers;
 using SharedUI.Navigation;
+using SharedUI.Popup;
 using Xamarin.Forms;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
+using DalviDex.AssistedLiving.TimeAndAttendance.Request;
+using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using TellaRen;
 using QuabeLio.Helpers;
 
@@ -34,6 +41,61 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             await base.OnIsBusyChanged();
 
             EndClientActivityCommand.ChangeCanExecute();
+        }
+
+        /// <summary>
+        /// A running visit can also be declined or cancelled, besides the lock option.
+        /// </summary>
+        protected override void SetupPageOptions(ActionsheetPopupPage actionsheet)
+        {
+            base.SetupPageOptions(actionsheet);
+
+            var declineOption = new ActionsheetSegment(SharedResource.TextDeclineVisit, OnDeclineClientActivity);
+            declineOption.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.DeclineVisitOption);
+            actionsheet.AddSegment(declineOption);
+
+            var cancelOption = new ActionsheetSegment(SharedResource.TextCancelVisit, OnCancelClientActivity);
+            cancelOption.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.BaseClientActivityPage.CancelVisitOption);
+            actionsheet.AddSegment(cancelOption);
+        }
+
+        /// <summary>
+        /// The helper declines the visit and pops this page; it shows its own errors.
+        /// </summary>
+        private async Task OnDeclineClientActivity()
+        {
+            Logger.Info(DEBUG_TAG, "User selected decline client activity");
+            await new ActivityOperationHelper(navigation, core, coreToken, Client, ActivityOperation.Decline).ProcessActivity();
+        }
+
+        /// <summary>
+        /// The visit is marked deleted (a planned one goes back to planned) and the app returns to
+        /// the root page.
+        /// </summary>
+        private async Task OnCancelClientActivity()
+        {
+            IsBusy = true;
+
+            Logger.Info(DEBUG_TAG, "User selected cancel client activity");
+
+            try
+            {
+                await core.ProcessRequest<CancelClientActivityRequest, CancelActivityResponse>(new CancelClientActivityRequest
+                {
+                    Token = coreToken,
+                    ClientActivityId = ClientActivity.ObjectId
+                });
+                await navigation.PopToRootAsync();
+            }
+            catch (Exception e)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when cancelling client activity. Exception: {e}", e);
+                await navigation.ShowErrorAlert(e);
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>

@@ -382,6 +382,11 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 actionsheet.AddSegment(lockAppOption);
             }
 
+            // The helper starts the planned visit and declines it at once.
+            var declineOption = new ActionsheetSegment(SharedResource.TextDeclineVisit, () => new ActivityOperationHelper(navigation, core, coreToken, Client, ActivityOperation.Decline, PlannedActivity.ObjectId).ProcessActivity());
+            declineOption.SetAutomationId(AutomationIds.HomeCare.TimeAndAttendance.ViewPlannedClientActivityPage.DeclineVisitOption);
+            actionsheet.AddSegment(declineOption);
+
             await navigation.PushActionsheetAsync(actionsheet);
 
             IsBusy = false;

@@ -138,6 +138,9 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Updated, string.Empty, this.OnPlannedWorkshiftChanged);
             core.TimeAndAttendance.Model.EventManager.ListenFor<PlannedWorkshift>(this, EventManager.EventType.Deleted, string.Empty, this.OnPlannedWorkshiftRemoved);
 
+            // A sync empties the cache without per-row events, so its end rebuilds both lists.
+            core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted += this.Init;
+
             // Only affects the empty-state message, so the handler acts only when both lists are
             // empty.
             this.core.ConnectionStatus.InternetConnectionChanged += this.ConnectionStatus_InternetConnectionChanged;
@@ -232,6 +235,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Updated, string.Empty);
             this.core.TimeAndAttendance.Model.EventManager.StopListen<PlannedWorkshift>(this, EventManager.EventType.Deleted, string.Empty);
 
+            this.core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted -= this.Init;
             this.core.ConnectionStatus.InternetConnectionChanged -= this.ConnectionStatus_InternetConnectionChanged;
 
             this.OnUnplannedWorkshiftStarted = null;

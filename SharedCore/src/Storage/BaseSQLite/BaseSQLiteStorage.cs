@@ -502,7 +502,8 @@ namespace SharedCore.Storage.BaseSQLite
 
         /// <summary>
         /// Makes the table hold exactly the given list: stored rows that are not in the list are
-        /// deleted, the others stored. A null list changes nothing.
+        /// deleted, the others stored. Mapping rows have no id to match, so they are only added:
+        /// their callers remove the stale ones. A null list changes nothing.
         /// </summary>
         public async Task<bool> StoreObjectListWithOptionalDelete<S, M>(IEnumerable<M> models) where S : SQLiteBaseObject, new() where M : class, new()
         {
@@ -531,10 +532,6 @@ namespace SharedCore.Storage.BaseSQLite
                                 removed.Add(id);
                             }
                         }
-                    }
-                    else
-                    {
-                        c.DeleteAll<S>();
                     }
 
                     foreach (S row in rows)
@@ -663,9 +660,14 @@ namespace SharedCore.Storage.BaseSQLite
             return mapping.Columns.Where(col => !col.IsPK).All(col => Equals(col.GetValue(a), col.GetValue(b)));
         }
 
-        public Task<bool> RemoveObjectById<S>(string objectId) where S : SQLiteBaseObject, new()
+        public async Task<bool> RemoveObjectById<S, M>(string objectId) where S : SQLiteBaseObject, new() where M : class, new()
         {
-            return DeleteObjectById<S>(objectId);
+            bool removed = await DeleteObjectById<S>(objectId);
+            if (removed)
+            {
+                Notify(typeof(M), EventType.Deleted, objectId);
+            }
+            return removed;
         }
 
         public Task<bool> DeleteObjectById<S>(string objectId) where S : SQLiteBaseObject, new()

@@ -43,7 +43,7 @@ namespace SharedCore.Storage.BaseSQLite
         Task<M> FindAndRemoveObject<S, M>(Expression<Func<S, bool>> predicate) where S : SQLiteBaseObject, new() where M : class, new();
         Task<List<M>> FindAndRemoveObjects<S, M>(Expression<Func<S, bool>> predicate) where S : SQLiteBaseObject, new() where M : class, new();
         Task<bool> RemoveObject<S, M>(M model) where S : SQLiteBaseObject, new() where M : class, new();
-        Task<bool> RemoveObjectById<S>(string objectId) where S : SQLiteBaseObject, new();
+        Task<bool> RemoveObjectById<S, M>(string objectId) where S : SQLiteBaseObject, new() where M : class, new();
         Task<bool> DeleteObjectById<S>(string objectId) where S : SQLiteBaseObject, new();
         Task<int> RemoveObjectsByColumnValue<S>(string columnName, object value) where S : SQLiteBaseObject, new();
         Task<int> DeleteObjectsWhere<S>(Expression<Func<S, bool>> predicate) where S : SQLiteBaseObject, new();

@@ -31,24 +31,24 @@ namespace QuabeLio.CustomControls.Repeaters.ServiceRepeaters
             grid.ToggleSwitch.SetAutomationBinding("TestAutomationId");
             grid.ToggleSwitch.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.ToggleVisible));
             grid.ToggleSwitch.SetBinding(Switch.IsToggledProperty, nameof(ServiceItem.IsToggled));
-            grid.ToggleSwitch.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
+            grid.ToggleSwitch.SetBinding(VisualElement.IsEnabledProperty, nameof(ServiceItem.AllowEdit));
 
-            grid.QuantityPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
+            grid.QuantityPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.QuantityPicker.SetAutomationBinding("QuantityPickerTestAutomationId");
             grid.QuantityPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.QuantityEnabled));
 
             // Hours and minutes have no visibility binding of their own; TimeSelectorLayout below
             // shows or hides both together.
-            grid.HoursPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
+            grid.HoursPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.HoursPicker.SetAutomationBinding("HoursPickerTestAutomationId");
 
-            grid.MinutesPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
+            grid.MinutesPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.MinutesPicker.SetAutomationBinding("MinutesPickerTestAutomationId");
 
             grid.TimeSelectorLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.TimeEnabled));
             // The status picker is shown only while the item is toggled on.
             grid.ServiceStatusPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(ServiceItem.IsToggled));
-            grid.ServiceStatusPicker.SetBinding(IsEnabledProperty, nameof(ServiceItem.AllowEdit));
+            grid.ServiceStatusPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(ServiceItem.AllowEdit));
             grid.ServiceStatusPicker.SetAutomationBinding("ServiceStatusPickerTestAutomationId");
 
             // Each picker's SelectedIndex is the stored value: quantity index 3 means quantity 3.

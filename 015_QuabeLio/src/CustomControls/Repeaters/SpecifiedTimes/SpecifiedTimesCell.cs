@@ -28,14 +28,14 @@ namespace QuabeLio.CustomControls.Repeaters.SpecifiedTimes
             grid.ToggleSwitch.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.ToggleVisible));
             grid.ToggleSwitch.SetBinding(Switch.IsToggledProperty, nameof(SpecifiedTimesItem.IsToggled));
             grid.ToggleSwitch.SetAutomationBinding("TestAutomationId");
-            grid.ToggleSwitch.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
+            grid.ToggleSwitch.SetBinding(VisualElement.IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
 
             grid.HoursPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
             grid.HoursPicker.SetAutomationBinding("HoursPickerTestAutomationId");
-            grid.HoursPicker.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
+            grid.HoursPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
 
             grid.MinutesPicker.SetBinding(VisualElement.IsVisibleProperty, nameof(SpecifiedTimesItem.TimeEnabled));
-            grid.MinutesPicker.SetBinding(IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
+            grid.MinutesPicker.SetBinding(VisualElement.IsEnabledProperty, nameof(SpecifiedTimesItem.AllowEdit));
             grid.MinutesPicker.SetAutomationBinding("MinutesPickerTestAutomationId");
 
             // The picker index is the value itself: index 7 means 07 hours, and Minutes index 30
