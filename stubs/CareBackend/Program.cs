@@ -108,6 +108,15 @@ namespace CareBackend
                 }
             });
 
+            // For tests and the host: the office deletes a planned workshift; the phone learns of it by a push or its next sync.
+            app.MapDelete("/Admin/PlannedWorkshifts/{id}", (string id) =>
+            {
+                lock (Api.State.Gate)
+                {
+                    return Api.State.PlannedWorkshifts.RemoveAll(p => p.Id == id) > 0 ? Api.Ok(new { Deleted = id }) : Api.NotFound("Unknown planned workshift " + id);
+                }
+            });
+
             // --parent-pid: the stand-in ends with the process that started it, also when that one is killed.
             if (int.TryParse(builder.Configuration["parent-pid"], out int parentId))
             {

@@ -217,6 +217,10 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // Runs even when planned shifts are off, so the empty-state text is set before the
             // view first shows.
             await this.UpdateNoWorkshiftValues();
+
+            // Init runs again at the end of a sync, when the view is bound already.
+            this.OnPropertyChanged(nameof(this.ShowTodaysWorkshifts));
+            this.OnPropertyChanged(nameof(this.ShowFutureWorkshifts));
         }
 
         /// <summary>
