@@ -18,12 +18,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
     {
         /// <summary>
         /// Filters the given collection in place, keeping only locations mapped to at least one
-        /// group of the current user. Does nothing when restricted resources are off.
+        /// group of the current user. Does nothing when restricted resources are supported (no groups are synced then).
         /// </summary>
         protected async Task RemoveUnauthorizedLocations(LocationCollection locations)
         {
-            // Skip the filter if restricted resources are not supported
-            if (Core.Settings.GetCoreSetting<bool>(AssistedLivingSettingTypes.RestrictedResourcesSupported) == false)
+            // Skip the filter if restricted resources are supported
+            if (Core.Settings.GetCoreSetting<bool>(AssistedLivingSettingTypes.RestrictedResourcesSupported))
             {
                 return;
             }
