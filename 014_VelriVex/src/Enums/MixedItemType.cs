@@ -36,22 +36,6 @@ namespace VelriVex.Enums
         /// <summary>
         /// Lock found nearby that is not known yet
         /// </summary>
-        NewLock,
-        /// <summary>
-        /// Lock of a resident
-        /// </summary>
-        ResidentialLock,
-        /// <summary>
-        /// Lock identified in the search
-        /// </summary>
-        IdentifiedLock,
-        /// <summary>
-        /// Access group
-        /// </summary>
-        AccessGroup,
-        /// <summary>
-        /// Lockbox
-        /// </summary>
-        Lockbox
+        NewLock
     }
 }

@@ -78,7 +78,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     }
                     await OpenClientDetailPage(client);
                 }
-                else if (item.ItemType == MixedItemType.AccessGroup)
+                else if (item.ItemType == MixedItemType.Location)
                 {
                     Location location = await VelriVex.Helpers.Common.FindLocationByLocationId(core, coreToken, item.Id);
                     if (location == null)
@@ -96,7 +96,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     await page.InitializePage();
                     await navigation.PushAsync(page);
                 }
-                else if (item.ItemType == MixedItemType.Lockbox)
+                else if (item.ItemType == MixedItemType.MedicineCabinet)
                 {
                     DalviDex.AssistedLiving.Model.ClientCollection clients = await VelriVex.Helpers.Common.FindClientsByMedicineCabinetId(core, coreToken, item.Id);
                     // A medicine cabinet may belong to several clients, and only the first one is

@@ -57,7 +57,7 @@ namespace QuabeLio.Viewmodels.Locksmith {
                             ItemType = MixedItemType.KeySafe,
                         });
                     }
-                } else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.ClientLock) {
+                } else if(lockObject.Category == DalviDex.AssistedLiving.DigitalKey.Model.LockCategoryType.LocationLock) {
                     DalviDex.AssistedLiving.DigitalKey.Model.LocationCollection? locations =
                         await Common.FindLocationsForLock(core, coreToken, lockObject.ObjectId);
                     // A lock with no locations adds no row at all, so it does not appear in the
@@ -75,7 +75,7 @@ namespace QuabeLio.Viewmodels.Locksmith {
                         }
                     }
                 } else {
-                    // Lock categories other than key safe and plain lock fall back to the base
+                    // Lock categories other than key safe and location lock fall back to the base
                     // handling.
                     await base.OnLockFound(e);
                 }
@@ -105,12 +105,12 @@ namespace QuabeLio.Viewmodels.Locksmith {
                 DalviDex.AssistedLiving.DigitalKey.Model.Lock? lockSmithLockFoundInfo = null!;
                 string objectHolderId = string.Empty;
                 switch(mixedItem.ItemType) {
-                    // For these row types the row id names the holder (location or key safe) that
-                    // is passed to the detail page.
-                    case MixedItemType.ResidentialLock:
+                    // For these row types the row id names the holder (client, location, key safe or
+                    // medicine cabinet) that is passed to the detail page.
+                    case MixedItemType.Client:
                     case MixedItemType.Lock:
                     case MixedItemType.KeySafe:
-                    case MixedItemType.IdentifiedLock:
+                    case MixedItemType.MedicineCabinet:
                         objectHolderId = mixedItem.Id;
                         break;
                     // Disconnected locks have no holder, so the detail page gets an empty holder
