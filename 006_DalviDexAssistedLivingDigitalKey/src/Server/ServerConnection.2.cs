@@ -140,9 +140,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 			}
 			else if (report is LockBlacklistInstalledVersionLockReport lockBlacklistInstalledVersionReport)
 			{
-				// DidUpdateLock picks the request body type, and both outcomes call
-				// PutBlacklistUpdated with the same lock id and blacklist id. Blacklist bodies are
-				// mapped from the base report and carry no client ids.
+				// DidUpdateLock picks the request body type and the endpoint (PutBlacklistUpdated or
+				// PutBlacklistAlreadyUpdated). Blacklist bodies are mapped from the base report and
+				// carry no client ids.
 				if (lockBlacklistInstalledVersionReport.DidUpdateLock)
 				{
 					// The source passed here is the base report rather than the typed variable.
@@ -161,7 +161,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 					var container = JsonConvert.SerializeObject(unconvertedBlacklistAlreadyUpdatedReport);
 
 					HttpResponseMessage httpResponseMessageBlacklistUpdated;
-					httpResponseMessageBlacklistUpdated = await ServerApi.PutBlacklistUpdated(report.LockId, lockBlacklistInstalledVersionReport.BlacklistId, container);
+					httpResponseMessageBlacklistUpdated = await ServerApi.PutBlacklistAlreadyUpdated(report.LockId, lockBlacklistInstalledVersionReport.BlacklistId, container);
 					httpResult = httpResponseMessageBlacklistUpdated.StatusCode;
 				}
 
