@@ -184,7 +184,8 @@ namespace CareBackend
                 lock (S.Gate)
                 {
                     List<string> scope = ClientEndpoints.Scope(ctx);
-                    return Api.Ok(new { Locks = S.Locks.Where(l => InScope(l, scope) && l.BatteryStatus == status).Select(BatteryJson) });
+                    // The locks at that status or worse, as the phone compares them with its own.
+                    return Api.Ok(new { Locks = S.Locks.Where(l => InScope(l, scope) && l.BatteryStatus >= status).Select(BatteryJson) });
                 }
             });
 

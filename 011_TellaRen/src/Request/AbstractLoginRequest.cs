@@ -251,7 +251,7 @@ namespace TellaRen.Request
 			if (EnableOnlineFunctionallityDuringLogin)
 			{
 				UpdateStatus(SharedResource.TextDownloadingLockStatus);
-				var updateLockBatteryStatusRequest = new UpdateLockBatteryStatusRequest { BatteryStatusToCheckFor = BatteryStatus.Normal };
+				var updateLockBatteryStatusRequest = new UpdateLockBatteryStatusRequest { BatteryStatusToCheckFor = BatteryStatus.Critical };
 				updateLockBatteryStatusRequest.SetExecutingCore(Core);
 				await updateLockBatteryStatusRequest.Process();
 
