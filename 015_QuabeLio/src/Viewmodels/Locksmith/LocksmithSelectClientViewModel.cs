@@ -168,6 +168,8 @@ namespace QuabeLio.Viewmodels.Locksmith
                     ClientId = int.Parse(SelectedClientItem.Client.ObjectId)
                 });
 
+                // The picker is a modal page: it is closed first, then the detail page under it.
+                await navigation.PopModalAsync();
                 await navigation.PopToRootAsync();
             }
             catch (AssistedLivingException ex)

@@ -11,7 +11,7 @@ namespace QuabeLio.Viewmodels.Locksmith
     {
         /// <summary>
         /// Connects the lock to the chosen location, as LocksmithSelectClientViewModel.SelectClient
-        /// does for a client: back to the root on success, the error page otherwise.
+        /// does for a client: the picker closed and back to the root on success, the error page otherwise.
         /// </summary>
         async Task SelectLocation()
         {
@@ -24,6 +24,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                     LocationId = int.Parse(SelectedLocationItem.Item.ObjectId)
                 });
 
+                await navigation.PopModalAsync();
                 await navigation.PopToRootAsync();
             }
             catch (Exception ex)

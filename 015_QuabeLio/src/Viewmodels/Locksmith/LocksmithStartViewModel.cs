@@ -66,6 +66,9 @@ namespace QuabeLio.Viewmodels.Locksmith
         {
             await base.Init();
 
+            core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted += Cache_OnCacheSynchronizeCompleted;
+            core.DigitalKeyManager.Model.EventManager.ListenFor<Lock>(this, EventType.Updated, string.Empty, OnLockUpdated, true);
+
             await LoadDisconnectedLocks();
         }
 
@@ -73,9 +76,10 @@ namespace QuabeLio.Viewmodels.Locksmith
         {
             base.Dispose(disposing);
 
-            // The handler is detached on dispose so that a later cache sync does not reload into a
-            // disposed view model.
+            // The handlers are detached on dispose so that a later cache sync or lock update does not
+            // reload into a disposed view model.
             core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted -= Cache_OnCacheSynchronizeCompleted;
+            core.DigitalKeyManager.Model.EventManager.StopListen<Lock>(this, EventType.Updated, string.Empty);
         }
 
         private async Task LoadDisconnectedLocks()
