@@ -94,18 +94,18 @@ namespace QuabeLio.Viewmodels.Locksmith
         {
             await base.Init();
 
-            // The current workspace's active schedules decide whether this screen may be used. Two
-            // of the results abort Init with an exception.
+            // The current workspace's active schedules decide whether this screen may be used. The
+            // two denied results abort Init with an exception.
             var state = await core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
 
-            if (state == LockAccessScheduleState.Granted)
+            if (state == LockAccessScheduleState.DeniedAccordningToSchedule)
             {
                 throw new DigitalKeyException(DigitalKeyErrorCode.MissingAccessByLockAccessSchedule);
             }
 
-            if (state == LockAccessScheduleState.DeniedAccordningToSchedule)
+            if (state == LockAccessScheduleState.DeniedUnableToVerifyTime)
             {
-                throw new DigitalKeyException(DigitalKeyErrorCode.LockOperationPermissionMissing);
+                throw new DigitalKeyException(DigitalKeyErrorCode.MissingAccessByLockAccessScheduleTimeValidationFailed);
             }
         }
 
