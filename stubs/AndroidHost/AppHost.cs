@@ -403,6 +403,7 @@ namespace AndroidHost
             public string Line;
             public Element Element;
             public string AutomationId;
+            public string Name;
             public string Text;
             public Func<string> Tap;
             public Func<string, string> TypeInto;
@@ -548,16 +549,20 @@ namespace AndroidHost
             (string kind, string text) = Describe(element);
             bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             int childDepth = depth;
-            if (!(element is Page) && (kind != null || !string.IsNullOrEmpty(element.AutomationId) || tappable))
+            // The accessibility name (Android's content description) is what a screen reader and UI tests find a view by.
+            string name = AutomationProperties.GetName(element);
+            if (!(element is Page) && (kind != null || !string.IsNullOrEmpty(element.AutomationId) || !string.IsNullOrEmpty(name) || tappable))
             {
                 string line = new string(' ', depth * 2) + (kind ?? element.GetType().Name) + Id(element);
+                if (!string.IsNullOrEmpty(name))
+                    line += $" (name \"{name}\")";
                 if (text != null)
                     line += $" \"{text.Replace("\n", "\\n")}\"";
                 if (element is VisualElement ve && !ve.IsEnabled)
                     line += " (disabled)";
                 if (tappable)
                     line += " (tap)";
-                nodes.Add(new Node { Line = line, Element = element, AutomationId = element.AutomationId, Text = text });
+                nodes.Add(new Node { Line = line, Element = element, AutomationId = element.AutomationId, Name = name, Text = text });
                 childDepth = depth + 1;
             }
 
@@ -733,6 +738,8 @@ namespace AndroidHost
                 nodes = nodes.Where(n => n.Element == null).ToList();
             return nodes.FirstOrDefault(n => n.AutomationId == target)
                 ?? nodes.FirstOrDefault(n => n.AutomationId != null && n.AutomationId.EndsWith("." + target, StringComparison.Ordinal))
+                ?? nodes.FirstOrDefault(n => n.Name == target)
+                ?? nodes.FirstOrDefault(n => n.Name != null && n.Name.EndsWith("." + target, StringComparison.Ordinal))
                 ?? nodes.FirstOrDefault(n => n.Text == target)
                 ?? nodes.FirstOrDefault(n => n.Text != null && string.Equals(n.Text.Trim(), target.Trim(), StringComparison.OrdinalIgnoreCase))
                 ?? nodes.FirstOrDefault(n => n.Text != null && target.Length > 0 && n.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
