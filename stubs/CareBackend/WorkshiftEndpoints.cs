@@ -103,8 +103,12 @@ namespace CareBackend
         private static bool PlannedActivityDone(string plannedId) =>
             S.WorkShifts.Any(w => w.ClientActivities.Any(a => a.PlannedActivityId == plannedId && a.EndTime != null));
 
+        /// <summary>Whether two ids name the same thing: Guids as Guids (the app sends one in its "D" or its "N" form), other ids as text in any case.</summary>
+        private static bool SameId(string a, string b) =>
+            Guid.TryParse(a, out Guid x) && Guid.TryParse(b, out Guid y) ? x == y : string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
         private static WorkShift OwnWorkshift(HttpContext ctx, string id) =>
-            S.WorkShifts.FirstOrDefault(w => string.Equals(w.Id, id, StringComparison.OrdinalIgnoreCase) && w.ResourceId == ctx.Caller().Resource.Id);
+            S.WorkShifts.FirstOrDefault(w => SameId(w.Id, id) && w.ResourceId == ctx.Caller().Resource.Id);
 
         private static void CheckDetails(List<string> failures, ActivityRequest r)
         {
@@ -136,9 +140,9 @@ namespace CareBackend
 
         private static Receipt ReceiptOf(ActivityRequest r) => new Receipt { LockId = r.LockId, NFCTagId = r.NFCTagId, BluetoothTagId = r.BluetoothTagId, ClientQRCode = r.ClientQRCode };
 
-        /// <summary>The activity with this id (any case) among a workshift's activities; null without a workshift.</summary>
+        /// <summary>The activity with this id among a workshift's activities; null without a workshift.</summary>
         private static T ActivityById<T>(List<T> activities, string id) where T : class, IPerformedActivity =>
-            activities == null ? null : activities.FirstOrDefault(x => string.Equals(x.Id, id, StringComparison.OrdinalIgnoreCase));
+            activities == null ? null : activities.FirstOrDefault(x => SameId(x.Id, id));
 
         /// <summary>An activity's StartTime: a time, not before its workshift began.</summary>
         private static DateTime? CheckStart(List<string> failures, ActivityRequest r, WorkShift workshift)
@@ -303,7 +307,7 @@ namespace CareBackend
                     if (!string.IsNullOrEmpty(r.PlannedWorkShiftId) && (planned == null || planned.ResourceId != caller.Resource.Id)) failures.Add($"Unknown planned workshift {r.PlannedWorkShiftId}");
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
 
-                    WorkShift existing = S.WorkShifts.FirstOrDefault(w => string.Equals(w.Id, id, StringComparison.OrdinalIgnoreCase));
+                    WorkShift existing = S.WorkShifts.FirstOrDefault(w => SameId(w.Id, id));
                     if (existing != null)
                     {
                         // The same start sent again (a retried report) is accepted; anything else conflicts.
@@ -360,7 +364,12 @@ namespace CareBackend
                     if (signedAt == null) failures.Add("SignedAt is missing or not a time");
                     if (S.Resource(r.SignedById) == null) failures.Add($"Unknown signer {r.SignedById}");
                     if (failures.Count > 0) return Api.Invalid(failures.ToArray());
-                    if (workshift.EndTime == null) return Api.Conflict("Workshift " + id + " has not ended");
+                    if (workshift.EndTime == null)
+                    {
+                        // A Sign of an open workshift ends it at the signing time.
+                        if (signedAt.Value < workshift.StartTime) return Api.Invalid("SignedAt is before the workshift's start");
+                        workshift.EndTime = signedAt.Value;
+                    }
                     if (workshift.SignedAt != null)
                     {
                         return workshift.SignedById == r.SignedById ? Api.Ok(workshift) : Api.Conflict("Workshift " + id + " is already signed");
@@ -378,7 +387,7 @@ namespace CareBackend
                 {
                     WorkShift workshift = OwnWorkshift(ctx, id);
                     if (workshift == null) return Api.NotFound("Unknown workshift " + id);
-                    if (!string.IsNullOrEmpty(r.WorkshiftId) && !string.Equals(r.WorkshiftId, id, StringComparison.OrdinalIgnoreCase)) return Api.Invalid("WorkshiftId differs from the workshift in the path");
+                    if (!string.IsNullOrEmpty(r.WorkshiftId) && !SameId(r.WorkshiftId, id)) return Api.Invalid("WorkshiftId differs from the workshift in the path");
                     if (workshift.SignedAt != null) return Api.Conflict("Workshift " + id + " is signed and cannot be removed");
                     S.WorkShifts.Remove(workshift);
                     return Api.Ok(new { Deleted = workshift.Id });

@@ -54,7 +54,7 @@ namespace RalteVia.Tests.Start
                 // core's timer, which needs the new session.
                 Assert.Contains("[com.renrito.Id.PerformedWorkshift_7001]", LogIn(host));
 
-                JsonElement workshift = await Eventually(backend, w => w.GetProperty("EndTime").ValueKind == JsonValueKind.String);
+                JsonElement workshift = (await Until(backend, w => w.Length == 1 && w[0].GetProperty("EndTime").ValueKind == JsonValueKind.String))[0];
                 Assert.Equal("1001", workshift.GetProperty("ResourceId").GetString());
                 Assert.Equal("501", workshift.GetProperty("DeviceId").GetString());
                 JsonElement activity = Assert.Single(workshift.GetProperty("ClientActivities").EnumerateArray());
@@ -64,6 +64,47 @@ namespace RalteVia.Tests.Start
                 Assert.Equal("6001", activity.GetProperty("StartReceipt").GetProperty("NFCTagId").GetString());
                 Assert.Equal("6001", activity.GetProperty("EndReceipt").GetProperty("NFCTagId").GetString());
                 Assert.Equal(new[] { "8001", "8002" }, activity.GetProperty("ProvidedServices").EnumerateArray().Select(s => s.GetProperty("ServiceId").GetString()).OrderBy(s => s).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Regret and approval through the host: a reported resource activity that anna removes, and
+        /// the workshift she then undoes, leave the backend; the planned workshift started again and
+        /// ended with approval is held ended and signed at the signing time.
+        /// </summary>
+        [Fact]
+        public async Task RemovedActivityAndUndoneWorkshiftLeaveTheBackendAndAnApprovedWorkshiftIsHeldSigned()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                LogIn(host);
+                host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
+                host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton");
+                host.Send("tap com.renrito.Id.PlannedResourceActivityItem_Lunch_7201");
+                host.Send("tap com.renrito.Id.ResourceTaskItem_Rast");
+                host.Send("tap com.renrito.Id.PlannedResourceActivityStartButton", "OngoingReportedResourceActivityItem_Lunch_7201");
+                await Until(backend, w => w.Length == 1 && w[0].GetProperty("ResourceActivities").GetArrayLength() == 1);
+
+                host.Send("tap com.renrito.Id.OngoingReportedResourceActivityItem_Lunch_7201");
+                host.Send("tap com.renrito.Id.RemoveResourceActivityIcon");
+                host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "(ActiveWorkshiftPage)");
+                await Until(backend, w => w.Length == 1 && w[0].GetProperty("ResourceActivities").GetArrayLength() == 0);
+
+                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.ActiveWorkshiftRegretWorkshiftButton", "(WorkshiftSelectorPage)"));
+                await Until(backend, w => w.Length == 0);
+
+                host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
+                Assert.Contains("(ActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton"));
+                host.Send("tap com.renrito.ID.LogoutWorkShiftIcon");
+                host.Send("tap com.renrito.ID.EndWorkshiftWithApprovalOption");
+                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton"));
+                LogIn(host);
+
+                JsonElement signed = (await Until(backend, w => w.Length == 1 && w[0].GetProperty("SignedAt").ValueKind == JsonValueKind.String))[0];
+                Assert.Equal("1001", signed.GetProperty("SignedById").GetString());
+                Assert.Equal(signed.GetProperty("SignedAt").GetString(), signed.GetProperty("EndTime").GetString());
             }
         }
 
@@ -77,21 +118,20 @@ namespace RalteVia.Tests.Start
         }
 
         /// <summary>
-        /// The backend's workshift for planned workshift 7001 once it fits; the core reports on its
-        /// timer, so this waits up to two of its ticks.
+        /// The backend's workshifts once they hold what <paramref name="holds"/> asks; the core reports
+        /// on its timer, so this waits up to two of its ticks.
         /// </summary>
-        private static async Task<JsonElement> Eventually(HttpClient backend, Func<JsonElement, bool> reported)
+        internal static async Task<JsonElement[]> Until(HttpClient backend, Func<JsonElement[], bool> holds)
         {
             Stopwatch waited = Stopwatch.StartNew();
             while (true)
             {
                 using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
                 {
-                    JsonElement[] workshifts = state.RootElement.GetProperty("WorkShifts").EnumerateArray()
-                        .Where(w => w.GetProperty("PlannedWorkShiftId").GetString() == "7001").ToArray();
-                    if (workshifts.Length == 1 && reported(workshifts[0]))
-                        return workshifts[0].Clone();
-                    Assert.True(waited.Elapsed < TimeSpan.FromSeconds(130), "the backend holds no ended workshift for 7001: " + state.RootElement.GetProperty("WorkShifts"));
+                    JsonElement[] workshifts = state.RootElement.GetProperty("WorkShifts").EnumerateArray().Select(w => w.Clone()).ToArray();
+                    if (holds(workshifts))
+                        return workshifts;
+                    Assert.True(waited.Elapsed < TimeSpan.FromSeconds(130), "the backend's workshifts are not as expected: " + state.RootElement.GetProperty("WorkShifts"));
                 }
                 await Task.Delay(500);
             }
