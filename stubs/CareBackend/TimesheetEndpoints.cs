@@ -66,6 +66,20 @@ namespace CareBackend
             return seeded.Concat(visits).OrderBy(i => i.Day).ThenBy(i => i.From);
         }
 
+        /// <summary>The months the resource gave a client assistance (ended visits, seeded items) that have no timesheet yet, oldest first.</summary>
+        private static IEnumerable<object> AwaitingMonths(string resourceId, List<Timesheet> mine)
+        {
+            var visits = S.WorkShifts.Where(w => w.ResourceId == resourceId)
+                .SelectMany(w => w.ClientActivities)
+                .Where(a => a.EndTime != null)
+                .Select(a => (a.ClientId, a.StartTime.ToLocalTime().Year, a.StartTime.ToLocalTime().Month));
+            var seeded = S.AssistanceItems.Where(i => i.ResourceId == resourceId).Select(i => (i.ClientId, Year: i.Year.Value, Month: i.Month.Value));
+            return seeded.Concat(visits).Distinct()
+                .Where(m => !mine.Any(t => t.ClientId == m.ClientId && t.Year == m.Year && t.Month == m.Month))
+                .OrderBy(m => m.Year).ThenBy(m => m.Month)
+                .Select(m => new { InternalId = string.Empty, ClientId = ClientEndpoints.Number(m.ClientId), m.Year, m.Month, UnapprovedClientActivities = false });
+        }
+
         /// <summary>Answers a resource's list of its own timesheets (resourceId), oldest month first, grouped as <paramref name="answer"/> says.</summary>
         private static IResult OwnTimesheets(HttpContext ctx, Func<List<Timesheet>, object> answer)
         {
@@ -86,7 +100,7 @@ namespace CareBackend
                 Rejected = mine.Where(t => t.Status == Rejected).Select(BaseJson),
                 Unsigned = mine.Where(t => t.Status == Unsigned).Select(BaseJson),
                 Pending = mine.Where(t => t.Status == Pending).Select(BaseJson),
-                Awaiting = mine.Where(t => t.Status == Awaiting).Select(BaseJson),
+                Awaiting = mine.Where(t => t.Status == Awaiting).Select(BaseJson).Concat(AwaitingMonths(ctx.Query("resourceId"), mine)),
             }));
 
             routes.Session.MapGet("/AssistanceTimesheets/Done", (HttpContext ctx) => OwnTimesheets(ctx, mine => new

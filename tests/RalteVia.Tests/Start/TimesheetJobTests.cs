@@ -67,21 +67,57 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.ClientItem_Gustav-Gran");
                 Assert.Contains("(PAActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPAWorkshiftButton", "(PAActiveWorkshiftPage)"));
 
-                System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
-                while (true)
+                System.Diagnostics.Stopwatch started = System.Diagnostics.Stopwatch.StartNew();
+                JsonElement workshift = (await TimeAndAttendanceJobTests.Until(backend, w => w.Length == 1 && w[0].GetProperty("ClientActivities").GetArrayLength() == 1))[0];
+                Assert.Equal("1003", workshift.GetProperty("ResourceId").GetString());
+                Assert.Equal(JsonValueKind.Null, workshift.GetProperty("EndTime").ValueKind);
+                Assert.Equal("2002", workshift.GetProperty("ClientActivities")[0].GetProperty("ClientId").GetString());
+
+                // Reported now (the app's rule: a visit lasts a minute at least), the workshift is
+                // signed, which ends it at the backend; the report goes out in the next session.
+                await Task.Delay(TimeSpan.FromSeconds(Math.Max(0, 62 - started.Elapsed.TotalSeconds)));
+                Assert.Contains("(PAVerifyWorkshiftPage)", host.Send("tap com.renrito.Id.EndPersonalAssistanceWorkshiftButton", "(PAVerifyWorkshiftPage)"));
+                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.ReportWorkshiftNowButton", "(LoginPage)"));
+                host.Send("type com.renrito.Id.UsernameInput cecilia");
+                host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(PAMainPage)");
+                workshift = (await TimeAndAttendanceJobTests.Until(backend, w => w[0].GetProperty("SignedAt").ValueKind == JsonValueKind.String))[0];
+                Assert.Equal(workshift.GetProperty("SignedAt").GetString(), workshift.GetProperty("EndTime").GetString());
+            }
+        }
+
+        /// <summary>
+        /// elin, who signs without BankID, resets her unsigned October timesheet: the backend drops it
+        /// and the page shows the month's worked time as awaiting a timesheet; signing creates the
+        /// timesheet and signs it, and the backend holds it signed.
+        /// </summary>
+        [Fact]
+        public async Task AResetTimesheetShowsTheMonthsWorkedTimeAndIsSignedWithoutBankId()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput elin");
+                host.Send("type com.renrito.Id.PasswordInput Elin!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(PAMainPage)");
+                host.Send("tap com.renrito.Id.OpenTimesheetsButton");
+                Assert.Contains("(PATimesheetDetails)", host.Send("tap com.renrito.Id.UnsignedTimesheetItem_5e7a1c2d-0006-4a5b-9c8d-000000000006"));
+
+                host.Send("tap com.renrito.Id.ResetTimeSheetButton");
+                string reset = host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "AssistanceTimeDayPicker_10/13/2026");
+                Assert.Contains("[com.renrito.Id.AssistanceTimeDayPicker_10/13/2026-07:00:00-10/13/2026-12:00:00] \"13\"", reset);
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                    Assert.DoesNotContain(state.RootElement.GetProperty("Timesheets").EnumerateArray(), t => t.GetProperty("ResourceId").GetString() == "1006");
+
+                string signed = host.Send("tap com.renrito.Id.SignTimesheetButton", "(PATimesheetSigningDone)");
+                Assert.Contains("Label \"October 2026\"", signed);
+                Assert.Contains("Label \"Elin Ek\"", signed);
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
                 {
-                    using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
-                    {
-                        JsonElement workshift = state.RootElement.GetProperty("WorkShifts").EnumerateArray().FirstOrDefault(w => w.GetProperty("ResourceId").GetString() == "1003");
-                        if (workshift.ValueKind == JsonValueKind.Object && workshift.GetProperty("ClientActivities").GetArrayLength() == 1)
-                        {
-                            Assert.Equal(JsonValueKind.Null, workshift.GetProperty("EndTime").ValueKind);
-                            Assert.Equal("2002", workshift.GetProperty("ClientActivities")[0].GetProperty("ClientId").GetString());
-                            break;
-                        }
-                        Assert.True(waited.Elapsed < TimeSpan.FromSeconds(60), "the backend holds no PA workshift for cecilia: " + state.RootElement.GetProperty("WorkShifts"));
-                    }
-                    await Task.Delay(500);
+                    JsonElement timesheet = state.RootElement.GetProperty("Timesheets").EnumerateArray().Single(t => t.GetProperty("ResourceId").GetString() == "1006");
+                    Assert.Equal(1, timesheet.GetProperty("Status").GetInt32());
+                    Assert.Equal(2, timesheet.GetProperty("AssistanceTimesheetItems").GetArrayLength());
                 }
             }
         }
