@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
@@ -11,7 +10,7 @@ namespace RalteVia.Tests.Start
     /// <summary>
     /// Visits that are not performed, through the host: anna declines Elsa's planned visit from its
     /// options, opens the done visit and its times, then starts Gustav's visit and cancels it; the
-    /// backend holds Elsa's visit with its services declined.
+    /// backend holds Elsa's visit with its services declined and no longer holds Gustav's.
     /// </summary>
     [Collection("Host")]
     public class VisitJobTests
@@ -45,28 +44,23 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.PlannedClientActivityItem_Gustav-Gran_7102");
                 host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton");
                 Assert.Contains("(ActiveClientActivityPage)", host.Send("tap com.renrito.Id.WithNoReceiptOption", "(ActiveClientActivityPage)"));
+                await TimeAndAttendanceJobTests.Until(backend, w => Visit(w, "7102").ValueKind == JsonValueKind.Object);
                 Assert.Contains("[com.renrito.Id.CancelVisitOption]", host.Send("tap com.renrito.Id.ClientActivityPageOptions"));
                 string cancelled = host.Send("tap com.renrito.Id.CancelVisitOption", "(ActiveWorkshiftPage)");
                 Assert.Contains("[com.renrito.Id.PlannedClientActivityItem_Gustav-Gran_7102]", cancelled);
+                await TimeAndAttendanceJobTests.Until(backend, w => Visit(w, "7102").ValueKind == JsonValueKind.Undefined);
 
-                Stopwatch waited = Stopwatch.StartNew();
-                while (true)
-                {
-                    using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
-                    {
-                        JsonElement elsa = state.RootElement.GetProperty("WorkShifts").EnumerateArray().SelectMany(w => w.GetProperty("ClientActivities").EnumerateArray())
-                            .FirstOrDefault(a => a.GetProperty("PlannedActivityId").GetString() == "7101");
-                        if (elsa.ValueKind == JsonValueKind.Object && elsa.GetProperty("ProvidedServices").GetArrayLength() == 2)
-                        {
-                            Assert.Equal(elsa.GetProperty("StartTime").GetString(), elsa.GetProperty("EndTime").GetString());
-                            Assert.All(elsa.GetProperty("ProvidedServices").EnumerateArray(), s => Assert.Equal(1, s.GetProperty("Status").GetInt32()));
-                            break;
-                        }
-                        Assert.True(waited.Elapsed < TimeSpan.FromSeconds(60), "the backend holds no declined visit 7101");
-                    }
-                    await Task.Delay(500);
-                }
+                JsonElement elsa = Visit(await TimeAndAttendanceJobTests.Until(backend, w => Visit(w, "7101").ValueKind == JsonValueKind.Object
+                    && Visit(w, "7101").GetProperty("ProvidedServices").GetArrayLength() == 2), "7101");
+                Assert.Equal(elsa.GetProperty("StartTime").GetString(), elsa.GetProperty("EndTime").GetString());
+                Assert.All(elsa.GetProperty("ProvidedServices").EnumerateArray(), s => Assert.Equal(1, s.GetProperty("Status").GetInt32()));
             }
+        }
+
+        private static JsonElement Visit(JsonElement[] workshifts, string plannedActivityId)
+        {
+            return workshifts.SelectMany(w => w.GetProperty("ClientActivities").EnumerateArray())
+                .FirstOrDefault(a => a.GetProperty("PlannedActivityId").GetString() == plannedActivityId);
         }
     }
 }
