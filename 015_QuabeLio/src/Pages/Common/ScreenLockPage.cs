@@ -23,8 +23,8 @@ using QuabeLio.Viewmodels.Common;
 namespace QuabeLio.Pages.Common
 {
 	/// <summary>
-	/// Modal lock screen. It can be left only by unlocking or logging out, since the back button is
-	/// swallowed below.
+	/// Modal lock screen. It can be left only by unlocking or logging out: it has no close button and
+	/// the back button is swallowed below.
 	/// </summary>
 	public class ScreenLockPage : AbstractRenritoModalPage
 	{
@@ -33,7 +33,7 @@ namespace QuabeLio.Pages.Common
 		private readonly EntryWithIcon passwordEdit;
 		private readonly Button loginButton;
 
-		public ScreenLockPage(INavigationService navigation, ScreenLockViewModel viewModel) : base(navigation, viewModel)
+		public ScreenLockPage(INavigationService navigation, ScreenLockViewModel viewModel) : base(navigation, viewModel, enableCloseButton: false)
 		{
 			Title = SharedResource.TextHomeCareIsLocked;
 			BackgroundImageSource = SharedControls.LoadImageSource(SharedImages.BackgroundImage);
