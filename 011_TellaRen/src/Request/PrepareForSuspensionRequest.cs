@@ -31,6 +31,7 @@ namespace TellaRen.Request
 			SuspensionData[SuspendData.MustChangePassword] = Core.AssistedLivingManager.Authorization.MustChangePassword.ToString();
 			SuspensionData[SuspendData.IsIntegration] = Core.IsIntegratedMode.ToString();
 			SuspensionData[SuspendData.TwoFactorAuthenticationToken] = Core.AssistedLivingManager.Authorization.TwoFactorAuthenticationToken;
+			SuspensionData[nameof(AutoLoginRequest.SessionToken)] = Core.AssistedLivingManager.Authorization.SessionToken;
 			// Saved so screen-lock timing continues across the suspension.
 			SuspensionData[SuspendData.LastScreenLockDeactivationTime] = DateTimeHandler.GetStringFromDateTime(Core.LastScreenLockDeactivationTime);
 			return Task.CompletedTask;

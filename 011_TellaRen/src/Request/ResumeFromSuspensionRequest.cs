@@ -57,12 +57,13 @@ namespace TellaRen.Request
 			if (!string.IsNullOrEmpty(resourceLoginId))
             {
 				Logger.Info(DEBUG_TAG, $"Found resourceId ({resourceLoginId}) in susp-data -> attempting to login!");
-				// Uses the stored two-factor token together with the core token from settings; the
-				// user is not asked for credentials.
+				// Uses the stored session and two-factor tokens together with the core token from
+				// settings; the user is not asked for credentials.
 				var loginRequest = new AutoLoginRequest
 				{
 					TwofactorToken = SuspensionData[nameof(IResumeFromSuspensionRequest.TwoFactorAuthenticationToken)],
 					ResourceId = resourceLoginId,
+					SessionToken = SuspensionData[nameof(AutoLoginRequest.SessionToken)],
 					Token = Core.Settings.GetCoreSetting<string>(SharedCore.Settings.SharedSettingTypes.CoreToken) };
 				loginRequest.SetExecutingCore(Core);
 				await loginRequest.Process();
