@@ -83,9 +83,9 @@ namespace SharedUI.ViewModels
         }
 
         /// <summary>
-        /// The licence key: the four parts one after the other.
+        /// The licence key: the four parts joined by dashes (xxxx-xxxx-xxxx-xxxx).
         /// </summary>
-        public string LicenseKey => $"{this.LicenseKey1}{this.LicenseKey2}{this.LicenseKey3}{this.LicenseKey4}";
+        public string LicenseKey => $"{this.LicenseKey1}-{this.LicenseKey2}-{this.LicenseKey3}-{this.LicenseKey4}";
 
         /// <summary>
         /// False while the key comes from the app configuration, so it cannot be edited.
