@@ -48,13 +48,14 @@ namespace AndroidHost
             if (!string.IsNullOrWhiteSpace((string)device["BluetoothAddress"]))
                 await settings.UpdateCoreSetting(AssistedLivingSettingTypes.DeviceBluetoothAddress, (string)device["BluetoothAddress"]);
 
-            // After the reset, as the registration stores them (no licence key: the seed names none and none is made).
+            // After the reset, as the registration stores them, with the licence key the seed's device was registered with.
             await settings.UpdateCoreSetting(AssistedLivingSettingTypes.ApiKey, (string)backend["ApiKey"]);
             await settings.UpdateCoreSetting(AssistedLivingSettingTypes.WebServiceURL, backendUrl);
             await settings.UpdateCoreSetting(SharedSettingTypes.CustomerName, (string)backend["CustomerName"]);
             await settings.UpdateCoreSetting(AssistedLivingSettingTypes.DataSecurityType, (bool?)device["EnableDataEncryption"] == true ? DataSecurity.HMAC256Enabled : DataSecurity.Default);
             await settings.UpdateCoreSetting(SharedSettingTypes.AppToken, (string)device["AppToken"]);
             await settings.UpdateCoreSetting(SharedSettingTypes.DeviceId, deviceId);
+            await settings.UpdateCoreSetting(SharedSettingTypes.LicenseKey, (string)device["LicenseKey"]);
             await settings.UpdateCoreSetting(SharedSettingTypes.DeviceName, (string)device["Name"] ?? string.Empty);
             await settings.UpdateCoreSetting(SharedSettingTypes.PhoneNumber, (string)device["PhoneNumber"] ?? string.Empty);
             await settings.UpdateCoreSetting(SharedSettingTypes.Identifier, (string)device["Identifier"]);
