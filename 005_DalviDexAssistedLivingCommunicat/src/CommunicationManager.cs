@@ -21,6 +21,8 @@ using SharedCore.Time;
 using DalviDex.AssistedLiving.Communication.ResourcePermissons;
 using DalviDex.AssistedLiving.Model.Cache;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("RalteVia.Tests")]
+
 namespace DalviDex.AssistedLiving.Communication
 {
     /// <summary>

@@ -6,7 +6,7 @@ namespace DalviDex.AssistedLiving.Communication.Model
 {
     /// <summary>
     /// Its sort values 1 and 3 place resources after plain statuses of the same online state.
-    /// Comparing two resources uses only their names.
+    /// Two resources of the same online state compare by their names.
     /// </summary>
     public sealed class ResourceOnlineStatus : OnlineStatus
     {
@@ -25,10 +25,8 @@ namespace DalviDex.AssistedLiving.Communication.Model
         public override int CompareTo(object obj)
         {
             var other = obj as ResourceOnlineStatus;
-            if (other != null)
+            if (other != null && other.SortOrder == SortOrder)
             {
-                // This never looks at SortOrder, so online and offline resources compared with
-                // each other are ordered by name alone.
                 var comparer = new ResourceNameComparer();
                 return comparer.Compare(this, other);
             }
