@@ -29,7 +29,7 @@ namespace QuabeLio.Pages.Common
 				ClientMessageCollection clientMessages, int indexToShow)
 			: base(navigation, viewModel, false, false)
 		{
-			PageTitle = SharedResource.ChangePassword;
+			PageTitle = SharedResource.TextClientMessagesHeader;
             BackgroundColor = SharedStyles.MrBlueSky;
 
             // An index at or past the count leaves the displayed message null; the layout then
