@@ -162,7 +162,7 @@ namespace RalteVia.Tests.Start
                 }
             }
 
-            private static int FreePort()
+            internal static int FreePort()
             {
                 TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
                 listener.Start();

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using AndroidHost;
+using Xunit;
+
+namespace RalteVia.Tests.Start
+{
+    /// <summary>
+    /// The app started again on the same data folder, against a backend that kept running: anna is
+    /// logged in by herself, reads a client message, locks the app and syncs with her session.
+    /// </summary>
+    [Collection("Host")]
+    public class RestartJobTests
+    {
+        [Fact]
+        public void AfterARestartTheLockPageIsLeftOnlyByUnlockingAndTheSessionSyncs()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "raltevia-restart-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            string port = StartTests.HostProcess.FreePort().ToString();
+            try
+            {
+                using (BackendProcess.Start(int.Parse(port), data))
+                {
+                    using (var first = new StartTests.HostProcess("--registered-device", "501", "--data-dir", data, "--port", port))
+                    {
+                        first.ReadScreen();
+                        first.Send("type com.renrito.Id.UsernameInput anna");
+                        first.Send("type com.renrito.Id.PasswordInput Anna!2024");
+                        first.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                    }
+                    using (var host = new StartTests.HostProcess("--data-dir", data, "--port", port))
+                    {
+                        Assert.Contains("(WorkshiftSelectorPage)", host.ReadScreen());
+                        host.Send("tap com.renrito.Id.ClientsPage", "Elsa Ek");
+                        host.Send("tap Elsa Ek", "ClientMessageItem_Elsa-");
+                        Assert.Contains("=== Messages (ReadClientMessagesPage)", host.Send("tap com.renrito.Id.ClientMessageItem_Elsa-"));
+                        host.Send("tap com.renrito.Id.LeaveClientMessageButton", "(ClientDetailPage)");
+
+                        host.Send("flyout");
+                        string locked = host.Send("tap com.renrito.Id.ScreenLockButton");
+                        Assert.Contains("(ScreenLockPage, modal)", locked);
+                        Assert.DoesNotContain("ModalBackButton", locked);
+                        Assert.Contains("(ScreenLockPage, modal)", host.Send("back"));
+                        host.Send("type com.renrito.Id.PasswordInput Anna!2024");
+                        Assert.DoesNotContain("ScreenLockPage", host.Send("tap com.renrito.Id.LoginButton", "=== Elsa Ek (ClientDetailPage)"));
+
+                        host.Send("flyout");
+                        host.Send("tap com.renrito.Id.SyncDataButton");
+                        Assert.Contains("The data has been synchronized.", host.Send("tap Yes", "--- alert"));
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+    }
+}
