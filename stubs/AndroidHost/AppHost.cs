@@ -84,7 +84,9 @@ namespace AndroidHost
             Xamarin.Essentials.Launcher.Opened += uri => { this.lastOpened = uri; this.opened.Enqueue(uri); };
 
             Type activityType = FindLauncherActivity(root);
-            Intent launch = new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher);
+            Intent launch = this.options.LaunchUri == null
+                ? new Intent(Intent.ActionMain).AddCategory(Intent.CategoryLauncher)
+                : new Intent(Intent.ActionView, Android.Net.Uri.Parse(this.options.LaunchUri)).AddCategory(Intent.CategoryBrowsable);
             launch.ComponentType = activityType;
             launch.Component = new ComponentName(this.packageName, activityType.FullName);
             Instrumentation.RunOnMain(() =>
@@ -137,7 +139,16 @@ namespace AndroidHost
                 result = "error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message;
             }
             string screen = this.Settle(TimeSpan.FromMilliseconds(700), TimeSpan.FromSeconds(30));
-            return result + Environment.NewLine + this.Appeared() + screen;
+            return result + Environment.NewLine + this.Appeared() + MapsOpened() + screen;
+        }
+
+        /// <summary>What the maps app was asked to open since the last time, a line each.</summary>
+        private static string MapsOpened()
+        {
+            string lines = string.Empty;
+            while (Xamarin.Essentials.Map.Opened.TryDequeue(out string opened))
+                lines += "maps app opened: " + opened + Environment.NewLine;
+            return lines;
         }
 
         /// <summary>The pages (and popups) that appeared since the last time, as a line; empty when none did.</summary>
@@ -199,6 +210,25 @@ namespace AndroidHost
                             ? new Tag(id, new[] { "android.nfc.tech.NfcA", "android.nfc.tech.Ndef" }, new NdefMessage(new[] { UriRecord(parts[1]) }))
                             : new Tag(id, new[] { "android.nfc.tech.NfcA" }));
                         return delivered ? "tag delivered" : "tag not delivered: no activity has NFC foreground dispatch on";
+                    }
+                case "qr":
+                    ZXing.Mobile.MobileBarcodeScanner.HoldCode(rest);
+                    return "QR code held to the camera: the next scan reads it";
+                case "notifications":
+                    {
+                        var posted = this.PostedNotifications();
+                        return posted.Length == 0 ? "no notifications" : string.Join(Environment.NewLine, posted.Select((n, i) =>
+                            $"Notification {i} \"{n.Notification.Extras.GetString(Notification.ExtraTitle)}\" \"{n.Notification.Extras.GetString(Notification.ExtraText)}\""));
+                    }
+                case "notification":
+                    {
+                        // The user taps the notification: the system sends its content intent.
+                        var posted = this.PostedNotifications();
+                        if (!int.TryParse(rest, out int index) || index < 0 || index >= posted.Length)
+                            return $"no notification {rest} (notifications: {posted.Length})";
+                        Intent sent = new Intent(posted[index].Notification.ContentIntent?.Intent ?? throw new InvalidOperationException("the notification has no content intent"));
+                        this.instrumentation.CallActivityOnNewIntent(this.activity, sent);
+                        return "notification tapped: intent delivered";
                     }
                 case "push":
                     return FirebaseMessaging.DeliverMessage(BuildMessage(rest)) ? "push delivered" : "push not delivered: the app has no messaging service";
@@ -272,6 +302,12 @@ namespace AndroidHost
                 }, false);
                 return "web view goes to: " + next;
             }
+        }
+
+        private Android.Service.Notification.StatusBarNotification[] PostedNotifications()
+        {
+            NotificationManager manager = (NotificationManager)Android.App.Application.Context.GetSystemService(Context.NotificationService);
+            return manager.GetActiveNotifications();
         }
 
         // ------------------------------------------------------------------ installing and launching
@@ -659,7 +695,7 @@ namespace AndroidHost
                     return ("WebView", webView.Source is UrlWebViewSource url ? url.Url : "(html)");
                 case TextCell textCell:
                     return ("Cell", string.IsNullOrEmpty(textCell.Detail) ? textCell.Text : textCell.Text + " / " + textCell.Detail);
-                case Image image when !string.IsNullOrEmpty(image.AutomationId):
+                case Image image when !string.IsNullOrEmpty(image.AutomationId) || image.GestureRecognizers.Count > 0:
                     return ("Image", Source(image.Source));
                 default:
                     return (null, null);

@@ -30,6 +30,9 @@ namespace AndroidHost
         /// <summary>--lock-in-range: the id of a lock in the backend's seed that is within Bluetooth range (a simulated Tyra lock).</summary>
         public string LockInRangeId { get; set; }
 
+        /// <summary>--view: the app is launched with a VIEW intent for this link (a link tapped while the app is not running).</summary>
+        public string LaunchUri { get; set; }
+
         public static HostOptions Parse(string[] args)
         {
             HostOptions options = new HostOptions
@@ -55,8 +58,11 @@ namespace AndroidHost
                     case "--lock-in-range":
                         options.LockInRangeId = args[++i];
                         break;
+                    case "--view":
+                        options.LaunchUri = args[++i];
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>)");
+                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>, --view <uri>)");
                 }
             }
             if (string.IsNullOrWhiteSpace(options.DataDirectory))
@@ -68,7 +74,7 @@ namespace AndroidHost
 
     public static class Program
     {
-        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | signin [loginName|cancel] | nfc <tagIdHex> [uri] | push <json> | sleep | resume | show | quit";
+        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | signin [loginName|cancel] | nfc <tagIdHex> [uri] | qr <text> | push <json> | notifications | notification <n> | sleep | resume | show | quit";
 
         public static int Main(string[] args)
         {

@@ -146,6 +146,23 @@ namespace CareBackend
                 }
             });
 
+            // The Lighthouse log server: holds each log entry a registered device posts.
+            routes.Root.MapPost("/Lighthouse/Log", async (HttpContext ctx) =>
+            {
+                JsonElement entry = await Api.BodyElement(ctx);
+                string identifier = entry.TryGetProperty("DeviceIdentifier", out JsonElement id) && id.ValueKind == JsonValueKind.String ? id.GetString() : string.Empty;
+                lock (S().Gate)
+                {
+                    Device device = S().Devices.FirstOrDefault(d => d.Identifier == identifier);
+                    if (device == null)
+                    {
+                        return Api.Invalid("DeviceIdentifier names no registered device");
+                    }
+                    S().Record(device.Id, "Log", entry);
+                    return Api.Ok(new { Received = true });
+                }
+            });
+
             routes.Device.MapPut("/App/ReportUpdated", async (HttpContext ctx) => { return await ReportVersion(ctx, ctx.Caller().Device.Id); });
             routes.Device.MapPut("/MobilePhones/{id}/Version", async (HttpContext ctx, string id) => { return await ReportVersion(ctx, id); });
 

@@ -1,4 +1,5 @@
-// Stands in for Xamarin.Essentials.Map (Xamarin.Essentials 1.8.1): there is no maps app here, so the place to open is logged.
+// Stands in for Xamarin.Essentials.Map (Xamarin.Essentials 1.8.1): there is no maps app here, so what it is asked to open is recorded (the host prints it).
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
@@ -23,9 +24,14 @@ namespace Xamarin.Essentials
 
     public static class Map
     {
+        /// <summary>Stand-in: what the maps app was asked to open, oldest first.</summary>
+        public static ConcurrentQueue<string> Opened { get; } = new ConcurrentQueue<string>();
+
         public static Task OpenAsync(Location location, MapLaunchOptions options)
         {
-            Trace.WriteLine($"[Xamarin.Essentials] Map.OpenAsync: {options?.Name} at {location} ({options?.NavigationMode})");
+            string opened = $"{options?.Name} at {location} ({options?.NavigationMode})";
+            Opened.Enqueue(opened);
+            Trace.WriteLine($"[Xamarin.Essentials] Map.OpenAsync: {opened}");
             return Task.CompletedTask;
         }
     }

@@ -58,7 +58,7 @@ namespace DalviDex.AssistedLiving.Settings
 
         public static readonly AssistedLivingSettingTypes LighthouseEnabled                 = new("RenritoSystems_LighthouseEnabled",               "LighthouseEnabled",                false,          typeof(bool));
         public static readonly AssistedLivingSettingTypes LighthouseServerUrl               = new("RenritoSystems_LighthouseServerUrl",             "LighthouseServerUrl",              string.Empty,   typeof(string));
-        public static readonly AssistedLivingSettingTypes LighthouseLogLevel                = new("RenritoSystems_LighthouseServerUrl",             "LighthouseLogLevel",               2,              typeof(int));
+        public static readonly AssistedLivingSettingTypes LighthouseLogLevel                = new("RenritoSystems_LighthouseLogLevel",              "LighthouseLogLevel",               2,              typeof(int));
         public static readonly AssistedLivingSettingTypes RestrictedResourcesSupported      = new("RenritoSystems_RestrictedResourcesSupported",    "RestrictedResourcesSupported",     true,           typeof(bool));
         public static readonly AssistedLivingSettingTypes LoginMethodType                   = new("RenritoSystems_LoginMethod",                     "LoginMethod",                      LoginMethod.Basic, typeof(LoginMethod));
 #endregion

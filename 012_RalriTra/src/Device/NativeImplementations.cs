@@ -13,7 +13,6 @@ using Xamarin.Forms;
 using Application = Android.App.Application;
 
 [assembly: Dependency(typeof(RalriTra.Device.NativeImplementations))]
-[assembly: Dependency(typeof(SharedCore.ApplicationConfiguration.SpecialFeatures))]
 namespace RalriTra.Device
 {
     /// <summary>
