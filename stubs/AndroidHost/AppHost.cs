@@ -44,6 +44,8 @@ namespace AndroidHost
         private readonly Instrumentation instrumentation = new Instrumentation();
         private readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
 
+        private readonly ConditionalWeakTable<ScrollView, object> scrolling = new ConditionalWeakTable<ScrollView, object>();
+
         private readonly System.Collections.Concurrent.ConcurrentQueue<string> appeared = new System.Collections.Concurrent.ConcurrentQueue<string>();
         private readonly System.Collections.Concurrent.ConcurrentQueue<Uri> opened = new System.Collections.Concurrent.ConcurrentQueue<Uri>();
 
@@ -604,6 +606,10 @@ namespace AndroidHost
 
             switch (element)
             {
+                case ScrollView scrollView when this.scrolling.TryAdd(scrollView, null):
+                    // As the renderer does: a requested scroll is carried out and reported finished.
+                    scrollView.ScrollToRequested += (sender, e) => ((IScrollViewController)scrollView).SendScrollFinished();
+                    break;
                 case ListView listView:
                     {
                         ITemplatedItemsList<Cell> cells = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
