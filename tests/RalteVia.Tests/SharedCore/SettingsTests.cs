@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using DalviDex.AssistedLiving.Settings;
 using SharedCore.Settings;
 using SharedCore.Settings.Model;
 using SharedCore.Storage.BaseSQLite;
@@ -38,6 +39,18 @@ namespace RalteVia.Tests.SharedCore
 
             using var connection = new SQLite.SQLiteConnection(database);
             Assert.Equal("token-1", connection.ExecuteScalar<string>("select value from SQLiteCoreSetting where key = ?", "RenritoSystems_AppToken"));
+        }
+
+        [Fact]
+        public async Task TheLogServerAddressAndTheLogLevelAreStoredApart()
+        {
+            using var folder = new TempFolder();
+            var settings = new SettingsManager(new BaseSQLiteStorage(folder.File("contents.db3")));
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LighthouseServerUrl, "http://127.0.0.1:5080/Lighthouse/Log");
+            await settings.UpdateCoreSetting(AssistedLivingSettingTypes.LighthouseLogLevel, 3);
+
+            Assert.Equal("http://127.0.0.1:5080/Lighthouse/Log", settings.GetCoreSetting<string>(AssistedLivingSettingTypes.LighthouseServerUrl));
+            Assert.Equal(3, settings.GetCoreSetting<int>(AssistedLivingSettingTypes.LighthouseLogLevel));
         }
     }
 }
