@@ -33,8 +33,10 @@ namespace AndroidHost
     /// <summary>
     /// A Tyra lock in range (host option --lock-in-range): advertises the Tyra service under its serial
     /// number, takes commands on the command characteristic and answers them by indication. It lets in
-    /// the phones whose access items it holds (the seed's lock keys for it), opens and locks, and keeps
-    /// its battery, counters and installed blocklist version.
+    /// the phones whose access items it holds (the seed's lock keys for it; a key without a device id
+    /// lets in any phone), opens and locks, keeps its battery, counters, installed blocklist, parameter
+    /// block and reference drives, resets to its factory state, and in boot mode takes a firmware image
+    /// as Intel HEX records, one line at a time.
     /// </summary>
     public sealed class SimulatedTyraLock : SimulatedBluetoothDevice
     {
@@ -42,14 +44,21 @@ namespace AndroidHost
         public const string CommandCharacteristicUuid = "e4b264d7-4e56-424f-8b5c-d4089ea216ef";
         private const string ClientConfigurationUuid = "00002902-0000-1000-8000-00805f9b34fb";
 
-        private const byte StatusOk = 0, StatusNotSupported = 2, StatusAccessNotFound = 14, StatusLoginError = 18;
-        private const byte Login = 0x01, BlocklistTimestamp = 0x02, Authenticate = 0x10, ControlLock = 0x20, Logout = 0x25,
-            Registration = 0x29, GetLockData = 0x2A, GetCounters = 0x2B, GetProperties = 0x2C;
+        /// <summary>The phone id under which the access items of a key without a device id are kept: they let in any phone.</summary>
+        public const int AnyPhone = 0;
+
+        private const byte StatusOk = 0, StatusInvalidParameter = 1, StatusNotSupported = 2, StatusAccessNotFound = 14, StatusLoginError = 18;
+        private const byte Login = 0x01, BlocklistTimestamp = 0x02, Authenticate = 0x10, ControlLock = 0x20,
+            SetParameters = 0x21, GetParameters = 0x22, Bootload = 0x24, Logout = 0x25, Registration = 0x29, GetLockData = 0x2A,
+            GetCounters = 0x2B, GetProperties = 0x2C, BootloadBle = 0x33, DoReference = 0x40, FactoryReset = 0x44, GetBootloaderVersion = 0x45;
+        private const int ParameterBlockLength = 28, ParameterBatteryPowered = 14;
 
         private readonly Dictionary<int, Dictionary<int, byte[]>> accessesByPhone;
         private readonly int[] softwareVersion;
         private readonly int[] bootloaderVersion;
+        private readonly bool batteryPowered;
         private readonly uint blocklistVersion;
+        private byte[] parameters;
         private readonly MemoryStream received = new MemoryStream();
         private readonly Random random = new Random();
         private Task answers = Task.CompletedTask;
@@ -57,14 +66,18 @@ namespace AndroidHost
         private bool authenticated;
         private int battery = 220;
         private short unlockings, lockings, connections;
+        private bool bootMode;
+        private readonly List<string> firmwareRecords = new List<string>();
 
-        public SimulatedTyraLock(string address, string serialNumber, Dictionary<int, Dictionary<int, byte[]>> accessesByPhone, int[] softwareVersion, int[] bootloaderVersion, uint blocklistVersion)
+        public SimulatedTyraLock(string address, string serialNumber, Dictionary<int, Dictionary<int, byte[]>> accessesByPhone, int[] softwareVersion, int[] bootloaderVersion, uint blocklistVersion, bool batteryPowered)
             : base(address, serialNumber)
         {
             this.accessesByPhone = accessesByPhone;
             this.softwareVersion = softwareVersion;
             this.bootloaderVersion = bootloaderVersion;
             this.blocklistVersion = blocklistVersion;
+            this.batteryPowered = batteryPowered;
+            this.parameters = this.FactoryParameters();
             this.AdvertisedServiceUuids.Add(UUID.FromString(ServiceUuid));
             BluetoothGattService service = new BluetoothGattService(UUID.FromString(ServiceUuid), GattServiceType.Primary);
             BluetoothGattCharacteristic command = new BluetoothGattCharacteristic(UUID.FromString(CommandCharacteristicUuid), GattProperty.WriteNoResponse | GattProperty.Indicate, GattPermission.Write);
@@ -81,22 +94,34 @@ namespace AndroidHost
             if ((string)lockEntry["Protocol"] != "1")
                 throw new ArgumentException($"Lock {lockId} does not speak the Tyra protocol; only Tyra locks can be put in range");
             Dictionary<int, Dictionary<int, byte[]>> accesses = new Dictionary<int, Dictionary<int, byte[]>>();
-            foreach (JToken key in seed["LockKeys"].Where(k => (string)k["LockId"] == lockId && int.TryParse((string)k["DeviceId"], out _)))
+            foreach (JToken key in seed["LockKeys"].Where(k => (string)k["LockId"] == lockId))
             {
-                Dictionary<int, byte[]> items = accesses.TryGetValue((int)key["DeviceId"], out Dictionary<int, byte[]> known) ? known : accesses[(int)key["DeviceId"]] = new Dictionary<int, byte[]>();
+                int phone = int.TryParse((string)key["DeviceId"], out int deviceId) ? deviceId : AnyPhone;
+                Dictionary<int, byte[]> items = accesses.TryGetValue(phone, out Dictionary<int, byte[]> known) ? known : accesses[phone] = new Dictionary<int, byte[]>();
                 foreach (JToken access in key["Accesses"])
                     items[(int)access["Index"]] = Convert.FromBase64String((string)access["Content"]);
             }
             JToken blocklist = seed["Blacklists"]?.FirstOrDefault(b => (string)b["LockId"] == lockId);
             Func<JToken, int[]> version = v => new[] { (int)v["Major"], (int)v["Minor"], (int)v["Revision"] };
             return new SimulatedTyraLock((string)lockEntry["BluetoothAddress"], (string)lockEntry["SerialNumber"], accesses,
-                version(lockEntry["SoftwareVersion"]), version(lockEntry["BootloaderVersion"]), blocklist == null ? 0u : (uint)blocklist["Version"]);
+                version(lockEntry["SoftwareVersion"]), version(lockEntry["BootloaderVersion"]), blocklist == null ? 0u : (uint)blocklist["Version"], (bool)lockEntry["BatteryPowered"]);
+        }
+
+        /// <summary>What a new link left half sent is dropped.</summary>
+        protected override void OnConnected()
+        {
+            this.received.SetLength(0);
         }
 
         /// <summary>Commands arrive in pieces of at most one write each; a whole packet is answered.</summary>
         protected override GattStatus OnWrite(BluetoothGattCharacteristic characteristic, byte[] value)
         {
             this.received.Write(value, 0, value.Length);
+            if (this.bootMode)
+            {
+                this.Bootloader();
+                return GattStatus.Success;
+            }
             byte[] buffer = this.received.ToArray();
             while (buffer.Length >= 3 && buffer.Length >= (buffer[1] | buffer[2] << 8))
             {
@@ -118,7 +143,9 @@ namespace AndroidHost
                     this.connections++;
                     this.authenticated = false;
                     int phone = payload.Length >= 13 ? ByteHelper.ByteArrayToInt(payload, 4) : -1;
-                    if (!this.accessesByPhone.TryGetValue(phone, out Dictionary<int, byte[]> items) || items.Count == 0)
+                    Dictionary<int, byte[]> items = new[] { phone, AnyPhone }.Where(this.accessesByPhone.ContainsKey)
+                        .SelectMany(p => this.accessesByPhone[p]).GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.First().Value);
+                    if (items.Count == 0)
                     {
                         this.Send(command, StatusLoginError);
                         return;
@@ -155,6 +182,48 @@ namespace AndroidHost
                     return;
                 case Registration:
                     this.Send(command, StatusOk);
+                    return;
+                case GetParameters:
+                    this.Send(command, StatusOk, this.parameters);
+                    return;
+                case SetParameters:
+                    if (payload.Length != ParameterBlockLength)
+                    {
+                        this.Send(command, StatusInvalidParameter);
+                        return;
+                    }
+                    this.parameters = payload;
+                    this.Send(command, StatusOk);
+                    return;
+                case DoReference:
+                    // The engine drives to both ends at the movement scale given, then back.
+                    if (payload.Length != 1 || payload[0] == 0)
+                    {
+                        this.Send(command, StatusInvalidParameter);
+                        return;
+                    }
+                    this.lockings++;
+                    this.unlockings++;
+                    this.battery = Math.Max(0, this.battery - 2);
+                    this.Send(command, StatusOk);
+                    return;
+                case FactoryReset:
+                    this.parameters = this.FactoryParameters();
+                    this.unlockings = this.lockings = this.connections = 0;
+                    this.authenticated = false;
+                    this.challengedAccess = null;
+                    this.Send(command, StatusOk);
+                    return;
+                case GetBootloaderVersion:
+                    this.Send(command, StatusOk, (byte)this.bootloaderVersion[0], (byte)this.bootloaderVersion[1], (byte)this.bootloaderVersion[2]);
+                    return;
+                case Bootload:
+                case BootloadBle:
+                    // The lock restarts in its bootloader, which takes the firmware records.
+                    this.Send(command, StatusOk);
+                    this.authenticated = false;
+                    this.bootMode = true;
+                    this.firmwareRecords.Clear();
                     return;
                 case GetProperties:
                     byte[] properties = new byte[16];
@@ -195,6 +264,40 @@ namespace AndroidHost
             }
         }
 
+        /// <summary>A new lock's parameter block: format version 1, and whether it runs on battery.</summary>
+        private byte[] FactoryParameters()
+        {
+            byte[] block = new byte[ParameterBlockLength];
+            block[0] = 1;
+            block[ParameterBatteryPowered] = (byte)(this.batteryPowered ? 1 : 0);
+            return block;
+        }
+
+        /// <summary>
+        /// The bootloader: each Intel HEX record (a text line) is answered 'K' when its checksum holds,
+        /// else 'E'; the end-of-file record installs the image and the lock starts its application again.
+        /// </summary>
+        private void Bootloader()
+        {
+            byte[] buffer = this.received.ToArray();
+            int end;
+            while ((end = Array.IndexOf(buffer, (byte)'\n')) >= 0)
+            {
+                string record = System.Text.Encoding.ASCII.GetString(buffer, 0, end).Trim();
+                buffer = buffer.Skip(end + 1).ToArray();
+                byte[] bytes = record.StartsWith(":") && record.Length % 2 == 1 && record.Length >= 11 && record.Skip(1).All(Uri.IsHexDigit)
+                    ? Enumerable.Range(0, record.Length / 2).Select(i => Convert.ToByte(record.Substring(1 + 2 * i, 2), 16)).ToArray() : null;
+                bool valid = bytes != null && bytes.Length == bytes[0] + 5 && bytes.Sum(b => b) % 256 == 0;
+                if (valid)
+                    this.firmwareRecords.Add(record);
+                this.SendRaw(valid ? (byte)'K' : (byte)'E');
+                if (valid && bytes[3] == 1)
+                    this.bootMode = false;
+            }
+            this.received.SetLength(0);
+            this.received.Write(buffer, 0, buffer.Length);
+        }
+
         /// <summary>
         /// A packet from the lock: a new challenge in its head, the status, then the data. Packets go
         /// out in order, each some milliseconds after the one before, as the lock takes time to act.
@@ -203,7 +306,12 @@ namespace AndroidHost
         {
             int length = 6 + 1 + data.Length + 2;
             byte[] head = { command, (byte)(length & 0xFF), (byte)(length >> 8), (byte)this.random.Next(256), (byte)this.random.Next(256), (byte)this.random.Next(256) };
-            byte[] packet = LockPackets.Packet(head, new[] { status }.Concat(data).ToArray());
+            this.SendRaw(LockPackets.Packet(head, new[] { status }.Concat(data).ToArray()));
+        }
+
+        /// <summary>Bytes from the lock, in order after what it sent before.</summary>
+        private void SendRaw(params byte[] packet)
+        {
             this.answers = this.answers.ContinueWith(_ =>
             {
                 Thread.Sleep(20);

@@ -288,7 +288,13 @@ namespace Android.Bluetooth
             {
                 if (!this.clients.Contains(client))
                     this.clients.Add(client);
+                this.OnConnected();
             }
+        }
+
+        /// <summary>A client connected: a device that keeps a link's state starts it anew.</summary>
+        protected virtual void OnConnected()
+        {
         }
 
         internal void ClientDisconnected(BluetoothGatt client)

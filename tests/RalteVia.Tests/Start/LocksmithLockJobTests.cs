@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace RalteVia.Tests.Start
+{
+    /// <summary>
+    /// The locksmith's lock jobs through the host: the seed's disconnected Tyra lock 4005 (whose key
+    /// names no phone) is in range; lars reads and writes its settings, resets it to its factory
+    /// state and runs a reference drive, and the backend holds the setting he wrote.
+    /// </summary>
+    [Collection("Host")]
+    public class LocksmithLockJobTests
+    {
+        [Fact]
+        public async Task TheLocksmithWritesSettingsFactoryResetsAndReferenceDrivesADisconnectedTyraLock()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4005"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput lars");
+                host.Send("type com.renrito.Id.PasswordInput Lars!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "Label \"KS01T4-004005\"");
+                host.Send("tap KS01T4-004005", "(LockSmithDetailPage)");
+
+                Assert.Contains("Switch [com.renrito.Id.EcoModeSwitch] \"off\"", host.Send("tap com.renrito.Id.LockSettingsButton", "(LockSettingsPage, modal)"));
+                host.Send("tap com.renrito.Id.EcoModeSwitch");
+                host.Send("tap com.renrito.Id.LatchboltSwitch");
+                Assert.DoesNotContain("--- alert", host.Send("tap com.renrito.Id.WriteSettingsButton", "=== KS01T4-004005 (LockSmithDetailPage)"));
+                Assert.Contains("Switch [com.renrito.Id.EcoModeSwitch] \"on\"", host.Send("tap com.renrito.Id.LockSettingsButton", "(LockSettingsPage, modal)"));
+                host.Send("tap com.renrito.Id.ModalBackButton");
+
+                Assert.Contains("\"Reference drive needed\"", host.Send("tap com.renrito.Id.FactoryResetLockButton", "\"Reference drive needed\""));
+                host.Send("tap com.renrito.Id.ShowMessagePopupCloseButton");
+                Assert.Contains("\"The reference drive was successful\"", host.Send("tap com.renrito.Id.ReferenceDriveButton", "\"The reference drive was successful\""));
+                Assert.Contains("Switch [com.renrito.Id.EcoModeSwitch] \"off\"", host.Send("tap com.renrito.Id.LockSettingsButton", "(LockSettingsPage, modal)"));
+
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                    Assert.True(state.RootElement.GetProperty("Locks").EnumerateArray().First(l => l.GetProperty("Id").GetString() == "4005").GetProperty("Latchbolt").GetBoolean());
+            }
+        }
+    }
+}
