@@ -54,7 +54,7 @@ namespace AndroidHost
         private const int ParameterBlockLength = 28, ParameterBatteryPowered = 14;
 
         private readonly Dictionary<int, Dictionary<int, byte[]>> accessesByPhone;
-        private readonly int[] softwareVersion;
+        private int[] softwareVersion;
         private readonly int[] bootloaderVersion;
         private readonly bool batteryPowered;
         private readonly uint blocklistVersion;
@@ -67,7 +67,7 @@ namespace AndroidHost
         private int battery = 220;
         private short unlockings, lockings, connections;
         private bool bootMode;
-        private readonly List<string> firmwareRecords = new List<string>();
+        private readonly List<byte[]> firmwareRecords = new List<byte[]>();
 
         public SimulatedTyraLock(string address, string serialNumber, Dictionary<int, Dictionary<int, byte[]>> accessesByPhone, int[] softwareVersion, int[] bootloaderVersion, uint blocklistVersion, bool batteryPowered)
             : base(address, serialNumber)
@@ -275,7 +275,8 @@ namespace AndroidHost
 
         /// <summary>
         /// The bootloader: each Intel HEX record (a text line) is answered 'K' when its checksum holds,
-        /// else 'E'; the end-of-file record installs the image and the lock starts its application again.
+        /// else 'E'; the end-of-file record installs the image, whose first bytes give its version, and
+        /// the lock starts its application again.
         /// </summary>
         private void Bootloader()
         {
@@ -289,10 +290,16 @@ namespace AndroidHost
                     ? Enumerable.Range(0, record.Length / 2).Select(i => Convert.ToByte(record.Substring(1 + 2 * i, 2), 16)).ToArray() : null;
                 bool valid = bytes != null && bytes.Length == bytes[0] + 5 && bytes.Sum(b => b) % 256 == 0;
                 if (valid)
-                    this.firmwareRecords.Add(record);
+                    this.firmwareRecords.Add(bytes);
                 this.SendRaw(valid ? (byte)'K' : (byte)'E');
                 if (valid && bytes[3] == 1)
+                {
+                    // The image starts with its version (major, minor, revision) at address 0.
+                    byte[] head = this.firmwareRecords.FirstOrDefault(r => r[3] == 0 && r[1] == 0 && r[2] == 0 && r[0] >= 3);
+                    if (head != null)
+                        this.softwareVersion = new int[] { head[4], head[5], head[6] };
                     this.bootMode = false;
+                }
             }
             this.received.SetLength(0);
             this.received.Write(buffer, 0, buffer.Length);
