@@ -33,6 +33,9 @@ namespace AndroidHost
         /// <summary>--view: the app is launched with a VIEW intent for this link (a link tapped while the app is not running).</summary>
         public string LaunchUri { get; set; }
 
+        /// <summary>--tag-in-range: the id of a Bluetooth tag in the backend's seed that is within Bluetooth range.</summary>
+        public string TagInRangeId { get; set; }
+
         public static HostOptions Parse(string[] args)
         {
             HostOptions options = new HostOptions
@@ -61,8 +64,11 @@ namespace AndroidHost
                     case "--view":
                         options.LaunchUri = args[++i];
                         break;
+                    case "--tag-in-range":
+                        options.TagInRangeId = args[++i];
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>, --view <uri>)");
+                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>, --view <uri>, --tag-in-range <seed Bluetooth tag id>)");
                 }
             }
             if (string.IsNullOrWhiteSpace(options.DataDirectory))
@@ -127,6 +133,19 @@ namespace AndroidHost
                         return 2;
                     }
                     Console.Error.WriteLine($"Lock {options.LockInRangeId} of the backend's seed is in Bluetooth range");
+                }
+                if (options.TagInRangeId != null)
+                {
+                    try
+                    {
+                        Android.Bluetooth.BluetoothAdapter.RegisterDevice(SimulatedBluetoothTag.FromSeed(RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.TagInRangeId));
+                    }
+                    catch (ArgumentException e)
+                    {
+                        Console.Error.WriteLine(e.Message);
+                        return 2;
+                    }
+                    Console.Error.WriteLine($"Bluetooth tag {options.TagInRangeId} of the backend's seed is in Bluetooth range");
                 }
                 AppHost host = new AppHost(options);
                 Console.Error.WriteLine($"App data folder: {options.DataDirectory}");

@@ -261,15 +261,14 @@ namespace DalviDex.Bluetooth.Android
             {
                 if (bleScanner == null) throw new InvalidOperationException("BluetoothLeScanner not found");
                 this.bleScanner.StopScan(this.bleScanCallback);
-                // DiscoveryFinished is signalled only in the LE branch, so a classic-only stop
-                // does not set it.
-                this.DiscoveryFinished.Set();
             }
 
             if (DiscoveryType == BluetoothDiscoveryType.Classic || DiscoveryType == BluetoothDiscoveryType.BleAndClassic)
             {
                 classicDiscoveryReceiver.Unregister();
             }
+
+            this.DiscoveryFinished.Set();
 
             return Task.CompletedTask;
         }

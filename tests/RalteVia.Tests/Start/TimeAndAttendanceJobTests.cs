@@ -108,6 +108,30 @@ namespace RalteVia.Tests.Start
             }
         }
 
+        /// <summary>
+        /// The seed's Bluetooth tag 3301 (Hilda Holm's) is in range: anna starts the planned visit at
+        /// Hilda with the tag as the receipt, and the backend holds the visit started with it.
+        /// </summary>
+        [Fact]
+        public async Task AVisitStartedWithTheClientsBluetoothTagReachesTheBackendWithTheTag()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--tag-in-range", "3301"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                LogIn(host);
+                host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
+                host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton", "(ActiveWorkshiftPage)");
+                host.Send("tap com.renrito.Id.PlannedClientActivityItem_Hilda-Holm_7103");
+                Assert.Contains("[com.renrito.Id.WithBluetoothTagOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton"));
+                Assert.Contains("(ActiveClientActivityPage) [com.renrito.Id.ActiveClientActivityPage_7103]", host.Send("tap com.renrito.Id.WithBluetoothTagOption", "(ActiveClientActivityPage)"));
+
+                JsonElement activity = (await Until(backend, w => w.Length == 1 && w[0].GetProperty("ClientActivities").GetArrayLength() == 1))[0].GetProperty("ClientActivities")[0];
+                Assert.Equal("7103", activity.GetProperty("PlannedActivityId").GetString());
+                Assert.Equal("3301", activity.GetProperty("StartReceipt").GetProperty("BluetoothTagId").GetString());
+            }
+        }
+
         private static string LogIn(StartTests.HostProcess host)
         {
             host.Send("type com.renrito.Id.UsernameInput anna");
