@@ -125,7 +125,7 @@ namespace AndroidHost
                 {
                     try
                     {
-                        Android.Bluetooth.BluetoothAdapter.RegisterDevice(SimulatedTyraLock.FromSeed(RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.LockInRangeId));
+                        Android.Bluetooth.BluetoothAdapter.RegisterDevice(LockPackets.FromSeed(RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.LockInRangeId));
                     }
                     catch (ArgumentException e)
                     {

@@ -1,4 +1,4 @@
-// Stands in for a door lock of the backend's seed within Bluetooth range: a Tyra lock on its BLE service, answering the Tyra lock protocol.
+// Stands in for a door lock of the backend's seed within Bluetooth range: a Tyra lock on its BLE service, answering the Tyra lock protocol, and what all simulated locks share.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +18,57 @@ namespace AndroidHost
     /// </summary>
     public static class LockPackets
     {
+        /// <summary>The phone id under which the access items of a key without a device id are kept: they let in any phone.</summary>
+        public const int AnyPhone = 0;
+
+        /// <summary>The seed's entry for lock <paramref name="lockId"/>.</summary>
+        public static JToken SeedLock(JObject seed, string lockId)
+        {
+            return ((JArray)seed["Locks"]).FirstOrDefault(l => (string)l["Id"] == lockId)
+                ?? throw new ArgumentException($"The backend's seed has no lock {lockId}");
+        }
+
+        /// <summary>The access items the seed's lock keys give a lock, by phone (a key without a device id under <see cref="AnyPhone"/>), by index.</summary>
+        public static Dictionary<int, Dictionary<int, byte[]>> SeedAccesses(JObject seed, string lockId)
+        {
+            Dictionary<int, Dictionary<int, byte[]>> accesses = new Dictionary<int, Dictionary<int, byte[]>>();
+            foreach (JToken key in seed["LockKeys"].Where(k => (string)k["LockId"] == lockId))
+            {
+                int phone = int.TryParse((string)key["DeviceId"], out int deviceId) ? deviceId : AnyPhone;
+                Dictionary<int, byte[]> items = accesses.TryGetValue(phone, out Dictionary<int, byte[]> known) ? known : accesses[phone] = new Dictionary<int, byte[]>();
+                foreach (JToken access in key["Accesses"])
+                    items[(int)access["Index"]] = Convert.FromBase64String((string)access["Content"]);
+            }
+            return accesses;
+        }
+
+        /// <summary>The access items a phone that logs in may be challenged with: its own and those of keys for any phone.</summary>
+        public static Dictionary<int, byte[]> AccessesOf(Dictionary<int, Dictionary<int, byte[]>> accessesByPhone, int phone)
+        {
+            return new[] { phone, AnyPhone }.Where(accessesByPhone.ContainsKey)
+                .SelectMany(p => accessesByPhone[p]).GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.First().Value);
+        }
+
+        /// <summary>A version of the seed (Major, Minor, Revision).</summary>
+        public static int[] SeedVersion(JToken version)
+        {
+            return new[] { (int)version["Major"], (int)version["Minor"], (int)version["Revision"] };
+        }
+
+        /// <summary>The simulated lock for a seeded lock, by its protocol.</summary>
+        public static SimulatedBluetoothDevice FromSeed(JObject seed, string lockId)
+        {
+            switch ((string)SeedLock(seed, lockId)["Protocol"])
+            {
+                case "1":
+                    return SimulatedTyraLock.FromSeed(seed, lockId);
+                case "3":
+                    return SimulatedGunhildLock.FromSeed(seed, lockId);
+                default:
+                    throw new ArgumentException($"Lock {lockId} speaks a protocol no simulated lock speaks");
+            }
+        }
+
         public static byte[] Packet(byte[] head, params byte[] payload)
         {
             byte[] packet = new byte[head.Length + payload.Length + 2];
@@ -43,9 +94,6 @@ namespace AndroidHost
         public const string ServiceUuid = "0877aba4-806f-4067-98d5-07419d2cf010";
         public const string CommandCharacteristicUuid = "e4b264d7-4e56-424f-8b5c-d4089ea216ef";
         private const string ClientConfigurationUuid = "00002902-0000-1000-8000-00805f9b34fb";
-
-        /// <summary>The phone id under which the access items of a key without a device id are kept: they let in any phone.</summary>
-        public const int AnyPhone = 0;
 
         private const byte StatusOk = 0, StatusInvalidParameter = 1, StatusNotSupported = 2, StatusAccessNotFound = 14, StatusLoginError = 18;
         private const byte Login = 0x01, BlocklistTimestamp = 0x02, Authenticate = 0x10, ControlLock = 0x20,
@@ -89,22 +137,12 @@ namespace AndroidHost
         /// <summary>The lock <paramref name="lockId"/> of the backend's seed, with the access items its lock keys give.</summary>
         public static SimulatedTyraLock FromSeed(JObject seed, string lockId)
         {
-            JToken lockEntry = ((JArray)seed["Locks"]).FirstOrDefault(l => (string)l["Id"] == lockId)
-                ?? throw new ArgumentException($"The backend's seed has no lock {lockId}");
+            JToken lockEntry = LockPackets.SeedLock(seed, lockId);
             if ((string)lockEntry["Protocol"] != "1")
-                throw new ArgumentException($"Lock {lockId} does not speak the Tyra protocol; only Tyra locks can be put in range");
-            Dictionary<int, Dictionary<int, byte[]>> accesses = new Dictionary<int, Dictionary<int, byte[]>>();
-            foreach (JToken key in seed["LockKeys"].Where(k => (string)k["LockId"] == lockId))
-            {
-                int phone = int.TryParse((string)key["DeviceId"], out int deviceId) ? deviceId : AnyPhone;
-                Dictionary<int, byte[]> items = accesses.TryGetValue(phone, out Dictionary<int, byte[]> known) ? known : accesses[phone] = new Dictionary<int, byte[]>();
-                foreach (JToken access in key["Accesses"])
-                    items[(int)access["Index"]] = Convert.FromBase64String((string)access["Content"]);
-            }
+                throw new ArgumentException($"Lock {lockId} does not speak the Tyra protocol");
             JToken blocklist = seed["Blacklists"]?.FirstOrDefault(b => (string)b["LockId"] == lockId);
-            Func<JToken, int[]> version = v => new[] { (int)v["Major"], (int)v["Minor"], (int)v["Revision"] };
-            return new SimulatedTyraLock((string)lockEntry["BluetoothAddress"], (string)lockEntry["SerialNumber"], accesses,
-                version(lockEntry["SoftwareVersion"]), version(lockEntry["BootloaderVersion"]), blocklist == null ? 0u : (uint)blocklist["Version"], (bool)lockEntry["BatteryPowered"]);
+            return new SimulatedTyraLock((string)lockEntry["BluetoothAddress"], (string)lockEntry["SerialNumber"], LockPackets.SeedAccesses(seed, lockId),
+                LockPackets.SeedVersion(lockEntry["SoftwareVersion"]), LockPackets.SeedVersion(lockEntry["BootloaderVersion"]), blocklist == null ? 0u : (uint)blocklist["Version"], (bool)lockEntry["BatteryPowered"]);
         }
 
         /// <summary>What a new link left half sent is dropped.</summary>
@@ -143,8 +181,7 @@ namespace AndroidHost
                     this.connections++;
                     this.authenticated = false;
                     int phone = payload.Length >= 13 ? ByteHelper.ByteArrayToInt(payload, 4) : -1;
-                    Dictionary<int, byte[]> items = new[] { phone, AnyPhone }.Where(this.accessesByPhone.ContainsKey)
-                        .SelectMany(p => this.accessesByPhone[p]).GroupBy(i => i.Key).ToDictionary(i => i.Key, i => i.First().Value);
+                    Dictionary<int, byte[]> items = LockPackets.AccessesOf(this.accessesByPhone, phone);
                     if (items.Count == 0)
                     {
                         this.Send(command, StatusLoginError);

@@ -71,6 +71,9 @@ namespace RalteVia.Tests.Start
             /// <summary>The port of this host's backend stand-in on 127.0.0.1.</summary>
             public int Port { get; } = FreePort();
 
+            /// <summary>The app's data folder.</summary>
+            public string DataDirectory => this.dataDirectory;
+
             public HostProcess(params string[] hostArguments)
             {
                 // The tests run from <repo>/tests/RalteVia.Tests/bin/<configuration>/<framework>/.

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace RalteVia.Tests.Start
+{
+    /// <summary>
+    /// The seed's Gunhild lock 4007 (Gustav Gran's door) in range: anna unlocks it, then reads its
+    /// logs into a problem report from the lock's Manage page. The backend holds the unlocking and
+    /// the report holds the lock's log record of it (operation 1 by user 1001).
+    /// </summary>
+    [Collection("Host")]
+    public class GunhildLockJobTests
+    {
+        [Fact]
+        public async Task AGunhildLockIsUnlockedAndItsLogReadIntoAProblemReport()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4007"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput anna");
+                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
+                host.Send("tap Gustav Gran");
+                host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
+                string unlocked = host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE390G5-004007", "Label \"Done\"");
+                Assert.Contains("Label \"Done\"", unlocked);
+                Assert.DoesNotContain("--- alert", unlocked);
+
+                host.Send("tap com.renrito.Id.ClientDetailPage.ManageLocksButton", "LockItem_KE390G5-004007");
+                host.Send("tap com.renrito.Id.LockItem_KE390G5-004007");
+                host.Send("tap com.renrito.Id.GetLogsFromLockButton", "I agree");
+                host.Send("tap I agree");
+                Assert.Contains("(ManageLock)", host.Send("tap Read logs and send", "=== KE390G5-004007 (ManageLock)"));
+
+                string report = Directory.GetFiles(Path.Combine(host.DataDirectory, "reports"), "*.zip").Single();
+                using (ZipArchive zip = ZipFile.OpenRead(report))
+                using (MemoryStream log = new MemoryStream())
+                {
+                    zip.Entries.Single(e => e.Name == "LockLog_KE390G5-004007.log").Open().CopyTo(log);
+                    Assert.Equal(new byte[] { 1, 0xE9, 0x03, 0 }, log.ToArray());
+                }
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                    Assert.Contains(state.RootElement.GetProperty("LockLog").EnumerateArray(), e => e.GetProperty("LockId").GetString() == "4007" && e.GetProperty("Report").GetString() == "ReportUnlocked");
+            }
+        }
+    }
+}
