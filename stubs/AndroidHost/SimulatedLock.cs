@@ -64,6 +64,8 @@ namespace AndroidHost
                     return SimulatedTyraLock.FromSeed(seed, lockId);
                 case "3":
                     return SimulatedGunhildLock.FromSeed(seed, lockId);
+                case "0":
+                    return SimulatedHaraldLock.FromSeed(seed, lockId);
                 default:
                     throw new ArgumentException($"Lock {lockId} speaks a protocol no simulated lock speaks");
             }
