@@ -1,10 +1,6 @@
-using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace RalteVia.Tests.Start
@@ -18,10 +14,9 @@ namespace RalteVia.Tests.Start
     public class GunhildLockJobTests
     {
         [Fact]
-        public async Task AGunhildLockIsUnlockedAndItsLogReadIntoAProblemReport()
+        public void AGunhildLockIsUnlockedAndItsLogReadIntoAProblemReport()
         {
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4007"))
-            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
                 host.Send("type com.renrito.Id.UsernameInput anna");
@@ -47,8 +42,34 @@ namespace RalteVia.Tests.Start
                     zip.Entries.Single(e => e.Name == "LockLog_KE390G5-004007.log").Open().CopyTo(log);
                     Assert.Equal(new byte[] { 1, 0xE9, 0x03, 0 }, log.ToArray());
                 }
-                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
-                    Assert.Contains(state.RootElement.GetProperty("LockLog").EnumerateArray(), e => e.GetProperty("LockId").GetString() == "4007" && e.GetProperty("Report").GetString() == "ReportUnlocked");
+                Assert.Contains("ReportUnlocked", LockJobTests.LockReports(host, "4007", "ReportUnlocked"));
+            }
+        }
+
+        /// <summary>
+        /// lars finds the Gunhild lock by search and upgrades it to the seed's 1.1.0 image over its
+        /// SMP service (upload, test, restart, confirm); the backend holds the transfer and the version.
+        /// </summary>
+        [Fact]
+        public void TheLocksmithUpgradesAGunhildLocksFirmwareOverItsSmpService()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4007"))
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput lars");
+                host.Send("type com.renrito.Id.PasswordInput Lars!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(LockSmithStartPage)");
+                host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
+                Assert.Contains("Label \"Gustav Gran\"", LockJobTests.Searched(host));
+                host.Send("tap Gustav Gran", "(LockSmithDetailPage)");
+                host.Send("tap com.renrito.Id.UpgradeFirmwareButton", "DownloadedTemplate_APP_KE390_G5_V1.1.0.bin");
+                host.Send("tap com.renrito.Id.DownloadedTemplate_APP_KE390_G5_V1.1.0.bin");
+                string applied = host.Send("tap Yes", "\"Firmware applied\"");
+                Assert.Contains("Label [com.renrito.Id.LockSoftwareVersionInfo] \"1.1.0\"", applied);
+
+                string[] reports = LockJobTests.LockReports(host, "4007", "ReportSoftwareVersion");
+                Assert.Equal(4, reports.Count(r => r == "ReportFirmwareTransfer"));
+                Assert.Contains("ReportSoftwareVersion", reports);
             }
         }
     }

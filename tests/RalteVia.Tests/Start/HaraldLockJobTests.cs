@@ -1,45 +1,53 @@
-using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace RalteVia.Tests.Start
 {
     /// <summary>
-    /// The seed's Harald lock 4002 (Gustav Gran's door, classic Bluetooth) in range with an empty key
-    /// list: anna's unlock gets in by an online passthru the backend issues and installs the lock's key
-    /// list. The backend holds the passthru, its use, the key list update and the unlocking.
+    /// The seed's Harald lock 4010 (Hilda Holm's door, classic Bluetooth) in range with an empty key
+    /// list: anna's first unlock gets in by an online passthru the backend issues and installs the
+    /// lock's key list, her second gets in by that list. The backend holds one passthru, the key list
+    /// update, the lock's data and both unlockings.
     /// </summary>
     [Collection("Host")]
     public class HaraldLockJobTests
     {
         [Fact]
-        public async Task AHaraldLockIsUnlockedByAnOnlinePassthruAndGetsItsKeyList()
+        public void AHaraldLockIsUnlockedByAnOnlinePassthruThenByTheKeyListItGot()
         {
-            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4002"))
-            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4010"))
             {
                 host.ReadScreen();
                 host.Send("type com.renrito.Id.UsernameInput anna");
                 host.Send("type com.renrito.Id.PasswordInput Anna!2024");
                 host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
-                host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
-                host.Send("tap Gustav Gran");
+                host.Send("tap com.renrito.Id.ClientsPage", "Hilda Holm");
+                host.Send("tap Hilda Holm");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
-                Assert.Contains("ShowStatusPopupPage", host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE380H2-004002", "ShowStatusPopupPage"));
-                Assert.DoesNotContain("--- alert", host.Send("show"));
-
-                string[] reports = new string[0];
-                for (int waited = 0; waited < 60 && !reports.Contains("ReportUnlocked"); waited++)
+                for (int i = 0; i < 2; i++)
                 {
-                    Thread.Sleep(500);
-                    using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
-                        reports = state.RootElement.GetProperty("LockLog").EnumerateArray().Where(e => e.GetProperty("LockId").GetString() == "4002").Select(e => e.GetProperty("Report").GetString()).ToArray();
+                    Assert.Contains("ShowStatusPopupPage", host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE380H2-004010", "ShowStatusPopupPage"));
+                    // The page takes taps again once the status has gone.
+                    string shown = host.Send("show");
+                    for (int waited = 0; waited < 30 && shown.Contains("--- popup"); waited++)
+                    {
+                        Thread.Sleep(1000);
+                        shown = host.Send("show");
+                    }
+                    Assert.DoesNotContain("--- alert", shown);
                 }
-                Assert.Equal(new[] { "PassthruIssued", "ReportPassthruUsed", "KeyFile/ReportUpdated", "ReportUnlocked" }, reports);
+
+                string[] reports = LockJobTests.LockReports(host, "4010", "ReportUnlocked");
+                for (int waited = 0; waited < 30 && reports.Count(r => r == "ReportUnlocked") < 2; waited++)
+                {
+                    Thread.Sleep(1000);
+                    reports = LockJobTests.LockReports(host, "4010", "ReportUnlocked");
+                }
+                Assert.Equal(2, reports.Count(r => r == "ReportUnlocked"));
+                Assert.Equal(1, reports.Count(r => r == "ReportPassthruUsed"));
+                Assert.Contains("KeyFile/ReportUpdated", reports);
+                Assert.Contains("UploadCounters", reports);
             }
         }
     }
