@@ -12,6 +12,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Content.PM;
 using Android.Nfc;
@@ -162,6 +163,8 @@ namespace AndroidHost
             StringBuilder text = new StringBuilder();
             while (this.opened.TryDequeue(out Uri uri))
                 text.AppendLine("app opened: " + uri);
+            while (SimulatedPeerPhone.Told.TryDequeue(out string told))
+                text.AppendLine(told);
             return text + (pages.Count == 0 ? string.Empty : "pages shown: " + string.Join(", ", pages) + Environment.NewLine);
         }
 
@@ -232,6 +235,8 @@ namespace AndroidHost
                         this.instrumentation.CallActivityOnNewIntent(this.activity, sent);
                         return "notification tapped: intent delivered";
                     }
+                case "result":
+                    return this.AnswerActivityRequest(rest == "allow");
                 case "push":
                     return FirebaseMessaging.DeliverMessage(BuildMessage(rest)) ? "push delivered" : "push not delivered: the app has no messaging service";
                 case "sleep":
@@ -252,6 +257,26 @@ namespace AndroidHost
                 default:
                     return "unknown command: " + verb + Environment.NewLine + Program.Usage;
             }
+        }
+
+        /// <summary>
+        /// The user answers the system's dialog for the app's last request for an activity result: a
+        /// request to make the phone discoverable, when allowed, makes it discoverable for the duration
+        /// asked, which is the result; other requests are answered Ok or Canceled.
+        /// </summary>
+        private string AnswerActivityRequest(bool allow)
+        {
+            KeyValuePair<int, Intent> request = this.activity.PendingActivityResults.LastOrDefault();
+            if (request.Value == null)
+                return "error: the app waits for no activity result";
+            Result result = allow ? Result.Ok : Result.Canceled;
+            if (allow && request.Value.Action == BluetoothAdapter.ActionRequestDiscoverable)
+            {
+                BluetoothAdapter.DefaultAdapter.ScanMode = ScanMode.ConnectableDiscoverable;
+                result = (Result)request.Value.GetIntExtra(BluetoothAdapter.ExtraDiscoverableDuration, 120);
+            }
+            this.instrumentation.CallActivityOnActivityResult(this.activity, request.Key, result, null);
+            return $"activity result delivered: {request.Value.Action} -> {(allow ? "allowed" : "denied")}";
         }
 
         private string DeliverIntent(string uri)

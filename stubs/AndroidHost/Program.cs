@@ -36,6 +36,9 @@ namespace AndroidHost
         /// <summary>--tag-in-range: the id of a Bluetooth tag in the backend's seed that is within Bluetooth range.</summary>
         public string TagInRangeId { get; set; }
 
+        /// <summary>--peer-phone: the id of a phone in the backend's seed that is in range and needs help (Help a friend).</summary>
+        public string PeerPhoneId { get; set; }
+
         public static HostOptions Parse(string[] args)
         {
             HostOptions options = new HostOptions
@@ -67,8 +70,11 @@ namespace AndroidHost
                     case "--tag-in-range":
                         options.TagInRangeId = args[++i];
                         break;
+                    case "--peer-phone":
+                        options.PeerPhoneId = args[++i];
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>, --view <uri>, --tag-in-range <seed Bluetooth tag id>)");
+                        throw new ArgumentException($"Unknown option {args[i]} (options: --port <port>, --data-dir <folder>, --no-backend, --registered-device <seed device id>, --lock-in-range <seed lock id>, --view <uri>, --tag-in-range <seed Bluetooth tag id>, --peer-phone <seed device id>)");
                 }
             }
             if (string.IsNullOrWhiteSpace(options.DataDirectory))
@@ -80,7 +86,7 @@ namespace AndroidHost
 
     public static class Program
     {
-        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | signin [loginName|cancel] | nfc <tagIdHex> [uri] | qr <text> | push <json> | notifications | notification <n> | sleep | resume | show | quit";
+        public const string Usage = "commands: tap <AutomationId or text> | type <AutomationId> <text> | back | flyout | intent <uri> | signin [loginName|cancel] | nfc <tagIdHex> [uri] | qr <text> | push <json> | notifications | notification <n> | result allow|deny | sleep | resume | show | quit";
 
         public static int Main(string[] args)
         {
@@ -146,6 +152,21 @@ namespace AndroidHost
                         return 2;
                     }
                     Console.Error.WriteLine($"Bluetooth tag {options.TagInRangeId} of the backend's seed is in Bluetooth range");
+                }
+                if (options.PeerPhoneId != null)
+                {
+                    try
+                    {
+                        SimulatedPeerPhone peer = SimulatedPeerPhone.FromSeed(RegisteredDevice.LoadSeed(BackendProcess.SeedPath), options.PeerPhoneId);
+                        Android.Bluetooth.BluetoothAdapter.RegisterDevice(peer);
+                        peer.Start();
+                    }
+                    catch (ArgumentException e)
+                    {
+                        Console.Error.WriteLine(e.Message);
+                        return 2;
+                    }
+                    Console.Error.WriteLine($"Phone {options.PeerPhoneId} of the backend's seed is in range and needs help");
                 }
                 AppHost host = new AppHost(options);
                 Console.Error.WriteLine($"App data folder: {options.DataDirectory}");

@@ -354,7 +354,8 @@ namespace AndroidHost
                     }
                     catch (InvalidOperationException)
                     {
-                        return 0;
+                        // As Android's socket does once the other end has closed the link.
+                        throw new Java.IO.IOException("bt socket closed, read return: -1");
                     }
                 }
                 int n = Math.Min(count, this.pending.Length);

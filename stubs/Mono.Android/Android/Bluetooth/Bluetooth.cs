@@ -177,7 +177,8 @@ namespace Android.Bluetooth
 
         public bool IsEnabled => true;
 
-        public ScanMode ScanMode => ScanMode.Connectable;
+        /// <summary>Connectable; discoverable once the user allows a request to make the phone visible (the host sets it).</summary>
+        public ScanMode ScanMode { get; set; } = ScanMode.Connectable;
 
         public bool IsDiscovering { get; private set; }
 

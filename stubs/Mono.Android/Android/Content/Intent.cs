@@ -160,6 +160,7 @@ namespace Android.Content
         public string GetStringExtra(string name) => this.Get<string>(name, null);
         public bool GetBooleanExtra(string name, bool defaultValue) => this.Get(name, defaultValue);
         public short GetShortExtra(string name, short defaultValue) => this.Get(name, defaultValue);
+        public int GetIntExtra(string name, int defaultValue) => this.Get(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => this.Get<Java.Lang.Object>(name, null);
 
         public override string ToString()
