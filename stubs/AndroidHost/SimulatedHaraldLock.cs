@@ -22,7 +22,7 @@ namespace AndroidHost
     /// answer a passthru challenge, online (the backend's HMAC with the lock's secret) or offline (the
     /// seed's offline passthru for the phone). It keeps an EEPROM (parameters, EE data with counters,
     /// battery and version, the key-list table and two key-list areas, a log), a clock, and on request
-    /// restarts into its bootloader, which takes Intel HEX records for a PIC and installs the image.
+    /// restarts into its bootloader, which takes a PIC's flash pages and installs the image.
     /// </summary>
     public sealed class SimulatedHaraldLock : SimulatedBluetoothDevice
     {
@@ -145,6 +145,15 @@ namespace AndroidHost
                 this.Send(this.loggedIn ? Ack : Nack, command);
                 return;
             }
+            if (command == Bootloader)
+            {
+                // The lock restarts in its bootloader at any phone's request: the link drops.
+                this.Send(Ack, command);
+                this.bootMode = true;
+                this.firmwareRecords.Clear();
+                this.link?.CloseAfterSent();
+                return;
+            }
             if (this.phone == null || this.lastChallenge == null || !challengeResponse.SequenceEqual(this.ChallengeCode(this.lastChallenge)))
             {
                 this.Send(Nack, command);
@@ -224,13 +233,6 @@ namespace AndroidHost
                     this.loggedIn = command != Logout;
                     this.Send(Ack, command);
                     return;
-                case Bootloader:
-                    // The lock restarts in its bootloader: the link drops.
-                    this.Send(Ack, command);
-                    this.bootMode = true;
-                    this.firmwareRecords.Clear();
-                    this.link?.CloseAfterSent();
-                    return;
                 default:
                     this.Send(Nack, command);
                     return;
@@ -280,9 +282,11 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// The bootloader: 0xAA asks its size (two bytes, high first), 0xC1 starts it ('K'), and each
-        /// Intel HEX record line is answered 'K' when its checksum holds, else 'E'. The end-of-file record
-        /// installs the image, whose first data bytes give its version, and the lock starts again.
+        /// The bootloader (a PIC's): 0xAA asks its size (two bytes, high first), 0xC1 starts it ('K'),
+        /// and each record of a flash page (0, address high and low, 64, the page, a checksum that
+        /// makes the record's sum 0) is written and answered 'K', or 'E' when the sum does not hold.
+        /// When the pages stop coming, or the link drops, the lock starts the image it took, whose
+        /// version is in bytes 8 and 9 of its first page.
         /// </summary>
         private byte[] BootloaderReceived(byte[] buffer)
         {
@@ -294,30 +298,52 @@ namespace AndroidHost
                     buffer = buffer.Skip(1).ToArray();
                     continue;
                 }
-                int end = Array.IndexOf(buffer, (byte)'\n');
-                if (end < 0)
+                if (buffer.Length < 4 || buffer.Length < buffer[3] + 5)
                     break;
-                string record = Encoding.ASCII.GetString(buffer, 0, end).Trim();
-                buffer = buffer.Skip(end + 1).ToArray();
-                byte[] bytes = record.StartsWith(":") && record.Length % 2 == 1 && record.Length >= 11 && record.Skip(1).All(Uri.IsHexDigit)
-                    ? Convert.FromHexString(record.Substring(1)) : null;
-                bool valid = bytes != null && bytes.Length == bytes[0] + 5 && bytes.Sum(b => b) % 256 == 0;
+                byte[] record = buffer.Take(buffer[3] + 5).ToArray();
+                buffer = buffer.Skip(record.Length).ToArray();
+                bool valid = record[0] == 0 && record.Sum(b => b) % 256 == 0;
                 if (valid)
-                    this.firmwareRecords.Add(bytes);
+                    this.firmwareRecords.Add(record);
                 this.link?.Deliver(valid ? (byte)'K' : (byte)'E');
-                if (valid && bytes[3] == 1)
+                // Two seconds without a further page end the transfer: the image starts and the link drops.
+                int taken = this.firmwareRecords.Count;
+                System.Threading.Tasks.Task.Delay(2000).ContinueWith(_ =>
                 {
-                    byte[] head = this.firmwareRecords.FirstOrDefault(r => r[3] == 0 && r[0] >= 2);
-                    if (head != null)
+                    lock (this.gate)
                     {
-                        this.memory[EeData + VersionMajor] = head[4];
-                        this.memory[EeData + VersionMinor] = head[5];
+                        if (this.bootMode && this.firmwareRecords.Count == taken)
+                        {
+                            this.StartImage();
+                            this.link?.CloseAfterSent();
+                        }
                     }
-                    this.bootMode = false;
-                    this.link?.CloseAfterSent();
-                }
+                });
             }
             return buffer;
+        }
+
+        /// <summary>The phone closed the link: in the bootloader, the image it took (if any) runs.</summary>
+        private void Closed(Link closed)
+        {
+            lock (this.gate)
+            {
+                if (closed == this.link && this.bootMode)
+                    this.StartImage();
+            }
+        }
+
+        private void StartImage()
+        {
+            byte[] first = this.firmwareRecords.FirstOrDefault(r => r[1] == 0 && r[2] == 0 && r[3] >= 10);
+            if (first != null)
+            {
+                this.memory[EeData + VersionMajor] = first[4 + 8];
+                this.memory[EeData + VersionMinor] = first[4 + 9];
+            }
+            if (this.firmwareRecords.Count > 0)
+                this.bootMode = false;
+            this.firmwareRecords.Clear();
         }
 
         /// <summary>The serial-port link as the phone's socket sees it: what it writes reaches the lock, what the lock sends it reads.</summary>
@@ -373,6 +399,7 @@ namespace AndroidHost
             {
                 if (!this.incoming.IsAddingCompleted)
                     this.incoming.CompleteAdding();
+                this.owner.Closed(this);
                 base.Close();
             }
 

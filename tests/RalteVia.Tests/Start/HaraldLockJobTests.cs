@@ -50,5 +50,32 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("UploadCounters", reports);
             }
         }
+
+        /// <summary>
+        /// lars downloads the Harald application 9.42 from the firmware catalogue, finds Hilda's lock
+        /// by search and upgrades it: the lock restarts into its bootloader, takes the pages and runs
+        /// 9.42; the backend holds the new version.
+        /// </summary>
+        [Fact]
+        public void TheLocksmithUpgradesAHaraldLockThroughItsBootloader()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4010"))
+            {
+                host.ReadScreen();
+                host.Send("type com.renrito.Id.UsernameInput lars");
+                host.Send("type com.renrito.Id.PasswordInput Lars!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(LockSmithStartPage)");
+                host.Send("tap com.renrito.Id.LocksmithHandleFirmwarePage");
+                host.Send("tap FirmwareTemplate_DownloadButton_APP_KE380_H2_V9.42.0.hex", "DownloadedTemplate_APP_KE380_H2_V9.42.0.hex");
+                host.Send("tap com.renrito.Id.LocksmithStartPage");
+                host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
+                Assert.Contains("Label \"Hilda Holm\"", LockJobTests.Searched(host));
+                host.Send("tap Hilda Holm", "(LockSmithDetailPage)");
+                host.Send("tap com.renrito.Id.UpgradeFirmwareButton", "DownloadedTemplate_APP_KE380_H2_V9.42.0.hex");
+                host.Send("tap com.renrito.Id.DownloadedTemplate_APP_KE380_H2_V9.42.0.hex");
+                Assert.Contains("\"The firmware upgrade was successful.\"", host.Send("tap Yes", "The firmware upgrade was successful."));
+                Assert.Contains("ReportSoftwareVersion", LockJobTests.LockReports(host, "4010", "ReportSoftwareVersion"));
+            }
+        }
     }
 }
