@@ -27,7 +27,7 @@ namespace AndroidHost
 
         public string RegisteredDeviceId { get; set; }
 
-        /// <summary>--lock-in-range: the id of a lock in the backend's seed that is within Bluetooth range (a simulated Tyra lock).</summary>
+        /// <summary>--lock-in-range: the id of a lock in the backend's seed that is within Bluetooth range (a simulated lock of its protocol).</summary>
         public string LockInRangeId { get; set; }
 
         /// <summary>--view: the app is launched with a VIEW intent for this link (a link tapped while the app is not running).</summary>
