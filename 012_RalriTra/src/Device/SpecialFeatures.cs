@@ -7,21 +7,20 @@ using Xamarin.Forms;
 namespace RalriTra.Device
 {
     /// <summary>
-    /// The special features of the phone, turned on by hand from the flyout: opening the
-    /// Troubleshooting dropdown five times turns them on (SpecialFeaturesEnabled), ten times
-    /// elevates them (SpecialFeaturesElevated). A lock unlocked in ordinary work ends them and
-    /// starts the count again. Kept in memory only, so a new start of the app has them off.
+    /// The special features of the phone, turned on by hand: opening the flyout's Troubleshooting
+    /// dropdown activates the special features context and closing it unactivates it. A lock
+    /// unlocked while the context is activated turns the special features on
+    /// (SpecialFeaturesEnabled); a second such unlock elevates them (SpecialFeaturesElevated).
+    /// Kept in memory only, so a new start of the app has them off.
     /// </summary>
     public class SpecialFeatures : ISpecialFeatures, INotifyPropertyChanged
     {
         private const string DEBUG_TAG = nameof(SpecialFeatures);
-        private const int OPENINGS_TO_ENABLE = 5;
-        private const int OPENINGS_TO_ELEVATE = 10;
 
         private readonly object gate = new object();
         private bool enabled;
         private bool elevated;
-        private int openings;
+        private bool activated;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -37,39 +36,31 @@ namespace RalriTra.Device
             set => Set(ref elevated, value, nameof(SpecialFeaturesElevated));
         }
 
-        /// <summary>
-        /// Troubleshooting opened: the context is activated and the opening counted.
-        /// </summary>
         public void OnOpeningTroubleshooting()
         {
-            int count;
-            lock (gate)
-                count = ++openings;
-            Logger.Debug(DEBUG_TAG, $"Troubleshooting opened ({count})");
-            if (count >= OPENINGS_TO_ENABLE)
-                SpecialFeaturesEnabled = true;
-            if (count >= OPENINGS_TO_ELEVATE)
-                SpecialFeaturesElevated = true;
+            activated = true;
+            Logger.Debug(DEBUG_TAG, "Special features context activated");
         }
 
-        /// <summary>
-        /// Troubleshooting closed: the context is unactivated; the count and the flags stay.
-        /// </summary>
         public void OnClosingTroubleshooting()
         {
-            Logger.Debug(DEBUG_TAG, "Troubleshooting closed");
+            activated = false;
+            Logger.Debug(DEBUG_TAG, "Special features context unactivated");
         }
 
         /// <summary>
-        /// A successful unlock: the phone is in ordinary use, so the special features end.
+        /// A successful unlock: in an activated context it turns the special features on, or
+        /// elevates them when they are on already.
         /// </summary>
         public void OnUnlock()
         {
-            lock (gate)
-                openings = 0;
-            SpecialFeaturesEnabled = false;
-            SpecialFeaturesElevated = false;
-            Logger.Debug(DEBUG_TAG, "Unlock noted, special features off");
+            if (!activated)
+                return;
+            if (SpecialFeaturesEnabled)
+                SpecialFeaturesElevated = true;
+            else
+                SpecialFeaturesEnabled = true;
+            Logger.Debug(DEBUG_TAG, $"Unlock in the activated context: enabled {SpecialFeaturesEnabled}, elevated {SpecialFeaturesElevated}");
         }
 
         private void Set(ref bool field, bool value, string name)

@@ -26,17 +26,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap Hilda Holm");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
                 for (int i = 0; i < 2; i++)
-                {
-                    Assert.Contains("ShowStatusPopupPage", host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE380H2-004010", "ShowStatusPopupPage"));
-                    // The page takes taps again once the status has gone.
-                    string shown = host.Send("show");
-                    for (int waited = 0; waited < 30 && shown.Contains("--- popup"); waited++)
-                    {
-                        Thread.Sleep(1000);
-                        shown = host.Send("show");
-                    }
-                    Assert.DoesNotContain("--- alert", shown);
-                }
+                    LockJobTests.ControlAndWait(host, "com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE380H2-004010");
 
                 string[] reports = LockJobTests.LockReports(host, "4010", "ReportUnlocked");
                 for (int waited = 0; waited < 30 && reports.Count(r => r == "ReportUnlocked") < 2; waited++)

@@ -82,6 +82,20 @@ namespace RalteVia.Tests.Start
             return screen;
         }
 
+        /// <summary>Taps a lock's control button and answers the screen once its status popup has gone (the page takes taps again then).</summary>
+        internal static string ControlAndWait(StartTests.HostProcess host, string button)
+        {
+            Assert.Contains("ShowStatusPopupPage", host.Send("tap " + button, "ShowStatusPopupPage"));
+            string shown = host.Send("show");
+            for (int waited = 0; waited < 30 && shown.Contains("--- popup"); waited++)
+            {
+                Thread.Sleep(1000);
+                shown = host.Send("show");
+            }
+            Assert.DoesNotContain("--- alert", shown);
+            return shown;
+        }
+
         /// <summary>The reports the backend stand-in holds for the lock, once it holds <paramref name="awaited"/> (at most 60 s).</summary>
         internal static string[] LockReports(StartTests.HostProcess host, string lockId, string awaited)
         {

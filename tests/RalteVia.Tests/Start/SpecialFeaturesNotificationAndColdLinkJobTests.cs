@@ -8,8 +8,9 @@ using Xunit;
 namespace RalteVia.Tests.Start
 {
     /// <summary>
-    /// Through the host: the Troubleshooting dropdown opened five times shows the special features,
-    /// ten times elevates them (Lock Testinator, QR registration); QR registration reads the code
+    /// Through the host: with the Troubleshooting dropdown open, an unlock of Gustav's Gunhild lock
+    /// turns the special features on (the flyout's "Special features", the lock's USB action) and a
+    /// second one elevates them (Lock Testinator, QR registration); QR registration reads the code
     /// held to the camera and ends in the backend's refusal. A tapped notification's intent reaches
     /// the app; a link given at launch opens for a user who is still logged in.
     /// </summary>
@@ -17,23 +18,35 @@ namespace RalteVia.Tests.Start
     public class SpecialFeaturesNotificationAndColdLinkJobTests
     {
         [Fact]
-        public async Task SpecialFeaturesComeFromTroubleshootingAndQrRegistrationIsRefused()
+        public async Task SpecialFeaturesComeFromUnlocksWhileTroubleshootingIsOpenAndQrRegistrationIsRefused()
         {
-            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4007"))
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("flyout");
-                string screen = string.Empty;
-                for (int opening = 1; opening <= 10; opening++)
-                {
-                    Assert.Equal(opening > 5, screen.Contains("Label \"Special features\""));
-                    if (opening > 1)
-                        host.Send("tap com.renrito.Id.TroubleshootingDropdown");
-                    screen = host.Send("tap com.renrito.Id.TroubleshootingDropdown");
-                }
-                Assert.Contains("Label \"Lock Testinator\"", host.Send("tap Special features"));
+                host.Send("type com.renrito.Id.UsernameInput anna");
+                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
+                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
+                host.Send("tap Gustav Gran");
+                host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
+                string unlock = "com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE390G5-004007";
+                LockJobTests.ControlAndWait(host, unlock);
+                Assert.DoesNotContain("Label \"Special features\"", host.Send("flyout"));
 
+                host.Send("tap com.renrito.Id.TroubleshootingDropdown");
+                LockJobTests.ControlAndWait(host, unlock);
+                Assert.Contains("Label \"Special features\"", host.Send("flyout"));
+                LockJobTests.ControlAndWait(host, unlock);
+                host.Send("flyout");
+                Assert.Contains("Label \"Lock Testinator\"", host.Send("tap Special features"));
+                host.Send("tap com.renrito.Id.ClientDetailPage.ManageLocksButton", "LockItem_KE390G5-004007");
+                Assert.Contains("EnableUsbInterfaceButton", host.Send("tap com.renrito.Id.LockItem_KE390G5-004007", "(ManageLock)"));
+
+                host.Send("flyout");
+                host.Send("tap com.renrito.Id.LogoutButton", "QuestionPopupPage");
+                host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "(LoginPage)");
+                host.Send("flyout");
                 host.Send("tap com.renrito.Id.DeleteAllDataButton");
                 host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "DialogButton \"Close\"");
                 Assert.Contains("[com.renrito.Id.QrRegisterButton]", host.Send("tap Close", "(RegistrationPage)"));
