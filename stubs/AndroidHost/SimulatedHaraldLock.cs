@@ -347,22 +347,15 @@ namespace AndroidHost
         }
 
         /// <summary>The serial-port link as the phone's socket sees it: what it writes reaches the lock, what the lock sends it reads.</summary>
-        private sealed class Link : Stream
+        private sealed class Link : SerialLink
         {
             private readonly SimulatedHaraldLock owner;
             private readonly MemoryStream received = new MemoryStream();
-            private readonly BlockingCollection<byte[]> incoming = new BlockingCollection<byte[]>();
-            private byte[] pending = new byte[0];
 
             public Link(SimulatedHaraldLock owner)
             {
                 this.owner = owner;
             }
-
-            public void Deliver(params byte[] data) => this.incoming.Add(data);
-
-            /// <summary>The lock drops the link once the phone has what it sent.</summary>
-            public void CloseAfterSent() => this.incoming.CompleteAdding();
 
             public override void Write(byte[] buffer, int offset, int count)
             {
@@ -370,47 +363,7 @@ namespace AndroidHost
                 this.owner.Received(this.received);
             }
 
-            public override int Read(byte[] buffer, int offset, int count)
-            {
-                if (this.pending.Length == 0)
-                {
-                    try
-                    {
-                        this.pending = this.incoming.Take();
-                    }
-                    catch (InvalidOperationException)
-                    {
-                        // As Android's socket does once the other end has closed the link.
-                        throw new Java.IO.IOException("bt socket closed, read return: -1");
-                    }
-                }
-                int n = Math.Min(count, this.pending.Length);
-                Buffer.BlockCopy(this.pending, 0, buffer, offset, n);
-                this.pending = this.pending.Skip(n).ToArray();
-                return n;
-            }
-
-            public override System.Threading.Tasks.Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
-            {
-                return System.Threading.Tasks.Task.Run(() => this.Read(buffer, offset, count), cancellationToken);
-            }
-
-            public override void Close()
-            {
-                if (!this.incoming.IsAddingCompleted)
-                    this.incoming.CompleteAdding();
-                this.owner.Closed(this);
-                base.Close();
-            }
-
-            public override bool CanRead => true;
-            public override bool CanSeek => false;
-            public override bool CanWrite => true;
-            public override long Length => throw new NotSupportedException();
-            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override void Flush() { }
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-            public override void SetLength(long value) => throw new NotSupportedException();
+            protected override void OnClosed() => this.owner.Closed(this);
         }
     }
 }

@@ -56,7 +56,7 @@ namespace AndroidHost
                         continue;
                     byte[] request = { WhoAmI, Request, 6, 0 };
                     int crc = ByteHelper.CalculateCRC16(request, request.Length);
-                    link.ToApp(request.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray());
+                    link.Deliver(request.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToArray());
                     byte[] answer = link.FromApp(TimeSpan.FromSeconds(10));
                     bool valid = answer != null && answer.Length >= 7 && answer[0] == WhoAmI && answer[1] == Response && answer[4] == Success
                         && ByteHelper.CalculateCRC16(answer, answer.Length - 2) == (answer[answer.Length - 2] | answer[answer.Length - 1] << 8);
@@ -70,13 +70,9 @@ namespace AndroidHost
         }
 
         /// <summary>The RFCOMM link as the app's socket sees it: what the app writes the peer reads, and the other way round.</summary>
-        private sealed class PeerLink : Stream
+        private sealed class PeerLink : SerialLink
         {
-            private readonly BlockingCollection<byte[]> toApp = new BlockingCollection<byte[]>();
             private readonly BlockingCollection<byte> fromApp = new BlockingCollection<byte>();
-            private byte[] pending = new byte[0];
-
-            public void ToApp(byte[] data) => this.toApp.Add(data);
 
             /// <summary>One packet from the app (its length is in bytes 2 and 3), or null on timeout.</summary>
             public byte[] FromApp(TimeSpan timeout)
@@ -97,47 +93,6 @@ namespace AndroidHost
                 for (int i = 0; i < count; i++)
                     this.fromApp.Add(buffer[offset + i]);
             }
-
-            public override int Read(byte[] buffer, int offset, int count)
-            {
-                if (this.pending.Length == 0)
-                {
-                    try
-                    {
-                        this.pending = this.toApp.Take();
-                    }
-                    catch (InvalidOperationException)
-                    {
-                        // As Android's socket does once the other end has closed the link.
-                        throw new Java.IO.IOException("bt socket closed, read return: -1");
-                    }
-                }
-                int n = Math.Min(count, this.pending.Length);
-                Buffer.BlockCopy(this.pending, 0, buffer, offset, n);
-                this.pending = this.pending.Skip(n).ToArray();
-                return n;
-            }
-
-            public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken)
-            {
-                return Task.Run(() => this.Read(buffer, offset, count), cancellationToken);
-            }
-
-            public override void Close()
-            {
-                if (!this.toApp.IsAddingCompleted)
-                    this.toApp.CompleteAdding();
-                base.Close();
-            }
-
-            public override bool CanRead => true;
-            public override bool CanSeek => false;
-            public override bool CanWrite => true;
-            public override long Length => throw new NotSupportedException();
-            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override void Flush() { }
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-            public override void SetLength(long value) => throw new NotSupportedException();
         }
     }
 }
