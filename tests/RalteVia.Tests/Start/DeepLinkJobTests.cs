@@ -16,9 +16,7 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501"))
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)"));
+                Assert.Contains("(WorkshiftSelectorPage)", host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)"));
 
                 // Elsa Ek's sync id in the backend's seed.
                 string opened = host.Send("intent https://apps.dev.carelink.example/homecare/client/locks?clientid=6f1c2a3b-0001-4c2d-9e8f-2001aa000001");

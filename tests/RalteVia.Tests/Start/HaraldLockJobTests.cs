@@ -19,9 +19,7 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4010"))
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                 host.Send("tap com.renrito.Id.ClientsPage", "Hilda Holm");
                 host.Send("tap Hilda Holm");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
@@ -52,9 +50,7 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4010"))
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput lars");
-                host.Send("type com.renrito.Id.PasswordInput Lars!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(LockSmithStartPage)");
+                host.LogIn("lars", "Lars!2024", "(LockSmithStartPage)");
                 host.Send("tap com.renrito.Id.LocksmithHandleFirmwarePage");
                 host.Send("tap FirmwareTemplate_DownloadButton_APP_KE380_H2_V9.42.0.hex", "DownloadedTemplate_APP_KE380_H2_V9.42.0.hex");
                 host.Send("tap com.renrito.Id.LocksmithStartPage");

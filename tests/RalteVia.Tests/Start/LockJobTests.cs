@@ -24,9 +24,7 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4001"))
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                 host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
                 host.Send("tap Gustav Gran");
                 string low = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
@@ -56,9 +54,7 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4003"))
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                 host.Send("tap com.renrito.Id.ClientsPage", "Elsa Ek");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
                 Assert.Contains("Label \"Entré (Storgatan 1)\"", Searched(host));

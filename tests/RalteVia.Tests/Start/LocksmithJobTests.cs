@@ -70,9 +70,7 @@ namespace RalteVia.Tests.Start
         {
             StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", lockInRange);
             host.ReadScreen();
-            host.Send("type com.renrito.Id.UsernameInput lars");
-            host.Send("type com.renrito.Id.PasswordInput Lars!2024");
-            Assert.Contains("(LockSmithStartPage)", host.Send("tap com.renrito.Id.LoginButton", "(LockSmithStartPage)"));
+            Assert.Contains("(LockSmithStartPage)", host.LogIn("lars", "Lars!2024", "(LockSmithStartPage)"));
             return host;
         }
     }

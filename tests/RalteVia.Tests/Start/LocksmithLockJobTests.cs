@@ -23,9 +23,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput lars");
-                host.Send("type com.renrito.Id.PasswordInput Lars!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "Label \"KS01T4-004005\"");
+                host.LogIn("lars", "Lars!2024", "Label \"KS01T4-004005\"");
                 host.Send("tap KS01T4-004005", "(LockSmithDetailPage)");
 
                 Assert.Contains("Switch [com.renrito.Id.EcoModeSwitch] \"off\"", host.Send("tap com.renrito.Id.LockSettingsButton", "(LockSettingsPage, modal)"));

@@ -25,9 +25,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)"));
+                Assert.Contains("(WorkshiftSelectorPage)", host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)"));
                 Assert.Contains("(CommunicationPage)", host.Send("tap com.renrito.Id.CommunicationPage"));
 
                 // The segment with the megaphone icon: the administration messages.

@@ -18,9 +18,7 @@ namespace RalteVia.Tests.Start
                 host.ReadScreen();
                 for (int login = 1; login <= 2; login++)
                 {
-                    host.Send("type com.renrito.Id.UsernameInput cecilia");
-                    host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
-                    Assert.Contains("[com.renrito.Id.ClientItem_Gustav-Gran]", host.Send("tap com.renrito.Id.LoginButton", "ClientItem_Gustav-Gran"));
+                    Assert.Contains("[com.renrito.Id.ClientItem_Gustav-Gran]", host.LogIn("cecilia", "Cecilia!2024", "ClientItem_Gustav-Gran"));
                     if (login == 1)
                     {
                         host.Send("flyout");

@@ -25,9 +25,7 @@ namespace RalteVia.Tests.Start
                     using (var first = new StartTests.HostProcess("--registered-device", "501", "--data-dir", data, "--port", port))
                     {
                         first.ReadScreen();
-                        first.Send("type com.renrito.Id.UsernameInput anna");
-                        first.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                        first.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                        first.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                     }
                     using (var host = new StartTests.HostProcess("--data-dir", data, "--port", port))
                     {

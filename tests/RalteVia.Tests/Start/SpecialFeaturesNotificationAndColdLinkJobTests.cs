@@ -24,9 +24,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+                host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                 host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
                 host.Send("tap Gustav Gran");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
@@ -70,9 +68,7 @@ namespace RalteVia.Tests.Start
             {
                 port = host.Port.ToString();
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)"));
+                Assert.Contains("(WorkshiftSelectorPage)", host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)"));
                 host.Send("push " + JsonSerializer.Serialize(new { notification = new { title = "Byt pass", body = "Ditt pass har ändrats" }, data = new { Id = "p1", ContentType = "10", Content = "{}" } }));
                 string listed = host.Send("notifications");
                 string line = listed.Split('\n').First(l => l.Contains("\"Byt pass\" \"Ditt pass har ändrats\""));

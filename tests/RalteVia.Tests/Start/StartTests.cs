@@ -120,6 +120,14 @@ namespace RalteVia.Tests.Start
                 }
             }
 
+            /// <summary>Types the user's name and password on the login page and logs in; answers the screen once it shows <paramref name="awaited"/>.</summary>
+            public string LogIn(string loginName, string password, string awaited)
+            {
+                this.Send("type com.renrito.Id.UsernameInput " + loginName);
+                this.Send("type com.renrito.Id.PasswordInput " + password);
+                return this.Send("tap com.renrito.Id.LoginButton", awaited);
+            }
+
             public string Send(string command)
             {
                 this.process.StandardInput.WriteLine(command);

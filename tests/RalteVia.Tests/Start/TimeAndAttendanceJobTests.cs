@@ -134,9 +134,7 @@ namespace RalteVia.Tests.Start
 
         private static string LogIn(StartTests.HostProcess host)
         {
-            host.Send("type com.renrito.Id.UsernameInput anna");
-            host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-            string main = host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
+            string main = host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
             Assert.Contains("(WorkshiftSelectorPage)", main);
             return main;
         }

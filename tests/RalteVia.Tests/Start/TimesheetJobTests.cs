@@ -24,9 +24,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput cecilia");
-                host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
-                Assert.Contains("(PAMainPage)", host.Send("tap com.renrito.Id.LoginButton", "(PAMainPage)"));
+                Assert.Contains("(PAMainPage)", host.LogIn("cecilia", "Cecilia!2024", "(PAMainPage)"));
 
                 string list = host.Send("tap com.renrito.Id.OpenTimesheetsButton");
                 Assert.Contains("(PATimesheetsMainPage)", list);
@@ -60,9 +58,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput cecilia");
-                host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
-                Assert.Contains("[com.renrito.Id.ClientItem_Gustav-Gran]", host.Send("tap com.renrito.Id.LoginButton", "ClientItem_Gustav-Gran"));
+                Assert.Contains("[com.renrito.Id.ClientItem_Gustav-Gran]", host.LogIn("cecilia", "Cecilia!2024", "ClientItem_Gustav-Gran"));
 
                 host.Send("tap com.renrito.Id.ClientItem_Gustav-Gran");
                 Assert.Contains("(PAActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPAWorkshiftButton", "(PAActiveWorkshiftPage)"));
@@ -78,9 +74,7 @@ namespace RalteVia.Tests.Start
                 await Task.Delay(TimeSpan.FromSeconds(Math.Max(0, 62 - started.Elapsed.TotalSeconds)));
                 Assert.Contains("(PAVerifyWorkshiftPage)", host.Send("tap com.renrito.Id.EndPersonalAssistanceWorkshiftButton", "(PAVerifyWorkshiftPage)"));
                 Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.ReportWorkshiftNowButton", "(LoginPage)"));
-                host.Send("type com.renrito.Id.UsernameInput cecilia");
-                host.Send("type com.renrito.Id.PasswordInput Cecilia!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(PAMainPage)");
+                host.LogIn("cecilia", "Cecilia!2024", "(PAMainPage)");
                 workshift = (await TimeAndAttendanceJobTests.Until(backend, w => w[0].GetProperty("SignedAt").ValueKind == JsonValueKind.String))[0];
                 Assert.Equal(workshift.GetProperty("SignedAt").GetString(), workshift.GetProperty("EndTime").GetString());
             }
@@ -98,9 +92,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput elin");
-                host.Send("type com.renrito.Id.PasswordInput Elin!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "(PAMainPage)");
+                host.LogIn("elin", "Elin!2024", "(PAMainPage)");
                 host.Send("tap com.renrito.Id.OpenTimesheetsButton");
                 Assert.Contains("(PATimesheetDetails)", host.Send("tap com.renrito.Id.UnsignedTimesheetItem_5e7a1c2d-0006-4a5b-9c8d-000000000006"));
 

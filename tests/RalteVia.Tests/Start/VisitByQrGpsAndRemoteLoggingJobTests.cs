@@ -25,9 +25,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("(WorkshiftSelectorPage)", host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)"));
+                Assert.Contains("(WorkshiftSelectorPage)", host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)"));
                 Assert.Contains("Storing App Settings Complete", await Eventually(backend, s => string.Join("\n", s.GetProperty("DeviceEvents").EnumerateArray()
                     .Where(e => e.GetProperty("Kind").GetString() == "Log" && e.GetProperty("DeviceId").GetString() == "502")
                     .Select(e => e.GetProperty("Data").GetProperty("Message").GetString())), "Storing App Settings"));

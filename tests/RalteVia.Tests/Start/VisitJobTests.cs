@@ -22,9 +22,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                host.Send("tap com.renrito.Id.LoginButton", "PlannedWorkshift_7001");
+                host.LogIn("anna", "Anna!2024", "PlannedWorkshift_7001");
                 host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
                 host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton");
 

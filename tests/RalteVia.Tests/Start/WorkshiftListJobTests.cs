@@ -19,9 +19,7 @@ namespace RalteVia.Tests.Start
             using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
             {
                 host.ReadScreen();
-                host.Send("type com.renrito.Id.UsernameInput anna");
-                host.Send("type com.renrito.Id.PasswordInput Anna!2024");
-                Assert.Contains("[com.renrito.Id.PlannedWorkshift_7002]", host.Send("tap com.renrito.Id.LoginButton", "PlannedWorkshift_7002"));
+                Assert.Contains("[com.renrito.Id.PlannedWorkshift_7002]", host.LogIn("anna", "Anna!2024", "PlannedWorkshift_7002"));
 
                 (await backend.DeleteAsync("/Admin/PlannedWorkshifts/7002")).EnsureSuccessStatusCode();
                 string pushed = host.Send("push {\"data\":{\"Id\":\"p1\",\"ContentType\":\"7\",\"Content\":\"{\\\"PlannedWorkShiftId\\\":7002}\"}}");
