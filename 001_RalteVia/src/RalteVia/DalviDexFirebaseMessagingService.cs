@@ -112,8 +112,8 @@ namespace RalteVia
                 nativeNotificationService.DeviceToken = token;
         }
 
-        // The data must hold Content and ContentType keys, or the indexer throws back into
-        // OnMessageReceived. A ContentType that does not parse becomes Unknown.
+        // A missing Content key leaves the data null, and a missing ContentType key or one
+        // that does not parse becomes Unknown.
         void SendNotification(string title, string body, IDictionary<string, string> notificationData)
         {
             NativeNotifications nativeNotifications = new NativeNotifications();
@@ -121,8 +121,10 @@ namespace RalteVia
             {
                 Title = title,
                 Message = body,
-                NotificationData = notificationData["Content"].ToString(),
-                ContentType = notificationData["ContentType"].ParseEnum<NotificationContentType>(NotificationContentType.Unknown)
+                NotificationData = notificationData != null && notificationData.TryGetValue("Content", out var content) ? content : null,
+                ContentType = notificationData != null && notificationData.TryGetValue("ContentType", out var contentType)
+                    ? contentType.ParseEnum<NotificationContentType>(NotificationContentType.Unknown)
+                    : NotificationContentType.Unknown
             });
         }
     }
