@@ -26,6 +26,7 @@ namespace RalteVia.Tests.Start
                 string unlocked = host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE390G5-004007", "Label \"Done\"");
                 Assert.Contains("Label \"Done\"", unlocked);
                 Assert.DoesNotContain("--- alert", unlocked);
+                LockJobTests.WaitForPopupsToClose(host, unlocked);
 
                 host.Send("tap com.renrito.Id.ClientDetailPage.ManageLocksButton", "LockItem_KE390G5-004007");
                 host.Send("tap com.renrito.Id.LockItem_KE390G5-004007");

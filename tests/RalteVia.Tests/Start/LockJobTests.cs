@@ -82,13 +82,19 @@ namespace RalteVia.Tests.Start
         internal static string ControlAndWait(StartTests.HostProcess host, string button)
         {
             Assert.Contains("ShowStatusPopupPage", host.Send("tap " + button, "ShowStatusPopupPage"));
-            string shown = host.Send("show");
+            string shown = WaitForPopupsToClose(host, host.Send("show"));
+            Assert.DoesNotContain("--- alert", shown);
+            return shown;
+        }
+
+        /// <summary>The screen once no popup is open (at most 30 s): the page under a popup refuses taps while its view model is busy.</summary>
+        internal static string WaitForPopupsToClose(StartTests.HostProcess host, string shown)
+        {
             for (int waited = 0; waited < 30 && shown.Contains("--- popup"); waited++)
             {
                 Thread.Sleep(1000);
                 shown = host.Send("show");
             }
-            Assert.DoesNotContain("--- alert", shown);
             return shown;
         }
 
