@@ -91,7 +91,7 @@ namespace SharedUI.Controls
 
 		private async Task Transition()
 		{
-			if (Command == null)
+			if (Command == null || !Command.CanExecute(CommandParameter))
 			{
 				return;
 			}
