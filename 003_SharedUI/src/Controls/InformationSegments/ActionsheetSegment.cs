@@ -38,7 +38,7 @@ namespace SharedUI.Controls.InformationSegments
             // Each tap shows progress, awaits OnSegmentTapped, awaits the command, then hides
             // progress. The lambda reads this.command at tap time, so a replacement made by a
             // subclass constructor still takes effect.
-            Command = new Command(async () => { if (navigation != null) await navigation.ShowProgress(); if (OnSegmentTapped != null) await OnSegmentTapped(); await this.command(); if (navigation != null) await navigation.HideProgress(); });
+            Command = new Command(async () => { if (navigation != null) await navigation.ShowProgress(); try { if (OnSegmentTapped != null) await OnSegmentTapped(); await this.command(); } finally { if (navigation != null) await navigation.HideProgress(); } });
         }
 
         public ActionsheetSegment(string information, Func<Object, Task> command, INavigationService navigation = null) : base(information)
