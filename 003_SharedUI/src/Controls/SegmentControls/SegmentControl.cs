@@ -171,28 +171,33 @@ namespace SharedUI.Controls.SegmentControls
             self.isChangingIndex = true;
             self.clickedCommand.ChangeCanExecute();
 
-            // Indices outside the current segment range are skipped. A negative new index clears
-            // the selection without raising SelectedSegmentIndexChanged.
-            if (oldValue is int oldIndex)
+            try
             {
-                if (oldIndex >= 0 && oldIndex < self.layout.Children.Count)
+                // Indices outside the current segment range are skipped. A negative new index clears
+                // the selection without raising SelectedSegmentIndexChanged.
+                if (oldValue is int oldIndex)
                 {
-                    self.SetSelectedState(oldIndex, false);
+                    if (oldIndex >= 0 && oldIndex < self.layout.Children.Count)
+                    {
+                        self.SetSelectedState(oldIndex, false);
+                    }
+                }
+
+                if (newValue is int newIndex)
+                {
+                    if (newIndex >= 0 && newIndex < self.layout.Children.Count)
+                    {
+                        self.SetSelectedState(newIndex, true);
+
+                        if (self.SelectedSegmentIndexChanged != null) await self.SelectedSegmentIndexChanged(self, newIndex);
+                    }
                 }
             }
-
-            if (newValue is int newIndex)
+            finally
             {
-                if (newIndex >= 0 && newIndex < self.layout.Children.Count)
-                {
-                    self.SetSelectedState(newIndex, true);
-
-                    if (self.SelectedSegmentIndexChanged != null) await self.SelectedSegmentIndexChanged(self, newIndex);
-                }
+                self.isChangingIndex = false;
+                self.clickedCommand.ChangeCanExecute();
             }
-
-            self.isChangingIndex = false;
-            self.clickedCommand.ChangeCanExecute();
         }
 
         private static void SomeColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
