@@ -64,16 +64,16 @@ namespace SharedUI.Helpers
                 if (ex is SharedCoreException sharedCoreException && sharedCoreException.GetEnumErrorCode() ==
                     SharedCoreErrorCode.NetworkConnectionServerTimeoutError)
                 {
-                    checkApplicationSoftwareDict.Add("Outcome", "No server contact");
+                    checkApplicationSoftwareDict["Outcome"] = "No server contact";
                 }
                 else if (ex is SharedCoreException notSupportedCoreException && notSupportedCoreException.GetEnumErrorCode() ==
                     SharedCoreErrorCode.GeneralNotSupported)
                 {
-                    checkApplicationSoftwareDict.Add("Outcome", "Function not supported");
+                    checkApplicationSoftwareDict["Outcome"] = "Function not supported";
                 }
                 else
                 {
-                    checkApplicationSoftwareDict.Add("Outcome", "Unexpected error");
+                    checkApplicationSoftwareDict["Outcome"] = "Unexpected error";
                 }
 
                 // Every failure is logged at error level, timeouts included. The exception is kept
