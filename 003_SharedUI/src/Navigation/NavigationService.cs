@@ -269,10 +269,9 @@ namespace SharedUI.Navigation
             {
                 await navigationMutex.WaitAsync();
                 
-                // Pops until pageToPopTo is on top. If that page is not in the stack, this keeps
-                // popping to the root and beyond, so callers must pass a page that is in the
-                // stack.
-                while (Navigation.NavigationStack.LastOrDefault() != pageToPopTo)
+                // Pops until pageToPopTo is on top. If that page is not in the stack, nothing is
+                // popped.
+                while (Navigation.NavigationStack.Contains(pageToPopTo) && Navigation.NavigationStack.LastOrDefault() != pageToPopTo)
                 {
                     await PopPageInternal(Navigation, Navigation.NavigationStack.LastOrDefault());
                 }
