@@ -13,7 +13,7 @@ namespace DalviDex.AssistedLiving.Helpers
         const string PULSENMOBILE_PARAM = "payload";
 
         const string PULSENOMSORG_SCHEME = "com.pulsenomsorg.act";
-        const string PULSENOMSORG_HOST = "localhost/external-login?";
+        const string PULSENOMSORG_HOST = "localhost/external-login";
         const string PULSENOMSORG_PARAM = "key";
 
         internal enum CombineAppType
