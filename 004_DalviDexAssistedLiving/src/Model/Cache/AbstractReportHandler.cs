@@ -52,6 +52,8 @@ namespace DalviDex.AssistedLiving.Model.Cache
                 // This flag is a plain check-then-set without locking, so two calls at exactly the
                 // same moment can both start a sync.
                 this.ReportSubmissionTaskActive = true;
+                try
+                {
                 await Task.Run(async () =>
                 {
 
@@ -138,11 +140,16 @@ namespace DalviDex.AssistedLiving.Model.Cache
                         Logger.Debug("RenritoPhoneSharedCore", "No found reports to submit");
                     }
 
-                    // Cleared only at the end of the task; an exception from loading or the status
-                    // check skips this, and then later syncs never run.
+                    // Cleared at the end of the task; the finally below also clears it when loading
+                    // or the status check throws.
                     this.ReportSubmissionTaskActive = false;
                     Logger.Debug("RenritoPhoneSharedCore", "Submit thread finished!");
                 });
+                }
+                finally
+                {
+                    this.ReportSubmissionTaskActive = false;
+                }
             }
             else
             {
