@@ -83,12 +83,22 @@ namespace DalviDex.AssistedLiving.Request
 			openSithsAppRequest.Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken);
 			openSithsAppRequest.SetExecutingCore(Core);
 			
-			NativeResourcesResponse appResponse = await openSithsAppRequest.Process();
+			NativeResourcesResponse appResponse;
+			try
+			{
+				appResponse = await openSithsAppRequest.Process();
+			}
+			catch
+			{
+				Core.Coreblockers.UnregisterCoreblocker(CORE_BLOCKER_TOKEN);
+				throw;
+			}
 
 			// A failed open usually means the card app is not installed, and the error names the
 			// soft or card variant.
 			if (!appResponse.URLOpenedSuccessfully)
 			{
+				Core.Coreblockers.UnregisterCoreblocker(CORE_BLOCKER_TOKEN);
 				if (IsSoft)
 				{
 					throw new AssistedLivingException(AssistedLivingErrorCode.MissingExternalAppVardId);
