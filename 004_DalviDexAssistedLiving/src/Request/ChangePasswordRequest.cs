@@ -54,9 +54,12 @@ namespace DalviDex.AssistedLiving.Request
 				Core.AssistedLivingManager.Authorization.CurrentUserId, NewPassword,
 				ConfirmedNewPassword);
 
-			// The server result is only logged; the flow continues whether or not it reports
-			// success.
+			// The server result is logged; the flow stops if it does not report success.
 			Logger.Debug(DEBUG_TAG, $"Server responded with {success} for password change");
+			if (!success)
+			{
+				throw new SharedCoreException(SharedCoreErrorCode.UnknownError);
+			}
 			// Resources are synchronized before being read again so the re-authorization uses the
 			// record with the new password data.
 			await Core.AssistedLivingManager.Cache.SynchronizeResources();
