@@ -42,9 +42,9 @@ namespace DalviDex.AssistedLiving.Communication.Server.Objects
             {
                 message.Message = this.Message;
                 message.WrittenAt = this.WrittenAt;
-                // Reverses the one-tick shift from MapFromModel; DateTime.MinValue here would
-                // throw ArgumentOutOfRangeException.
-                message.ValidTo = this.ValidTo.AddTicks(-1);
+                // Reverses the one-tick shift from MapFromModel; DateTime.MinValue is kept as is,
+                // since subtracting a tick from it would throw ArgumentOutOfRangeException.
+                message.ValidTo = this.ValidTo == DateTime.MinValue ? DateTime.MinValue : this.ValidTo.AddTicks(-1);
                 message.LastChangedAt = this.LastChangedAt;
                 return true;
             }
