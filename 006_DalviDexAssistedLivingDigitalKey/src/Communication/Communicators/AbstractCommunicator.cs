@@ -81,7 +81,16 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Communicators
                 Logger.Debug(DEBUG_TAG, "Cleaning up Protocol", nameof(Cleanup));
 #endif
 
-                var cleanupResult = await Protocol.Cleanup(forced);
+                bool cleanupResult;
+                try
+                {
+                    cleanupResult = await Protocol.Cleanup(forced);
+                }
+                catch
+                {
+                    disconnectMutex.Release();
+                    throw;
+                }
 
                 if (cleanupResult)
                 {
