@@ -187,9 +187,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Harald
                 {
                     int startpos = verStr.IndexOf("v");
                     int dotpos = verStr.IndexOf(".");
-                    // Length is dotpos - 1, which equals the major digits only when "v" is at
-                    // index 0; for "v3.12" it gives "3" and "12".
-                    string strMaj = verStr.Substring(startpos + 1, dotpos - 1);
+                    // Length is dotpos - startpos - 1, the major digits between "v" and the dot;
+                    // for "v3.12" it gives "3" and "12".
+                    string strMaj = verStr.Substring(startpos + 1, dotpos - startpos - 1);
                     string strMin = verStr.Substring(dotpos + 1);
                     returnData[0] = (byte)short.Parse(strMaj);
                     returnData[1] = (byte)short.Parse(strMin);
