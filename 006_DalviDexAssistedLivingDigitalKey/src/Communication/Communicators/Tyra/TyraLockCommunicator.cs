@@ -494,7 +494,15 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Tyra
                             Logger.Debug(DEBUG_TAG, $"... Offset; {eventArgs.Offset.ToString()}");
 
                             // Delegate to registered handler
-                            outputData = (byte[])OnB3fotaRequestData(this, eventArgs);
+                            try
+                            {
+                                outputData = (byte[])OnB3fotaRequestData(this, eventArgs);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Warn(DEBUG_TAG, "B3FOTA data handler failed!", ex);
+                                errorCode = TyraLockProtocolErrorCode.CMD_ERROR_INVALID_PARAM;
+                            }
                         }
                         break;
 
