@@ -109,17 +109,19 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
 			ResponseBufferLength = 0;
 			ExpectedResponseLength = expectedNbrOfResponseBytes;
 			ResponseException = null;
+			InquireResponseReceived.Reset();
 			State = BootloaderProtocolState.INQUIRY_PENDING;
 
 			bool successfulWrite = await Transport.Write(ms.ToArray());
 
 			if (!successfulWrite)
 			{
+				State = BootloaderProtocolState.INQUIRY_FAILED;
 				throw new DigitalKeyException("Failed writing packet data to transport");
 			}
 
-			// WaitOne blocks, so it runs on the thread pool. A Set left over from an earlier late
-			// reply can end this wait early.
+			// WaitOne blocks, so it runs on the thread pool. The event is reset before the write,
+			// so a Set left over from an earlier late reply does not end this wait.
 			bool hasTimedOut = await Task.Run(() =>
 			{
 				Logger.Debug(DEBUG_TAG, $"Waiting for response, using Timeout: {timeoutSeconds}");
