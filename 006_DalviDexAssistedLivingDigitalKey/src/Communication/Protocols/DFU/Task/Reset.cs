@@ -85,7 +85,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Task
                 transport.RemoveObserver(this);
                 // Elapsed milliseconds since the successful reset response, e.g. 1500 when the
                 // link dropped 1.5 s after it.
-                var resetTime = (int)(DateTime.UtcNow - reset.TimeSinceReset).TotalMilliseconds;
+                var resetTime = reset.TimeSinceReset == default(DateTime)
+                    ? 0
+                    : (int)(DateTime.UtcNow - reset.TimeSinceReset).TotalMilliseconds;
                 // With an estimated swap time of 5000 ms and 1500 ms elapsed, 3500 ms remain to
                 // wait.
                 var timeRemaining = settings.EstimatedSwapTime - resetTime;
