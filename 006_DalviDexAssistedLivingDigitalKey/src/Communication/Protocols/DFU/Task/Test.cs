@@ -63,6 +63,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Task
                 }
 
                 var images = response.Images;
+                if (images == null)
+                {
+                    performer.OnTaskFailed(test, new McuMgrException("Tested image not found."));
+                    return;
+                }
                 foreach (var slot in images)
                 {
                     Logger.Info(DEBUG_TAG, "Comparing Image hashes, Slot: {0} Hash: {1}  Looking for: {2}",
