@@ -338,7 +338,15 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Gunhild
             // is thrown.
             var responseException = ResponseException;
             var retval = new byte[0];
-            if (State == GunhildLockProtocolState.SUCCESS)
+            if (type == GunhildLockProtocolType.RESPONSE)
+            {
+                // A response expects no answer; only a failed write is reported.
+                if (writeSuccess)
+                {
+                    responseException = null;
+                }
+            }
+            else if (State == GunhildLockProtocolState.SUCCESS)
             {
                 retval = ResponsePayload;
             }
