@@ -203,11 +203,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Harald
             Logger.Debug(DEBUG_TAG, "SET LAST CMD TO *!!");
             LastSentCommand = command;
             ResponseException = null;
+            InquireResponseReceived.Reset();
             State = HaraldLockProtocolState.INQUIRY_PENDING;
 
             //Write data
             if (!await Transport.Write(ms.ToArray()))
             {
+                State = HaraldLockProtocolState.INQUIRY_FAILED;
+                LastSentCommand = 0x00;
                 throw new DigitalKeyException(DigitalKeyErrorCode.BluetoothWriteFailed, (int)command);
             }
 
@@ -215,6 +218,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Harald
             if (await Task.Run(() => !InquireResponseReceived.WaitOne(TimeSpan.FromSeconds(timeoutSeconds))))
             {
                 Logger.Debug(DEBUG_TAG, "Inquiry of command " + command.ToString() + " timed out!");
+                LastSentCommand = 0x00;
 
                 if (Transport.Connected)
                 {
@@ -315,7 +319,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Harald
             Logger.Debug(DEBUG_TAG, "Payload length: " + payloadLength.ToString());
 
             ResponsePayload = new byte[0];
-            if (payloadLength > 1)
+            if (payloadLength > 0)
             {
                 ResponsePayload = new byte[payloadLength];
                 Buffer.BlockCopy(ResponseBuffer, 9, ResponsePayload, 0, payloadLength);
