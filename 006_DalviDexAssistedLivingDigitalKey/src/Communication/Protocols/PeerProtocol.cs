@@ -101,6 +101,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
             ResponseBufferLength = 0;
             LastSentRequest = request;
             ResponseException = null;
+            RequestResponseReceived.Reset();
             State = PeerProtocolState.REQUEST_PENDING;
 
 
@@ -143,6 +144,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
                     ResponseException = new DigitalKeyException(DigitalKeyErrorCode.BluetoothConnectionLost, (int)request, $"Inquiry of request {request} timed out!");
                 }
 
+                LastSentRequest = PeerProtocolRequest.CONNECTED_INQUIRY;
                 State = PeerProtocolState.REQUEST_TIMEOUT; 
             }
             
@@ -325,11 +327,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
 
             // Using >= rejects a chunk that would exactly fill the buffer, so at most
             // MAX_RESPONSE_BUFFER_SIZE - 1 bytes are held. On overflow the whole chunk is dropped
-            // and the partial data already buffered is kept.
+            // and the partial data already buffered is discarded.
             if ((ResponseBufferLength + length) >= MAX_RESPONSE_BUFFER_SIZE)
             {
                 // should *NEVER* happen
                 Logger.Warn(DEBUG_TAG, $"Buffer flooded! This should *NOT* happen!", null);
+                ResponseBufferLength = 0;
                 return; 
             }
 
@@ -457,6 +460,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
                 default: 
                 {
                     Logger.Debug(DEBUG_TAG, $"Ignored recevied data/type...");
+                    ResponseBufferLength = 0;
                     break;
                 }
             }
