@@ -121,10 +121,15 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Tyra
             destination.WriteByte((byte)errorCode);
             if (payload.Length > 0)
                 destination.Write(payload, 0, payload.Length);
-			await WritePacket(TyraLockProtocolType.RESPONSE, command, destination.ToArray(), 1);
-
-			Logger.Debug(DEBUG_TAG, "Release (any) blocked requests");
-			WaitingForResponseOnIncomingRequest.Set();
+			try
+			{
+				await WritePacket(TyraLockProtocolType.RESPONSE, command, destination.ToArray(), 1);
+			}
+			finally
+			{
+				Logger.Debug(DEBUG_TAG, "Release (any) blocked requests");
+				WaitingForResponseOnIncomingRequest.Set();
+			}
 		}
 
 		protected override void Dispose(bool disposing)
@@ -410,6 +415,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Tyra
 				ResponseException = null;
 				ResponseBufferLength = 0;
 				State = TyraLockProtocolState.PENDING_RESPONSE;
+			}
+			else
+			{
+				ResponseException = null;
+				State = TyraLockProtocolState.SUCCESS;
 			}
 
 			Exception writeException = null;
