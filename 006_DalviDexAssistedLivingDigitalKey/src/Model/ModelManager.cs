@@ -920,6 +920,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedIsBatteryPoweredLockReports());
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedTemperatureValueLockReports());
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedRequiresLiftedDoorHandleBeforeLockingLockReport());
+            allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedSluggishDoorLockReport());
+            allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedLatchboltLockReport());
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedSoftwareUpdateStartedLockReport());
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedSoftwareUpdateEndedLockReport());
             allUnsynchronizedReports.AddRange(await Storage.GetAllUnsynchronizedSoftwareUpdateAbortedLockReport());
