@@ -295,6 +295,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             // Example: high 0x12, low 0x34 gives 256 * 0x12 + 0x34 = 0x1234.
             int address = (256 * high) + low;
 
+            // Only data records (type 0x00) carry program bytes.
+            if (b[3] != 0)
+                return;
+
             for (int i = 0; i < length; i++)
             {
                 // Data starts after length, two address bytes and the record type byte.
