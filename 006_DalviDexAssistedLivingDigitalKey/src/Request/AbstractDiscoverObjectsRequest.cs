@@ -106,13 +106,22 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
             Logger.Debug(DEBUG_TAG, "Done discovering", "ProcessRequest", 100);
             // Unsubscribing here stops later callbacks from adding to the result set after it has
-            // been copied. A handler already past the semaphore may still finish.
+            // been copied. A handler already past the semaphore may still finish, so the copy
+            // below waits for the semaphore first.
             Core.BluetoothManager.BluetoothDeviceFound -= OnDeviceDiscovered;
             // Clears all subscribers once the run ends, so listeners must subscribe again for each
             // run.
             DiscoveredObject = null;
 
-            return new R { DiscoveredObjects = discoveredObjects.ToArray() };
+            await discoveredDeviceSemaphoreSlim.WaitAsync();
+            try
+            {
+                return new R { DiscoveredObjects = discoveredObjects.ToArray() };
+            }
+            finally
+            {
+                discoveredDeviceSemaphoreSlim.Release();
+            }
         }
 
         /// <summary>
