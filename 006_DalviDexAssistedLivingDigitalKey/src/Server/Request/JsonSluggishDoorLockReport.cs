@@ -13,12 +13,13 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server.Request
         internal Boolean SluggishDoor { get; set; }
         
         /// <summary>
-        /// Only the SluggishDoor flag is copied here. Returns false for any other type.
+        /// Copies the shared report fields and the SluggishDoor flag. Returns false for any other type.
         /// </summary>
         public override Boolean MapFromModel(Object modelObject)
         {
             if (modelObject is SluggishDoorLockReport request)
             {
+                base.MapFromModel(modelObject);
                 SluggishDoor = request.SluggishDoor;
                 return true;
             }
