@@ -139,14 +139,21 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild
                 logData.Insert(0, response);
 
                 var logsReceived = response.Length / 4;
-                // On a short reply the chunk size shrinks to what the lock returned and everything
-                // collected so far is dropped; the left-to-download count remains unchanged, so
-                // reading restarts from the newest records.
+                // An empty reply ends the download. On a short reply the chunk size shrinks to what
+                // the lock returned and everything collected so far is dropped; the counts are
+                // reset, so reading restarts from the newest records.
+                if (logsReceived == 0)
+                {
+                    Logger.Debug(DEBUG_TAG, $"Received no logs for logsToGet ({logsToGet}), stopping download");
+                    break;
+                }
                 if (logsReceived != logsToGet)
                 {
                     Logger.Debug(DEBUG_TAG, $"Received logs ({logsReceived}) didnt match logsToGet ({logsToGet}), resetting logsToGet to received logs");
                     maxRecordsEachGet = logsReceived;
                     logData.Clear();
+                    recordsLeftToDownload = recordsToDownload;
+                    recordsDownloaded = 0;
                 }
                 else
                 {
