@@ -7,6 +7,7 @@ using SharedCore.Settings.Model;
 using SharedResources.Resources;
 using System;
 using System.Collections.Generic;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
@@ -330,9 +331,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
             if (SyncId == 0)
             {
                 Logger.Debug(DEBUG_TAG, $"Creating sync-id from file");
-                // The hash of the content array is taken as the id, so it is only fixed for this
-                // session; once set, SyncId is reused on later starts.
-                SyncId = firmwareFile.FileContent.Content.GetHashCode();
+                // A hash of the firmware bytes is taken as the id, so the same file gives the same
+                // id in every session; once set, SyncId is reused on later starts.
+                using (var sha = SHA256.Create())
+                {
+                    SyncId = BitConverter.ToInt32(sha.ComputeHash(FirmwareData), 0);
+                }
             }
             Logger.Debug(DEBUG_TAG, $"Initiate sync with syncId: {SyncId}");
 
