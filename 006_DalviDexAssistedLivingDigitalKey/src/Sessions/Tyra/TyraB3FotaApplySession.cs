@@ -2,6 +2,7 @@ using SharedCore.Analytics;
 using SharedCore.Logging;
 using SharedCore.Settings;
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.Authorization;
@@ -29,6 +30,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
         /// ExecuteAuthenticatedSession.
         /// </summary>
         private readonly AutoResetEvent waitForApplyComplete = new AutoResetEvent(false);
+
+        /// <summary>
+        /// Error raised while applying the firmware, if any
+        /// </summary>
+        private Exception applyException;
 
         internal TyraB3FotaApplySession(AbstractTransport transport, string lockId, IAssistedLivingAuthorization authorization, ISettingsManager settings, IAnalytics analytics, ModelManager model, IBluetoothManager bluetoothManager) : base(transport, lockId, authorization, settings, analytics, model, bluetoothManager)
         {
@@ -65,6 +71,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
                 // not success.
                 return !this.waitForApplyComplete.WaitOne(40000);
             });
+
+            if (this.applyException != null)
+            {
+                ExceptionDispatchInfo.Capture(this.applyException).Throw();
+            }
 
             if (success)
             {
@@ -142,7 +153,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
                 SkipLogout = false;
 
                 // Signalled before the base event so the waiting session can go on; if an
-                // exception is thrown earlier, the waiter instead runs until its timeout.
+                // exception is thrown earlier, the waiter is signalled from the catch block.
                 this.waitForApplyComplete.Set();
 
                 await base.OnFirmwareInstalled(fotaSessionFirmwareInstalledEventArgs);
@@ -150,6 +161,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
             catch (Exception ex)
             {
                 Logger.Error(DEBUG_TAG, $"Failed B3FOTA FW-apply! Ex: {ex}", ex);
+                this.applyException = ex;
+                this.waitForApplyComplete.Set();
             }
         }
     }
