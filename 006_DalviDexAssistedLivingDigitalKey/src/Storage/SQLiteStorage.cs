@@ -131,6 +131,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage
             await storage.ClearTable<SQLiteB3FotaSessionEndedLockReport, B3FotaSessionEndedLockReport>();
             await storage.ClearTable<SQLiteB3FotaSupportedLockReport, B3FotaSupportedLockReport>();
             await storage.ClearTable<SQLiteBootloaderVersionLockReport, BootloaderVersionLockReport>();
+            await storage.ClearTable<SQLiteMeasuringEnergyCostSupportedLockReport, MeasuringEnergyCostSupportedLockReport>();
+            await storage.ClearTable<SQLiteBatteryResistorSupportedLockReport, BatteryResistorSupportedLockReport>();
             await storage.ClearTable<SQLiteFirmwareTransferLockReport, FirmwareTransferLockReport>();
             await storage.ClearTable<SQLiteHardwareVersionLockReport, HardwareVersionLockReport>();
 
