@@ -115,7 +115,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
             existingActivity.EndReported = true;
             if (state == ActivityState.EndedReported)
             {
-                if (this.EditTime.HasValue == existingActivity.EditTime.HasValue)
+                if (this.EditTime == existingActivity.EditTime)
                 {
                     Logger.Info(DEBUG_TAG, $"End reported successfully, updating state...");
 
