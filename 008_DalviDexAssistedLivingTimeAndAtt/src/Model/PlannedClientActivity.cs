@@ -60,8 +60,9 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
         {
             base.InvalidateCachedData();
 
-            // The comment cache is not cleared here; only the services are.
+            // Both the services and the comment caches are cleared here.
             plannedServices = null;
+            plannedClientActivityComments = null;
         }
     }
 }
