@@ -78,9 +78,9 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Server.Model
                 // The parsed value comes back as local time and is converted to UTC, so the model
                 // always holds UTC.
                 model.StartTime = DateTimeHandler.GetLocalDateTimeFromISO8601UTCString(StartTime).ToUniversalTime();
-                // An empty EndTime string is still passed to the parser here, unlike the HasValue
+                // An empty EndTime string leaves the end time null, matching the HasValue
                 // check used when mapping from the model.
-                model.EndTime = DateTimeHandler.GetLocalDateTimeFromISO8601UTCString(EndTime).ToUniversalTime();
+                model.EndTime = string.IsNullOrEmpty(EndTime) ? (DateTime?)null : DateTimeHandler.GetLocalDateTimeFromISO8601UTCString(EndTime).ToUniversalTime();
                 // Stored as a string on the model, so 42 becomes "42".
                 model.OrganizationId = OrganizationId.ToString();
                 return true;
