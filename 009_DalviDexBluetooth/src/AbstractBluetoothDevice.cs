@@ -287,11 +287,12 @@ namespace DalviDex.Bluetooth
         // inform the world
         Logger.Info(DEBUG_TAG, $"Connection state changed from: {previousState}, to: {ConnectionState}");
         // This runs on a pool task so that listeners and the mutex wait happen outside the lock.
-        // Remote cleanup finishes before ConnectionStateChanged is raised.
+        // Remote cleanup finishes before ConnectionStateChanged is raised, and the event reports
+        // the state of this change, so a remote drop is reported as Disconnected.
         Task.Run(async () =>
         {
           await HandleRemoteDisconnect();
-          ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(previousState, ConnectionState));
+          ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(previousState, newState));
         }).ForgetOrThrow();
       }
     }
