@@ -38,6 +38,8 @@ namespace DalviDex.Bluetooth
 		{
 			Logger.Error(DEBUG_TAG, $"Error during operation: {exception.Message}");
 			Exception = exception;
+			operationStarted.Set();
+			OperationCompleted.Set();
 		}
 
 		public async Task<bool> WaitForStart(CancellationToken cancellationToken)

@@ -25,6 +25,11 @@ namespace DalviDex.Bluetooth.Android
         /// </summary>
         private readonly AutoResetEvent disconnectionFinished = new AutoResetEvent(false);
 
+        /// <summary>
+        ///     The failed status of the disconnection callback, reported once the GATT client is released.
+        /// </summary>
+        private BleException disconnectionError;
+
         #endregion
 
         #region Constructors
@@ -99,8 +104,13 @@ namespace DalviDex.Bluetooth.Android
                 Logger.Info(DEBUG_TAG, "No Gatt availale proberbly already disconnected, setting result", "HandleBluetoothOperation");
             }
 
-            // Destroyed is reported in every path, even after a failed status has already been
-            // passed to SetException.
+            // SetException releases the caller, so a failed status is passed to it only after the
+            // GATT client is released; Destroyed is reported in every path.
+            if (disconnectionError != null)
+            {
+                SetException(disconnectionError);
+            }
+
             SetResult(ConnectionState.Destroyed);
         }
 
@@ -111,11 +121,11 @@ namespace DalviDex.Bluetooth.Android
         /// <param name="e">The <see cref="GattCentralEventArgs" /> with the data.</param>
         private void BleCentralHandlerCallback_DisonnectionFinnished(object sender, GattCentralEventArgs e)
         {
-            // A failed status is reported as an exception, but the wait is still released so the
-            // operation does not hang.
+            // A failed status is kept to be reported as an exception, and the wait is still
+            // released so the operation does not hang.
             if (e.Status != GattStatus.Success)
             {
-                SetException(new BleException(e.Status.FromNative()));
+                disconnectionError = new BleException(e.Status.FromNative());
             }
 
             disconnectionFinished.Set();
