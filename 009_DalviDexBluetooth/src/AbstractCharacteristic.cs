@@ -32,6 +32,8 @@ namespace DalviDex.Bluetooth
 
     private readonly string DEBUG_TAG = "AbstractCharacteristic";
     private bool disposedValue;
+    private readonly object notifyLock = new object();
+    private Task notifyChain = Task.CompletedTask;
 
     #endregion Private Fields
 
@@ -56,9 +58,12 @@ namespace DalviDex.Bluetooth
     public void OnDataAvailable(byte[] data)
     {
       Logger.Debug(DEBUG_TAG, "Characteristic {0} received data: {1}", () => new object[] { Uuid, (ByteHelper.ByteArrayToString(data).MaskWithStars()) });
-      // Handlers run on a pool thread, so the native caller is not blocked. Two quick
-      // notifications may reach handlers concurrently or out of order.
-      Task.Run(() => CharacteristicDataRead?.Invoke(this, new CharacteristicDataEventArgs(data, Uuid)));
+      // Handlers run on a pool thread, so the native caller is not blocked. Notifications
+      // reach handlers one at a time, in arrival order.
+      lock (notifyLock)
+      {
+        notifyChain = notifyChain.ContinueWith(_ => CharacteristicDataRead?.Invoke(this, new CharacteristicDataEventArgs(data, Uuid)), TaskScheduler.Default);
+      }
     }
 
     public void Dispose()
