@@ -36,10 +36,10 @@ namespace DalviDex.Bluetooth.Android.BleCentralGattCallback
         /// <summary>
         /// Status only; the new size is not forwarded with the event.
         /// </summary>
-        public override void OnMtuChanged(BluetoothGatt gatt, [GeneratedEnum] GattStatus status)
+        public override void OnMtuChanged(BluetoothGatt gatt, int mtu, [GeneratedEnum] GattStatus status)
         {
-            Logger.Debug(bluetoothDevice.Name, $"OnMtuChanged (status = {status})", nameof(OnMtuChanged));
-            base.OnMtuChanged(gatt, status);
+            Logger.Debug(bluetoothDevice.Name, $"OnMtuChanged (mtu = {mtu}, status = {status})", nameof(OnMtuChanged));
+            base.OnMtuChanged(gatt, mtu, status);
             RequestMtuFinished?.Invoke(this, new(status));
         }
 
