@@ -29,9 +29,9 @@ namespace DalviDex.Bluetooth.Android
         {
             if (result != null && result.Device != null)
             {
-                // A device with no name matches a null deviceNameToFind, because the two nulls
-                // compare equal.
-                if (result.Device.Name == this.deviceNameToFind || result.Device.Address == deviceAddressToFind)
+                // A null deviceNameToFind matches by address only, so a device with no name is not
+                // taken as a name match.
+                if ((this.deviceNameToFind != null && result.Device.Name == this.deviceNameToFind) || result.Device.Address == deviceAddressToFind)
                 {
                     SharedCore.Logging.Logger.Info(DEBUG_TAG, "Device found with Name: " + result.Device.Name + " Address: " + result.Device.Address + " RSSI: " + result.Rssi);
 
