@@ -92,7 +92,7 @@ namespace DalviDex.Bluetooth.Android
 
                         var matches = 0;
                         foreach (var filterMajor in bluetoothManager.ClassicMajorClassOfDeviceFilter) {
-                            if (foundDevice.BluetoothClass.MajorDeviceClass.HasFlag(filterMajor)) {
+                            if (foundDevice.BluetoothClass.MajorDeviceClass == filterMajor) {
                                 matches++;
                             }
                         }
