@@ -35,6 +35,10 @@ namespace DalviDex.Bluetooth.Android
             // disconnect callback.
             BluetoothGatt bluetoothGatt = nativeBluetoothDevice.ConnectGatt(global::Android.App.Application.Context, false, this.GattCallback, BluetoothTransports.Le);
             SharedCore.Logging.Logger.Debug(DEBUG_TAG, $"Connection attempt started. Got Gatt: {bluetoothGatt != null}");
+            if (bluetoothGatt == null)
+            {
+                DisconnectionFinished.Set();
+            }
 
             SharedCore.Logging.Logger.Debug(DEBUG_TAG, "Await connect (or disconnect)");
             WaitHandle[] waitHandles = new WaitHandle[] { ConnectionFinished, this.DisconnectionFinished, this.CancelWait };
