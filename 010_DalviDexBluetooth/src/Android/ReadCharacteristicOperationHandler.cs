@@ -64,9 +64,9 @@ namespace DalviDex.Bluetooth.Android
                 BluetoothDevice.BleCentralHandlerCallback.ReadCharacteristicFinished += BleCentralHandlerCallback_ReadCharacteristicFinished;
 
 #pragma warning disable CA2259 // Code threw an exception, check stacktrace
-                // With no GATT, the null-coalescing turns the condition false, so the method goes
-                // on to wait for a callback that no read was started for.
-                if (!BluetoothDevice.BluetoothGatt?.ReadCharacteristic(characteristic.BluetoothGattCharacteristic) ?? false)
+                // With no GATT, the null-coalescing turns the condition true, so the read is
+                // reported as failed instead of waiting for a callback.
+                if (!BluetoothDevice.BluetoothGatt?.ReadCharacteristic(characteristic.BluetoothGattCharacteristic) ?? true)
                 {
                     SetException(new BluetoothException("Failed to read characteristic"));
                     SetResult(null);
