@@ -20,6 +20,7 @@ namespace DalviDex.Bluetooth.Android
         private readonly Characteristic characteristic;
 
         private readonly AutoResetEvent WriteCharacteristicFinished = new AutoResetEvent(false);
+        private bool writeAborted;
         /// <summary>
         /// This event is set after every acknowledged chunk, so a watcher of the overall timeout
         /// can extend it while progress continues.
@@ -44,6 +45,11 @@ namespace DalviDex.Bluetooth.Android
             }
 
             this.StartWrite();
+            if (this.writeAborted)
+            {
+                return;
+            }
+
             Logging.Logger.Debug(this.DEBUG_TAG, "Completed write sequenze to characteristic");
             // An exception set by the write callback, or by a failed start after retries run out,
             // turns the result into false.
@@ -140,8 +146,13 @@ namespace DalviDex.Bluetooth.Android
                     _ = Logging.Logger.Debug(this.DEBUG_TAG, $"Failed to write to characteristic. Start retry: {retries}");
                     continue;
                 }
+                else
+                {
+                    this.SetException(new BluetoothException("Failed to write to characteristic"));
+                    break;
+                }
 
-                // This point is also reached when a start fails and no retries remain. The wait
+                // This point is reached only after a write was queued. The wait
                 // then returns only through a callback or CancelWait.
                 WaitHandle[] waitHandles = new WaitHandle[] { this.WriteCharacteristicFinished, this.CancelWait };
 
@@ -153,6 +164,7 @@ namespace DalviDex.Bluetooth.Android
                 {
                     Logging.Logger.Warn(this.DEBUG_TAG, "Write characteristic finished (timeout)!");
                     this.BluetoothDevice.BleCentralHandlerCallback.WriteCharacteristicFinished -= this.BleCentralHandlerCallback_WriteCharacteristicFinished;
+                    this.writeAborted = true;
                     this.SetResult(false);
                     return;
                 }
