@@ -199,9 +199,8 @@ namespace DalviDex.Bluetooth.Legacy.Android.Discovery
 
                 var matches = 0;
                 foreach (var filterMajor in FilterMajorCoDs) {
-                    // HasFlag counts a match when all bits of the filter value are set in the
-                    // device class.
-                    if (device.BluetoothClass.MajorDeviceClass.HasFlag(filterMajor)) {
+                    // A match is counted when the device class equals the filter value.
+                    if (device.BluetoothClass.MajorDeviceClass == filterMajor) {
                         matches++;
                     }
                 }
