@@ -201,6 +201,7 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
 
             // Advertise and let a central find us
             Logger.Debug(DEBUG_TAG, "Advertise and let a central find us...");
+            EnableNotificationsFinished.Reset();
             StartAdvertising();
 
             // Wait for connection/timeout
@@ -218,11 +219,10 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
 
             // Wait for customer to enable notifications/indications (protocol charateristic)
             Logger.Debug(DEBUG_TAG, "Awaiting notif/indicate enabled on protocol charateristic");
-            // A Set from ValidateDescriptor only counts after the reset inside this task. An
-            // enable written by the central before the reset runs would be lost.
+            // The event is reset before advertising starts, so an enable written by the central
+            // right after connecting still completes this wait.
             var notificationsTimedOut = await Task.Run(() =>
             {
-                EnableNotificationsFinished.Reset();
                 return !EnableNotificationsFinished.WaitOne(timeout);
             });
 
@@ -298,6 +298,7 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
                 }
 
                 // Notify the remote central that our characteristic has changed
+                NotifyCharacteristicFinished.Reset();
                 if (!GattServer.NotifyCharacteristicChanged(CurrentDevice, ProtocolCharateristic, supportsIndicateNotifications))
                 {
                     Logger.Warn(DEBUG_TAG, "FAILED notifying change to remote device");
@@ -308,7 +309,6 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
                 // earlier would overwrite the value still being sent.
                 if (await Task.Run(() =>
                 {
-                    NotifyCharacteristicFinished.Reset();
                     // If no OnNotificationSent arrives within 3 seconds, the whole write returns
                     // false. Chunks already notified stay sent and the rest are dropped.
                     return !NotifyCharacteristicFinished.WaitOne(TimeSpan.FromSeconds(3));
@@ -374,14 +374,15 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
 
             // The connection is cancelled again whether or not the wait above succeeded, and the
             // device object is disposed one second later.
-            if (CurrentDevice != null && GattServer != null)
+            var device = CurrentDevice;
+            if (device != null && GattServer != null)
             {
-                GattServer.CancelConnection(CurrentDevice);
+                GattServer.CancelConnection(device);
 
                 // Magic wait...
                 await Task.Delay(1000);
 
-                CurrentDevice.Dispose();
+                device.Dispose();
             }
 
             // Cleanup service
@@ -391,7 +392,7 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
             CurrentDevice = null;
 
             // Clearing these events keeps signals from this session out of the next one.
-            // EnableNotificationsFinished is instead reset right before it is waited on.
+            // EnableNotificationsFinished is instead reset right before advertising starts.
             ConnectionFinished.Reset();
             NotifyCharacteristicFinished.Reset();
             DisconnectionFinished.Reset();
