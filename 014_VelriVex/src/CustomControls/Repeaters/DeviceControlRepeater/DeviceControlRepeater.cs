@@ -31,7 +31,9 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
         void ActiveWorkspace_LockAccessScheduleStateChanged(object sender, DalviDex.AssistedLiving.DigitalKey.Model.LockAccessScheduleState e)
         {
             // Runs on every schedule change, and each item refreshes itself; a null ItemsSource at
-            // that moment would throw here, unlike MultipleItems, which checks for null.
+            // that moment means there is nothing to refresh, as in MultipleItems.
+            if (ItemsSource == null)
+                return;
             foreach (var item in ItemsSource)
             {
                 item.OnLockAccessScheduleStateChanged();
