@@ -243,23 +243,26 @@ namespace VelriVex.Helpers
                 // can start another loop.
                 doRetry = false;
 
-                //Create the B3FOTA-transfer request
-                b3fotaTransferRequest = new LockFotaTransferRequest(selectedLock.ObjectId)
-                {
-                    NoFallback = true,
-                    SkipInitialTransfer = false,
-                    ShouldFailSilently = false,
-                    ClientIds = await GetClientsConnectedToLock(),
-                    Token = coreToken,
-                    FotaFirmwareFile = firmware
-                };
-
-                b3fotaTransferRequest.FotaTransferProgress += B3fotaTransferRequest_B3fotaTransferProgress;
+                b3fotaTransferRequest = null;
 
                 try
                 {
                     //Setting to null for every iteration that a new request is sent to the endpoint
                     recievedException = null;
+
+                    //Create the B3FOTA-transfer request
+                    b3fotaTransferRequest = new LockFotaTransferRequest(selectedLock.ObjectId)
+                    {
+                        NoFallback = true,
+                        SkipInitialTransfer = false,
+                        ShouldFailSilently = false,
+                        ClientIds = await GetClientsConnectedToLock(),
+                        Token = coreToken,
+                        FotaFirmwareFile = firmware
+                    };
+
+                    b3fotaTransferRequest.FotaTransferProgress += B3fotaTransferRequest_B3fotaTransferProgress;
+
                     b3FotaTransferResponse = await core.ProcessRequest<LockFotaTransferRequest, B3FotaResponse>(b3fotaTransferRequest);
                 }
                 catch (normalException ex)
@@ -271,7 +274,10 @@ namespace VelriVex.Helpers
                 {
                     // A new request is created on every attempt, so its handler is detached each
                     // time to keep the old request from updating the dialog.
-                    b3fotaTransferRequest.FotaTransferProgress -= B3fotaTransferRequest_B3fotaTransferProgress;
+                    if (b3fotaTransferRequest != null)
+                    {
+                        b3fotaTransferRequest.FotaTransferProgress -= B3fotaTransferRequest_B3fotaTransferProgress;
+                    }
 
                     if (recievedException != null)
                     {
