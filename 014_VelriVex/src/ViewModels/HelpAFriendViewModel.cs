@@ -41,7 +41,12 @@ namespace VelriVex.ViewModels
 
         public AsyncCommand HelpAFriendCommand { get; private set; }
         public Command CancelCommand { get; private set; }
-        public string DescriptionText { get; private set; }
+        private string descriptionText;
+        public string DescriptionText
+        {
+            get { return descriptionText; }
+            private set { SetProperty(ref descriptionText, value); }
+        }
 
         private string statusText = String.Empty;
         public string StatusText
