@@ -23,11 +23,11 @@ namespace QuabeLio.CustomControls.Layouts
             RowDefinitionCollection rows = new RowDefinitionCollection();
 
             rows.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Star) });
-            // Rows 1 to 3 are fixed at 1 unit high while row 0 takes the rest, so the spacer, Name
-            // and Description are given only 1 unit of row height each.
-            rows.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
-            rows.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
-            rows.Add(new RowDefinition() { Height = new GridLength(1.0, GridUnitType.Absolute) });
+            // Rows 1 to 3 size to their content while row 0 takes the rest, so the spacer, Name
+            // and Description each get the height they need.
+            rows.Add(new RowDefinition() { Height = GridLength.Auto });
+            rows.Add(new RowDefinition() { Height = GridLength.Auto });
+            rows.Add(new RowDefinition() { Height = GridLength.Auto });
 
             RowDefinitions = rows;
 
