@@ -92,15 +92,15 @@ namespace QuabeLio.CustomControls.Repeaters.MessageRepeaters
         {
             get
             {
-                // Today and yesterday are decided on WrittenAt's own date against the UTC clock's
-                // date. Only the displayed text is converted to local time.
-                if (item.WrittenAt.Date == TimeManager.GetTimeUTC().Date)
+                // Today and yesterday are decided on WrittenAt's local date against the UTC clock's
+                // local date. The displayed text is also converted to local time.
+                if (item.WrittenAt.ToLocalTime().Date == TimeManager.GetTimeUTC().ToLocalTime().Date)
                 {
                     // Written today so say what time it was written
                     return item.WrittenAt.ToLocalTime().ToString("HH:mm");
                 }
 
-                if (item.WrittenAt.Date == TimeManager.GetTimeUTC().AddDays(-1).Date)
+                if (item.WrittenAt.ToLocalTime().Date == TimeManager.GetTimeUTC().ToLocalTime().AddDays(-1).Date)
                 {
 
                     // Written yesterday... we should say so.
