@@ -46,7 +46,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
 			ColumnDefinitionCollection columndefinition = new ColumnDefinitionCollection
 			{
 				new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) },
-				new ColumnDefinition { Width = new GridLength(75, GridUnitType.Absolute) },
+				new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
 				new ColumnDefinition { Width = new GridLength(0, GridUnitType.Auto) }
 			};
 			this.ColumnDefinitions = columndefinition;
@@ -93,7 +93,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
 			RightLabel.SetBinding(Label.TextProperty, "Month");
 			this.Children.Add(RightLabel, 2, 0);
 
-			// Placed in column 2 of row 0, spanning one column and three rows.
+			// Placed in row 2 at column 0, spanning one row and three columns.
 			this.AddChild(SharedControls.GetLineHorizontal(), 2, 0, 1, 3);
 		}
 	}
