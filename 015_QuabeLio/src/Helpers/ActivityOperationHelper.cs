@@ -612,7 +612,17 @@ namespace QuabeLio.Helpers
 						startActivityRequest.PlannedClientActivityId = plannedClientActivityId;
 					}
 
-					await core.ProcessRequest<StartClientActivityRequest, StartActivityResponse>(startActivityRequest);
+					waitForActivityToBeActive.Reset();
+					core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivityStarted += ActiveWorkspace_ActiveClientActivityStarted;
+					try
+					{
+						await core.ProcessRequest<StartClientActivityRequest, StartActivityResponse>(startActivityRequest);
+						await Task.Run(() => waitForActivityToBeActive.WaitOne(TimeSpan.FromSeconds(10)));
+					}
+					finally
+					{
+						core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivityStarted -= ActiveWorkspace_ActiveClientActivityStarted;
+					}
 				}
 
 				var declineActivityRequest = new DeclineClientActivityRequest
