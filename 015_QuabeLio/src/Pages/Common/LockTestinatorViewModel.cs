@@ -168,6 +168,10 @@ namespace QuabeLio.Pages.Common {
 		/// surfaces here as a single alert.
 		/// </summary>
 		private async Task ExerciseLock() {
+			if (this.tasks.Any(task => !task.IsCompleted)) {
+				return;
+			}
+
 			try {
 				this.IsBusy = true;
 
