@@ -276,17 +276,26 @@ namespace QuabeLio.Pages.Common
             byte[] binTest = new byte[2000];
 
             // A FOTA firmware's content is loaded on first use only. If it is still missing after
-            // loading, the exception escapes this async void handler, and the progress dialog is
-            // left showing.
+            // loading, the error is shown as an alert, the progress dialog is hidden and the test
+            // stops.
             if (AbstractVelriVex.Core.DigitalKeyManager.FirmwareManager.DownloadedFirmwares.Any(x => x.IsFota))
             {
                 var firmware = AbstractVelriVex.Core.DigitalKeyManager.FirmwareManager.DownloadedFirmwares.First(x => x.IsFota);
                 if (firmware.FileContent == null)
                 {
-                    await firmware.LoadContent(AbstractVelriVex.Core.DigitalKeyManager.Model);
-                    if (firmware.FileContent == null)
+                    try
                     {
-                        throw new Exception("No firmware contentent found");
+                        await firmware.LoadContent(AbstractVelriVex.Core.DigitalKeyManager.Model);
+                        if (firmware.FileContent == null)
+                        {
+                            throw new Exception("No firmware contentent found");
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        await HomeCareUI.Current.NavigationService.ShowAlert(ex.Message);
+                        await HomeCareUI.Current.NavigationService.HideProgress();
+                        return;
                     }
                 }
 
@@ -459,17 +468,17 @@ namespace QuabeLio.Pages.Common
 
             await DevicePermissions.CheckAndRequestBluetoothPermissionAsync(false);
 
-            var clients = await AbstractVelriVex.Core.AssistedLivingManager.Model.GetAllClients();
-
-            ClientCollection clientCollection = clients;
-
-            Client testClient = clientCollection.Find(c => c.Fullname.Contains("Testclient"));
-
-            string appToken = await SharedAppUI.AppToken();
-            var locks = await VelriVex.Helpers.Common.FindLocksByClientId(AbstractVelriVex.Core, appToken, testClient.ObjectId);
-            LockCollection myLocks = locks;
             try
             {
+                var clients = await AbstractVelriVex.Core.AssistedLivingManager.Model.GetAllClients();
+
+                ClientCollection clientCollection = clients;
+
+                Client testClient = clientCollection.Find(c => c.Fullname.Contains("Testclient"));
+
+                string appToken = await SharedAppUI.AppToken();
+                var locks = await VelriVex.Helpers.Common.FindLocksByClientId(AbstractVelriVex.Core, appToken, testClient.ObjectId);
+                LockCollection myLocks = locks;
                 var results = new List<TestResult>();
                 var result = await this.DoWorkLockControl(myLocks.First().ObjectId, cancellationTokenSource.Token);
                 results.Add(result);
