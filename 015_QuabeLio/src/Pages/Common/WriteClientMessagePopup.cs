@@ -322,6 +322,11 @@ namespace QuabeLio.Pages.Common
                 {
                     SetUIState(WriteMessageUIState.MessagesFull);
                 }
+                else
+                {
+                    await SharedAppUI.Current.NavigationService.ShowErrorAlert(ex);
+                    SetUIState(WriteMessageUIState.Writing);
+                }
             }
             else if (ex != null)
             {
