@@ -83,7 +83,7 @@ namespace QuabeLio.Pages.LockSmith
             // back into the search bar.
             locationsSearchBar.SetBinding(SearchBar.TextProperty, nameof(locksmithSelectLocationViewModel.LocationsFilter), BindingMode.OneWayToSource);
 
-            var locationsListStackLayout = new StackLayout();
+            var locationsListStackLayout = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand };
             locationsListStackLayout.SetAutomationId(AutomationIds.HomeCare.Locksmith.SelectLocationPage.LocationsListLayout);
             var collectionView = new CollectionView
             {
@@ -107,16 +107,12 @@ namespace QuabeLio.Pages.LockSmith
 
             locationsListStackLayout.Children.Add(collectionView);
 
-            // Wrapping the collection view in a ScrollView gives it unbounded height, which can
-            // stop the remaining-items threshold from firing as expected.
-            ScrollView locationsListScrolllayout = new ScrollView()
-            {
-                Content = locationsListStackLayout,
-                BackgroundColor = SharedStyles.BackgroundGrayColor,
-            };
+            // The collection view is not wrapped in a ScrollView: unbounded height would stop the
+            // remaining-items threshold from firing as expected.
+            locationsListStackLayout.BackgroundColor = SharedStyles.BackgroundGrayColor;
 
             accessLayout.Children.Add(locationsSearchBar);
-            accessLayout.Children.Add(locationsListScrolllayout);
+            accessLayout.Children.Add(locationsListStackLayout);
 
             RenritoButton selectLocationButton = new RenritoButton
             {
