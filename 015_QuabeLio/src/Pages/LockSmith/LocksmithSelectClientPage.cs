@@ -79,6 +79,7 @@ namespace QuabeLio.Pages.LockSmith
 			var clientsListView = new CollectionView
 			{
 				BackgroundColor = Color.Transparent,
+				VerticalOptions = LayoutOptions.FillAndExpand,
 				ItemTemplate = new DataTemplate(() =>
 				{
 					return new ClientSelectorLayout();
@@ -95,14 +96,15 @@ namespace QuabeLio.Pages.LockSmith
 
 			clientsListLayout.Children.Add(clientsListView);
 
-			var scrollClientsListView = new ScrollView
+			var clientsListContentView = new ContentView
 			{
+				VerticalOptions = LayoutOptions.FillAndExpand,
 				Content = clientsListLayout,
 				BackgroundColor = SharedStyles.BackgroundGrayColor
 			};
 
 			contentLayout.Children.Add(clientsSearchBar);
-			contentLayout.Children.Add(scrollClientsListView);
+			contentLayout.Children.Add(clientsListContentView);
 
 			var selectClientButton = new RenritoButton
 			{
