@@ -68,7 +68,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             grid.RowDefinitions = new RowDefinitionCollection
             {
                 new RowDefinition {Height = new GridLength(0, GridUnitType.Auto)},
-                new RowDefinition {Height = new GridLength(0, GridUnitType.Auto)}
+                new RowDefinition {Height = new GridLength(1, GridUnitType.Star)}
             };
 
             grid.ColumnDefinitions = new ColumnDefinitionCollection
