@@ -255,11 +255,16 @@ namespace QuabeLio.Viewmodels.Common
             }
             // ConfigureAwait(true) resumes on the captured context so IsBusy and the progress
             // overlay are updated from the UI thread.
-            await ProcessLoginAttempt(loginResponse, loginException, coreToken).ConfigureAwait(true);
-
-            IsBusy = false;
-            LoginCommand.ChangeCanExecute();
-            await navigation.HideProgress(false, $"{nameof(Login)}");
+            try
+            {
+                await ProcessLoginAttempt(loginResponse, loginException, coreToken).ConfigureAwait(true);
+            }
+            finally
+            {
+                IsBusy = false;
+                LoginCommand.ChangeCanExecute();
+                await navigation.HideProgress(false, $"{nameof(Login)}");
+            }
         }
 
         /// <summary>
