@@ -543,100 +543,118 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
         private async Task OnStartVisit()
         {
-            // Nothing in this method catches exceptions. If any call throws, IsBusy stays true and
-            // every command stays disabled.
+            // Nothing in this method catches exceptions. IsBusy is reset in the finally block, so a
+            // throwing call does not leave every command disabled.
             IsBusy = true;
-            ConcurrentObservableList<PlannedClientActivity> plannedClientActivities = core.TimeAndAttendance.CurrentWorkspace.PlannedClientActivities;
-
-            var popup = new ActionsheetPopupPage(navigation, Resources.SharedResource.TextStartClientActivity, "");
-
-            foreach (PlannedClientActivity plannedActivity in plannedClientActivities)
+            try
             {
-                // Only this client's unfinished planned activities become choices in the action
-                // sheet.
-                if (client.ObjectId == plannedActivity.ClientId && !plannedActivity.IsCompleted)
+                ConcurrentObservableList<PlannedClientActivity> plannedClientActivities = core.TimeAndAttendance.CurrentWorkspace.PlannedClientActivities;
+
+                var popup = new ActionsheetPopupPage(navigation, Resources.SharedResource.TextStartClientActivity, "");
+
+                foreach (PlannedClientActivity plannedActivity in plannedClientActivities)
                 {
-                    // A missing start or end time shows as an empty string, so the label can read
-                    // like "-10:00".
-                    var startTime = plannedActivity.StartTime.HasValue ? plannedActivity.StartTime.Value.ToLocalTime().ToString(@"HH:mm") : string.Empty;
-                    var endTime = plannedActivity.EndTime.HasValue ? plannedActivity.EndTime.Value.ToLocalTime().ToString(@"HH:mm") : string.Empty;
-                    var plannedSegmentText = $"{Resources.SharedResource.TextStartNewPlannedClientActivity} {startTime}-{endTime}";
-                    // The lambda captures the loop variable. C# 5 and later give each foreach
-                    // iteration its own variable, so each row starts its own planned activity.
-                    var plannedRowSegment = new ActionsheetSegment(plannedSegmentText, () => new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, plannedActivity.ObjectId).ProcessActivity(), navigation);
-                    plannedRowSegment.SetAutomationId(string.Format(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.PlannedClientActivityOption, startTime, endTime));
-                    popup.AddSegment(plannedRowSegment);
+                    // Only this client's unfinished planned activities become choices in the action
+                    // sheet.
+                    if (client.ObjectId == plannedActivity.ClientId && !plannedActivity.IsCompleted)
+                    {
+                        // A missing start or end time shows as an empty string, so the label can read
+                        // like "-10:00".
+                        var startTime = plannedActivity.StartTime.HasValue ? plannedActivity.StartTime.Value.ToLocalTime().ToString(@"HH:mm") : string.Empty;
+                        var endTime = plannedActivity.EndTime.HasValue ? plannedActivity.EndTime.Value.ToLocalTime().ToString(@"HH:mm") : string.Empty;
+                        var plannedSegmentText = $"{Resources.SharedResource.TextStartNewPlannedClientActivity} {startTime}-{endTime}";
+                        // The lambda captures the loop variable. C# 5 and later give each foreach
+                        // iteration its own variable, so each row starts its own planned activity.
+                        var plannedRowSegment = new ActionsheetSegment(plannedSegmentText, () => new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, plannedActivity.ObjectId).ProcessActivity(), navigation);
+                        plannedRowSegment.SetAutomationId(string.Format(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.PlannedClientActivityOption, startTime, endTime));
+                        popup.AddSegment(plannedRowSegment);
+                    }
+                }
+
+                // The unplanned option is added only when at least one planned row exists, so Count
+                // counts the planned rows. With none, the unplanned visit starts directly without a
+                // sheet.
+                if (popup.Count > 0)
+                {
+                    // An empty activity id tells ActivityOperationHelper to start an unplanned
+                    // activity.
+                    var unplannedRowSegment = new ActionsheetSegment(Resources.SharedResource.TextStartNewUnplannedClientActivity, () => new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, "").ProcessActivity(), navigation);
+                    unplannedRowSegment.SetAutomationId(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.UnplannedClientActivityOption);
+                    popup.AddSegment(unplannedRowSegment);
+                    await navigation.PushActionsheetAsync(popup);
+                }
+                else
+                {
+                    await new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, "").ProcessActivity();
                 }
             }
-
-            // The unplanned option is added only when at least one planned row exists, so Count
-            // counts the planned rows. With none, the unplanned visit starts directly without a
-            // sheet.
-            if (popup.Count > 0)
+            finally
             {
-                // An empty activity id tells ActivityOperationHelper to start an unplanned
-                // activity.
-                var unplannedRowSegment = new ActionsheetSegment(Resources.SharedResource.TextStartNewUnplannedClientActivity, () => new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, "").ProcessActivity(), navigation);
-                unplannedRowSegment.SetAutomationId(AutomationIds.HomeCare.DigitalKeyManagement.ClientDetailPage.UnplannedClientActivityOption);
-                popup.AddSegment(unplannedRowSegment);
-                await navigation.PushActionsheetAsync(popup);
+                IsBusy = false;
             }
-            else
-            {
-                await new ActivityOperationHelper(navigation, core, coreToken, client, ActivityOperation.Start, "").ProcessActivity();
-            }
-            IsBusy = false;
         }
 
         private async Task OnActiveClientActivity()
         {
             IsBusy = true;
             await navigation.ShowProgress(string.Empty);
-            // Looks up the most recent ClientDetailPage on the stack so that page is replaced
-            // rather than another one pushed on top. If none is found, nothing opens and only the
-            // progress overlay is cleared.
-            AbstractRenritoPage currentPage = navigation.NavigationStack.LastOrDefault(page => page is ClientDetailPage) as AbstractRenritoPage;
-            if (currentPage != null)
+            try
             {
-                var performedClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity;
-                if (performedClientActivity == null)
+                // Looks up the most recent ClientDetailPage on the stack so that page is replaced
+                // rather than another one pushed on top. If none is found, nothing opens and only the
+                // progress overlay is cleared.
+                AbstractRenritoPage currentPage = navigation.NavigationStack.LastOrDefault(page => page is ClientDetailPage) as AbstractRenritoPage;
+                if (currentPage != null)
                 {
-                    // This throw happens with progress shown and IsBusy set, and nothing here
-                    // clears them. The state is rechecked because it may have changed since the
-                    // command was chosen.
-                    throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
-                }
+                    var performedClientActivity = core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity;
+                    if (performedClientActivity == null)
+                    {
+                        // This throw happens with progress shown and IsBusy set, and the finally block
+                        // clears them. The state is rechecked because it may have changed since the
+                        // command was chosen.
+                        throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
+                    }
 
-                var viewModel = new ActiveClientActivityViewModel(performedClientActivity, navigation, core, coreToken);
-                await viewModel.Init();
-                var activeClientActivity = new ActiveClientActivityPage(navigation, viewModel);
-                await activeClientActivity.InitializePage();
-                // Replacing the page removes this client detail page from the stack, so back
-                // returns to the page before it.
-                await navigation.ReplacePage(activeClientActivity, currentPage);
+                    var viewModel = new ActiveClientActivityViewModel(performedClientActivity, navigation, core, coreToken);
+                    await viewModel.Init();
+                    var activeClientActivity = new ActiveClientActivityPage(navigation, viewModel);
+                    await activeClientActivity.InitializePage();
+                    // Replacing the page removes this client detail page from the stack, so back
+                    // returns to the page before it.
+                    await navigation.ReplacePage(activeClientActivity, currentPage);
+                }
             }
-            await navigation.HideProgress();
-            IsBusy = false;
+            finally
+            {
+                await navigation.HideProgress();
+                IsBusy = false;
+            }
         }
 
         private async Task OnActiveResourceActivity()
         {
             IsBusy = true;
             await navigation.ShowProgress(string.Empty);
-            // Uses the same replacement rule as OnActiveClientActivity, but for the running
-            // resource activity. No null check is needed, because the view model loads that
-            // activity itself.
-            AbstractRenritoPage currentPage = navigation.NavigationStack.LastOrDefault(page => page is ClientDetailPage) as AbstractRenritoPage;
-            if (currentPage != null)
+            try
             {
-                var viewModel = new ActiveResourceActivityViewModel(navigation, core, coreToken);
-                await viewModel.Init();
-                var activeResourceActivity = new ActiveResourceActivityPage(navigation, viewModel);
-                await activeResourceActivity.InitializePage();
-                await navigation.ReplacePage(activeResourceActivity, currentPage);
+                // Uses the same replacement rule as OnActiveClientActivity, but for the running
+                // resource activity. No null check is needed, because the view model loads that
+                // activity itself.
+                AbstractRenritoPage currentPage = navigation.NavigationStack.LastOrDefault(page => page is ClientDetailPage) as AbstractRenritoPage;
+                if (currentPage != null)
+                {
+                    var viewModel = new ActiveResourceActivityViewModel(navigation, core, coreToken);
+                    await viewModel.Init();
+                    var activeResourceActivity = new ActiveResourceActivityPage(navigation, viewModel);
+                    await activeResourceActivity.InitializePage();
+                    await navigation.ReplacePage(activeResourceActivity, currentPage);
+                }
             }
-            await navigation.HideProgress();
-            IsBusy = false;
+            finally
+            {
+                await navigation.HideProgress();
+                IsBusy = false;
+            }
         }
     }
 }
