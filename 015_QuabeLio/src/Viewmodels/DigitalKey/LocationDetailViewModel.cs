@@ -191,30 +191,35 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
         /// <summary>
         /// Sets IsBusy for the whole build-and-push sequence so the manage command cannot start
-        /// twice. There is no finally here, so if any step throws, IsBusy stays true and the
-        /// progress overlay stays visible.
+        /// twice. The finally block hides the progress overlay and clears IsBusy even if any step
+        /// throws.
         /// </summary>
         private async Task MangageLocks()
         {
             this.IsBusy = true;
 
-            await this.navigation.ShowProgress();
+            try
+            {
+                await this.navigation.ShowProgress();
 
-            // Fenraren configuration is switched off for this flow; the selection page is scoped to
-            // this screen's Location.
-            var viewModel = new SelectLockToManageViewModel(this.navigation, this.core, this.coreToken) { EnableFenrarenConfiguration = false };
+                // Fenraren configuration is switched off for this flow; the selection page is scoped to
+                // this screen's Location.
+                var viewModel = new SelectLockToManageViewModel(this.navigation, this.core, this.coreToken) { EnableFenrarenConfiguration = false };
 
-            await viewModel.Init();
+                await viewModel.Init();
 
-            var page = new SelectLockToManagePage(this.navigation, viewModel, this.Location);
+                var page = new SelectLockToManagePage(this.navigation, viewModel, this.Location);
 
-            await page.InitializePage();
+                await page.InitializePage();
 
-            await this.navigation.PushAsync(page);
+                await this.navigation.PushAsync(page);
+            }
+            finally
+            {
+                await this.navigation.HideProgress();
 
-            await this.navigation.HideProgress();
-
-            this.IsBusy = false;
+                this.IsBusy = false;
+            }
         }
 
         /// <summary>
