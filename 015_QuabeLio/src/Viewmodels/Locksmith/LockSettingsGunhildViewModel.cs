@@ -37,6 +37,9 @@ namespace QuabeLio.Viewmodels.Locksmith
             : base(selectedLock, navigation, core, coreToken)
         {
             this.gunhildLockSettings = gunhildLockSettings;
+            bleRange = gunhildLockSettings.BLETransmitStrength;
+            latchBoltHoldTime = gunhildLockSettings.LatchBoltHoldTime;
+            releaseRotationPercent = gunhildLockSettings.ReleaseRotationPercent;
 
             // This screen always allows writing, unlike the base default that subclasses override.
             SupportsWritingSettings = true;
