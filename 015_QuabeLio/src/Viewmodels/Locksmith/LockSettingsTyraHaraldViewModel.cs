@@ -126,8 +126,8 @@ namespace QuabeLio.Viewmodels.Locksmith
             }
             SupportsReverseBeforeLocking = SelectedLockParametersConfiguration.Properties.SupportsReverseBeforeLockingSupported;
             // Reverse-before-locking needs both lock support and the locksmith permission to be
-            // shown; WriteSettings checks only lock support, so without the permission the stored
-            // value is overwritten with false.
+            // shown; WriteSettings applies the same check, so without the permission the stored
+            // value is kept.
             ShowSupportsReverseBeforeLocking = SupportsReverseBeforeLocking && core.DigitalKeyManager.Authorization.Permissions.IsLocksmithReverseBeforeLockingEnabled;
             if (ShowSupportsReverseBeforeLocking)
             {
@@ -409,7 +409,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 // if the request fails the in-memory configuration already holds the edited
                 // values; a retry sends them again without reloading.
                 SelectedLockParametersConfiguration.LockSmithVersion = 200;
-                // Knocking, sensitivity, count, eco mode, brake values and battery state are
+                // Knocking, sensitivity, count, eco mode and brake values are
                 // copied unconditionally, unlike the guarded options below; for unsupported
                 // options these carry the defaults the constructor left in place (false or 0), not
                 // the lock's stored values.
@@ -428,7 +428,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 {
                     SelectedLockParametersConfiguration.Assa2500 = Assa2500;
                 }
-                if (SupportsReverseBeforeLocking)
+                if (ShowSupportsReverseBeforeLocking)
                 {
                     SelectedLockParametersConfiguration.ReverseBeforeLocking = ReverseBeforeLocking;
                 }
@@ -438,7 +438,10 @@ namespace QuabeLio.Viewmodels.Locksmith
                 }
                 SelectedLockParametersConfiguration.BrakeLimitPWMValue = BrakeLimitPWMValue;
                 SelectedLockParametersConfiguration.BrakePWMValue = BrakePWMValue;
-                SelectedLock.BatteryPowered = BatteryPowered;
+                if (HasBattery)
+                {
+                    SelectedLock.BatteryPowered = BatteryPowered;
+                }
 
                 if (SupportsMaxReleasePWM)
                 {
@@ -470,9 +473,9 @@ namespace QuabeLio.Viewmodels.Locksmith
 
                 await navigation.ShowProgress (SharedResources.Resources.SharedResource.TextLocksmithWriteSettingsDesc);
                 LockParametersRequest request = new LockParametersRequest (SelectedLock.ObjectId);
-                // The battery flag in the request follows the user's BatteryPowered choice, which
-                // stays false when HasBattery is false because the constructor skips loading it.
-                request.HasBattery = BatteryPowered;
+                // The battery flag is sent only when the battery option was loaded and shown; null
+                // leaves the lock's stored flag as it is.
+                request.HasBattery = HasBattery ? BatteryPowered : (bool?)null;
                 request.Type = LockParametersRequestType.Set;
                 request.ParametersToSet = SelectedLockParametersConfiguration.GetParameters ();
                 request.Token = coreToken;
