@@ -119,8 +119,9 @@ namespace QuabeLio.Viewmodels.Locksmith {
                         objectHolderId = string.Empty;
                         break;
                     // New or other unknown rows cannot be opened; this returns early with IsBusy
-                    // still set.
+                    // cleared.
                     default:
+                        IsBusy = false;
                         await navigation.ShowAlert(SharedResource.TextLocksmithUnknownLock);
                         return;
                 }
@@ -133,6 +134,7 @@ namespace QuabeLio.Viewmodels.Locksmith {
                 // Rows with no lock device, or whose lock is no longer found, stop here with an
                 // error.
                 if(lockSmithLockFoundInfo == null) {
+                    IsBusy = false;
                     await navigation.ShowErrorAlert(SharedResource.TextUnknownLock);
                     return;
                 }
