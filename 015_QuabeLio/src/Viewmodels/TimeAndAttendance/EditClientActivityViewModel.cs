@@ -252,6 +252,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             catch (Exception exception)
             {
                 Logger.Error(nameof(EditClientActivityPage), $"Exception during end activity: {exception.ToString()}", exception);
+                okToExit = false;
                 await navigation.ShowErrorAlert(exception);
             }
             finally
