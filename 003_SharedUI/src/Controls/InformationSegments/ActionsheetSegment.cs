@@ -50,7 +50,7 @@ namespace SharedUI.Controls.InformationSegments
             Information.TextColor = SharedStyles.BlueMonday;
             parameterCommand = command;
             // Same order as above; the parameter is whatever is passed to Execute.
-            Command = new Command(async (parameter) => { if (navigation != null) await navigation.ShowProgress(); if (OnSegmentTapped != null) await OnSegmentTapped(); await parameterCommand(parameter); if (navigation != null) await navigation.HideProgress(); });
+            Command = new Command(async (parameter) => { if (navigation != null) await navigation.ShowProgress(); try { if (OnSegmentTapped != null) await OnSegmentTapped(); await parameterCommand(parameter); } finally { if (navigation != null) await navigation.HideProgress(); } });
         }
 
         bool isDestructive;
