@@ -1,7 +1,9 @@
 using System;
 using System.Threading.Tasks;
+using RalteVia.Tests.AssistedLiving;
 using RalteVia.Tests.SharedCore;
 using SharedCore;
+using SharedCore.Analytics;
 using SharedUI;
 using SharedUI.Navigation;
 using SharedUI.Pages;
@@ -11,6 +13,7 @@ using Xunit;
 
 namespace RalteVia.Tests.SharedUI
 {
+    [Collection("AssistedLiving")]
     public class NavigationServiceTests
     {
         /// <summary>
@@ -44,6 +47,35 @@ namespace RalteVia.Tests.SharedUI
             Assert.True(dialog.WaitForPageToPop.WaitOne(TimeSpan.FromSeconds(5)));
         }
 
+        /// <summary>
+        /// PopToPage with a page that is not in the stack pops nothing and returns (after the wait
+        /// for the page to appear), so the navigation service is free for the next call.
+        /// </summary>
+        [Fact]
+        public async Task PopToPageOfAPageNotInTheStackPopsNothing()
+        {
+            using var folder = new TempFolder();
+            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
+            try
+            {
+                var app = new TestAppUI(new CoreWithAnalytics());
+                INavigationService navigation = app.NavigationService;
+
+                var second = new ContentPage { Title = "Second" };
+                await navigation.PushAsync(second);
+
+                Task popping = Task.Run(() => navigation.PopToPage(new TestPage(navigation)));
+                Assert.Same(popping, await Task.WhenAny(popping, Task.Delay(TimeSpan.FromSeconds(30))));
+                await popping;
+                Assert.Same(second, navigation.CurrentPage);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
+            }
+        }
+
         private sealed class TestAppUI : SharedAppUI
         {
             public TestAppUI(ISharedCore core) : base(core)
@@ -53,6 +85,27 @@ namespace RalteVia.Tests.SharedUI
             }
 
             public override Task NfcIconTapped() => Task.CompletedTask;
+        }
+
+        private sealed class CoreWithAnalytics : AssistedLivingTestCore
+        {
+            public CoreWithAnalytics() : base(new LogAnalytics())
+            {
+            }
+
+            private sealed class LogAnalytics : AbstractAppCenterAnalytics
+            {
+                public override string AppVersion => "1.0.0";
+            }
+        }
+
+        private sealed class TestPage : AbstractRenritoPage
+        {
+            public TestPage(INavigationService navigation) : base(navigation, null, enableNavigationBar: false)
+            {
+            }
+
+            public override Task InitializePage() => Task.CompletedTask;
         }
 
         private sealed class TestFlyoutPage : SharedFlyoutPage
