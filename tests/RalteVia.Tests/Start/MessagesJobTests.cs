@@ -50,6 +50,16 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("push delivered", pushed);
                 Assert.Contains("[com.renrito.Id.UnreadIcon_Maria-Chef_Nya-nyckla]", pushed);
                 Assert.Contains("Label \"Nya nycklar i morgon.\"", pushed);
+
+                // A push with a notification carries the message in JSON: the app fetches that one too.
+                written = await backend.PostAsync("/Admin/ResourceMessages", new StringContent(
+                    "{\"OrganizationId\":\"1\",\"Text\":\"Ny kod till porten.\",\"SignedName\":\"Maria Chef\",\"RoleTypeName\":\"Enhetschef\",\"SentTo\":[\"1001\"]}", Encoding.UTF8, "application/json"));
+                Assert.True(written.IsSuccessStatusCode);
+                id = JsonDocument.Parse(await written.Content.ReadAsStringAsync()).RootElement.GetProperty("Id").GetString();
+                string message = JsonSerializer.Serialize(new { Id = "push-2", ContentType = "3", JsonContent = JsonSerializer.Serialize(new { ResourceId = 1001, ResourceMessageId = id }) });
+                pushed = host.Send("push " + JsonSerializer.Serialize(new { notification = new { title = "Maria Chef", body = "Ny kod till porten." }, data = new { message } }));
+                Assert.Contains("push delivered", pushed);
+                Assert.Contains("[com.renrito.Id.UnreadIcon_Maria-Chef_Ny-kod-til]", pushed);
             }
         }
 
