@@ -187,9 +187,9 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
             existingActivity.EndReported = true;
             if (state == ActivityState.EndedReported)
                 {
-                    // An EditTime appearing or disappearing between sending and answering means
-                    // the activity was edited meanwhile, so the state is left for the next report.
-                    if (this.EditTime.HasValue == existingActivity.EditTime.HasValue)
+                    // An EditTime that changed between sending and answering means the activity
+                    // was edited meanwhile, so the state is left for the next report.
+                    if (this.EditTime == existingActivity.EditTime)
                     {
                         Logger.Info(DEBUG_TAG, $"End reported successfully, updating state...");
 
