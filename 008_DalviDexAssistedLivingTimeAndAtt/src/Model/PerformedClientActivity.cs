@@ -123,6 +123,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
             base.InvalidateCachedData();
 
             plannedServices = null;
+            plannedClientActivityComments = null;
             plannedClientActivity = null;
             providedServices = null;
             specifiedTimes = null;
