@@ -8,6 +8,7 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Model.Reports;
 using DalviDex.AssistedLiving.TimeAndAttendance.Request;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using Newtonsoft.Json.Linq;
+using SharedCore.Helpers;
 using Xunit;
 
 namespace RalteVia.Tests.TimeAndAttendance
@@ -86,6 +87,42 @@ namespace RalteVia.Tests.TimeAndAttendance
                 var went = Assert.Single(backend.Calls, c => c.Path == "/AssistedLiving/V2/NFCTags/tag-9/ReportWent");
                 Assert.Equal("42", (string)JObject.Parse(went.Body)["ClientId"]);
                 Assert.Empty(await core.TimeAndAttendance.Model.GetAllUnsubmittedReports());
+                Assert.Equal(ActivityState.EndedReported, (await core.TimeAndAttendance.Model.GetPerformedClientActivityById(visit.ObjectId)).CurrentState);
+            });
+        }
+
+        [Fact]
+        public async Task AnEditMadeWhileTheLastEditIsBeingSentIsSentToo()
+        {
+            await TimeAndAttendanceTestCore.Run(async (core, backend) =>
+            {
+                await core.LogIn();
+                await core.ProcessRequest<StartWorkshiftRequest, StartWorkshiftResponse>(new StartWorkshiftRequest());
+                await core.ProcessRequest<StartClientActivityRequest, StartActivityResponse>(new StartClientActivityRequest { ClientId = "42", RecieptType = RenritoObjectType.None });
+                PerformedClientActivity visit = await TimeAndAttendanceTestCore.Eventually(() => Task.FromResult(core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity));
+                await core.ProcessRequest<EndClientActivityRequest, EndActivityResponse>(new EndClientActivityRequest { ClientActivityId = visit.ObjectId, RecieptType = RenritoObjectType.None });
+                DateTime start = (await core.TimeAndAttendance.Model.GetPerformedClientActivityById(visit.ObjectId)).StartTime.Value;
+                await core.ProcessRequest<EditClientActivityRequest, EditActivityResponse>(new EditClientActivityRequest { ClientActivityId = visit.ObjectId, NewStartTime = start.AddMinutes(-10) });
+
+                // The worker corrects the start again while the first edit is on its way.
+                string editPath = $"/ClientActivities/{Guid.Parse(visit.ObjectId)}/Edit";
+                bool editedAgain = false;
+                backend.Answer = call =>
+                {
+                    if (call.Path.EndsWith(editPath) && !editedAgain)
+                    {
+                        editedAgain = true;
+                        core.ProcessRequest<EditClientActivityRequest, EditActivityResponse>(new EditClientActivityRequest { ClientActivityId = visit.ObjectId, NewStartTime = start.AddMinutes(-20) }).GetAwaiter().GetResult();
+                    }
+                    return (200, "{}");
+                };
+                backend.Start();
+                await core.TimeAndAttendance.TimerTicked();
+                await core.TimeAndAttendance.TimerTicked();
+
+                var edits = backend.Calls.Where(c => c.Path.EndsWith(editPath)).ToList();
+                Assert.Equal(2, edits.Count);
+                Assert.Contains($"\"StartTime\":\"{DateTimeHandler.GetISO8601UTCString(start.AddMinutes(-20))}\"", edits[1].Body);
                 Assert.Equal(ActivityState.EndedReported, (await core.TimeAndAttendance.Model.GetPerformedClientActivityById(visit.ObjectId)).CurrentState);
             });
         }
