@@ -6,9 +6,11 @@ using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model.Reports;
 using DalviDex.AssistedLiving.TimeAndAttendance.Request;
+using DalviDex.AssistedLiving.TimeAndAttendance.ResourcePermissions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using Newtonsoft.Json.Linq;
 using SharedCore.Helpers;
+using SharedCore.ResourcePermissions.Model;
 using Xunit;
 
 namespace RalteVia.Tests.TimeAndAttendance
@@ -124,6 +126,31 @@ namespace RalteVia.Tests.TimeAndAttendance
                 Assert.Equal(2, edits.Count);
                 Assert.Contains($"\"StartTime\":\"{DateTimeHandler.GetISO8601UTCString(start.AddMinutes(-20))}\"", edits[1].Body);
                 Assert.Equal(ActivityState.EndedReported, (await core.TimeAndAttendance.Model.GetPerformedClientActivityById(visit.ObjectId)).CurrentState);
+            });
+        }
+
+        [Fact]
+        public async Task APlannedWorkshiftWithoutAnEndIsStoredOpenEnded()
+        {
+            await TimeAndAttendanceTestCore.Run(async (core, backend) =>
+            {
+                // Resource 7 may see its planning in organization 1.
+                var permissions = core.AssistedLivingManager.Permissions;
+                await permissions.SetPermissions(new ResourcePermissionCollection { TimeAndAttendancePermissionType.PlannedTimeAndAttendance },
+                    new RoleTypeCollection { new RoleType { ObjectId = "worker", Name = "Worker" } },
+                    new RoleTypePermissionMappingCollection { new RoleTypePermissionMapping { RoleTypeId = "worker", PermissionId = TimeAndAttendancePermissionType.PlannedTimeAndAttendance.ObjectId } });
+                await permissions.SetResourceRoleTypeMappings(new ResourceOrganizationRoleTypeMappingCollection { new ResourceOrganizationRoleTypeMapping { ResourceId = "7", OrganizationId = "1", RoleTypeId = "worker" } });
+                await core.LogIn();
+                backend.Answer = call => call.Path == "/AssistedLiving/V2/PlannedWorkshifts"
+                    ? (200, "{\"PlannedWorkShifts\":[{\"Id\":\"7001\",\"Name\":\"Dagpass\",\"StartTime\":\"2026-11-02T07:00:00.000Z\",\"EndTime\":\"\",\"OrganizationId\":1}]}")
+                    : (200, "{}");
+                backend.Start();
+
+                Assert.True(await core.TimeAndAttendance.Cache.SyncPlannedWorkshifts());
+
+                PlannedWorkshift planned = await core.TimeAndAttendance.Model.GetPlannedWorkshiftsById("7001");
+                Assert.Equal(new DateTime(2026, 11, 2, 7, 0, 0, DateTimeKind.Utc), planned.StartTime);
+                Assert.Null(planned.EndTime);
             });
         }
 
