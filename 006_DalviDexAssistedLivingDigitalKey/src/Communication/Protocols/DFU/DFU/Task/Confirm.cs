@@ -64,8 +64,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.DFU.Tas
                 }
 
                 // The image whose hash matches must be permanent or confirmed; otherwise the task
-                // fails.
-                foreach (var mcuMgrImageStateResponse in response.Images) {
+                // fails. A reply without an image list counts as an empty list.
+                foreach (var mcuMgrImageStateResponse in response.Images ?? Array.Empty<McuMgrImageStateResponse.ImageSlot>()) {
                     if (mcuMgrImageStateResponse.Hash.SequenceEqual(hash)) {
                         if (mcuMgrImageStateResponse.Permanent || mcuMgrImageStateResponse.Confirmed) {
                             performer.OnTaskCompleted(confirm);
