@@ -380,10 +380,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Gunhild
                 Logger.Debug(DEBUG_TAG, $"Received {dataLength} bytes", "ReceivedTransportData");
 
                 // Because the test is >=, a chunk that would exactly fill the 256 bytes is dropped
-                // too; bytes already buffered are kept.
+                // too, and the bytes already buffered are discarded.
                 if (ResponseBufferLength + dataLength >= MAX_RESPONSE_BUFFER_SIZE)
                 {
                     Logger.Warn(DEBUG_TAG, "Buffer flooded! This should *NOT* happen!", null, "ReceivedTransportData");
+                    ResponseBufferLength = 0;
                     return;
                 }
 
