@@ -255,6 +255,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Harald
             {
                 Logger.Warn(DEBUG_TAG, "Buffer flooded! This should *NOT* happen!");
                 // Dump
+                ResponseBufferLength = 0;
                 return;
             }
 
