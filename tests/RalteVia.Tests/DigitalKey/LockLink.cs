@@ -83,4 +83,39 @@ namespace RalteVia.Tests.DigitalKey
             return Task.FromResult(true);
         }
     }
+
+    /// <summary>
+    /// A serial-port link to a Harald lock, already set up; a write can be made to fail once, as
+    /// on a flaky link.
+    /// </summary>
+    internal sealed class HaraldLink : AbstractTransport
+    {
+        public HaraldLink()
+        {
+            Connected = true;
+        }
+
+        public LockLink Lock { get; } = new LockLink();
+
+        public bool FailNextWrite { get; set; }
+
+        public override TransportType TransportType => TransportType.Rfcomm;
+
+        public override string GetRemoteAddress() => "C0:FF:EE:00:00:02";
+
+        public void Receive(byte[] data) => ReceivedTransportData(data);
+
+        protected override Task<bool> SetupTransport(TimeSpan timeout, CancellationToken cancellationToken) => Task.FromResult(true);
+
+        protected override Task<bool> WriteTransportData(byte[] data)
+        {
+            if (FailNextWrite)
+            {
+                FailNextWrite = false;
+                return Task.FromResult(false);
+            }
+            Lock.Wrote(data);
+            return Task.FromResult(true);
+        }
+    }
 }

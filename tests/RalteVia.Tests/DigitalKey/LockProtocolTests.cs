@@ -1,8 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Gunhild;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Harald;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Tyra;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
+using DalviDex.AssistedLiving.Settings;
+using RalteVia.Tests.SharedCore;
 using SharedCore.Helpers;
 using Xunit;
 
@@ -76,6 +79,47 @@ namespace RalteVia.Tests.DigitalKey
             link.Receive(LockLink.Packet(new byte[] { 0x20, 9, 0, 1, 2, 3, 8 }));
             var refused = await Assert.ThrowsAsync<DigitalKeyException>(() => unlock);
             Assert.Equal(DigitalKeyErrorCode.BluetoothInvalidCommand, refused.GetEnumErrorCode());
+        }
+
+        [Fact]
+        public async Task TyraAnswersALockRequestAfterARefusedCommandAndThenSendsTheNextCommand()
+        {
+            var link = new TyraLink();
+            using var communicator = new TyraLockCommunicator(link);
+
+            Task unlock = communicator.Unlock();
+            await link.Lock.NextWrite();
+            link.Receive(LockLink.Packet(new byte[] { 0x20, 9, 0, 1, 2, 3, 8 }));
+            await Assert.ThrowsAsync<DigitalKeyException>(() => unlock);
+
+            // The lock asks for firmware data (sync id, offset); the phone answers it.
+            link.Receive(LockLink.Packet(new byte[] { 0xF2, 16, 0, 1, 2, 3 }, new byte[8]));
+            Assert.Equal(0x72, (await link.Lock.NextWrite())[0]);
+
+            unlock = communicator.Unlock();
+            Assert.Equal(0x20, (await link.Lock.NextWrite())[0]);
+            link.Receive(LockLink.Packet(new byte[] { 0x20, 9, 0, 1, 2, 3, 0 }));
+            await unlock;
+        }
+
+        [Fact]
+        public async Task HaraldCommandAfterAFailedWriteIsSentAndAnswered()
+        {
+            using var folder = new TempFolder();
+            var core = new TestCore(folder.File("core.db"), true);
+            await core.Settings.UpdateCoreSetting(AssistedLivingSettingTypes.DeviceBluetoothAddress, "C0:FF:EE:00:00:01");
+            var link = new HaraldLink { FailNextWrite = true };
+            using var communicator = new HaraldLockCommunicator(link, core.Settings);
+
+            await Assert.ThrowsAsync<DigitalKeyException>(() => communicator.Unlock());
+
+            Task unlock = communicator.Unlock();
+            Assert.Equal(0x46, (await link.Lock.NextWrite())[0]);
+            // Ack: status, length 9, challenge, checksum of the seven bytes before it, command.
+            byte[] ack = { 0x80, 9, 0, 1, 2, 3, 4, 0, 0x46 };
+            ack[7] = (byte)(0x80 + 9 + 1 + 2 + 3 + 4);
+            link.Receive(ack);
+            await unlock;
         }
 
         [Fact]
