@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Bluetooth;
@@ -18,10 +19,10 @@ namespace RalteVia.Tests.Bluetooth
     private const string TyraService = "0877aba4-806f-4067-98d5-07419d2cf010";
     private const string TyraCharacteristic = "e4b264d7-4e56-424f-8b5c-d4089ea216ef";
 
-    [Fact]
-    public async Task LockInRangeIsFoundBySerialConnectedAndDiscoveredAndALockOutOfRangeIsNotCreated()
+    /// <summary>A Tyra lock in range: it advertises the Tyra service, whose characteristic indicates.</summary>
+    private static SimulatedBluetoothDevice RegisterTyraLock(string address, string serialNumber)
     {
-      var lockDevice = new SimulatedBluetoothDevice("C0:FF:EE:00:10:01", "TY0100001");
+      var lockDevice = new SimulatedBluetoothDevice(address, serialNumber);
       lockDevice.AdvertisedServiceUuids.Add(UUID.FromString(TyraService));
       var service = new BluetoothGattService(UUID.FromString(TyraService), GattServiceType.Primary);
       var characteristic = new BluetoothGattCharacteristic(UUID.FromString(TyraCharacteristic), GattProperty.WriteNoResponse | GattProperty.Indicate, GattPermission.Write);
@@ -29,6 +30,13 @@ namespace RalteVia.Tests.Bluetooth
       service.AddCharacteristic(characteristic);
       lockDevice.GattServices.Add(service);
       BluetoothAdapter.RegisterDevice(lockDevice);
+      return lockDevice;
+    }
+
+    [Fact]
+    public async Task LockInRangeIsFoundBySerialConnectedAndDiscoveredAndALockOutOfRangeIsNotCreated()
+    {
+      var lockDevice = RegisterTyraLock("C0:FF:EE:00:10:01", "TY0100001");
 
       using var manager = new AndroidBluetoothManager();
       try
@@ -54,6 +62,50 @@ namespace RalteVia.Tests.Bluetooth
         // and the scan ends when the caller gives up.
         using var giveUp = new CancellationTokenSource(TimeSpan.FromSeconds(1));
         await Assert.ThrowsAsync<BluetoothException>(() => manager.CreateBluetoothDevice("TY0199999", giveUp.Token, "C0:FF:EE:00:19:99"));
+      }
+      finally
+      {
+        BluetoothAdapter.UnregisterDevice(lockDevice.Address);
+      }
+    }
+
+    [Fact]
+    public async Task PacketsOfAResponseReachTheListenerInTheOrderTheLockSentThem()
+    {
+      var lockDevice = RegisterTyraLock("C0:FF:EE:00:10:02", "TY0100002");
+
+      using var manager = new AndroidBluetoothManager();
+      try
+      {
+        await manager.Init();
+        IBluetoothDevice device = await manager.CreateBluetoothDevice("TY0100002", CancellationToken.None);
+        Assert.Equal(ConnectionState.Connected, await device.Connect());
+        var tyra = Assert.Single(await device.DiscoverServices(Guid.NewGuid()), s => s.Uuid == new Guid(TyraService));
+        var found = Assert.Single(tyra.Characteristics);
+        await found.SetNotificationEnabled(false, true);
+
+        // The listener is slow on the first packet, as a protocol parsing a header may be.
+        var received = new List<byte>();
+        var both = new TaskCompletionSource();
+        found.CharacteristicDataRead += (sender, e) =>
+        {
+          if (e.Data[0] == 1)
+            Thread.Sleep(300);
+          lock (received)
+          {
+            received.Add(e.Data[0]);
+            if (received.Count == 2)
+              both.TrySetResult();
+          }
+        };
+        lockDevice.Notify(UUID.FromString(TyraService), UUID.FromString(TyraCharacteristic), new byte[] { 1 });
+        lockDevice.Notify(UUID.FromString(TyraService), UUID.FromString(TyraCharacteristic), new byte[] { 2 });
+
+        await both.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal(new byte[] { 1, 2 }, received);
+
+        await device.Disconnect();
+        Assert.True(await manager.DestroyBluetoothDevice(device));
       }
       finally
       {
