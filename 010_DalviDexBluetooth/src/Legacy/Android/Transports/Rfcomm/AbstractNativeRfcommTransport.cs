@@ -74,8 +74,9 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.Rfcomm
                     RemoteDeviceName = RemoteSocket.RemoteDevice.Name.GetValue();
 
                     // Reset before starting the loop so a signal left from an earlier session
-                    // cannot count as this loop's start.
+                    // cannot count as this loop's start or end.
                     ReceiverThreadStarted.Reset();
+                    DisconnectionFinished.Reset();
                     ReceiverThread = new Task(async () => await WaitForData(), TaskCreationOptions.LongRunning);
                     ReceiverThread.Start();
 
@@ -118,7 +119,6 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.Rfcomm
                 Logger.Debug(DEBUG_TAG, "Waiting for disconnection...");
                 await Task.Run(() =>
                 {
-                    DisconnectionFinished.Reset();
                     return DisconnectionFinished.WaitOne(TimeSpan.FromSeconds(30));
                 });
             }
