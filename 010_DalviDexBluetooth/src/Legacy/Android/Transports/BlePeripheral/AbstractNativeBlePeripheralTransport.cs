@@ -201,6 +201,7 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
 
             // Advertise and let a central find us
             Logger.Debug(DEBUG_TAG, "Advertise and let a central find us...");
+            ConnectionFinished.Reset();
             EnableNotificationsFinished.Reset();
             StartAdvertising();
 
@@ -210,10 +211,9 @@ namespace DalviDex.Bluetooth.Legacy.Android.Transports.BlePeripheral
             // notification wait below.
             await Task.Run(() =>
             {
-                ConnectionFinished.Reset();
                 // WaitOne returns false on timeout, so the negation yields true when the wait
-                // timed out. The event is reset first so a Set left over from an earlier session
-                // cannot satisfy this wait.
+                // timed out. The event is reset before advertising starts so a Set left over from
+                // an earlier session cannot satisfy this wait.
                 return !ConnectionFinished.WaitOne(timeout);
             });
 
