@@ -352,16 +352,7 @@ namespace VelriVex.Helpers
                 // can start another loop.
                 doRetry = false;
 
-                //Create the firmware transfer request
-                gunhildFirmwareTransferRequest = new LockTransferFirmwareGunhildRequest(
-                    selectedLock.ObjectId,
-                    firmwareFile,
-                    false)
-                {
-                    Token = coreToken,
-                    ClientIds = await GetClientsConnectedToLock(),
-
-                };
+                gunhildFirmwareTransferRequest = null;
 
                 try
                 {
@@ -370,6 +361,18 @@ namespace VelriVex.Helpers
                     navigation.ProgressCanceled += CancelTransfer;
                     //Setting to null for every iteration that a new request is sent to the endpoint
                     recievedException = null;
+
+                    //Create the firmware transfer request
+                    gunhildFirmwareTransferRequest = new LockTransferFirmwareGunhildRequest(
+                        selectedLock.ObjectId,
+                        firmwareFile,
+                        false)
+                    {
+                        Token = coreToken,
+                        ClientIds = await GetClientsConnectedToLock(),
+
+                    };
+
                     gunhildFirmwareTransferRequest.FirmwareUpgradeProgressChanged += GunhildFirmwareTransferRequest_FirmwareUpgradeProgressChanged;
                     var resp = await core.ProcessRequest<LockTransferFirmwareGunhildRequest, AbstractLockSessionResponse>(gunhildFirmwareTransferRequest);
                 }
@@ -380,7 +383,10 @@ namespace VelriVex.Helpers
                 }
                 finally
                 {
-                    gunhildFirmwareTransferRequest.FirmwareUpgradeProgressChanged -= GunhildFirmwareTransferRequest_FirmwareUpgradeProgressChanged;
+                    if (gunhildFirmwareTransferRequest != null)
+                    {
+                        gunhildFirmwareTransferRequest.FirmwareUpgradeProgressChanged -= GunhildFirmwareTransferRequest_FirmwareUpgradeProgressChanged;
+                    }
                     navigation.ProgressCanceled -= CancelTransfer;
 
                     if (recievedException != null)
