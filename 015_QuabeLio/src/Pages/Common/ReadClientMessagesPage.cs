@@ -151,11 +151,11 @@ namespace QuabeLio.Pages.Common
 
             if (displayedClientMessage != null)
             {
-                // The date is compared against the UTC date while the time is shown in local time,
-                // so "today" and "yesterday" follow the UTC calendar day.
-                if (displayedClientMessage.WrittenAt.Date == TimeManager.GetTimeUTC().Date)
+                // The local date is compared against the local date of the UTC clock, and the
+                // time is shown in local time, so "today" and "yesterday" follow the local day.
+                if (displayedClientMessage.WrittenAt.ToLocalTime().Date == TimeManager.GetTimeUTC().ToLocalTime().Date)
                     dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", SharedResource.TextToday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
-                else if (displayedClientMessage.WrittenAt.Date == TimeManager.GetTimeUTC().AddDays(-1).Date)
+                else if (displayedClientMessage.WrittenAt.ToLocalTime().Date == TimeManager.GetTimeUTC().ToLocalTime().AddDays(-1).Date)
                     dateAndTimeLabel = SharedControls.GetLabelRight(String.Format("{0} {1}", SharedResource.TextYesterday, displayedClientMessage.WrittenAt.ToLocalTime().ToString("HH:mm")), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
                 else
                     dateAndTimeLabel = SharedControls.GetLabelRight(displayedClientMessage.WrittenAt.ToLocalTime().ToString("d MMM HH:mm"), NamedSize.Small, 0, SharedStyles.SecondaryTextColor);
