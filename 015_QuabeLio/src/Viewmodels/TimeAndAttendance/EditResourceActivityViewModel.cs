@@ -219,6 +219,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// </summary>
         private async Task SaveEdit()
         {
+            Exception exception = null;
             try
             {
                 await this.navigation.ShowProgress(string.Empty).ConfigureAwait(continueOnCapturedContext: true);
@@ -246,21 +247,26 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             }
             catch (TellaRenException xcex)
             {
+                exception = xcex;
                 Logger.Error(DEBUG_TAG, $"TellaRenException when verifing changed dates and times. Exception: {xcex}", xcex);
             }
             catch (Exception ex)
             {
+                exception = ex;
                 Logger.Error(DEBUG_TAG, $"Unhandled exception when verifing changed dates and times. Exception: {ex}", ex);
             }
             finally
             {
-                // Progress is hidden before the page is popped, and this runs whether or not the
-                // request failed, so a failed save still leaves the page without showing the user
-                // an error; the failure only reaches the log.
+                // Progress is hidden before the page is popped; a failed save shows the error and
+                // keeps the page open with the user's edits.
                 await this.navigation.HideProgress().ConfigureAwait(continueOnCapturedContext: true);
 
+                if (exception != null)
+                {
+                    await this.navigation.ShowErrorAlert(exception).ConfigureAwait(continueOnCapturedContext: true);
+                }
                 // are we on the right page?
-                if ((this.navigation.NavigationStack.LastOrDefault(page => page is EditResourceActivityPage) is EditResourceActivityPage editResourceActivityPage))
+                else if ((this.navigation.NavigationStack.LastOrDefault(page => page is EditResourceActivityPage) is EditResourceActivityPage editResourceActivityPage))
                 {
                     await this.navigation.PopPage(editResourceActivityPage).ConfigureAwait(continueOnCapturedContext: true);
                 }
