@@ -56,5 +56,25 @@ namespace RalteVia.Tests.Start
                 }
             }
         }
+
+        [Fact]
+        public async Task WritingTheSettingsOfATyraLockKeepsItBatteryPowered()
+        {
+            using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "501", "--lock-in-range", "4005"))
+            using (HttpClient backend = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{host.Port}") })
+            {
+                host.ReadScreen();
+                host.LogIn("lars", "Lars!2024", "Label \"KS01T4-004005\"");
+                host.Send("tap KS01T4-004005", "(LockSmithDetailPage)");
+                host.Send("tap com.renrito.Id.LockSettingsButton", "(LockSettingsPage, modal)");
+                Assert.DoesNotContain("--- alert", host.Send("tap com.renrito.Id.WriteSettingsButton", "=== KS01T4-004005 (LockSmithDetailPage)"));
+
+                using (JsonDocument state = JsonDocument.Parse(await backend.GetStringAsync("/Admin/State")))
+                {
+                    JsonElement written = state.RootElement.GetProperty("Locks").EnumerateArray().First(l => l.GetProperty("Id").GetString() == "4005");
+                    Assert.True(written.GetProperty("BatteryPowered").GetBoolean());
+                }
+            }
+        }
     }
 }
