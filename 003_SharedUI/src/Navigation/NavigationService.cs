@@ -356,8 +356,7 @@ namespace SharedUI.Navigation
             if (showCancel)
             {
                 currentlyShowingProgressCancelButton = true;
-                var localCancelText = cancelText ?? SharedResource.ButtonCancel;
-                OngoingProgressDialog.CancelText = localCancelText;
+                OngoingProgressDialog.CancelText = cancelText ?? SharedResource.ButtonCancel;
                 OngoingProgressDialog.CancelAction = async () =>
                 {
                     if (ProgressCanceled != null)
@@ -418,8 +417,7 @@ namespace SharedUI.Navigation
             if (showCancel && ProgressCanceled != null)
             {
                 currentlyShowingProgressCancelButton = true;
-                var localCancelText = cancelText ?? SharedResource.ButtonCancel;
-                OngoingProgressDialog.CancelText = localCancelText;
+                OngoingProgressDialog.CancelText = cancelText ?? SharedResource.ButtonCancel;
                 OngoingProgressDialog.CancelAction = async () =>
                 {
                     if (ProgressCanceled != null)
