@@ -162,7 +162,7 @@ namespace SharedUI.Pages
                     Value = Partner.Renrito,
                     Margin = new Thickness(0, 4),
                 };
-                var partnerBramezoRadioButton = new RadioButton
+                var partnerValmedorRadioButton = new RadioButton
                 {
                     Content =  nameof(Partner.Valmedor),
                     GroupName = "Partners",
@@ -170,7 +170,7 @@ namespace SharedUI.Pages
                     Margin = new Thickness(0, 4),
 
                 };
-                var partnerBramezoSoteRadioButton = new RadioButton
+                var partnerBramezoRadioButton = new RadioButton
                 {
                     Content = nameof(Partner.Bramezo),
                     GroupName = "Partners",
@@ -178,8 +178,8 @@ namespace SharedUI.Pages
                     Margin = new Thickness(0, 4),
                 };
                 partnerRadioGrid.Children.Add(partnerRenritoRadioButton, 0, 2, 1, 2);
-                partnerRadioGrid.Children.Add(partnerBramezoRadioButton, 0, 2, 2, 3);
-                partnerRadioGrid.Children.Add(partnerBramezoSoteRadioButton, 0, 2, 3, 4);
+                partnerRadioGrid.Children.Add(partnerValmedorRadioButton, 0, 2, 2, 3);
+                partnerRadioGrid.Children.Add(partnerBramezoRadioButton, 0, 2, 3, 4);
 
                 var partnerIdLabel = SharedControls.GetLabel(string.Empty);
                 partnerIdLabel.SetBinding(Label.TextProperty,"PartnerText", BindingMode.Default);
