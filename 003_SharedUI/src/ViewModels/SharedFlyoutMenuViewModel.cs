@@ -56,7 +56,7 @@ namespace SharedUI.ViewModels
         {
             IsBusy = true;
 
-            ActionsheetPopupPage actionsheet = new ActionsheetPopupPage(navigation, SharedResources.Resources.SharedResource.ChangeLogLevelHeader, $"{SharedResource.CurrentLogLevel}: {core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.LogLevel)}");
+            ActionsheetPopupPage actionsheet = new ActionsheetPopupPage(navigation, SharedResources.Resources.SharedResource.ChangeLogLevelHeader, $"{SharedResource.CurrentLogLevel}: {core.Settings.GetCoreSetting<string>(SharedSettingTypes.LogLevel)}");
 
             foreach (LogLevel logLevel in LogLevel.AllLoggingLevels)
             {
