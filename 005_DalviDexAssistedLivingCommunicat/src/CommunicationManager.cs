@@ -78,7 +78,7 @@ namespace DalviDex.AssistedLiving.Communication
 
 
             // Setup eventhandlers
-            ((IAbstractAuthorization)Authorization).AuthorizationChanged += ResourceAuthorization_AuthorizationChanged;
+            Authorization.AuthorizationChanged += ResourceAuthorization_AuthorizationChanged;
 
 
             // Added and Updated events share one handler, which re-reads the message for the

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using SharedCore.ResourcePermissions;
-using SharedCore.ResourcePermissions.Model;
 using DalviDex.AssistedLiving.ResourcePermissions;
 
 namespace DalviDex.AssistedLiving.Authorization
@@ -14,9 +13,9 @@ namespace DalviDex.AssistedLiving.Authorization
         /// </summary>
         internal async Task Initialize(IPermissionManager permissionManager, string resourceId, string organisationId)
         {
-            EnableValmedorDocumentation = await permissionManager.HasPermission((ResourcePermission)AssistedLivingPermissionType.EnableValmedorDocumentaionAppLink, resourceId, organisationId);
-            EnableFenrarenSigning = await permissionManager.HasPermission((ResourcePermission)AssistedLivingPermissionType.EnableFenrarenSigningAppLink, resourceId, organisationId);
-            EnableClientMessages = await permissionManager.HasPermission((ResourcePermission)AssistedLivingPermissionType.EnableClientMessages, resourceId, organisationId);
+            EnableValmedorDocumentation = await permissionManager.HasPermission(AssistedLivingPermissionType.EnableValmedorDocumentaionAppLink, resourceId, organisationId);
+            EnableFenrarenSigning = await permissionManager.HasPermission(AssistedLivingPermissionType.EnableFenrarenSigningAppLink, resourceId, organisationId);
+            EnableClientMessages = await permissionManager.HasPermission(AssistedLivingPermissionType.EnableClientMessages, resourceId, organisationId);
             IsInitialized = true;
         }
 

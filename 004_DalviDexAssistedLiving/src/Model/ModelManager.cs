@@ -2,7 +2,6 @@ using SharedCore;
 using SharedCore.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Model;
-using SharedCore.Settings.Model;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
 using SharedResources;
@@ -47,7 +46,7 @@ namespace DalviDex.AssistedLiving.Model
 				// time isn't updated.
 				// The following is a manual fix to make sure that the DataSyncedTime is updated after the database
 				// has been cleared.
-				await this.settingsManager.UpdateCoreSetting((CoreSettingType)AssistedLivingSettingTypes.DataSyncedTime, DateTime.MinValue.ToUniversalTime());
+				await this.settingsManager.UpdateCoreSetting(AssistedLivingSettingTypes.DataSyncedTime, DateTime.MinValue.ToUniversalTime());
 
 				return true;
 			}
@@ -66,7 +65,7 @@ namespace DalviDex.AssistedLiving.Model
 				// time isn't updated.
 				// The following is a manual fix to make sure that the DataSyncedTime is updated after the database
 				// has been cleared.
-				await this.settingsManager.UpdateCoreSetting((CoreSettingType)AssistedLivingSettingTypes.DataSyncedTime, DateTime.MinValue.ToUniversalTime());
+				await this.settingsManager.UpdateCoreSetting(AssistedLivingSettingTypes.DataSyncedTime, DateTime.MinValue.ToUniversalTime());
 
 				return true;
 			}

@@ -3,7 +3,6 @@ using SharedCore.Helpers;
 using SharedCore.Logging;
 using SharedCore.Notifications;
 using SharedCore.Settings;
-using SharedCore.Settings.Model;
 using DalviDex.AssistedLiving.Server;
 
 namespace DalviDex.AssistedLiving.Notifications
@@ -38,7 +37,7 @@ namespace DalviDex.AssistedLiving.Notifications
 
             // Same token as the stored one: the backend already has it, so the device counts as
             // registered without a call.
-            if (this.nativeNotifications.DeviceToken == this.settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.NotificationsNativeDeviceToken))
+            if (this.nativeNotifications.DeviceToken == this.settings.GetCoreSetting<string>(SharedSettingTypes.NotificationsNativeDeviceToken))
             {
                 Logger.Info(DEBUG_TAG, $"No change in native device token detected, no need to register token with backend, DeviceToken: {this.nativeNotifications.DeviceToken.MaskWithStars()}.");
                 this.HasBeenRegistred = true;
@@ -54,7 +53,7 @@ namespace DalviDex.AssistedLiving.Notifications
                 // retried on the next call.
                 if (this.HasBeenRegistred)
                 {
-                    await this.settings.UpdateCoreSetting<string>((CoreSettingType)SharedSettingTypes.NotificationsNativeDeviceToken, this.nativeNotifications.DeviceToken);
+                    await this.settings.UpdateCoreSetting<string>(SharedSettingTypes.NotificationsNativeDeviceToken, this.nativeNotifications.DeviceToken);
                 }
             }
             catch (System.Exception ex)

@@ -13,7 +13,6 @@ using static SharedCore.Helpers.StringExtensions;
 using DalviDex.AssistedLiving.Settings;
 using SharedCore.Logging;
 using SharedCore.Settings;
-using SharedCore.Settings.Model;
 
 namespace DalviDex.AssistedLiving.Request
 {
@@ -158,7 +157,7 @@ namespace DalviDex.AssistedLiving.Request
             // place even if that check throws.
             Core.AssistedLivingManager.Server.SetSessionToken(sessionToken);
 
-            var securityType = Core.Settings.GetCoreSetting<DataSecurity>((CoreSettingType)AssistedLivingSettingTypes.DataSecurityType);
+            var securityType = Core.Settings.GetCoreSetting<DataSecurity>(AssistedLivingSettingTypes.DataSecurityType);
 
             // Only with HMAC256 security is a key required; any other setting skips key storage
             // and the authenticator entirely.
@@ -177,7 +176,7 @@ namespace DalviDex.AssistedLiving.Request
                 // device id.
                 await Core.BaseStorage.SetEncryptionKey(dataEncryptionKey);
 
-                var machineToken = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.DeviceId);
+                var machineToken = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.DeviceId);
 
                 Core.AssistedLivingManager.Server.SetHmacSha256Authenticator(new HmacSha256Authenticator(
                     machineToken,
@@ -201,7 +200,7 @@ namespace DalviDex.AssistedLiving.Request
 
             Logger.Debug(DEBUG_TAG, $"Organization selected: {organization.Name}");
 
-            var deviceId = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.DeviceId);
+            var deviceId = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.DeviceId);
 
             //Authorize resource
             await Core.AssistedLivingManager.Authorization.AuthorizeAssistedLivingResource(loggedInResource, organization, deviceId, Core.AppVersion, sessionToken, twoFactorToken);

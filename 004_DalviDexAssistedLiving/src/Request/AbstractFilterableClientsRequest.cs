@@ -6,7 +6,6 @@ using SharedCore.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Response;
-using SharedCore.Settings.Model;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Settings;
 
@@ -61,7 +60,7 @@ public abstract class AbstractFilterableClientsRequest<R, C> : AbstractLoggedInR
   {
     // The removal runs only when the RestrictedResourcesSupported setting is false; when it is
     // true every client is kept.
-    if (!Core.Settings.GetCoreSetting<bool>((CoreSettingType)AssistedLivingSettingTypes.RestrictedResourcesSupported))
+    if (!Core.Settings.GetCoreSetting<bool>(AssistedLivingSettingTypes.RestrictedResourcesSupported))
     {
       Logger.Info(DEBUG_TAG, 
               String.Format ("Removing unauthorized clients from {0} clients", clients.Count), "RemoveUnauthorizedClients");

@@ -6,7 +6,6 @@ using SharedResources;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using SharedCore.Settings.Model;
 using DalviDex.AssistedLiving.Server.Response;
 using DalviDex.AssistedLiving.Server.Request;
 using Xamarin.Forms;
@@ -278,7 +277,7 @@ namespace DalviDex.AssistedLiving.Server
             request.PushChannel = deviceToken;
             // The registration identifier is the application ID from the core settings, sent
             // together with the push token.
-            request.RegistrationIdentifier = this.settingsManager.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.ApplicationId);
+            request.RegistrationIdentifier = this.settingsManager.GetCoreSetting<string>(SharedSettingTypes.ApplicationId);
             string data = JsonConvert.SerializeObject(request);
             var httpResponseMessage = await ServerApi.RegisterForNotifications(data);
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using SharedCore.Logging;
 using SharedCore.ResourcePermissions;
-using SharedCore.ResourcePermissions.Model;
 using DalviDex.AssistedLiving.Communication.ResourcePermissons;
 
 namespace DalviDex.AssistedLiving.Communication.Authorization
@@ -18,9 +17,9 @@ namespace DalviDex.AssistedLiving.Communication.Authorization
 
         internal async Task Initialize(IPermissionManager permissionManager, string resourceId, string organisationId)
         {
-            EnableConversations = await permissionManager.HasPermission((ResourcePermission)CommunicationResourcePermissionType.EnableConversations, resourceId, organisationId);
-            EnableConversationsByPhonecall = await permissionManager.HasPermission((ResourcePermission)CommunicationResourcePermissionType.EnableConversationsByPhonecall, resourceId, organisationId);
-            EnableAdministrationMessages = await permissionManager.HasPermission((ResourcePermission)CommunicationResourcePermissionType.EnableAdministrationMessages, resourceId, organisationId);
+            EnableConversations = await permissionManager.HasPermission(CommunicationResourcePermissionType.EnableConversations, resourceId, organisationId);
+            EnableConversationsByPhonecall = await permissionManager.HasPermission(CommunicationResourcePermissionType.EnableConversationsByPhonecall, resourceId, organisationId);
+            EnableAdministrationMessages = await permissionManager.HasPermission(CommunicationResourcePermissionType.EnableAdministrationMessages, resourceId, organisationId);
             // IsInitialized is set last, so true means all three flags were loaded.
             IsInitialized = true;
         }

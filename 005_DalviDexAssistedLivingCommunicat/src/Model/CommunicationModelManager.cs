@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SharedCore.Logging;
 using SharedCore.Model;
 using SharedCore.Settings;
-using SharedCore.Settings.Model;
 using SharedCore.Storage.BaseSQLite;
 using SharedCore.Time;
 using DalviDex.AssistedLiving.Communication.Model.Reports;
@@ -35,9 +34,9 @@ namespace DalviDex.AssistedLiving.Communication.Model
         {
             // Putting every last-refresh timestamp back to DateTime.MinValue makes the next
             // refresh treat the cleared tables as never loaded.
-            settingsManager.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.LastOnlineResourcesRefresh, DateTime.MinValue);
-            settingsManager.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastRefresh, DateTime.MinValue);
-            settingsManager.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, DateTime.MinValue);
+            settingsManager.UpdateCoreSetting(CommunicationSettingTypes.LastOnlineResourcesRefresh, DateTime.MinValue);
+            settingsManager.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastRefresh, DateTime.MinValue);
+            settingsManager.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, DateTime.MinValue);
             return storage.ClearDatabase();
         }
 

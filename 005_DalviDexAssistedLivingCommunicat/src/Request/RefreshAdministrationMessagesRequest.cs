@@ -13,7 +13,6 @@ using SharedCore.Exceptions;
 using SharedCore.Logging;
 using SharedCore.Request;
 using SharedCore.Server;
-using SharedCore.Settings.Model;
 using SharedCore.Time;
 
 namespace DalviDex.AssistedLiving.Communication.Request
@@ -55,7 +54,7 @@ namespace DalviDex.AssistedLiving.Communication.Request
             }
 
             // Store the refresh request - pre-condition is until this point fullfilled
-            await Core.Settings.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastRefresh, TimeManager.GetTimeUTC());
+            await Core.Settings.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastRefresh, TimeManager.GetTimeUTC());
 
             // Pre-condition: Store administration messages from the backend only if online, else we use the local store only
             if (RefreshFromBackend && await Core.ConnectionStatus.GetConnectionStatus<CommunicationServerConnector>(true) != ServerConnectionState.Connected)
@@ -80,7 +79,7 @@ namespace DalviDex.AssistedLiving.Communication.Request
                 // AdministrationMessagesLastBackendRefresh as its lower bound, so MinValue makes
                 // it return every message. This reset also happens when RefreshFromBackend is
                 // false, so the next backend refresh downloads everything.
-                await Core.Settings.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, DateTime.MinValue);
+                await Core.Settings.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, DateTime.MinValue);
             }
 
             if (RefreshFromBackend)
@@ -121,11 +120,11 @@ namespace DalviDex.AssistedLiving.Communication.Request
 
                 // This is written only after every message is stored, so if the download or a
                 // store throws, the next delta request starts again from the previous bound.
-                await Core.Settings.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, TimeManager.GetTimeUTC());
+                await Core.Settings.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastBackendRefresh, TimeManager.GetTimeUTC());
             }
 
             // Store the actual time
-            await Core.Settings.UpdateCoreSetting((CoreSettingType)CommunicationSettingTypes.AdministrationMessagesLastRefresh, TimeManager.GetTimeUTC());
+            await Core.Settings.UpdateCoreSetting(CommunicationSettingTypes.AdministrationMessagesLastRefresh, TimeManager.GetTimeUTC());
 
             // The response carries no data; callers read the refreshed messages from the
             // communication manager.
