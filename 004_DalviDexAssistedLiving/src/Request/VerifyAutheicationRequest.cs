@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using SharedCore.Response;
-using UnauthenticatedException = SharedCore.Exceptions.SharedCoreException;
 
 namespace DalviDex.AssistedLiving.Request
 {
