@@ -32,10 +32,10 @@ namespace DalviDex.AssistedLiving.Server.Objects
                 return false;
 
             // ClientComment of this ClientComment
-            if (modelObject is ClientComment contactPerson)
+            if (modelObject is ClientComment clientComment)
             {
-                Subject = contactPerson.Subject;
-                Body = contactPerson.Body;
+                Subject = clientComment.Subject;
+                Body = clientComment.Body;
                 return true;
             }
 
@@ -51,10 +51,10 @@ namespace DalviDex.AssistedLiving.Server.Objects
                 return false;
 
             // ClientComment of this ClientComment
-            if (modelObject is ClientComment contactPerson)
+            if (modelObject is ClientComment clientComment)
             {
-                contactPerson.Subject = Subject;
-                contactPerson.Body = Body;
+                clientComment.Subject = Subject;
+                clientComment.Body = Body;
 
                 return true;
             }

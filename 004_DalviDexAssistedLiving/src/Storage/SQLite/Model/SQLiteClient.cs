@@ -461,10 +461,10 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model
                 return false;
             }
 
-            if (modelObject is ClientMessageReadBy clientMessage)
+            if (modelObject is ClientMessageReadBy clientMessageReadBy)
             {
-                clientMessage.ClientMessageId = ClientMessageId;
-                clientMessage.ResourceId = ResourceId;
+                clientMessageReadBy.ClientMessageId = ClientMessageId;
+                clientMessageReadBy.ResourceId = ResourceId;
 
                 return true;
             }

@@ -46,14 +46,14 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
         {
             if(!base.MapFromModel(modelObject)) return false;
 
-            if(modelObject is AppVersionReport rlir)
+            if(modelObject is AppVersionReport avr)
             {
-                this.DeviceId               = rlir.DeviceId;
-                this.Version                = rlir.Version;
-                this.UpdatedAt              = rlir.UpdatedAt;
-                this.OperatingSystemName    = rlir.OperatingSystemName;
-                this.OperatingSystemVersion = rlir.OperatingSystemVersion;
-                this.AppType                = rlir.AppType;
+                this.DeviceId               = avr.DeviceId;
+                this.Version                = avr.Version;
+                this.UpdatedAt              = avr.UpdatedAt;
+                this.OperatingSystemName    = avr.OperatingSystemName;
+                this.OperatingSystemVersion = avr.OperatingSystemVersion;
+                this.AppType                = avr.AppType;
 
                 return true;
             }
@@ -63,14 +63,14 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
         {
             if(!base.MapToModel(modelObject)) return false;
 
-            if(modelObject is AppVersionReport rlir)
+            if(modelObject is AppVersionReport avr)
             {
-                rlir.DeviceId               = this.DeviceId;
-                rlir.Version                = this.Version;
-                rlir.UpdatedAt              = this.UpdatedAt;
-                rlir.OperatingSystemName    = this.OperatingSystemName;    
-                rlir.OperatingSystemVersion = this.OperatingSystemVersion;
-                rlir.AppType                = this.AppType;
+                avr.DeviceId                = this.DeviceId;
+                avr.Version                 = this.Version;
+                avr.UpdatedAt               = this.UpdatedAt;
+                avr.OperatingSystemName     = this.OperatingSystemName;    
+                avr.OperatingSystemVersion  = this.OperatingSystemVersion;
+                avr.AppType                 = this.AppType;
 
                 return true;
             }

@@ -37,13 +37,13 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
         {
             if(!base.MapFromModel(modelObject)) return false;
 
-            if(modelObject is ClientInformaionViewedReport rlir)
+            if(modelObject is ClientInformaionViewedReport civr)
             {
-                this.DeviceId       = rlir.DeviceId;
-                this.OrganizationId = rlir.OrganizationId;
-                this.ResourceId     = rlir.ResourceId;
-                this.ClientId       = rlir.ClientId;
-                this.PagePath       = rlir.PagePath;
+                this.DeviceId       = civr.DeviceId;
+                this.OrganizationId = civr.OrganizationId;
+                this.ResourceId     = civr.ResourceId;
+                this.ClientId       = civr.ClientId;
+                this.PagePath       = civr.PagePath;
 
                 return true;
             }
@@ -53,13 +53,13 @@ namespace DalviDex.AssistedLiving.Storage.SQLite.Model.Reports
         {
             if(!base.MapToModel(modelObject)) return false;
 
-            if(modelObject is ClientInformaionViewedReport rlir)
+            if(modelObject is ClientInformaionViewedReport civr)
             {
-                rlir.DeviceId       = this.DeviceId;
-                rlir.OrganizationId = this.OrganizationId;
-                rlir.ResourceId     = this.ResourceId;
-                rlir.ClientId       = this.ClientId;
-                rlir.PagePath       = this.PagePath;
+                civr.DeviceId       = this.DeviceId;
+                civr.OrganizationId = this.OrganizationId;
+                civr.ResourceId     = this.ResourceId;
+                civr.ClientId       = this.ClientId;
+                civr.PagePath       = this.PagePath;
                 return true;
             }
             return false;
