@@ -26,8 +26,7 @@ namespace DalviDex.AssistedLiving.Model
 		/// </summary>
 		public Task<Resource> GetWrittenByResource(ModelManager modelManager)
 		{
-			var task = modelManager.GetResourceByObjectId(WrittenByResourceId);
-			return task;
+			return modelManager.GetResourceByObjectId(WrittenByResourceId);
 		}
         #endregion
     }

@@ -95,9 +95,7 @@ namespace DalviDex.AssistedLiving.Request
                 }
             }
 
-            OpenValmedorDocumentationResponse result = new();
-
-            return result;
+            return new OpenValmedorDocumentationResponse();
         }
     }
 }
