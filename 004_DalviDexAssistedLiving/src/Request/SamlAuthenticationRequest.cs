@@ -78,13 +78,13 @@ namespace DalviDex.AssistedLiving.Request
                 // The token from the identity provider is exchanged with the server for the
                 // resource id, session token and data encryption key that the rest of the login
                 // uses.
-                JsonSamlLoginResponse temp = await Core.AssistedLivingManager.Server.SamlLogin(samlToken);
+                JsonSamlLoginResponse samlLoginResponse = await Core.AssistedLivingManager.Server.SamlLogin(samlToken);
 
                 return new AbstractAuthenticateSamlSessionRequest.FinalizeSamlServerAuthenticationResponse
                 {
-                    ResourceId = temp.ResourceId,
-                    SessionToken = temp.SessionToken,
-                    DataEncryptionKey = temp.DataEncryptionKey
+                    ResourceId = samlLoginResponse.ResourceId,
+                    SessionToken = samlLoginResponse.SessionToken,
+                    DataEncryptionKey = samlLoginResponse.DataEncryptionKey
                 };
             },
             AuthenticationTimeout = SamlTimeout
