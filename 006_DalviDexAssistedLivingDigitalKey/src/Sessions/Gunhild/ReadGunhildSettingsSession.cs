@@ -68,14 +68,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Gunhild
 
             var response = await this.GunhildCommunicator.GetSettings();
             var gunhildSettings = GunhildLockSettings.FromLockResponse(response);
-            var firmwareVersion = this.DeviceInformationCommunicator.SoftwareRevision;
-            // Bootloader version is taken from the firmware revision, and the firmware version
+            var bootloaderVersion = this.DeviceInformationCommunicator.SoftwareRevision;
+            // Firmware version is taken from the firmware revision, and the bootloader version
             // from the software revision.
-            var bootloaderVersion = this.DeviceInformationCommunicator.FirmwareRevision;
+            var firmwareVersion = this.DeviceInformationCommunicator.FirmwareRevision;
             var hardwareRevision = this.DeviceInformationCommunicator.HardwareRevision;
-            // Arguments go in the order bootloader, firmware, while the constructor expects
-            // firmware, bootloader, so the properties receive the swapped values.
-            this.OnGunhildSettingsRead?.Invoke(this, new ReadGunhildSettingsEventArgs(gunhildSettings, bootloaderVersion, firmwareVersion, hardwareRevision));
+            this.OnGunhildSettingsRead?.Invoke(this, new ReadGunhildSettingsEventArgs(gunhildSettings, firmwareVersion, bootloaderVersion, hardwareRevision));
         }
     }
 }
