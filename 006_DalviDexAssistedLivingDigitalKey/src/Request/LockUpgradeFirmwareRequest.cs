@@ -158,8 +158,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 					if (e is DigitalKeyException pe)
 					{
 						Logger.Info(DEBUG_TAG, "Exception identified as RenritoException with errorCode " + pe.ErrorCode.ToString());
-						DigitalKeyErrorCode phenenigans = pe.GetEnumErrorCode();
-						if (phenenigans == DigitalKeyErrorCode.BluetoothConnectionFailed)
+						DigitalKeyErrorCode errorCode = pe.GetEnumErrorCode();
+						if (errorCode == DigitalKeyErrorCode.BluetoothConnectionFailed)
 						{
 							Logger.Warn(DEBUG_TAG, "Fatal error -- aborting Upgrade...");
 							CreateSessionFailedReport(e);
@@ -254,12 +254,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 if (e is DigitalKeyException pe)
                 {
                     Logger.Info(DEBUG_TAG, "Exception identified as RenritoException with errorCode " + pe.ErrorCode.ToString());
-                    DigitalKeyErrorCode phenenigans = pe.GetEnumErrorCode();
+                    DigitalKeyErrorCode errorCode = pe.GetEnumErrorCode();
 
                     // These codes abort at once with a failure report. Any other
                     // DigitalKeyException, and every non-DigitalKeyException, continues to the
                     // check on assumeLockIsAlreadyInBootmode.
-                    switch (phenenigans)
+                    switch (errorCode)
                     {
                         case DigitalKeyErrorCode.BluetoothConnectionFailed:
                         case DigitalKeyErrorCode.MissingAccess:

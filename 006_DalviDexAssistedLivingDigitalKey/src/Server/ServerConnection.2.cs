@@ -186,10 +186,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 					// whether the key file was already current.
 					var unconvertedAlreadyUpdatedKeyFileReport = this.Mapper.MapFromModel<JsonKeyFileVersionReportRequest>(report);
 					unconvertedAlreadyUpdatedKeyFileReport.ClientIds = stringCollection;
-					var containerAlreadyUcontainerAlreadyUpdatedKeyFileReportotKeyFileReport = JsonConvert.SerializeObject(unconvertedAlreadyUpdatedKeyFileReport);
+					var containerAlreadyUpdatedKeyFileReport = JsonConvert.SerializeObject(unconvertedAlreadyUpdatedKeyFileReport);
 
 					HttpResponseMessage httpResponseMessageCFG;
-					httpResponseMessageCFG = await ServerApi.ReportKeyFileAlreadyUpdated(report.LockId, containerAlreadyUcontainerAlreadyUpdatedKeyFileReportotKeyFileReport);
+					httpResponseMessageCFG = await ServerApi.ReportKeyFileAlreadyUpdated(report.LockId, containerAlreadyUpdatedKeyFileReport);
 					httpResult = httpResponseMessageCFG.StatusCode;
 				}
 			}

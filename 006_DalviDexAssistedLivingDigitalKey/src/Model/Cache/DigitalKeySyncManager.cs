@@ -586,13 +586,13 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model.Cache
             {
                 Logger.Info(DEBUG_TAG, $@"Storing {medicineCabinetsResponse.MedicineCabinets.Count} MedicineCabinets to DB", nameof(this.DownloadAndStoreMedicineCabinets));
                 
-                var mediateCabinets = new List<MedicineCabinet>();
+                var medicineCabinets = new List<MedicineCabinet>();
                 foreach (var jsonMedicineCabinet in medicineCabinetsResponse.MedicineCabinets)
                 {
-                    mediateCabinets.Add(serverConnection.Mapper.MapToModel<JsonMedicineCabinet, MedicineCabinet>(jsonMedicineCabinet, null));
+                    medicineCabinets.Add(serverConnection.Mapper.MapToModel<JsonMedicineCabinet, MedicineCabinet>(jsonMedicineCabinet, null));
                 }
 
-                await modelManager.StoreMedicineCabinets(mediateCabinets);
+                await modelManager.StoreMedicineCabinets(medicineCabinets);
                 Logger.Info(DEBUG_TAG, @"Storing MedicineCabinets completed", nameof(this.DownloadAndStoreMedicineCabinets));
             }
         }
