@@ -35,12 +35,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
             // worse; otherwise no limit applies.
             if (lockObject.BatteryStatusCriticalSince.HasValue &&
                 lockObject.BatteryPowered &&
-                settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunication) &&
+                settingsManager.GetCoreSetting<bool>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunication) &&
                 lockObject.LastKnownBatteryStatus >= BatteryStatus.Critical)
             {
                 // Length of the grace period from the first critical report until lock commands
                 // are refused.
-                var criticalDelayEndure = settingsManager.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay);
+                var criticalDelayEndure = settingsManager.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay);
                 var timeSinceCritical = TimeManager.GetTimeUTC() - lockObject.BatteryStatusCriticalSince.Value;
                 // Past the grace period the lock counts as discharged, e.g. a 72 hour delay and 80
                 // hours since critical gives zero time left.
@@ -62,9 +62,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
                 // Inside the warning window the remaining time is reported, e.g. delay 72 h,
                 // warning 48 h, 60 h since critical gives 12 h left; before the warning window
                 // nothing is reported.
-                if (timeSinceCritical > settingsManager.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationWarningDelay))
+                if (timeSinceCritical > settingsManager.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationWarningDelay))
                 {
-                    return settingsManager.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay).Subtract(timeSinceCritical);
+                    return settingsManager.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay).Subtract(timeSinceCritical);
                 }
             }
 
@@ -83,14 +83,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers
         {
             // Same conditions as TimeLeftUntilBlockedLockOperation, but only changes the in-memory
             // status and writes nothing to the model.
-            if (settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunication) &&
+            if (settingsManager.GetCoreSetting<bool>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunication) &&
                 lockObject.BatteryPowered)
             {
                 if (lockObject.BatteryStatusCriticalSince.HasValue &&
                     lockObject.LastKnownBatteryStatus >= BatteryStatus.Critical)
                 {
                     var timeSinceCritical = TimeManager.GetTimeUTC() - lockObject.BatteryStatusCriticalSince.Value;
-                    if (timeSinceCritical > settingsManager.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay))
+                    if (timeSinceCritical > settingsManager.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay))
                     {
                         // Only the object passed in is marked; persisting it is left to the
                         // caller.

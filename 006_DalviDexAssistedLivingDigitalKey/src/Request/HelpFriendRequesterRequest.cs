@@ -41,7 +41,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 !string.IsNullOrEmpty(response.LocalDeviceAddress))
             {
                 // Colons are stripped before saving, so "AA:BB:CC" is stored as "AABBCC".
-                await Core.Settings.UpdateCoreSetting((CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress,
+                await Core.Settings.UpdateCoreSetting(AssistedLivingSettingTypes.DeviceBluetoothAddress,
                     response.LocalDeviceAddress.Replace(":", ""));
             }
 

@@ -58,7 +58,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
 
             report.LockId = LockId;
             // A missing device id is sent as an empty string rather than null.
-            report.MobilePhoneId = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.DeviceId) ?? "";
+            report.MobilePhoneId = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.DeviceId) ?? "";
             report.Created = TimeManager.GetTimeUTC();
             report.OrganizationId = Core.AssistedLivingManager.Authorization.CurrentOrganizationId;
             report.ResourceId = Core.AssistedLivingManager.Authorization.CurrentUserId;

@@ -76,7 +76,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             }
 
             // This setting is read again during removal, so both steps rely on the same value.
-            if (Core.Settings.GetCoreSetting<Boolean>((CoreSettingType)DigitalKeySettingTypes.B3fotaEnabled))
+            if (Core.Settings.GetCoreSetting<Boolean>(DigitalKeySettingTypes.B3fotaEnabled))
             {
                 UpdateStatus(SharedResource.TextDownloadingLockUpgrades);
                 Logger.Info(DEBUG_TAG, "Checking online for B3Fota firmwares...");
@@ -116,7 +116,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             {
                 await Core.DigitalKeyManager.Model.RemoveFirmwaresMarkedAsCritical();
             }
-            if (Core.Settings.GetCoreSetting<Boolean>((CoreSettingType)DigitalKeySettingTypes.B3fotaEnabled))
+            if (Core.Settings.GetCoreSetting<Boolean>(DigitalKeySettingTypes.B3fotaEnabled))
             {
                 await Core.DigitalKeyManager.Model.RemoveFirmwaresMarkedAsB3Fota();
             }

@@ -60,7 +60,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 Logger.Info(DEBUG_TAG, $"{added.Count()} locks now has {BatteryStatusToCheckFor} batterystatus");
 
                 // The same delay setting is passed to every lock update in both loops.
-                TimeSpan denyDelay = Core.Settings.GetCoreSetting<TimeSpan>((CoreSettingType)DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay);
+                TimeSpan denyDelay = Core.Settings.GetCoreSetting<TimeSpan>(DigitalKeySettingTypes.CriticalBatteryDenyLockCommunicationDelay);
                 
                 if (removed.Any())
                 {

@@ -89,7 +89,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 
             // Login is keyed by the current user id and this device's stored Bluetooth address. A
             // false result falls through to the passthru challenge rather than failing at once.
-            var success = await Communicator.Login(resourceAuthorization.CurrentUserId, settingsManager.GetCoreSetting<string>((CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress));
+            var success = await Communicator.Login(resourceAuthorization.CurrentUserId, settingsManager.GetCoreSetting<string>(AssistedLivingSettingTypes.DeviceBluetoothAddress));
 
             if (!success)
             {

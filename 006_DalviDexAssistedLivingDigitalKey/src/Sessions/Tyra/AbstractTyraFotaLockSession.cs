@@ -296,7 +296,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
         {
             // Each check returns false without contacting the lock; the transfer session turns
             // false into an exception.
-            if (!settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.B3fotaEnabled))
+            if (!settingsManager.GetCoreSetting<bool>(DigitalKeySettingTypes.B3fotaEnabled))
             {
                 Logger.Info(DEBUG_TAG, $"B3FOTA not Enabled, unable to Start");
                 return false;

@@ -300,7 +300,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
 
             // Every condition must hold: no battery resistor, the setting enabled, firmware major
             // version 13 and a battery value below the threshold.
-            var shouldDepassivateLock = !lockObject.BatteryResistorSupported && settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.EnableBatteryDepassivation) && LockProperties.LockVersion.Major == 13 && LockInformation.BatteryValueAfter < batteryDepassivationThreshold;
+            var shouldDepassivateLock = !lockObject.BatteryResistorSupported && settingsManager.GetCoreSetting<bool>(DigitalKeySettingTypes.EnableBatteryDepassivation) && LockProperties.LockVersion.Major == 13 && LockInformation.BatteryValueAfter < batteryDepassivationThreshold;
 
             // Nothing is sent to the lock here; the event arguments are only flagged that
             // depassivation may have happened.
@@ -311,7 +311,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
             }
             else
             {
-                Logger.Debug(DEBUG_TAG, $"No Lock battery depassivation since, Enabled: {settingsManager.GetCoreSetting<bool>((CoreSettingType)DigitalKeySettingTypes.EnableBatteryDepassivation)} BatteryValue: {LockInformation.BatteryValueAfter} MajorVersion: {LockProperties.LockVersion.Major}");
+                Logger.Debug(DEBUG_TAG, $"No Lock battery depassivation since, Enabled: {settingsManager.GetCoreSetting<bool>(DigitalKeySettingTypes.EnableBatteryDepassivation)} BatteryValue: {LockInformation.BatteryValueAfter} MajorVersion: {LockProperties.LockVersion.Major}");
             }
         }
 

@@ -368,7 +368,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Harald
         private byte[] CreateSeedBase()
         {
             var petraAdr = Transport.GetRemoteAddress();
-            var tyraAdr = settingsManager.GetCoreSetting<string>((CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress);
+            var tyraAdr = settingsManager.GetCoreSetting<string>(AssistedLivingSettingTypes.DeviceBluetoothAddress);
 
             if (tyraAdr != null && petraAdr != null)
             {
