@@ -88,8 +88,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             // Intersect and Except use FirmwareFile's own equality, so a file counts as both kinds
             // only if that equality matches it across the two lists. The intersect sequence is
             // lazy and re-evaluated each time it is used.
-            var intercept = fotaFirmwares.Intersect(criticalFirmwares);
-            foreach (var firmware in intercept)
+            var intersection = fotaFirmwares.Intersect(criticalFirmwares);
+            foreach (var firmware in intersection)
             {
                 // Both flags are set so the stored copy is found by either removal path on a later
                 // run.
@@ -100,9 +100,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             // Order is shared files first, then files that are only critical, then files that are
             // only B3Fota, so no file is stored twice.
             var allDownloadedFirmwares = new List<FirmwareFile>();
-            allDownloadedFirmwares.AddRange(intercept);
-            allDownloadedFirmwares.AddRange(criticalFirmwares.Except(intercept));
-            allDownloadedFirmwares.AddRange(fotaFirmwares.Except(intercept));
+            allDownloadedFirmwares.AddRange(intersection);
+            allDownloadedFirmwares.AddRange(criticalFirmwares.Except(intersection));
+            allDownloadedFirmwares.AddRange(fotaFirmwares.Except(intersection));
 
             return allDownloadedFirmwares;
         }

@@ -72,10 +72,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
             var properties = await Communicator.GetProperties();
             var lockVersionObject = TyraBlobHelpers.ExtractLockVersionFromPropertiesData(properties);
             Logger.Info(DEBUG_TAG, $"SW ver :{lockVersionObject}");
-            var keyObj = await GetLockObject();
+            var lockObject = await GetLockObject();
             // Boot mode is only set after this check passes; an unsupported lock fails here with
             // FirmwareUpgradeNotSupported before any mode change is sent.
-            if (!FirmwareHelpers.SupportsFirmwareUpgrade(keyObj, bluetoothManager, lockVersionObject))
+            if (!FirmwareHelpers.SupportsFirmwareUpgrade(lockObject, bluetoothManager, lockVersionObject))
             {
                 Logger.Warn(DEBUG_TAG, "Opps -- lock does NOT support OTA upgrades!");
 
