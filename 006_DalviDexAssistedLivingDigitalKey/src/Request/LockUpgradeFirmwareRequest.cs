@@ -240,8 +240,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                 // a null version to the boot-mode request.
                 if (lockObject.Protocol == LockProtocolType.Harald)
                 {
-                    var versionXX = await ExtractLockVersion(lockObject);
-                    version = versionXX;
+                    version = await ExtractLockVersion(lockObject);
                 }
 
                 await ExecuteBootModeRequest(upgradeLockTransport, version);
