@@ -68,8 +68,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Helpers {
             // A null or short blob gives a default version; the revision is always 0, so bytes 3
             // and 4 = 9, 41 give 9.41.0.
             if (eeData != null && eeData.Length >= 5) {
-                var major = Convert.ToInt32(eeData[3]);
-                var minor = Convert.ToInt32(eeData[4]);
+                var major = Convert.ToInt32(eeData[HaraldEEDataPositions.SWMajor]);
+                var minor = Convert.ToInt32(eeData[HaraldEEDataPositions.SWMinor]);
                 const int revision = 0;
 
                 lockFirmwareVersion.Major = major;

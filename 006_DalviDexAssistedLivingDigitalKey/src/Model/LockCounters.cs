@@ -22,10 +22,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         /// Each counter is a two-byte short at a fixed offset, so values above 32767 read as
         /// negative.
         /// </summary>
-        public short NoOfUnlockings => ByteHelper.ByteArrayToShort(countersRaw, 1);
-        public short NoOfLockings => ByteHelper.ByteArrayToShort(countersRaw, 3);
-        public short BLEConnections => ByteHelper.ByteArrayToShort(countersRaw, 9);
-        public short BTConnections => ByteHelper.ByteArrayToShort(countersRaw, 11);
+        public short NoOfUnlockings => ByteHelper.ByteArrayToShort(countersRaw, TyraLockCounterPosition.UnlockCounter);
+        public short NoOfLockings => ByteHelper.ByteArrayToShort(countersRaw, TyraLockCounterPosition.LockCounter);
+        public short BLEConnections => ByteHelper.ByteArrayToShort(countersRaw, TyraLockCounterPosition.BLEConnectionCounter);
+        public short BTConnections => ByteHelper.ByteArrayToShort(countersRaw, TyraLockCounterPosition.BTConnectionCounter);
 
         /// <summary>
         /// Encodes the full raw bytes, not only the fields parsed here.

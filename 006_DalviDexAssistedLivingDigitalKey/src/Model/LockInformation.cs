@@ -24,26 +24,26 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         /// <summary>
         /// The first byte is a version only for Tyra; other protocols always report 0.
         /// </summary>
-        public int Version => Lock.Protocol == LockProtocolType.Tyra ? lockInformationRaw[0] : 0;
-        public bool SupportsTemperatureValue => Lock.Protocol == LockProtocolType.Tyra && lockInformationRaw[0] >= 2 ? true : false;
+        public int Version => Lock.Protocol == LockProtocolType.Tyra ? lockInformationRaw[TyraLockInformationPosition.Version] : 0;
+        public bool SupportsTemperatureValue => Lock.Protocol == LockProtocolType.Tyra && lockInformationRaw[TyraLockInformationPosition.Version] >= 2 ? true : false;
         /// <summary>
         /// Throws instead of returning a placeholder, so check SupportsTemperatureValue before
         /// reading.
         /// </summary>
-        public int TemperatureValueKelvin => SupportsTemperatureValue ? ByteHelper.ByteArrayToShort(lockInformationRaw, 12) : throw new NotSupportedException("TemperatureValue not supporter for this device.");
+        public int TemperatureValueKelvin => SupportsTemperatureValue ? ByteHelper.ByteArrayToShort(lockInformationRaw, TyraLockInformationPosition.Temperature) : throw new NotSupportedException("TemperatureValue not supporter for this device.");
         /// <summary>
         /// Whole degrees only: 295 K gives 22 °C.
         /// </summary>
         public int TemperatureValueCelsius => TemperatureValueKelvin - 273;
-        public int B3FotaSyncId => lockProperties.SupportsB3fota ? ByteHelper.ByteArrayToInt(lockInformationRaw, 15) : throw new NotSupportedException("B3FotaSyncId not supporter for this device.");
-        internal int BatteryValueBefore => lockInformationRaw[1];
-        internal int BatteryValueAfter => lockInformationRaw[2];
+        public int B3FotaSyncId => lockProperties.SupportsB3fota ? ByteHelper.ByteArrayToInt(lockInformationRaw, TyraLockInformationPosition.B3FotaSyncId) : throw new NotSupportedException("B3FotaSyncId not supporter for this device.");
+        internal int BatteryValueBefore => lockInformationRaw[TyraLockInformationPosition.BatteryBefore];
+        internal int BatteryValueAfter => lockInformationRaw[TyraLockInformationPosition.BatteryAfter];
         /// <summary>
         /// Null when resistance is not supported, so callers can tell that apart from a reading of
         /// zero.
         /// </summary>
-        internal int? BatteryResistorValueAfter => lockProperties.SupportsBatteryResistance ? ByteHelper.ByteArrayToShort(lockInformationRaw, 32) : default(int?);
-        internal int? MotorEffect => lockProperties.SupportsMotorEffect ? ByteHelper.ByteArrayToInt(lockInformationRaw, 28) : default(int?);
+        internal int? BatteryResistorValueAfter => lockProperties.SupportsBatteryResistance ? ByteHelper.ByteArrayToShort(lockInformationRaw, TyraLockInformationPosition.BattResistance) : default(int?);
+        internal int? MotorEffect => lockProperties.SupportsMotorEffect ? ByteHelper.ByteArrayToInt(lockInformationRaw, TyraLockInformationPosition.MtrEffect) : default(int?);
 
         public string ToBase64String()
         {

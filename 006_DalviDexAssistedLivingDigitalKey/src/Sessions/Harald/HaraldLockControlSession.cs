@@ -253,10 +253,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Harald
 
                 // reporting battery-status (only on lock/unlock ctrl!
 
-                lockInformation.BatteryValueBefore = Convert.ToInt32(eeData[1]);
+                lockInformation.BatteryValueBefore = Convert.ToInt32(eeData[HaraldEEDataPositions.BattBefore]);
                 // Battery values come from EE data bytes 1 and 2. They are always placed in the
                 // event args, but are reported to the server only for Lock and Unlock.
-                lockInformation.BatteryValueAfter = Convert.ToInt32(eeData[2]);
+                lockInformation.BatteryValueAfter = Convert.ToInt32(eeData[HaraldEEDataPositions.BattAfter]);
 
                 Logger.Info(DEBUG_TAG, $"Lock reporting battery value, Before: {lockInformation.BatteryValueBefore} After: {lockInformation.BatteryValueAfter}");
 

@@ -425,7 +425,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.Gunhild
                 var checksum = ResponseBuffer[packetLength - 2] + (ResponseBuffer[packetLength - 1] << 8);
                 // The stored CRC sits low byte first in the last two bytes and covers everything
                 // before them.
-                var expectedChecksum = ByteHelper.CalculateCRC16(ResponseBuffer, packetLength - 2);
+                var expectedChecksum = ByteHelper.CalculateCRC16(ResponseBuffer, packetLength - GUNHILD_CRC_LENGTH);
 
                 if (checksum != expectedChecksum)
                 {
