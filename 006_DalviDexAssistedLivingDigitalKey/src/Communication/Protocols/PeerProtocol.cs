@@ -235,31 +235,31 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Protocols
                 length++;
             }
 
-            using (var capacity = new MemoryStream(length))
+            using (var memoryStream = new MemoryStream(length))
             {
-                capacity.WriteByte((byte)request);
-                capacity.WriteByte((byte)type);
-                capacity.WriteByte((byte)(length & 0xFF));
-                capacity.WriteByte((byte)((length & 0xFF00) >> 8));
+                memoryStream.WriteByte((byte)request);
+                memoryStream.WriteByte((byte)type);
+                memoryStream.WriteByte((byte)(length & 0xFF));
+                memoryStream.WriteByte((byte)((length & 0xFF00) >> 8));
 
                 if (status != PeerProtocolStatus.IGNORE)
                 {
-                    capacity.WriteByte((byte)status);
+                    memoryStream.WriteByte((byte)status);
                 }
 
                 if (payload.Length > 0)
                 {
-                    capacity.Write(payload, 0, payload.Length);
+                    memoryStream.Write(payload, 0, payload.Length);
                 }
 
                 // The CRC covers every byte written so far, header and status included, and is
                 // appended low byte first to match the check in ReceivedTransportData.
-                var checksum = ByteHelper.CalculateCRC16(capacity.ToArray(), (int)capacity.Length);
+                var checksum = ByteHelper.CalculateCRC16(memoryStream.ToArray(), (int)memoryStream.Length);
 
-                capacity.WriteByte((byte)(checksum & 0xFF));
-                capacity.WriteByte((byte)((checksum & 0xFF00) >> 8));
+                memoryStream.WriteByte((byte)(checksum & 0xFF));
+                memoryStream.WriteByte((byte)((checksum & 0xFF00) >> 8));
 
-                return capacity.ToArray();
+                return memoryStream.ToArray();
             }
         }
 
