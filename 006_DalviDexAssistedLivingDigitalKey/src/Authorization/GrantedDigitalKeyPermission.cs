@@ -50,20 +50,20 @@ namespace DalviDex.AssistedLiving.DigitalKey.Authorization
         internal async Task Initialize(IPermissionManager permissionManager, string resourceId, string organisationId)
         {
             // Locksmith is read first because several flags below are implied by it.
-            IsLocksmithEnabled = await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.Locksmith, resourceId, organisationId);
+            IsLocksmithEnabled = await permissionManager.HasPermission(DigitalKeyPermissionType.Locksmith, resourceId, organisationId);
             // When Locksmith is true, || skips the second HasPermission call, so the management
             // grant is never queried.
-            IsDigitalKeyManagementEnabled = IsLocksmithEnabled || (await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.DigitalKeyManagement, resourceId, organisationId));
+            IsDigitalKeyManagementEnabled = IsLocksmithEnabled || (await permissionManager.HasPermission(DigitalKeyPermissionType.DigitalKeyManagement, resourceId, organisationId));
             // Unlike its neighbours, reverse-before-locking is not implied by Locksmith.
-            IsLocksmithReverseBeforeLockingEnabled = await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.LocksmithReverseBeforeLocking, resourceId, organisationId);
-            EnableApplyB3FotaFirmware = IsLocksmithEnabled || (await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.EnableApplyB3FotaFirmware, resourceId, organisationId));
-            EnableCriticalFirmwareUpgradeHarald = IsLocksmithEnabled || (await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.EnableCriticalFirmwareUpgradeForHarald, resourceId, organisationId));
-            EnableCriticalFirmwareUpgradeTyra = IsLocksmithEnabled || (await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.EnableCriticalFirmwareUpgradeForTyra, resourceId, organisationId));
+            IsLocksmithReverseBeforeLockingEnabled = await permissionManager.HasPermission(DigitalKeyPermissionType.LocksmithReverseBeforeLocking, resourceId, organisationId);
+            EnableApplyB3FotaFirmware = IsLocksmithEnabled || (await permissionManager.HasPermission(DigitalKeyPermissionType.EnableApplyB3FotaFirmware, resourceId, organisationId));
+            EnableCriticalFirmwareUpgradeHarald = IsLocksmithEnabled || (await permissionManager.HasPermission(DigitalKeyPermissionType.EnableCriticalFirmwareUpgradeForHarald, resourceId, organisationId));
+            EnableCriticalFirmwareUpgradeTyra = IsLocksmithEnabled || (await permissionManager.HasPermission(DigitalKeyPermissionType.EnableCriticalFirmwareUpgradeForTyra, resourceId, organisationId));
             // Cabinet and restricted-access rights are not implied by Locksmith; each needs its
             // own grant.
-            AllowOpenMedicineCabinet = await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.OpenMedicineCabinet, resourceId, organisationId);
-            AllowOpenRestrictedMedicineCabinet = await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.OpenRestrictedMedicineCabinet, resourceId, organisationId);
-            AllowOpenRestrictedLockAndKeysafe = await permissionManager.HasPermission((ResourcePermission)DigitalKeyPermissionType.OpenRestrictedLockAndKeysafe, resourceId, organisationId);
+            AllowOpenMedicineCabinet = await permissionManager.HasPermission(DigitalKeyPermissionType.OpenMedicineCabinet, resourceId, organisationId);
+            AllowOpenRestrictedMedicineCabinet = await permissionManager.HasPermission(DigitalKeyPermissionType.OpenRestrictedMedicineCabinet, resourceId, organisationId);
+            AllowOpenRestrictedLockAndKeysafe = await permissionManager.HasPermission(DigitalKeyPermissionType.OpenRestrictedLockAndKeysafe, resourceId, organisationId);
 
             // An exception from any HasPermission call propagates before this line and leaves
             // IsInitialized unchanged.

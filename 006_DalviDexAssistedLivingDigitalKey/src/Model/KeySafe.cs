@@ -24,7 +24,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         {
             if (locks == null || doRefresh)
             {
-                locks = (LockCollection)await modelManager.GetLocksByKeysafeId(ObjectId);
+                locks = await modelManager.GetLocksByKeysafeId(ObjectId);
             }
             return locks;
         }

@@ -40,7 +40,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             {
                 // The cast fails at runtime if the manager returns a collection type other than
                 // LockCollection.
-                locks = (LockCollection) await modelManager.GetLocksByLocationId(ObjectId);
+                locks = await modelManager.GetLocksByLocationId(ObjectId);
             }
             return locks;
         }

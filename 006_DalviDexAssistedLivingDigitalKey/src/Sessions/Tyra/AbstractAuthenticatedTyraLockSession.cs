@@ -119,7 +119,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Sessions.Tyra
             // The stored DeviceId setting must be a numeric string, otherwise Convert.ToInt32
             // throws.
             var deviceId = Convert.ToInt32(
-                settingsManager.GetCoreSetting<string>((SharedCore.Settings.Model.CoreSettingType)SharedSettingTypes.DeviceId));
+                settingsManager.GetCoreSetting<string>(SharedSettingTypes.DeviceId));
 
             var accessItems = await modelManager.GetAllAccessItemForLock(lockObject.ObjectId);
             // The lock answers with the index of the access item it challenges with; that index

@@ -496,7 +496,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Tyra
                             // Delegate to registered handler
                             try
                             {
-                                outputData = (byte[])OnB3fotaRequestData(this, eventArgs);
+                                outputData = OnB3fotaRequestData(this, eventArgs);
                             }
                             catch (Exception ex)
                             {
