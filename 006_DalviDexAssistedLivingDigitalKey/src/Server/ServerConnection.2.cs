@@ -151,9 +151,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 					var unconvertedBlacklistUpdatedReport = this.Mapper.MapFromModel<JsonBlacklistReportUpdateRequest>(report);
 					var container = JsonConvert.SerializeObject(unconvertedBlacklistUpdatedReport);
 
-					HttpResponseMessage httpResponseMessageCFG;
-					httpResponseMessageCFG = await ServerApi.PutBlacklistUpdated(report.LockId, lockBlacklistInstalledVersionReport.BlacklistId, container);
-					httpResult = httpResponseMessageCFG.StatusCode;
+					HttpResponseMessage httpResponseMessageBlacklistUpdated;
+					httpResponseMessageBlacklistUpdated = await ServerApi.PutBlacklistUpdated(report.LockId, lockBlacklistInstalledVersionReport.BlacklistId, container);
+					httpResult = httpResponseMessageBlacklistUpdated.StatusCode;
 				}
 				else
 				{
@@ -176,9 +176,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 					unconvertedUpdatedKeyFileReport.ClientIds = stringCollection;
 					var container = JsonConvert.SerializeObject(unconvertedUpdatedKeyFileReport);
 
-					HttpResponseMessage httpResponseMessageCFG;
-					httpResponseMessageCFG = await ServerApi.ReportKeyFileUpdated(report.LockId, container);
-					httpResult = httpResponseMessageCFG.StatusCode;
+					HttpResponseMessage httpResponseMessageKeyFileUpdated;
+					httpResponseMessageKeyFileUpdated = await ServerApi.ReportKeyFileUpdated(report.LockId, container);
+					httpResult = httpResponseMessageKeyFileUpdated.StatusCode;
 				}
 				else
 				{
@@ -188,9 +188,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 					unconvertedAlreadyUpdatedKeyFileReport.ClientIds = stringCollection;
 					var containerAlreadyUpdatedKeyFileReport = JsonConvert.SerializeObject(unconvertedAlreadyUpdatedKeyFileReport);
 
-					HttpResponseMessage httpResponseMessageCFG;
-					httpResponseMessageCFG = await ServerApi.ReportKeyFileAlreadyUpdated(report.LockId, containerAlreadyUpdatedKeyFileReport);
-					httpResult = httpResponseMessageCFG.StatusCode;
+					HttpResponseMessage httpResponseMessageKeyFileAlreadyUpdated;
+					httpResponseMessageKeyFileAlreadyUpdated = await ServerApi.ReportKeyFileAlreadyUpdated(report.LockId, containerAlreadyUpdatedKeyFileReport);
+					httpResult = httpResponseMessageKeyFileAlreadyUpdated.StatusCode;
 				}
 			}
 			else if (report is UploadCountersLockReport uploadCountersLockReport)
@@ -310,10 +310,10 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server
 				JsonB3FotaFirmwareAppliedLockReportRequest unconvertedContent = this.Mapper.MapFromModel<JsonB3FotaFirmwareAppliedLockReportRequest>(b3FotaFirmwareAppliedLockReport);
 				unconvertedContent.ClientIds = stringCollection;
 				string container = JsonConvert.SerializeObject(unconvertedContent);
-				HttpResponseMessage httpResponseMessageUsedPassThru;
-				httpResponseMessageUsedPassThru = await ServerApi.ReportB3FotaFirmwareAppliedLockReport(b3FotaFirmwareAppliedLockReport.LockId, container);
+				HttpResponseMessage httpResponseMessageB3FotaFirmwareApplied;
+				httpResponseMessageB3FotaFirmwareApplied = await ServerApi.ReportB3FotaFirmwareAppliedLockReport(b3FotaFirmwareAppliedLockReport.LockId, container);
 
-				httpResult = httpResponseMessageUsedPassThru.StatusCode;
+				httpResult = httpResponseMessageB3FotaFirmwareApplied.StatusCode;
 			}
 			else if (report is B3FotaSessionEndedLockReport b3FotaSessionEndedLockReport)
 			{
