@@ -9,10 +9,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         #region DB
 
         readonly internal static new String TABLE_NAME = "SQLiteB3FotaSupportedLockReport";
-        /// <summary>
-        /// The constant name differs from the column it names, which is IsB3FotaSupported.
-        /// </summary>
-        readonly internal static String COLUMN_IS_BATTERY_POWERED = "IsB3FotaSupported";
+        readonly internal static String COLUMN_IS_B3FOTA_SUPPORTED = "IsB3FotaSupported";
         #endregion
 
         #endregion

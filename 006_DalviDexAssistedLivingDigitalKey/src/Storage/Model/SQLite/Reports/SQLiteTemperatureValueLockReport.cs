@@ -13,7 +13,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite.Reports
         internal static readonly string TABLE_NAME = "SQLiteTemperatureValueLockReport";
 
         [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]
-        internal static readonly string COLUMN_IS_BATTERY_POWERED = "ValueCelsius";
+        internal static readonly string COLUMN_VALUE_CELSIUS = "ValueCelsius";
 
         /// <summary>
         /// A value returned from Lock containing the temperature of the Locks PCB board in celsius.
