@@ -13,10 +13,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Storage.Model.SQLite
 
         internal static readonly string COLUMN_SERIAL_NUMBER = "SerialNumber";
 
-        /// <summary>
-        /// The constant's name differs from its value; the column is called "Description".
-        /// </summary>
-        internal static readonly string COLUMN_NAME = "Description";
+        internal static readonly string COLUMN_DESCRIPTION = "Description";
 
         internal static readonly string COLUMN_LOCK_DISCONNECTED = "Disconnected";
 
