@@ -31,7 +31,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         {
             if (Lock.Protocol == LockProtocolType.Harald)
             {
-                parameters[63] = (byte)CalcChecksum();
+                parameters[HaraldParameterPositions.CRC] = (byte)CalcChecksum();
             }
 
             return parameters;
@@ -46,7 +46,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             int byteValue;
             int checksum = 0;
 
-            for (int i = 0; i < 63; i++)
+            for (int i = 0; i < HaraldParameterPositions.CRC; i++)
             {
                 // Bytes are never negative in C#, so this branch never adds 256.
                 byteValue = parameters[i] < 0 ? parameters[i] + 256 : parameters[i];
@@ -67,16 +67,16 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         }
         public short BrakeLimitPWMValue
         {
-            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? 3 : 4]; }
-            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? 3 : 4] = (byte)value; }
+            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.BrakePWMLimit : HaraldParameterPositions.BrakeLimit]; }
+            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.BrakePWMLimit : HaraldParameterPositions.BrakeLimit] = (byte)value; }
         }
         public bool GetEcoMode()
         {
-            return parameters[Lock.Protocol == LockProtocolType.Tyra ? 5 : 8] == 0 ? false : true;
+            return parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.EcoMode : HaraldParameterPositions.EcoMode] == 0 ? false : true;
         }
         public void SetEcoMode(bool value)
         {
-            parameters[Lock.Protocol == LockProtocolType.Tyra ? 5 : 8] = System.Convert.ToByte(value);
+            parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.EcoMode : HaraldParameterPositions.EcoMode] = System.Convert.ToByte(value);
         }
         /// <summary>
         /// Tyra byte 1 records the locksmith version (LOCKSMITH) that wrote the block; Kiwa has no
@@ -94,42 +94,42 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         }
         public short NumberOfKnocks
         {
-            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? 12 : 7]; }
-            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? 12 : 7] = (byte)value; }
+            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.NumberOfKnocks : HaraldParameterPositions.NumberOfKnocks]; }
+            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.NumberOfKnocks : HaraldParameterPositions.NumberOfKnocks] = (byte)value; }
         }
         public bool EnableKnocking
         {
             // Reads true for every protocol other than Tyra, and for Tyra only when byte 13 is
             // exactly 1.
-            get { return Lock.Protocol == LockProtocolType.Tyra && parameters[13] != 1 ? false : true; }
+            get { return Lock.Protocol == LockProtocolType.Tyra && parameters[TyraParameterPositions.KnockOnOff] != 1 ? false : true; }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Tyra)
                 {
                     if (value)
-                        parameters[13] = 1;
+                        parameters[TyraParameterPositions.KnockOnOff] = 1;
                     else
-                        parameters[13] = 0;
+                        parameters[TyraParameterPositions.KnockOnOff] = 0;
                 }
                 // Not supported for Kiwa
             }
         }
         public short KnockSensitivity
         {
-            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? 11 : 1]; }
-            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? 11 : 1] = (byte)value; }
+            get { return parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.MicSensitivity : HaraldParameterPositions.MicSensitivity]; }
+            set { parameters[Lock.Protocol == LockProtocolType.Tyra ? TyraParameterPositions.MicSensitivity : HaraldParameterPositions.MicSensitivity] = (byte)value; }
         }
         /// <summary>
         /// Kiwa byte 2 is also Tyra's brake offset, hence the protocol check.
         /// </summary>
         public short MotorBacking
         {
-            get { return Lock.Protocol == LockProtocolType.Harald && Properties.SupportsMotorBacking ? parameters[2] :
+            get { return Lock.Protocol == LockProtocolType.Harald && Properties.SupportsMotorBacking ? parameters[HaraldParameterPositions.MotorBacking] :
                 throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported); }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Harald && Properties.SupportsMotorBacking)
-                    parameters[2] = (byte)value;
+                    parameters[HaraldParameterPositions.MotorBacking] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -139,14 +139,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             get
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsAdjustableBLERange)
-                    return parameters[16];
+                    return parameters[TyraParameterPositions.BLERange];
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsAdjustableBLERange)
-                    parameters[16] = (byte)value;
+                    parameters[TyraParameterPositions.BLERange] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -156,14 +156,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             get
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsMaxReleasePWM)
-                    return parameters[17];
+                    return parameters[TyraParameterPositions.MaxReleasePWM];
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsMaxReleasePWM)
-                    parameters[17] = (byte)value;
+                    parameters[TyraParameterPositions.MaxReleasePWM] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -175,7 +175,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 // Two-byte fields use the ByteHelper byte order at offsets 18 and 19; the setter
                 // writes both bytes.
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsReversePulseLength)
-                    return ByteHelper.ByteArrayToShort(parameters, 18);
+                    return ByteHelper.ByteArrayToShort(parameters, TyraParameterPositions.ReversePulseLength);
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -184,8 +184,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsReversePulseLength)
                 {
                     byte[] val = ByteHelper.ShortToByteArray(value);
-                    parameters[18] = val[0];
-                    parameters[19] = val[1];
+                    parameters[TyraParameterPositions.ReversePulseLength] = val[0];
+                    parameters[TyraParameterPositions.ReversePulseLength + 1] = val[1];
                 }
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
@@ -198,7 +198,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsAssa2500)
                 {
                     // Any value other than 1 reads false, while the setter writes only 0 or 1.
-                    if (parameters[21] == 1)
+                    if (parameters[TyraParameterPositions.Assa2500] == 1)
                         return true;
                     else
                         return false;
@@ -211,9 +211,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsAssa2500)
                 {
                     if (value)
-                        parameters[21] = 1;
+                        parameters[TyraParameterPositions.Assa2500] = 1;
                     else
-                        parameters[21] = 0;
+                        parameters[TyraParameterPositions.Assa2500] = 0;
                 }
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
@@ -225,7 +225,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsReverseBeforeLockingSupported)
                 {
-                    if (parameters[20] == 1)
+                    if (parameters[TyraParameterPositions.ReverseBeforeLocking] == 1)
                         return true;
                     else
                         return false;
@@ -238,9 +238,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsReverseBeforeLockingSupported)
                 {
                     if (value)
-                        parameters[20] = 1;
+                        parameters[TyraParameterPositions.ReverseBeforeLocking] = 1;
                     else
-                        parameters[20] = 0;
+                        parameters[TyraParameterPositions.ReverseBeforeLocking] = 0;
                 }
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
@@ -251,14 +251,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             get
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsPWMValue)
-                    return parameters[22];
+                    return parameters[TyraParameterPositions.PWMValue];
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsPWMValue)
-                    parameters[22] = (byte)value;
+                    parameters[TyraParameterPositions.PWMValue] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -268,14 +268,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             get
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsBatteryPassivation)
-                    return parameters[23];
+                    return parameters[TyraParameterPositions.BatteryPassivation];
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
             set
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsBatteryPassivation)
-                    parameters[23] = (byte)value;
+                    parameters[TyraParameterPositions.BatteryPassivation] = (byte)value;
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -285,7 +285,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
             get
             {
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsEngineGearing)
-                    return ByteHelper.ByteArrayToShort(parameters, 24);
+                    return ByteHelper.ByteArrayToShort(parameters, TyraParameterPositions.EngineGearing);
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
             }
@@ -294,8 +294,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
                 if (Lock.Protocol == LockProtocolType.Tyra && Properties.SupportsEngineGearing)
                 {
                     byte[] val = ByteHelper.ShortToByteArray(value);
-                    parameters[24] = val[0];
-                    parameters[25] = val[1];
+                    parameters[TyraParameterPositions.EngineGearing] = val[0];
+                    parameters[TyraParameterPositions.EngineGearing + 1] = val[1];
                 }
                 else
                     throw new SharedCoreException(SharedCoreErrorCode.PropertyNotSupported);
