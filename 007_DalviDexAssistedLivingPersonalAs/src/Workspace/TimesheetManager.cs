@@ -92,8 +92,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Workspace
             if (serverState == ServerConnectionState.Connected)
             {
                 todoSignTimesheets = await this.serverConnection.GetTimesheetsTodo(authorization.CurrentUserId);
-                var todoDoneTimesheetsAux = await this.serverConnection.GetTimesheetsDone(authorization.CurrentUserId);
-                todoDoneTimesheets = todoDoneTimesheetsAux;
+                todoDoneTimesheets = await this.serverConnection.GetTimesheetsDone(authorization.CurrentUserId);
             }
             else
             {

@@ -171,10 +171,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model
 
             foreach (ClientOrderedServiceMapping mapping in currentMappings)
             {
-                var mapping1 = mapping;
-                // The loop variable is copied before the lambda captures it, so each check uses
-                // this iteration's mapping.
-                bool serviceDeleted = !services.Exists((s) => s.ObjectId == mapping1.ServiceId);
+                bool serviceDeleted = !services.Exists((s) => s.ObjectId == mapping.ServiceId);
                 if (serviceDeleted)
                 {
                     removedMappings.Add(mapping);
