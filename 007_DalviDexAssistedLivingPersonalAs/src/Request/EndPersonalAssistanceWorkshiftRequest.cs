@@ -121,21 +121,21 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     // it exists; if neither exists, the segment gets no service.
                     if (IsNightwatch && nightwatchService != null)
                     {
-                        SetProvidedServiceRequest systemRequest = new SetProvidedServiceRequest();
-                        systemRequest.SetExecutingCore(Core);
-                        systemRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
-                        systemRequest.ServiceId = nightwatchService.ObjectId;
-                        systemRequest.ClientActivityId = activity.ObjectId;
-                        await systemRequest.Process();
+                        SetProvidedServiceRequest nightwatchServiceRequest = new SetProvidedServiceRequest();
+                        nightwatchServiceRequest.SetExecutingCore(Core);
+                        nightwatchServiceRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+                        nightwatchServiceRequest.ServiceId = nightwatchService.ObjectId;
+                        nightwatchServiceRequest.ClientActivityId = activity.ObjectId;
+                        await nightwatchServiceRequest.Process();
                     }
                     else if (assistanceService != null)
                     {
-                        SetProvidedServiceRequest userRequest = new SetProvidedServiceRequest();
-                        userRequest.SetExecutingCore(Core);
-                        userRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
-                        userRequest.ServiceId = assistanceService.ObjectId;
-                        userRequest.ClientActivityId = activity.ObjectId;
-                        await userRequest.Process();
+                        SetProvidedServiceRequest assistanceServiceRequest = new SetProvidedServiceRequest();
+                        assistanceServiceRequest.SetExecutingCore(Core);
+                        assistanceServiceRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+                        assistanceServiceRequest.ServiceId = assistanceService.ObjectId;
+                        assistanceServiceRequest.ClientActivityId = activity.ObjectId;
+                        await assistanceServiceRequest.Process();
                     }
                     // The break is removed as soon as its segment has been created. If a later
                     // step throws, the breaks already handled are gone, while their segments may

@@ -19,12 +19,12 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Extensions
         {
             if (!client.ObjectHolderCache.ContainsKey(typeof(NfcTag)) || doRefresh)
             {
-                var plannedWorkshift = await modelManager.GetNFCTagForClient(client.ObjectId);
+                var nfcTag = await modelManager.GetNFCTagForClient(client.ObjectId);
 
                 // The old entry is removed first because TryAdd would leave an existing value in
                 // place.
                 client.ObjectHolderCache.TryRemove(typeof(NfcTag), out _);
-                client.ObjectHolderCache.TryAdd(typeof(NfcTag), plannedWorkshift);
+                client.ObjectHolderCache.TryAdd(typeof(NfcTag), nfcTag);
             }
             client.ObjectHolderCache.TryGetValue(typeof(NfcTag), out object val);
             return val as NfcTag;

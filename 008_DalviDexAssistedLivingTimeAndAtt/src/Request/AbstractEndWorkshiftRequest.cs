@@ -93,16 +93,16 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
             {
                 Logger.Info(DEBUG_TAG, $"The ended workshift was planned, PlannedWorkshiftID: {worshift.PlannedId}");
 
-                var act = await Core.TimeAndAttendance.Model.GetPlannedWorkshiftsById(worshift.PlannedId);
-                if (act == null)
+                var plannedWorkshift = await Core.TimeAndAttendance.Model.GetPlannedWorkshiftsById(worshift.PlannedId);
+                if (plannedWorkshift == null)
                 {
                     throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.MissingWorkshift, "Missing planned workshift.");
                 }
 
-                act.IsCompleted = true;
-                act.State = WorkshiftState.Ended;
+                plannedWorkshift.IsCompleted = true;
+                plannedWorkshift.State = WorkshiftState.Ended;
 
-                await Core.TimeAndAttendance.Model.StorePlannedWorkshift(act);
+                await Core.TimeAndAttendance.Model.StorePlannedWorkshift(plannedWorkshift);
             }
 
             // Schedules the background workshift processing five seconds after now, in local time.

@@ -11,12 +11,12 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Request
         {
             // The user id comes from the manager's authorization with the null check suppressed,
             // so this expects a signed-in user.
-            var workshift = await Core.TimeAndAttendance.Model.GetWorkshiftsByResourceId(Core.AssistedLivingManager.Authorization.CurrentUserId!);
+            var workshifts = await Core.TimeAndAttendance.Model.GetWorkshiftsByResourceId(Core.AssistedLivingManager.Authorization.CurrentUserId!);
 
             // The collection is passed through as returned, with no further filtering.
             return new()
             {
-                Workshifts = workshift
+                Workshifts = workshifts
             };
         }
     }

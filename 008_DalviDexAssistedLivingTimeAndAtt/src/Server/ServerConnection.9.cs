@@ -27,32 +27,32 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Server
       {  
         ArrivedNfcReport nfcReport = report as ArrivedNfcReport;  
         var nfcId = nfcReport.NFCId;  
-        var mapper = Mapper.MapFromModel<JsonArrivedNfcReportRequest>(nfcReport);  
-        var response = await ServerApi.ReportNFCArrived(nfcId, JsonConvert.SerializeObject(mapper)).ConfigureAwait(false);  
+        var jsonRequest = Mapper.MapFromModel<JsonArrivedNfcReportRequest>(nfcReport);  
+        var response = await ServerApi.ReportNFCArrived(nfcId, JsonConvert.SerializeObject(jsonRequest)).ConfigureAwait(false);  
         status = response.StatusCode;  
       }  
       else if (report is WentNfcReport)  
       {  
         WentNfcReport nfcReport = report as WentNfcReport;  
         var nfcId = nfcReport.NFCId;  
-        var mapper = Mapper.MapFromModel<JsonWentNfcReportRequest>(nfcReport);  
-        var response = await ServerApi.ReportNFCWent(nfcId, JsonConvert.SerializeObject(mapper)).ConfigureAwait(false);  
+        var jsonRequest = Mapper.MapFromModel<JsonWentNfcReportRequest>(nfcReport);  
+        var response = await ServerApi.ReportNFCWent(nfcId, JsonConvert.SerializeObject(jsonRequest)).ConfigureAwait(false);  
         status = response.StatusCode;  
       }  
       else if (report is ArrivedBluetoothTagReport)  
       {  
         ArrivedBluetoothTagReport arrivedReport = report as ArrivedBluetoothTagReport;  
         var bluetoothTagId = arrivedReport.BluetoothTagId;  
-        var mapper = Mapper.MapFromModel<JsonArrivedBluetoothTagReportRequest>(arrivedReport);  
-        var response = await ServerApi.ReportBluetoothTagArrived(bluetoothTagId, JsonConvert.SerializeObject(mapper)).ConfigureAwait(false);  
+        var jsonRequest = Mapper.MapFromModel<JsonArrivedBluetoothTagReportRequest>(arrivedReport);  
+        var response = await ServerApi.ReportBluetoothTagArrived(bluetoothTagId, JsonConvert.SerializeObject(jsonRequest)).ConfigureAwait(false);  
         status = response.StatusCode;  
       }  
       else if (report is WentBluetoothTagReport)  
       {  
         WentBluetoothTagReport wentReport = report as WentBluetoothTagReport;  
         var bluetoothTagId = wentReport.BluetoothTagId;  
-        var mapper = Mapper.MapFromModel<JsonWentBluetoothTagReportRequest>(wentReport);  
-        var response = await ServerApi.ReportBluetoothTagWent(bluetoothTagId, JsonConvert.SerializeObject(mapper)).ConfigureAwait(false);  
+        var jsonRequest = Mapper.MapFromModel<JsonWentBluetoothTagReportRequest>(wentReport);  
+        var response = await ServerApi.ReportBluetoothTagWent(bluetoothTagId, JsonConvert.SerializeObject(jsonRequest)).ConfigureAwait(false);  
         status = response.StatusCode;  
       }  
       else  

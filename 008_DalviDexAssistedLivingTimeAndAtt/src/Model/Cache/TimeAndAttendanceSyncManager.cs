@@ -412,9 +412,9 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Model.Cache
                 Logger.Info(PROFILE_TAG, "Storing " + resourceTaskCategoryResponse.ResourceTaskCategories.Count + " ResourceTasksCategories to DB", "DownloadAndStoreResourceTaskCategories", 320);
 
                 ResourceTaskCategoryCollection newCache = new ResourceTaskCategoryCollection();
-                foreach (var resourceTask in resourceTaskCategoryResponse.ResourceTaskCategories)
+                foreach (var resourceTaskCategory in resourceTaskCategoryResponse.ResourceTaskCategories)
                 {
-                    newCache.Add(this.serverConnection.Mapper.MapToModel<JsonResourceTaskCategory, ResourceTaskCategory>(resourceTask, null));
+                    newCache.Add(this.serverConnection.Mapper.MapToModel<JsonResourceTaskCategory, ResourceTaskCategory>(resourceTaskCategory, null));
                 }
 
                 await modelManager.StoreResourceTaskCategories(newCache);
