@@ -8,7 +8,6 @@ using SharedCore.Model;
 using SharedCore;
 using SharedCore.Request;
 using SharedCore.Settings;
-using SharedCore.Settings.Model;
 using SharedCore.Time;
 
 using SharedResources.Resources;
@@ -54,7 +53,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                 ClientId = ClientId
             };
             servicesRequest.SetExecutingCore(Core);
-            servicesRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+            servicesRequest.Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken);
             GetServicesResponse services = await servicesRequest.Process();
 
             // Find returns null when the client has no service of that usage; the null checks
@@ -84,7 +83,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
 
             EndClientActivityRequest endFinalRequest = new EndClientActivityRequest();
             endFinalRequest.SetExecutingCore(Core);
-            endFinalRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+            endFinalRequest.Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken);
             endFinalRequest.ClientActivityId = Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity.ObjectId;
             endFinalRequest.RecieptType = RenritoObjectType.None;
             if (Breaks.Any())
@@ -123,7 +122,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     {
                         SetProvidedServiceRequest nightwatchServiceRequest = new SetProvidedServiceRequest();
                         nightwatchServiceRequest.SetExecutingCore(Core);
-                        nightwatchServiceRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+                        nightwatchServiceRequest.Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken);
                         nightwatchServiceRequest.ServiceId = nightwatchService.ObjectId;
                         nightwatchServiceRequest.ClientActivityId = activity.ObjectId;
                         await nightwatchServiceRequest.Process();
@@ -132,7 +131,7 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
                     {
                         SetProvidedServiceRequest assistanceServiceRequest = new SetProvidedServiceRequest();
                         assistanceServiceRequest.SetExecutingCore(Core);
-                        assistanceServiceRequest.Token = Core.Settings.GetCoreSetting<string>((CoreSettingType)SharedSettingTypes.CoreToken);
+                        assistanceServiceRequest.Token = Core.Settings.GetCoreSetting<string>(SharedSettingTypes.CoreToken);
                         assistanceServiceRequest.ServiceId = assistanceService.ObjectId;
                         assistanceServiceRequest.ClientActivityId = activity.ObjectId;
                         await assistanceServiceRequest.Process();

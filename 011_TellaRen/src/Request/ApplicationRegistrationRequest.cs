@@ -5,7 +5,6 @@ using SharedCore.ApplicationConfiguration;
 using SharedCore.Request;
 using SharedCore.Response;
 using SharedCore.Settings;
-using SharedCore.Settings.Model;
 using SharedResources.Resources;
 using DalviDex.AssistedLiving.Request;
 using DalviDex.AssistedLiving.Settings;
@@ -60,14 +59,14 @@ namespace TellaRen.Request
         protected override async Task ResetDatabase()
         {
             var preservedDeviceBluetoothAddress =
-                Core.Settings.GetCoreSetting<string>((CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress);
+                Core.Settings.GetCoreSetting<string>(AssistedLivingSettingTypes.DeviceBluetoothAddress);
             var preservedSystemLockProtocol =
-                Core.Settings.GetCoreSetting<SystemLockProtocols>((CoreSettingType)AssistedLivingSettingTypes.SystemLockProtocolType);
+                Core.Settings.GetCoreSetting<SystemLockProtocols>(AssistedLivingSettingTypes.SystemLockProtocolType);
             await Core.BaseStorage.DestroyDatabase();
             // Written back before InitCoreValues, so the re-initialised core finds the paired
             // lock.
-            await Core.Settings.UpdateCoreSetting((CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress, preservedDeviceBluetoothAddress);
-            await Core.Settings.UpdateCoreSetting((CoreSettingType)AssistedLivingSettingTypes.SystemLockProtocolType, preservedSystemLockProtocol);
+            await Core.Settings.UpdateCoreSetting(AssistedLivingSettingTypes.DeviceBluetoothAddress, preservedDeviceBluetoothAddress);
+            await Core.Settings.UpdateCoreSetting(AssistedLivingSettingTypes.SystemLockProtocolType, preservedSystemLockProtocol);
             await Core.InitCoreValues();
         }
 

@@ -56,7 +56,7 @@ namespace TellaRen.Request
                 // the lock's radio address depends on how ClearSettings treats that list.
                 var cleared = await Core.AssistedLivingManager.Settings.ClearSettings(new List<CoreSettingType>
                 {
-                    (CoreSettingType)AssistedLivingSettingTypes.DeviceBluetoothAddress
+                    AssistedLivingSettingTypes.DeviceBluetoothAddress
 
                 });
                 if (!cleared)
