@@ -104,10 +104,10 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Workspace
             this.SignedTimesheets = new TimesheetCollection(todoDoneTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Signed));
             this.CosignedTimesheets = new TimesheetCollection(todoDoneTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Cosigned));
 
-            this.UnsignedTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(time => time.Status == TimesheetStatus.Unsigned));
-            this.RejectedTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(time => time.Status == TimesheetStatus.Rejected));
-            this.PendingTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(time => time.Status == TimesheetStatus.Pending));
-            this.AwaitingTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(time => time.Status == TimesheetStatus.Awaiting));
+            this.UnsignedTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Unsigned));
+            this.RejectedTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Rejected));
+            this.PendingTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Pending));
+            this.AwaitingTimesheets = new TimesheetCollection(todoSignTimesheets.FindAll(timesheet => timesheet.Status == TimesheetStatus.Awaiting));
 
             Logger.Debug(this.DEBUG_TAG, $"Loaded {this.AwaitingTimesheets.Count} Awaiting, {this.PendingTimesheets.Count} Pending, {this.RejectedTimesheets.Count} Rejected, {this.UnsignedTimesheets.Count} Unsigned");
 

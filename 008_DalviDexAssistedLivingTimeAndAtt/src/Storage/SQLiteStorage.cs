@@ -136,7 +136,7 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
             Logger.Debug(DEBUG_TAG, $"Getting NFCTag by ObjectId {id}");
             // Returns the first tag whose ObjectId matches. Lookups by client, serial number and
             // device address below work the same way, each on its own column.
-            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(map => map.ObjectId == id);
+            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(nfcTag => nfcTag.ObjectId == id);
         }
 
         internal Task<Model.NfcTag> GetNFCTagForClient(string clientId)
@@ -144,19 +144,19 @@ namespace DalviDex.AssistedLiving.TimeAndAttendance.Storage
             Logger.Debug(DEBUG_TAG, $"Getting NFCTag for Client {clientId}");
             // Only one tag per client is returned, even if several stored tags share the same
             // ClientId.
-            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(map => map.ClientId == clientId);
+            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(nfcTag => nfcTag.ClientId == clientId);
         }
 
         internal Task<Model.NfcTag> GetNFCTagBySerialnumber(string serialnumber)
         {
             Logger.Debug(DEBUG_TAG, $"Getting NFCTag by serialnumber {serialnumber}");
-            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(map => map.SerialNumber == serialnumber);
+            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(nfcTag => nfcTag.SerialNumber == serialnumber);
         }
 
         internal Task<Model.NfcTag> GetNFCTagByDeviceAddress(string deviceAddress)
         {
             Logger.Debug(DEBUG_TAG, $"Getting NFCTag by Identifier {deviceAddress}");
-            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(map => map.DeviceAddress == deviceAddress);
+            return storage.FindAndExtractObject<SQLiteNfcTag, Model.NfcTag>(nfcTag => nfcTag.DeviceAddress == deviceAddress);
         }
 
         #endregion
