@@ -37,11 +37,11 @@ namespace DalviDex.Bluetooth.Android.BleCentralGattCallback
                 .Where(c => c.charateristic.Uuid.Equals(characteristicGuid))
                 .Select(c => c.charateristic as AbstractCharacteristic);
 
-            foreach (var clak in characteristics)
+            foreach (var matchingCharacteristic in characteristics)
             {
                 // A null value is passed on as an empty array, so OnDataAvailable never receives
                 // null.
-                clak.OnDataAvailable(value ?? new byte[] { });
+                matchingCharacteristic.OnDataAvailable(value ?? new byte[] { });
             }
         }
          
