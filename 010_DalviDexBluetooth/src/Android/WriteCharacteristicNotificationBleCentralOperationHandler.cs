@@ -99,7 +99,7 @@ namespace DalviDex.Bluetooth.Android
         private bool TryWriteData(BluetoothGattDescriptor descriptor, byte[] notificationByteValue)
         {
             bool okay;
-            if ((int)global::Android.OS.Build.VERSION.SdkInt >= 33)
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu)
             {
                 okay = this.TryWriteDataSdk33(descriptor, notificationByteValue);
             }

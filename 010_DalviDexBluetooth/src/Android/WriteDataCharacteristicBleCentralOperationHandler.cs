@@ -126,7 +126,7 @@ namespace DalviDex.Bluetooth.Android
                 _ = this.WriteCharacteristicFinished.Reset();
 
                 bool okay = false;
-                if ((int)global::Android.OS.Build.VERSION.SdkInt >= 33)
+                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.Tiramisu)
                 {
                     okay = this.TryWriteDataSdk33(chunk);
                 }
