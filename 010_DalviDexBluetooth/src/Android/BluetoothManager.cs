@@ -179,7 +179,7 @@ namespace DalviDex.Bluetooth.Android
                 WaitForEnableBluetoothDiscoverableResponse = new TaskCompletionSource<bool>();
                 // Request code 40 is what the activity's result handler has to match to complete
                 // the source.
-                Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivityForResult(discoverableIntent, 40);
+                Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.StartActivityForResult(discoverableIntent, (int)BluetoothIntentRequestCodes.EnableBluetoothDiscoverable);
                 return WaitForEnableBluetoothDiscoverableResponse.Task;
             }
             catch (Exception e)

@@ -90,7 +90,7 @@ namespace DalviDex.Bluetooth.Android
             });
 
             // if the waitReason was that is timedout stop waiting
-            var timedout = 258 == waitReason;
+            var timedout = System.Threading.WaitHandle.WaitTimeout == waitReason;
 
             Logger.Debug(DEBUG_TAG, $"Finished attempting to read characteristic. Timedout: {timedout}");
 
@@ -155,7 +155,7 @@ namespace DalviDex.Bluetooth.Android
                         break;
 
                     // if we ever timedout for some reason, we throw a timeout exception
-                    case 258:
+                    case System.Threading.WaitHandle.WaitTimeout:
                         Logger.Debug(DEBUG_TAG, "Write data to characteristic did timeout (5 sec)");
 
                         operationHandler.CancelWait.Set();
