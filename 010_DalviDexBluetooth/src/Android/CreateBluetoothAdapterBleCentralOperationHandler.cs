@@ -22,9 +22,7 @@ namespace DalviDex.Bluetooth.Android
                 return;
             }
 
-            BluetoothAdapter adapter = manager.Adapter;
-
-            this.SetResult(adapter);
+            this.SetResult(manager.Adapter);
         }
     }
 }

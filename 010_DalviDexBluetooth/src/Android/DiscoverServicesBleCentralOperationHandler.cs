@@ -72,10 +72,9 @@ namespace DalviDex.Bluetooth.Android
                         Logger.Info(DEBUG_TAG, $"Found {BluetoothDevice.BluetoothGatt.Services.Count} services", "HandleBluetoothOperation");
                         foreach (BluetoothGattService service in BluetoothDevice.BluetoothGatt.Services)
                         {
-                            Service serv = new Service(BluetoothDevice, service);
                             // Each native service is wrapped so callers work with the library's
                             // own type.
-                            services.Add(serv);
+                            services.Add(new Service(BluetoothDevice, service));
                         }
                     }
                     else
