@@ -117,7 +117,7 @@ namespace RalteVia
         void SendNotification(string title, string body, IDictionary<string, string> notificationData)
         {
             NativeNotifications nativeNotifications = new NativeNotifications();
-            nativeNotifications.DisplayLocalNotifocation(new LocalNotification
+            nativeNotifications.DisplayLocalNotification(new LocalNotification
             {
                 Title = title,
                 Message = body,

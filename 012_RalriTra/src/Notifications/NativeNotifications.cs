@@ -63,14 +63,14 @@ namespace RalriTra.Notifications
 
         void INativeNotifications.DisplayLocalNotification(LocalNotification notification)
         {
-            DisplayLocalNotifocation(notification);
+            DisplayLocalNotification(notification);
         }
 
         /// <summary>
         /// Shows the notification now, or at its ScheduledAt time; a scheduled one also raises
         /// OnScheduledNotificationAlarmTriggered when it is shown.
         /// </summary>
-        public void DisplayLocalNotifocation(LocalNotification notification)
+        public void DisplayLocalNotification(LocalNotification notification)
         {
             if (string.IsNullOrEmpty(notification.Id))
                 notification.Id = Guid.NewGuid().ToString("N");
