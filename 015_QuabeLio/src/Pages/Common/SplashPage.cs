@@ -146,8 +146,8 @@ namespace QuabeLio.Pages.Common {
             // else at error.
             try {
                 // The version list update is not awaited, so init and navigation do not wait on
-                // it. A version mismatch is expected to surface as
-                // HomeCareAppInconsistentVersionDetected, caught below.
+                // it. Its result is not used here, and a failure is not caught below: ForgetOrThrow
+                // logs it and rethrows it on the thread pool.
                 Core.ProcessRequest<UpdateAllowedSoftwareVersionsRequest, AllowedSoftwareVersionsResponse>(new UpdateAllowedSoftwareVersionsRequest()).ForgetOrThrow(nameof(OnAppearing));
 
                 // InitCompleted is checked because OnAppearing runs again after a retry or on
