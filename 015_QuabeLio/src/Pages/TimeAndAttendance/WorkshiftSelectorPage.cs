@@ -177,8 +177,8 @@ namespace QuabeLio.Pages.TimeAndAttendance
                 new ColumnDefinition { Width = new GridLength(100, GridUnitType.Star) }
             };
 
-            var todaysLyricLabel = SharedControls.GetHeaderLabel(SharedResource.TextTodaysWorkshifts);
-            todaysLyricLabel.SetBinding(IsVisibleProperty, nameof(viewModel.ShowTodaysWorkshifts));
+            var todaysHeaderLabel = SharedControls.GetHeaderLabel(SharedResource.TextTodaysWorkshifts);
+            todaysHeaderLabel.SetBinding(IsVisibleProperty, nameof(viewModel.ShowTodaysWorkshifts));
 
             // ItemsSource is assigned directly, not bound, so the repeater keeps this collection
             // instance. If the view model replaces the property with a new collection, the
@@ -200,8 +200,8 @@ namespace QuabeLio.Pages.TimeAndAttendance
                 Margin = new Thickness(32, 16, 32, 0)
             };
 
-            var futureLyricLabel = SharedControls.GetHeaderLabel(SharedResource.TextFutureWorkshifts);
-            futureLyricLabel.SetBinding(IsVisibleProperty, nameof(viewModel.ShowFutureWorkshifts));
+            var futureHeaderLabel = SharedControls.GetHeaderLabel(SharedResource.TextFutureWorkshifts);
+            futureHeaderLabel.SetBinding(IsVisibleProperty, nameof(viewModel.ShowFutureWorkshifts));
 
             var futureWorkshiftRepeater = new WorkshiftRepeater<WorkshiftFutureCell>()
             {
@@ -211,10 +211,10 @@ namespace QuabeLio.Pages.TimeAndAttendance
             };
             futureWorkshiftRepeater.SetBinding(IsVisibleProperty, nameof(viewModel.ShowFutureWorkshifts));
 
-            workshiftGrid.Children.Add(todaysLyricLabel, 0, 0);
+            workshiftGrid.Children.Add(todaysHeaderLabel, 0, 0);
             workshiftGrid.Children.Add(todaysWorkshiftRepeater, 0, 1);
             workshiftGrid.Children.Add(imageSeparator, 0, 2);
-            workshiftGrid.Children.Add(futureLyricLabel, 0, 3);
+            workshiftGrid.Children.Add(futureHeaderLabel, 0, 3);
             workshiftGrid.Children.Add(futureWorkshiftRepeater, 0, 4);
 
             return new ScrollView()
