@@ -17,8 +17,7 @@ namespace QuabeLio.CustomControls.Repeaters.ResourceTasks
         public event PropertyChangedEventHandler PropertyChanged;
         internal static ResourceTaskItem CreateResourceTaskItem(ResourceTask resourceTask)
         {
-            var resourceTaskItem = new ResourceTaskItem(resourceTask);
-            return resourceTaskItem;
+            return new ResourceTaskItem(resourceTask);
         }
 
 

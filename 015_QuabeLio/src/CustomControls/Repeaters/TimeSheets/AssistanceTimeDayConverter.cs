@@ -18,15 +18,13 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             // A null or non-integer value throws here, so the bound property must always hold an
             // int.
             int dayvalue = (int)value;
-            int toReturn = dayvalue - 1;
-            return toReturn;
+            return dayvalue - 1;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             int dayvalue = (int)value;
-            int toReturn = dayvalue + 1;
-            return toReturn;
+            return dayvalue + 1;
         }
     }
 }
