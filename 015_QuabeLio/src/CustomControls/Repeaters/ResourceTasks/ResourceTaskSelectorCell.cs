@@ -166,8 +166,8 @@ namespace QuabeLio.CustomControls.Repeaters.ResourceTasks
             public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
             {
                 // The value is cast to bool straight away, so a null or non-bool value throws.
-                var stringValue = (bool)value;
-                if (stringValue)
+                var isSelected = (bool)value;
+                if (isSelected)
                 {
                     return SharedControls.LoadIconAsSource("\ue913", SharedStyles.PayDayGreen);
                 }
