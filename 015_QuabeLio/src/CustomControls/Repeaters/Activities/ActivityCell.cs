@@ -123,13 +123,13 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
 
             // Hidden until the ShowIcons binding resolves, so the strip is not shown before a
             // binding context arrives.
-            var iconLabel = new StackLayout {
+            var iconStackLayout = new StackLayout {
                 Orientation = StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 IsVisible = false
             };
-            iconLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.ShowIcons));
-            backgroundGrid.Children.Add(iconLabel, 1, 2);
+            iconStackLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.ShowIcons));
+            backgroundGrid.Children.Add(iconStackLayout, 1, 2);
 
             // Unlike the icons after it, this one has no visibility binding. It is hidden in
             // practice because the receipt converter returns no source for None or an unknown
@@ -137,25 +137,25 @@ namespace QuabeLio.CustomControls.Repeaters.Activities {
             var receiptIcon = SharedControls.LoadIconAsImage("\uE900", null, 24);
             receiptIcon.IsVisible = true;
             receiptIcon.SetBinding(Image.SourceProperty, new Binding(nameof(ActivityItem.ReceiptState), BindingMode.Default, new ActivityReceiptIconConverter()));
-            iconLabel.Children.Add(receiptIcon);
+            iconStackLayout.Children.Add(receiptIcon);
 
             var hasDoubleManningIcon = SharedControls.LoadIconAsImage("\uE94C", null, 24);
             hasDoubleManningIcon.IsVisible = false;
             hasDoubleManningIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.DoubleManning));
             hasDoubleManningIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasDoubleManning);
-            iconLabel.Children.Add(hasDoubleManningIcon);
+            iconStackLayout.Children.Add(hasDoubleManningIcon);
 
             var hasNotesIcon = SharedControls.LoadIconAsImage("\uE93C", null, 24);
             hasNotesIcon.IsVisible = false;
             hasNotesIcon.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasNotes));
             hasNotesIcon.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasNotes);
-            iconLabel.Children.Add(hasNotesIcon);
+            iconStackLayout.Children.Add(hasNotesIcon);
 
             var hasSpecifiedTimes = SharedControls.LoadIconAsImage("\uE940", null, 24);
             hasSpecifiedTimes.IsVisible = false;
             hasSpecifiedTimes.SetBinding(VisualElement.IsVisibleProperty, nameof(ActivityItem.HasSpecifiedTimes));
             hasSpecifiedTimes.SetAutomationBinding(nameof(ActivityItem.ActivityId), AutomationIds.HomeCare.CommonHomeCare.ActivityItem.ClientActivityItemHasSpecifiedTimes);
-            iconLabel.Children.Add(hasSpecifiedTimes);
+            iconStackLayout.Children.Add(hasSpecifiedTimes);
 
             // Holds the icons at the right of row 2. Each group below is added only when its
             // feature permission is on. The icons keep the order they are added in.
