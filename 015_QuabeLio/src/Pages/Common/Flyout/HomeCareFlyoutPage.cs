@@ -7,8 +7,8 @@ namespace QuabeLio.Pages.Common.Flyout
     public class HomeCareFlyoutPage : SharedFlyoutPage
     {
         /// <summary>
-        /// The detail page passed in must be a NavigationPage, or the cast below throws
-        /// InvalidCastException.
+        /// The base constructor wraps the initial detail page in a CustomNavigationPage, whose
+        /// bar is coloured below.
         /// </summary>
         public HomeCareFlyoutPage(Page flyoutMenu, Page initialDetailPage) : base(flyoutMenu, initialDetailPage)
         {
