@@ -28,7 +28,7 @@ namespace QuabeLio.Pages.Common
             IconImageSource = LoadIconAsSource("\ue95d", PidgeonGray);
             // The shared automation id entry is cast to the SharedUI AboutPage type to reach its
             // Page and AdvancedDropdown ids.
-            this.SetAutomationId(((SharedResources.AutomationIds.SharedUI.AboutPage)SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.AboutPage).Page);
+            this.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.AboutPage.Page);
             Content = GetAboutPage();
             BindingContext = aboutViewModel;
         }
@@ -76,7 +76,7 @@ namespace QuabeLio.Pages.Common
             dropDownLayout.Children.Add(new InformationSegmentWithHeader(SharedResource.TextAboutServerVersion, aboutViewModel.RenritoCareApplicationVersion, false));
 
             var advancedLabelDropdown = new DropDownTemplate(SharedResource.TextAboutAdvanced);
-            advancedLabelDropdown.SetAutomationId(((SharedResources.AutomationIds.SharedUI.AboutPage)SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.AboutPage).AdvancedDropdown);
+            advancedLabelDropdown.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.CommonHomeCare.AboutPage.AdvancedDropdown);
             // The advanced details go into this dropdown instead of the main list.
             var advancedSettingsDropdown = new DropdownList(advancedLabelDropdown, dropDownLayout,false);
             topLayout.Children.Add(advancedSettingsDropdown);

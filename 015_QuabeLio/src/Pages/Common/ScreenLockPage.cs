@@ -141,7 +141,7 @@ namespace QuabeLio.Pages.Common
 			// Logout happens only after the user confirms; cancel leaves the lock in place.
 			if (await DisplayAlert(SharedResource.TextQuestion, SharedResource.TextAccountVerifyLogout, SharedResource.TextLogout,SharedResource.ButtonCancel))
 			{
-				await QuabeLio.Helpers.Common.DoLogout(((SharedAppUI)HomeCareUI.Current).NavigationService);
+				await QuabeLio.Helpers.Common.DoLogout(HomeCareUI.Current.NavigationService);
 			}
 		}
 

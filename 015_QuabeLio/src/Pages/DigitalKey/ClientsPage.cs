@@ -57,10 +57,10 @@ namespace QuabeLio.Pages.DigitalKey
             PageTitle = Resource.TextClient;
             this.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.DigitalKeyManagement.ClientsPage.Page);
 
-            FocusedIconImageSource = (ImageSource) SharedControls.LoadIconAsSource("\uE91E",
+            FocusedIconImageSource = SharedControls.LoadIconAsSource("\uE91E",
                                                                                    SharedResources.Styles.SharedStyles.RenritoBlue);
 
-            UnfocusedIconImageSource = (ImageSource) SharedControls.LoadIconAsSource("\uE91E",
+            UnfocusedIconImageSource = SharedControls.LoadIconAsSource("\uE91E",
                                                                                      SharedResources.Styles.SharedStyles.PidgeonGray);
 
             StackLayout pageStackLayout = new StackLayout()

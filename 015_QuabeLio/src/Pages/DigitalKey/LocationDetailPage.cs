@@ -60,7 +60,7 @@ namespace QuabeLio.Pages.DigitalKey
             
             this.SetAutomationId(SharedResources.AutomationIds.AutomationIds.HomeCare.DigitalKeyManagement.LocationDetailPage.Page);
 
-            IconImageSource = (ImageSource) SharedControls.LoadIconAsSource("\uE92C", SharedResources.Styles.SharedStyles.RenritoBlue);
+            IconImageSource = SharedControls.LoadIconAsSource("\uE92C", SharedResources.Styles.SharedStyles.RenritoBlue);
 
             StackLayout pageLayout = new StackLayout
             {
@@ -80,7 +80,7 @@ namespace QuabeLio.Pages.DigitalKey
             locationLocksRepeater.LockEvent += ViewModel.LocationLocksRepeater_LockEvent;
             locationLocksRepeater.ItemsSource = ViewModel.LocationLocks;
 
-            InformationSegmentWithIcons manageLocksSegment = new InformationSegmentWithIcons(Resource.TextManageLocks, (ImageSource) SharedControls.LoadIconAsSource("\uE93A", default(Color?)));
+            InformationSegmentWithIcons manageLocksSegment = new InformationSegmentWithIcons(Resource.TextManageLocks, SharedControls.LoadIconAsSource("\uE93A", default(Color?)));
             manageLocksSegment.Command = ViewModel.ManageLocksCommand;
 
             contentLayout.Children.Add(locationLocksLabel);

@@ -32,7 +32,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 Text = AutomationIds.HomeCare.PersonalAssistance.AbstractPAPage.OpenTimesheetsButton,
                 Command = viewModel.OpenTimesheetsCommand,
                 Order = ToolbarItemOrder.Default,
-                IconImageSource = (ImageSource)SharedControls.LoadIconAsSource(viewModel.HasTimesheetNotification ? "\uE909" : "\uE938",
+                IconImageSource = SharedControls.LoadIconAsSource(viewModel.HasTimesheetNotification ? "\uE909" : "\uE938",
                                                                                SharedStyles.NavigationBarContentColor)
             };
             // The page is set as Parent so the item takes part in the page's element tree.
@@ -52,7 +52,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             {
                 // Reloads the icon each time the page appears, so notifications that arrived while
                 // it was hidden are shown.
-                timesheetsToolbarItem.IconImageSource = (ImageSource)SharedControls.LoadIconAsSource(viewModel.HasTimesheetNotification ? "\uE909" : "\uE938",
+                timesheetsToolbarItem.IconImageSource = SharedControls.LoadIconAsSource(viewModel.HasTimesheetNotification ? "\uE909" : "\uE938",
                                                                                   SharedStyles.NavigationBarContentColor);
             }
         }

@@ -499,7 +499,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 
                 await AbstractVelriVex.Core.ProcessRequest<EndPersonalAssistanceWorkshiftRequest, DalviDex.AssistedLiving.TimeAndAttendance.Response.EndWorkshiftResponse>(endWorkshiftRequest);
                 // A successful end always logs the worker out.
-                await QuabeLio.Helpers.Common.DoLogout(((SharedAppUI)HomeCareUI.Current).NavigationService);
+                await QuabeLio.Helpers.Common.DoLogout(HomeCareUI.Current.NavigationService);
             }
             catch (AssistedLivingException lex)
             {

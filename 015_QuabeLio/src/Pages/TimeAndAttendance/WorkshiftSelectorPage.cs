@@ -39,8 +39,8 @@ namespace QuabeLio.Pages.TimeAndAttendance
 
             PageTitle = viewModel.Title;
 
-            FocusedIconImageSource = (ImageSource)SharedControls.LoadIconAsSource("\uE997", SharedStyles.RenritoBlue, 24);
-            UnfocusedIconImageSource = (ImageSource)SharedControls.LoadIconAsSource("\uE997", SharedStyles.PidgeonGray, 24);
+            FocusedIconImageSource = SharedControls.LoadIconAsSource("\uE997", SharedStyles.RenritoBlue, 24);
+            UnfocusedIconImageSource = SharedControls.LoadIconAsSource("\uE997", SharedStyles.PidgeonGray, 24);
 
             AutomationExtension.SetAutomationId(this, AutomationIds.HomeCare.TimeAndAttendance.WorkshiftSelectorPage.Page);
 

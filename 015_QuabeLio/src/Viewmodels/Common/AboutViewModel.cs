@@ -25,7 +25,7 @@ namespace QuabeLio.Viewmodels.Common
             this.RegisteredPhoneNumber = core.CoreInfo?.RegisteredPhoneNumber ??  SharedResources.Resources.SharedResource.TextInfoMissing;
             // True only when authorized and the organization name is not blank; the view should
             // gate the organization row on this.
-            this.HasOrganization = ((IAbstractAuthorization)core.AssistedLivingManager.Authorization).IsAuthorized && !string.IsNullOrWhiteSpace(core.AssistedLivingManager.Authorization.ActiveOrganizationName);
+            this.HasOrganization = core.AssistedLivingManager.Authorization.IsAuthorized && !string.IsNullOrWhiteSpace(core.AssistedLivingManager.Authorization.ActiveOrganizationName);
             // Assigned without a fallback, so it may be null or blank; rely on HasOrganization
             // rather than this value.
             this.Organization = core.AssistedLivingManager.Authorization.ActiveOrganizationName;

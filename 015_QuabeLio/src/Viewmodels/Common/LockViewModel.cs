@@ -360,7 +360,7 @@ namespace QuabeLio.Viewmodels.Common
             bool lockOperationSuccess = false;
             try
             {
-                ((Core)this.core).RequestTimerPause();
+                this.core.RequestTimerPause();
 
                 var currentActivePage = this.navigation.NavigationStack.LastOrDefault(page => page is AbstractRenritoPage) as AbstractRenritoPage;
 
@@ -398,7 +398,7 @@ namespace QuabeLio.Viewmodels.Common
             {
                 await this.navigation.HideProgress(lockOperationSuccess, nameof(this.DoClientLockOperation));
 
-                ((Core)this.core).RequestTimerResume();
+                this.core.RequestTimerResume();
             }
         }
         #endregion

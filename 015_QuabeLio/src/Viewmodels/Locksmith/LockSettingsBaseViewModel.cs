@@ -67,7 +67,7 @@ namespace QuabeLio.Viewmodels.Locksmith
         /// the last confirmed state.
         /// </summary>
         protected LockSettingsBaseViewModel(Lock selectedLock, INavigationService navigation, RenritoPhoneCoreApi core, string coreToken)
-         : base(navigation, (RenritoPhoneCoreApi)core, coreToken)
+         : base(navigation, core, coreToken)
         {
             this.SelectedLock = selectedLock;
 

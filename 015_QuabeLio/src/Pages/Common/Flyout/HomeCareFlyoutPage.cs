@@ -14,7 +14,7 @@ namespace QuabeLio.Pages.Common.Flyout
         {
             // Sets the shared theme colour before the bar is coloured from shared styles.
             SharedStyles.AppThemeColor = SharedStyles.RenritoBlue;
-            ((NavigationPage)Detail).BarBackgroundColor = SharedStyles.NavigationBarBackgroundColor;
+            Detail.BarBackgroundColor = SharedStyles.NavigationBarBackgroundColor;
         }
     }
 }
