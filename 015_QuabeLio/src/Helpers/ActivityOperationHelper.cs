@@ -93,9 +93,9 @@ namespace QuabeLio.Helpers
 			// without leftovers from an earlier attempt.
 			lockControlType = null;
 			recieptIdentifier = string.Empty;
-			// A cast 0 is the enum's default value. The real receipt type is set later by the
+			// None is the enum's default value. The real receipt type is set later by the
 			// option the user picks.
-			recieptType = 0;
+			recieptType = RenritoObjectType.None;
 			scannedQrCode = new QrScanResult { HasScannedCode = false, ScannedCode = string.Empty };
 
 			// The timer stays paused for the whole flow. Each path that finishes or is cancelled
@@ -124,7 +124,7 @@ namespace QuabeLio.Helpers
 		{
 			lockControlType = null;
 			recieptIdentifier = string.Empty;
-			recieptType = 0;
+			recieptType = RenritoObjectType.None;
 			scannedQrCode = new QrScanResult { HasScannedCode = false, ScannedCode = string.Empty };
 
 			recieptType = type;
