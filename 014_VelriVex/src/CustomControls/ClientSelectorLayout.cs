@@ -79,7 +79,7 @@ namespace VelriVex.CustomControls
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Center
             };
-            // The label binds to a Name property through LockSelectorViewModel's member name, so
+            // The label binds to a Name property through ClientItem's member name, so
             // any context with Name works.
             label.SetBinding(Label.TextProperty, nameof(ClientItem.Name));
 

@@ -675,8 +675,8 @@ namespace VelriVex.Helpers
                 hasBeenCanceled = true;
             });
 
-            // `autoHideInSleepMode` is false, so the progress stays visible while the app sleeps
-            // during a long calibration drive.
+            // The progress shows a cancel button; cancelling it runs the ProgressCanceled handler
+            // above, which cancels the running drive.
             await navigation.ShowProgress(SharedResource.TextReferenceDriveProgress, true);
             
             do

@@ -268,7 +268,7 @@ namespace VelriVex.Pages
                         case LockAccessScheduleState.DeniedUnableToVerifyTime:
                             await this.navigation.ShowAlert(SharedResource.TextLockAccessDeniedByNoTimeCheck, null, SharedResource.ButtonOk);
                             break;
-                        // Every state other than Deny and NoTimeCheck, including Allow, proceeds
+                        // Every state other than the two denied ones, including Granted, proceeds
                         // to the upgrade.
                         default:
                             if (selectedFirmwareFile != null)
@@ -449,8 +449,8 @@ namespace VelriVex.Pages
             }
             
             LockAccessScheduleState lockAccessScheduleState = await AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.EvaluateLockAccessSchedule(AbstractVelriVex.Core.DigitalKeyManager.CurrentWorkspace.ActiveLockAccessSchedules);
-            // Any state other than Allow, including NoTimeCheck, disables these actions. Battery
-            // change, log download and USB are not covered here.
+            // Any state other than Granted, including DeniedUnableToVerifyTime, disables these
+            // actions. Battery change, log download and USB are not covered here.
             if (lockAccessScheduleState != LockAccessScheduleState.Granted)
             {
                 if (depassivationAction != null)

@@ -19,7 +19,7 @@ namespace VelriVex.CustomControls.BindingConverters
 
             var batteryStatus = (BatteryStatus)value;
 
-            // Only NeedToChange turns the stripe red. Error and Critical still leave it
+            // Only Discharged turns the stripe red. Acute and Critical still leave it
             // background-colored.
             if (batteryStatus == BatteryStatus.Discharged)
                 return SharedStyles.TomatoRed;

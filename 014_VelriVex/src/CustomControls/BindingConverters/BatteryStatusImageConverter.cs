@@ -16,7 +16,7 @@ namespace VelriVex.CustomControls.BindingConverters
         }
 
         /// <summary>
-        /// The NeedToChange glyph is different from the one shared by Error and Critical. Any other
+        /// The Discharged glyph is different from the one shared by Acute and Critical. Any other
         /// status, or a value that is not a BatteryStatus, returns null and leaves the image empty.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -25,7 +25,7 @@ namespace VelriVex.CustomControls.BindingConverters
         }
 
         /// <summary>
-        /// Only NeedToChange and Error/Critical produce text. Null or any other status gives an
+        /// Only Discharged and Acute/Critical produce text. Null or any other status gives an
         /// empty string. A non-null value that is not a BatteryStatus throws on the cast.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

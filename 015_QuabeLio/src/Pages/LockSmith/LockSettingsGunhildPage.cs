@@ -78,9 +78,9 @@ namespace QuabeLio.Pages.LockSmith
 
             var liftDoorBeforeLockingSwitch = new SwitchWithText(SharedResource.TextLiftDoorHandleBeforeLocking);
             liftDoorBeforeLockingSwitch.Switch.SetAutomationId(AutomationIds.HomeCare.Locksmith.LockSettingsPage.LiftDoorHandleBeforeLockingSwitch);
-            // The path is taken from LockSettingsViewModel while the BindingContext is a
-            // LockSettingsGunhildViewModel. Binding paths are plain strings, so the view model
-            // only needs a property with the same name.
+            // The path is taken from LockSettingsGunhildViewModel, the type of the
+            // BindingContext. Binding paths are plain strings, so the view model only needs a
+            // property with the same name.
             liftDoorBeforeLockingSwitch.Switch.SetBinding(Switch.IsToggledProperty, nameof(LockSettingsGunhildViewModel.LiftDoorHandleBeforeLocking), BindingMode.TwoWay);
             liftDoorBeforeLockingSwitch.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(lockSettingsViewModel.SupportsLiftDoorHandleBeforeLocking)));
             // The command runs on every Toggled event, including one raised when the two-way

@@ -95,7 +95,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             //Add Horizontal Line separator
             mainLayout.AddChild(SharedControls.GetLineHorizontal(null, 1), 4);
 
-            // Items are editable only while the status is not Confirmed, NeedsAlteration or
+            // Items are editable only while the status is not Cosigned, Locked or
             // Signed. The same three-status test appears again below and in AddToolbarItems, and
             // all three copies must stay in sync.
             timesheetTimeItems = new AssistanceTimesRepeater(detailedTimesheet.Status != TimesheetStatus.Cosigned && detailedTimesheet.Status != TimesheetStatus.Locked && detailedTimesheet.Status != TimesheetStatus.Signed);

@@ -28,7 +28,7 @@ namespace QuabeLio.Pages.PersonalAssistance
 {
     /// <summary>
     /// Modal page shown while a care document is signed. It shows a status line and a spinner, plus
-    /// a QR code only for BankIdMobile, and cancel and close buttons that share one grid row.
+    /// a QR code only for BankId, and cancel and close buttons that share one grid row.
     /// </summary>
     class WaitForSigning : AbstractRenritoModalPage
     {
@@ -80,7 +80,7 @@ namespace QuabeLio.Pages.PersonalAssistance
             statusLabel.SetBinding(Label.TextProperty, nameof(viewModel.StatusText));
             grid.Children.Add(statusLabel, 0, 1);
 
-            // The web view and the QR callback exist only for BankIdMobile. For other methods
+            // The web view and the QR callback exist only for BankId. For other methods
             // bankIdQRCodeWebView stays null, and UpdateImageSource checks for that.
             if (waitForSigningViewModel.SigningMethod == SigningMethod.BankId)
             {

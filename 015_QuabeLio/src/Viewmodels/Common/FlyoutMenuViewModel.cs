@@ -630,7 +630,7 @@ namespace QuabeLio.Viewmodels.Common
 			{
 				if (this.core.CoreInfo != null)
 				{
-					// enforceRequest forces a fresh round trip instead of a cached status.
+					// refreshState forces a fresh round trip instead of a cached status.
 					status = await this.core.CoreInfo.Connection.GetConnectionStatus<ServerConnection>(refreshState: true);
 				}
 			}

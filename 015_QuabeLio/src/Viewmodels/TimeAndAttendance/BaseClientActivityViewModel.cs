@@ -271,8 +271,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             IsDoubleManned = ClientActivity.IsDoubleManned;
 
-            // TickValue shows ordered and unordered services together in one list, ordered first.
-            // EstimatedTime and QuantityValue fill only the ordered list. Any other or missing
+            // All shows ordered and unordered services together in one list, ordered first.
+            // Granted and Grouped fill only the ordered list. Any other or missing
             // mode loads no services here.
             switch (core.CoreInfo?.ServicesDisplayMode)
             {
@@ -359,7 +359,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 ServiceItem viewItem = null;
 
                 // Skips any service already listed in AllServices, OrderedServices or
-                // PlannedServices, so a service shows in only one list. In TickValue mode
+                // PlannedServices, so a service shows in only one list. In All mode
                 // AllServices already holds the ordered items when this runs, which keeps them
                 // from being added twice.
                 if (!AllServices.ToList().Exists(s => s.ServiceId == service.ObjectId) &&
@@ -668,8 +668,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                         ClientActivityId = ClientActivity.ObjectId
                     };
 
-                    // Outside TickValue mode, a service that is neither planned nor ordered for
-                    // this client is sent as an extra service. In TickValue mode the flag is never
+                    // Outside All mode, a service that is neither planned nor ordered for
+                    // this client is sent as an extra service. In All mode the flag is never
                     // set.
                     if (core.CoreInfo?.ServicesDisplayMode != ServicesDisplayMode.All)
                     {
@@ -722,8 +722,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         }
 
         /// <summary>
-        /// The lock option is offered only when the login method is not InstantKey, PinCodeOnly or
-        /// PatternCodeOnly. Subclasses may override this to add options.
+        /// The lock option is always offered. Subclasses may override this to add options.
         /// </summary>
         protected virtual void SetupPageOptions(ActionsheetPopupPage actionsheet)
         {

@@ -308,7 +308,7 @@ namespace VelriVex.CustomControls.Repeaters.DeviceControlRepeater
                 }
 
                 // Non-low statuses show only when the core flag is set and the status is not
-                // ordered below CriticalBattery. A null CoreInfo counts as unset, so the icon is
+                // ordered below Critical. A null CoreInfo counts as unset, so the icon is
                 // hidden.
                 return AbstractVelriVex.Core.CoreInfo?.ShowCriticalBatteryInformationIcons == true && !(this.lockDevice.LastKnownBatteryStatus < BatteryStatus.Critical);
             }

@@ -28,7 +28,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             // Confirm Late
             if(state == TimesheetStatus.Awaiting)
             {
-                // This status and Verified share one icon.
+                // This status and Pending share one icon.
                 return SharedControls.LoadIconAsSource("\ue941");
             }
 
@@ -53,7 +53,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             // Waiting for Confirmation
             if(state == TimesheetStatus.Signed)
             {
-                // WaitingConfirmation, AllWritten and Applied share one icon, so those three
+                // Signed, Locked and Cosigned share one icon, so those three
                 // statuses look alike in the list.
                 return SharedControls.LoadIconAsSource("\ue936");
             }
