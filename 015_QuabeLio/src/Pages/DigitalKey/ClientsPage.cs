@@ -232,7 +232,7 @@ namespace QuabeLio.Pages.DigitalKey
                             Command = LockSearchViewModel.LockTappedCommand,
                         };
 
-                        // Each lock item passes its own SearchLockItem as the tap command
+                        // Each lock item passes its own RenritoMixedListItem as the tap command
                         // parameter.
                         lockSegment.SetBinding(CommandGridLayout.CommandParameterProperty, ".");
                         lockSegment.SetAutomationBindingWithName("TestAutomationId");

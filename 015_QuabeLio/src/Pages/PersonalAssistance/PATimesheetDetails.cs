@@ -364,8 +364,8 @@ namespace QuabeLio.Pages.PersonalAssistance
             }
             finally
             {
-                // The uniqueId must match the one passed to ShowProgress, or this progress
-                // indicator would not be the one hidden.
+                // The name passed is used only in HideProgress's log lines; it does not pick which
+                // ShowProgress call is ended.
                 await navigation.HideProgress(false, "ResetTimesheet");
 
                 if (exception != null)

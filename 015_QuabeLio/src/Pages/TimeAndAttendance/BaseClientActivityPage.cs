@@ -186,7 +186,7 @@ namespace QuabeLio.Pages.TimeAndAttendance
         }
 
         /// <summary>
-        /// Used for both the OrderedServices and the OrderedAndUnOrderedServices modes.
+        /// Used for both the Granted and the Grouped modes.
         /// </summary>
         protected View SetupOrderedServiceLayout()
         {

@@ -228,15 +228,14 @@ namespace QuabeLio.Viewmodels.Common
 		public bool ShowSyncDataSegment => this.IsLoggedIn;
 
 		/// <summary>
-		/// Hidden for the ResourceID-and-password login methods. A null CoreInfo compares unequal
-		/// to all three, so the entry then shows whenever the user is logged in.
+		/// Shown whenever the user is logged in, whatever the login method.
 		/// </summary>
 		public bool ShowLockAppSegment => this.IsLoggedIn;
 
 		public bool ShowChangePasswordSegment => this.IsLoggedIn;
 
 		/// <summary>
-		/// With a null CoreInfo the comparison with None is true, so on Android the entry shows
+		/// With a null CoreInfo the comparison with Unkown is true, so on Android the entry shows
 		/// even before CoreInfo is available.
 		/// </summary>
 		public bool ShowHelpAFriendSegment => this.isAndroidDevice && this.core.CoreInfo?.SystemLockProtocol != SystemLockProtocols.Unkown;
