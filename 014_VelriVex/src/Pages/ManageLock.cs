@@ -302,8 +302,7 @@ namespace VelriVex.Pages
 
                 if (!string.IsNullOrWhiteSpace(this.objectHolderId))
                 {
-                    // User-category locks get no client id here, unlike ChangeBattery, which sends
-                    // the holder id for Client, Visitor and User.
+                    // As in ChangeBattery, only a client lock sends the holder id as client id.
                     if (this.lockItem.Category == LockCategoryType.ClientLock || this.lockItem.Category == LockCategoryType.ClientLock)
                     {
                         clientId = this.objectHolderId;

@@ -380,7 +380,7 @@ namespace QuabeLio.Pages.PersonalAssistance
         async Task LoadTimesheet()
         {
             // A missing client is treated as an error rather than showing an empty header. Callers
-            // get an ObjectNotFound AssistedLivingException.
+            // get a MissingClient AssistedLivingException.
             Client client = await detailedTimesheet.GetClient(AbstractVelriVex.Core.AssistedLivingManager.Model, AbstractVelriVex.Core.AssistedLivingManager.Authorization, AbstractVelriVex.Core.Settings, false);
             if (client == null)
                 throw new AssistedLivingException(DalviDex.AssistedLiving.Exceptions.AssistedLivingErrorCode.MissingClient);

@@ -284,8 +284,7 @@ namespace QuabeLio.Viewmodels.Common
 		}
 
 		/// <summary>
-		/// Maps the app state onto the two flags. Locked counts as registered and logged in, so the
-		/// logged-in entries stay visible behind the lock screen. Any other state leaves both flags
+		/// Maps the app state onto the two flags. Any other state (Init) leaves both flags
 		/// unchanged and is only logged.
 		/// </summary>
 		void OnAppStateChanged(object? sender, AppState e)

@@ -1091,7 +1091,7 @@ namespace QuabeLio.Viewmodels.Locksmith
         }
 
         /// <summary>
-        /// Only locks with usage Lock get a status. Connected key safes list client names and
+        /// Only locks with usage Door get a status. Connected key safes list client names and
         /// connected locations list place names; other usages give an empty string, which hides the
         /// status.
         /// </summary>
