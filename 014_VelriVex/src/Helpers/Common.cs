@@ -976,8 +976,8 @@ namespace VelriVex.Helpers
             // started.
             if (response.FotaDidStart && !response.HasBeenCancelled)
             {
-                // Completed transfers are handled only for the NovoB3 protocol. A completed
-                // transfer on any other protocol matches no branch and does nothing.
+                // Completed transfers are handled only for the Tyra protocol. A completed
+                // transfer on any other protocol falls through to the last branch, which only logs.
                 if (response.FotaTransferCompleted && lockDevice.Protocol == LockProtocolType.Tyra)
                 {
                     // Applying firmware needs both the caller's consent (no skip flag) and the
@@ -1005,7 +1005,7 @@ namespace VelriVex.Helpers
                     {
                         Logger.Debug(DEBUG_TAG, $"Injecting post-lock-ctrl ({op}) B3FOTA subseq. transfer?");
 
-                        // The remaining transfer is started only after open or unlock, and it runs
+                        // The remaining transfer is started only after an unlock, and it runs
                         // as a background task that is not awaited.
                         if (op == LockControlRequestType.Unlock || op == LockControlRequestType.Unlock)
                         {
@@ -1033,7 +1033,7 @@ namespace VelriVex.Helpers
                 }
                 else
                 {
-                    // Reached when the transfer completed on a non-NovoB3 lock, or when the lock
+                    // Reached when the transfer completed on a non-Tyra lock, or when the lock
                     // reported the firmware as already applied.
                     Logger.Info(DEBUG_TAG, "Firmware already installed");
                 }

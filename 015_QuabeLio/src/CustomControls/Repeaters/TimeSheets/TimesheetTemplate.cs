@@ -55,7 +55,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
 			Icon = SharedControls.LoadIconAsImage("\ue900", SharedStyles.RoadConeOrange, imageSize);
 			Icon.Margin = new Thickness(16, 16, 16, 16);
 			Icon.SetBinding(Image.SourceProperty, "Status", BindingMode.Default, new TimesheetStateToIconConverter());
-            // The status icon is visible only when ContainsUnapprovedClientActivities is false, so
+            // The status icon is visible only when UnapprovedClientActivities is false, so
             // it is never shown together with the warning icon in the same cell.
             Icon.SetBinding(IsVisibleProperty, $"{nameof(Timesheet.UnapprovedClientActivities)}", BindingMode.Default, new NotValueConverter());
 			this.Children.Add(Icon, 0, 0);
