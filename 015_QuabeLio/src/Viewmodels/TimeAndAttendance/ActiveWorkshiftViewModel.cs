@@ -822,8 +822,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     return;
                 }
 
-                // Both flags being false is passed to HideProgress. Presumably that hides the
-                // spinner with a success indication only when nothing failed or went missing.
+                // HideProgress is asked to show success only when no workshift failed or went
+                // missing.
                 await navigation.HideProgress(!workshiftChangesResponse.WorkshiftsFailed && !workshiftChangesResponse.WorkshiftsMissing);
 
                 string message = string.Empty;
