@@ -408,7 +408,7 @@ namespace QuabeLio.Viewmodels.Locksmith
                 // The stored configuration object is mutated in place before the write is sent, so
                 // if the request fails the in-memory configuration already holds the edited
                 // values; a retry sends them again without reloading.
-                SelectedLockParametersConfiguration.LockSmithVersion = 200;
+                SelectedLockParametersConfiguration.LockSmithVersion = LockParametersConfiguration.LOCKSMITH;
                 // Knocking, sensitivity, count, eco mode and brake values are
                 // copied unconditionally, unlike the guarded options below; for unsupported
                 // options these carry the defaults the constructor left in place (false or 0), not
