@@ -35,7 +35,7 @@ namespace AndroidHost
         /// </summary>
         public static async Task Store(string dataDirectory, JObject seed, string deviceId, string backendUrl)
         {
-            JToken device = ((JArray)seed["Devices"]).FirstOrDefault(d => (string)d["Id"] == deviceId)
+            JToken device = seed["Devices"].FirstOrDefault(d => (string)d["Id"] == deviceId)
                 ?? throw new ArgumentException($"The backend's seed has no device {deviceId} (devices: {string.Join(", ", seed["Devices"].Select(d => (string)d["Id"]))})");
             JToken backend = seed["Settings"];
             BaseSQLiteStorage storage = new BaseSQLiteStorage(Path.Combine(dataDirectory, BaseSQLiteStorage.DATABASE_FILENAME));

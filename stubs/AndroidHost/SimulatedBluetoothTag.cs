@@ -14,7 +14,7 @@ namespace AndroidHost
     {
         public static SimulatedBluetoothDevice FromSeed(JObject seed, string tagId)
         {
-            JToken tag = ((JArray)seed["BluetoothTags"]).FirstOrDefault(t => (string)t["Id"] == tagId)
+            JToken tag = seed["BluetoothTags"].FirstOrDefault(t => (string)t["Id"] == tagId)
                 ?? throw new ArgumentException($"The backend's seed has no Bluetooth tag {tagId}");
             string address = ((string)tag["BluetoothAddress"]).Replace(":", string.Empty);
             return new SimulatedBluetoothDevice(string.Join(":", Enumerable.Range(0, address.Length / 2).Select(i => address.Substring(2 * i, 2))), (string)tag["SerialNumber"])

@@ -24,7 +24,7 @@ namespace AndroidHost
         /// <summary>The seed's entry for lock <paramref name="lockId"/>.</summary>
         public static JToken SeedLock(JObject seed, string lockId)
         {
-            return ((JArray)seed["Locks"]).FirstOrDefault(l => (string)l["Id"] == lockId)
+            return seed["Locks"].FirstOrDefault(l => (string)l["Id"] == lockId)
                 ?? throw new ArgumentException($"The backend's seed has no lock {lockId}");
         }
 
