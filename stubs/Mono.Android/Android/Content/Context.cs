@@ -33,7 +33,7 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
 
-        /// <summary>The bluetooth and notification managers; null for services the stand-in does not have.</summary>
+        /// <summary>The bluetooth, notification, activity and restrictions managers; null for services the stand-in does not have.</summary>
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
