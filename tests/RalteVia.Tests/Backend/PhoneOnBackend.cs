@@ -28,13 +28,10 @@ namespace RalteVia.Tests.Backend
     /// </summary>
     internal sealed class PhoneOnBackend : IDisposable
     {
-        private readonly TempFolder folder = new TempFolder();
-        private readonly string previousDataDirectory;
+        private readonly TempDataDirectory folder = new TempDataDirectory();
 
         private PhoneOnBackend()
         {
-            previousDataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
         }
 
         public CareBackendStandIn Backend { get; } = CareBackendStandIn.Shared;
@@ -152,7 +149,6 @@ namespace RalteVia.Tests.Backend
             {
                 Core.IsInSleep = true;
             }
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, previousDataDirectory);
             folder.Dispose();
         }
 

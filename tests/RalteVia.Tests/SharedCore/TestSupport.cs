@@ -36,6 +36,29 @@ namespace RalteVia.Tests.SharedCore
     }
 
     /// <summary>
+    /// A folder of its own that is the app's data folder (where Preferences, SecureStorage and
+    /// FileSystem keep their data) until it is disposed.
+    /// </summary>
+    internal sealed class TempDataDirectory : IDisposable
+    {
+        private readonly TempFolder folder = new TempFolder();
+        private readonly string previousDataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
+
+        public TempDataDirectory()
+        {
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
+        }
+
+        public string Path => folder.Path;
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, previousDataDirectory);
+            folder.Dispose();
+        }
+    }
+
+    /// <summary>
     /// A core for requests to run on: its own settings on a database file, registered or not.
     /// </summary>
     internal sealed class TestCore : ISharedCore

@@ -54,26 +54,17 @@ namespace RalteVia.Tests.SharedUI
         [Fact]
         public async Task PopToPageOfAPageNotInTheStackPopsNothing()
         {
-            using var folder = new TempFolder();
-            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
-            try
-            {
-                var app = new TestAppUI(new CoreWithAnalytics());
-                INavigationService navigation = app.NavigationService;
+            using var folder = new TempDataDirectory();
+            var app = new TestAppUI(new CoreWithAnalytics());
+            INavigationService navigation = app.NavigationService;
 
-                var second = new ContentPage { Title = "Second" };
-                await navigation.PushAsync(second);
+            var second = new ContentPage { Title = "Second" };
+            await navigation.PushAsync(second);
 
-                Task popping = Task.Run(() => navigation.PopToPage(new TestPage(navigation)));
-                Assert.Same(popping, await Task.WhenAny(popping, Task.Delay(TimeSpan.FromSeconds(30))));
-                await popping;
-                Assert.Same(second, navigation.CurrentPage);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
-            }
+            Task popping = Task.Run(() => navigation.PopToPage(new TestPage(navigation)));
+            Assert.Same(popping, await Task.WhenAny(popping, Task.Delay(TimeSpan.FromSeconds(30))));
+            await popping;
+            Assert.Same(second, navigation.CurrentPage);
         }
 
         private sealed class TestAppUI : SharedAppUI

@@ -45,22 +45,13 @@ namespace RalteVia.Tests.TimeAndAttendance
 
         public static async Task Run(Func<TimeAndAttendanceTestCore, RecordingBackend, Task> test)
         {
-            using var folder = new TempFolder();
+            using var folder = new TempDataDirectory();
             using var backend = new RecordingBackend();
-            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
-            try
-            {
-                var core = new TimeAndAttendanceTestCore();
-                await core.Register(backend.Url);
-                await core.TimeAndAttendance.Initialize();
-                await core.PersonalAssistanceManager.Initialize();
-                await test(core, backend);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
-            }
+            var core = new TimeAndAttendanceTestCore();
+            await core.Register(backend.Url);
+            await core.TimeAndAttendance.Initialize();
+            await core.PersonalAssistanceManager.Initialize();
+            await test(core, backend);
         }
 
         /// <summary>

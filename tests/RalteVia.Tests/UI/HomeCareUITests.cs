@@ -22,27 +22,18 @@ namespace RalteVia.Tests.UI
         [Fact]
         public void TheFirstPageIsTheSplashPage()
         {
-            using var folder = new TempFolder();
-            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
-            try
-            {
-                Forms.Init(new Android.App.Activity(), null);
-                var configuration = new ConfigurationManager<DalviDexConfiguration>(new AppConfiguration("{}"));
-                var core = new RenritoPhoneCoreApi("1.0.0.1", new DalviDexAnalytics("1.0.0.1"), configuration, true);
+            using var folder = new TempDataDirectory();
+            Forms.Init(new Android.App.Activity(), null);
+            var configuration = new ConfigurationManager<DalviDexConfiguration>(new AppConfiguration("{}"));
+            var core = new RenritoPhoneCoreApi("1.0.0.1", new DalviDexAnalytics("1.0.0.1"), configuration, true);
 
-                var ui = new HomeCareUI(core);
+            var ui = new HomeCareUI(core);
 
-                var flyout = Assert.IsAssignableFrom<FlyoutPage>(ui.MainPage);
-                var navigation = Assert.IsAssignableFrom<NavigationPage>(flyout.Detail);
-                // SplashPage is internal to QuabeLio, so it is named here by its full type name.
-                Assert.Equal("QuabeLio.Pages.Common.SplashPage", navigation.RootPage.GetType().FullName);
-                Assert.Same(navigation.RootPage, navigation.CurrentPage);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
-            }
+            var flyout = Assert.IsAssignableFrom<FlyoutPage>(ui.MainPage);
+            var navigation = Assert.IsAssignableFrom<NavigationPage>(flyout.Detail);
+            // SplashPage is internal to QuabeLio, so it is named here by its full type name.
+            Assert.Equal("QuabeLio.Pages.Common.SplashPage", navigation.RootPage.GetType().FullName);
+            Assert.Same(navigation.RootPage, navigation.CurrentPage);
         }
 
         /// <summary>The app configuration file the phone ships with.</summary>
