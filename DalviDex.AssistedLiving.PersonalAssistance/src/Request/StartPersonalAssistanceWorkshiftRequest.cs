@@ -27,6 +27,23 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
 
         protected override async Task<StartWorkshiftResponse> ProcessRequest()
         {
+            var getOrderedServicesRequest = new GetOrderedServicesByClientIdRequest()
+            {
+                Token = Core.Settings.GetCoreSetting<string>(SharedCore.Settings.SharedSettingTypes.CoreToken),
+                ClientId = ClientId
+            };
+
+            getOrderedServicesRequest.SetExecutingCore(Core);
+            var getServicesResponse = await getOrderedServicesRequest.Process();
+
+            // Find returns null when the client has no service with PersonalAssistance usage; the
+            // request then fails before any shift or activity is started.
+            Service personalCareService = getServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService);
+            if (personalCareService == null)
+            {
+                throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.MissingService);
+            }
+
             // The handler is attached before the shift and client activity are started, so a start
             // event raised while either request is still running sets the signal rather than being
             // missed.
@@ -52,24 +69,11 @@ namespace DalviDex.AssistedLiving.PersonalAssistance.Request
             Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivityStarted -= CurrentWorkspace_ActiveClientActivityStarted;
 
             // The activity may still be null here if the event never came within the wait, and the
-            // service lookup below needs its id.
+            // provided service below needs its id.
             if (Core.TimeAndAttendance.CurrentWorkspace.ActiveClientActivity == null)
             {
                 throw new TimeAndAttendanceException(TimeAndAttendanceErrorCode.NoClientActivityStarted);
             }
-
-            var getOrderedServicesRequest = new GetOrderedServicesByClientIdRequest()
-            {
-                Token = Core.Settings.GetCoreSetting<string>(SharedCore.Settings.SharedSettingTypes.CoreToken),
-                ClientId = ClientId
-            };
-
-            getOrderedServicesRequest.SetExecutingCore(Core);
-            var getServicesResponse = await getOrderedServicesRequest.Process();
-
-            // Find returns null when the client has no service with PersonalAssistance usage, and
-            // the next statement reads its ObjectId.
-            Service personalCareService = getServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService);
 
             var setProvidedServiceRequest = new SetProvidedServiceRequest
             {

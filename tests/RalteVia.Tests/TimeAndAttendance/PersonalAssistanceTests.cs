@@ -6,6 +6,7 @@ using DalviDex.AssistedLiving.PersonalAssistance.Model;
 using DalviDex.AssistedLiving.PersonalAssistance.Request;
 using DalviDex.AssistedLiving.PersonalAssistance.Response;
 using DalviDex.AssistedLiving.PersonalAssistance.ResourcePermissions;
+using DalviDex.AssistedLiving.TimeAndAttendance.Exceptions;
 using DalviDex.AssistedLiving.TimeAndAttendance.Model;
 using DalviDex.AssistedLiving.TimeAndAttendance.Response;
 using Newtonsoft.Json.Linq;
@@ -29,6 +30,13 @@ namespace RalteVia.Tests.TimeAndAttendance
                     new Service { ObjectId = "s-night", Name = "Night watch", Usage = ServiceUsage.AssistanceNightWatch },
                     new Service { ObjectId = "s-assist", Name = "Assistance", Usage = ServiceUsage.AssistanceService },
                 });
+                // With only the night watch ordered, the start is refused before any shift is started.
+                await model.UpdateOrderedServicesForClient("42", new ServiceCollection { await model.GetServiceById("s-night") });
+                var refused = await Assert.ThrowsAsync<TimeAndAttendanceException>(() =>
+                    core.ProcessRequest<StartPersonalAssistanceWorkshiftRequest, StartWorkshiftResponse>(new StartPersonalAssistanceWorkshiftRequest { ClientId = "42" }));
+                Assert.Equal(TimeAndAttendanceErrorCode.MissingService, refused.GetEnumErrorCode());
+                Assert.Null(core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift);
+
                 await model.UpdateOrderedServicesForClient("42", await model.GetAllServices());
 
                 await core.ProcessRequest<StartPersonalAssistanceWorkshiftRequest, StartWorkshiftResponse>(new StartPersonalAssistanceWorkshiftRequest { ClientId = "42" });
