@@ -265,6 +265,7 @@ namespace DalviDex.Bluetooth.Android
 
             if (DiscoveryType == BluetoothDiscoveryType.Classic || DiscoveryType == BluetoothDiscoveryType.BleAndClassic)
             {
+                BluetoothAdapter.CancelDiscovery();
                 classicDiscoveryReceiver.Unregister();
             }
 

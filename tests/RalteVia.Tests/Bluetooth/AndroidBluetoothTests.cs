@@ -70,6 +70,18 @@ namespace RalteVia.Tests.Bluetooth
     }
 
     [Fact]
+    public async Task StoppingAClassicDiscoveryStopsTheAdaptersDiscovery()
+    {
+      using var manager = new AndroidBluetoothManager();
+      await manager.Init();
+      await manager.DiscoverBluetoothDevicesAsync(BluetoothDiscoveryType.Classic);
+      Assert.True(BluetoothAdapter.DefaultAdapter.IsDiscovering);
+
+      await manager.StopDiscoverBluetoothDevices();
+      Assert.False(BluetoothAdapter.DefaultAdapter.IsDiscovering);
+    }
+
+    [Fact]
     public async Task PacketsOfAResponseReachTheListenerInTheOrderTheLockSentThem()
     {
       var lockDevice = RegisterTyraLock("C0:FF:EE:00:10:02", "TY0100002");
