@@ -300,17 +300,13 @@ namespace RalteVia
             Logger.Error(DEBUG_TAG, $"TaskScheduler_UnobservedTaskException: {e.Exception.Message}", e.Exception);
             NLog.LogManager.Flush();
             // Cancelled tasks and failures mentioning MobileAuthenticatedStream are marked
-            // observed and logging stays open; any other unobserved exception also shuts NLog
-            // down.
+            // observed. Logging stays open either way, because the process keeps running after
+            // an unobserved exception.
             if (e.Exception.GetBaseException() is TaskCanceledException ||
                 e.Exception.GetBaseException() is OperationCanceledException ||
                 e.Exception.ToString().Contains("MobileAuthenticatedStream"))
             {
                 e.SetObserved();
-            }
-            else
-            {
-                NLog.LogManager.Shutdown();
             }
         }
 
