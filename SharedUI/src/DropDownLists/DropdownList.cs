@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using SharedResources.Styles;
 using SharedUI.Interfaces;
@@ -25,6 +26,7 @@ namespace SharedUI.DropDownLists
 
         private bool isExpanded;
         private readonly StackLayout expandableView;
+        private readonly AbstractDropDownTemplate header;
 
         public DropdownList(AbstractDropDownTemplate header, View expandedView, bool useIndentation = true)
         {
@@ -48,6 +50,7 @@ namespace SharedUI.DropDownLists
             expandableView.Children.Add(expandedView);
             expandableView.IsVisible = false;
 
+            this.header = header;
             header.OnClick += HeaderView_OnClick;
             // The header is measured once, unconstrained, and its natural height becomes its
             // minimum, so later layout cannot squeeze it shorter.
@@ -99,7 +102,11 @@ namespace SharedUI.DropDownLists
 
         public void TapObject()
         {
-            HeaderView_OnClick(this, EventArgs.Empty);
+            // Taps the header, so its toggle state and status icons change with the content.
+            foreach (TapGestureRecognizer recognizer in header.GestureRecognizers.OfType<TapGestureRecognizer>())
+            {
+                recognizer.SendTapped(header);
+            }
         }
 
         /// <summary>
