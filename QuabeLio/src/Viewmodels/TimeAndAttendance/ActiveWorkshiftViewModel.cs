@@ -238,7 +238,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// </summary>
         private async Task ActivityTapped(object parameter)
         {
-            // A non-ActivityItem parameter falls through after IsBusy is set and never clears it.
+            // A non-ActivityItem parameter falls through to the reset at the end.
             if (IsBusy)
                 return;
 
@@ -412,6 +412,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     IsBusy = false;
                 }
             }
+
+            IsBusy = false;
         }
         private async Task StartAndEndResourceActivity()
         {
