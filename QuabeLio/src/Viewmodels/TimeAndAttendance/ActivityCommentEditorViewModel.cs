@@ -181,12 +181,21 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 return;
             }
 
-            // No try/catch here: if the request throws, the page stays open, no event is tracked,
-            // and DeleteEditor never reaches the line that clears IsBusy.
-            await core.ProcessRequest(new DeleteActivityCommentsRequest(Note)
+            // If the request throws, the error is shown, the page stays open and no event is
+            // tracked; DeleteEditor then clears IsBusy.
+            try
             {
-                Token = coreToken
-            });
+                await core.ProcessRequest(new DeleteActivityCommentsRequest(Note)
+                {
+                    Token = coreToken
+                });
+            }
+            catch (Exception e)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception during deleting note: {e}", e);
+                await navigation.ShowErrorAlert(e);
+                return;
+            }
 
             if (navigation.NavigationStack.LastOrDefault(page => page is ActivityCommentEditorPage) is ActivityCommentEditorPage page)
             {
