@@ -239,9 +239,10 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             catch (Exception e)
             {
                 Logger.Error(nameof(ActiveWorkshiftPage), $"Exception during saving note: {e}", e);
-                // After the error alert, execution falls through, so the editor closes whether or
-                // not the save succeeded.
+                // After the error alert the editor stays open, so the user can retry.
                 await navigation.ShowErrorAlert(e);
+                IsBusy = false;
+                return;
             }
 
             if (navigation.NavigationStack.LastOrDefault(page => page is ActivityCommentEditorPage) is ActivityCommentEditorPage editorPage)
