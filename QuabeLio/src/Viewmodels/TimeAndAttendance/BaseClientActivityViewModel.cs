@@ -528,7 +528,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         /// <summary>
         /// async void event handler: the busy flag drops a second toggle while the first request is
         /// pending. The value sent is the already-bound IsDoubleManned, not the event argument. If
-        /// the request throws, IsBusy stays true.
+        /// the request throws, the error is shown and IsBusy is reset.
         /// </summary>
         public async void OnDoubleManningToggle(object sender, ToggledEventArgs e)
         {
@@ -546,7 +546,15 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 Token = coreToken,
             };
 
-            await core.ProcessRequest<SetDoubleMannedRequest, SetDoubleMannedResponse>(request);
+            try
+            {
+                await core.ProcessRequest<SetDoubleMannedRequest, SetDoubleMannedResponse>(request);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when setting double manning: {ex.Message}", ex);
+                await navigation.ShowErrorAlert(ex);
+            }
 
             IsBusy = false;
         }
