@@ -515,63 +515,68 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             // another's snapshot.
             await this.refreshMutex.WaitAsync();
 
-            // Works on copies so the bound collections change only once, when they are replaced
-            // below.
-            List<WorkshiftItem> todaysWorkshifts = this.TodaysWorkshifts.ToList();
-            List<WorkshiftItem> futureWorkshifts = this.FutureWorkshifts.ToList();
-
-            // The id is removed from both lists, so a shift whose date moved between today and
-            // later is not listed twice.
-            if (todaysWorkshifts.Exists(workshiftItem => workshiftItem.Item.ObjectId == workshiftId)) {
-                WorkshiftItem item = todaysWorkshifts.Find(workshiftItem => workshiftItem.Item.ObjectId == workshiftId);
-                todaysWorkshifts.Remove(item);
-            }
-
-            if (futureWorkshifts.Exists(workshiftItem => workshiftItem.Item.ObjectId == workshiftId))
+            try
             {
-                WorkshiftItem item = futureWorkshifts.Find(workshiftItem => workshiftItem.Item.ObjectId == workshiftId);
-                futureWorkshifts.Remove(item);
-            }
+                // Works on copies so the bound collections change only once, when they are replaced
+                // below.
+                List<WorkshiftItem> todaysWorkshifts = this.TodaysWorkshifts.ToList();
+                List<WorkshiftItem> futureWorkshifts = this.FutureWorkshifts.ToList();
 
-            // Null means removal only. Otherwise the fresh item is placed by calendar date, and
-            // shifts dated before today are dropped.
-            if(workshift != null)
-            {
-                if (workshift.StartTime.Date >= TimeManager.GetTimeUTC().Date)
+                // The id is removed from both lists, so a shift whose date moved between today and
+                // later is not listed twice.
+                if (todaysWorkshifts.Exists(workshiftItem => workshiftItem.Item.ObjectId == workshiftId)) {
+                    WorkshiftItem item = todaysWorkshifts.Find(workshiftItem => workshiftItem.Item.ObjectId == workshiftId);
+                    todaysWorkshifts.Remove(item);
+                }
+
+                if (futureWorkshifts.Exists(workshiftItem => workshiftItem.Item.ObjectId == workshiftId))
                 {
-                    if (workshift.StartTime.Date == TimeManager.GetTimeUTC().Date)
+                    WorkshiftItem item = futureWorkshifts.Find(workshiftItem => workshiftItem.Item.ObjectId == workshiftId);
+                    futureWorkshifts.Remove(item);
+                }
+
+                // Null means removal only. Otherwise the fresh item is placed by calendar date, and
+                // shifts dated before today are dropped.
+                if(workshift != null)
+                {
+                    if (workshift.StartTime.Date >= TimeManager.GetTimeUTC().Date)
                     {
-                        todaysWorkshifts.Add(await WorkshiftItem.CreateWorkshiftItem(workshift, this.core.TimeAndAttendance.Model));
-                    }
-                    else
-                    {
-                        futureWorkshifts.Add(await WorkshiftItem.CreateWorkshiftItem(workshift, this.core.TimeAndAttendance.Model));
+                        if (workshift.StartTime.Date == TimeManager.GetTimeUTC().Date)
+                        {
+                            todaysWorkshifts.Add(await WorkshiftItem.CreateWorkshiftItem(workshift, this.core.TimeAndAttendance.Model));
+                        }
+                        else
+                        {
+                            futureWorkshifts.Add(await WorkshiftItem.CreateWorkshiftItem(workshift, this.core.TimeAndAttendance.Model));
+                        }
                     }
                 }
+
+                // Same ordering as in Init.
+                todaysWorkshifts = todaysWorkshifts.OrderBy(item => item.Time).ToList();
+                futureWorkshifts = futureWorkshifts.OrderBy(item => item.StartDate).ThenBy(item => item.Time).ToList();
+
+                this.TodaysWorkshifts.Clear();
+                this.FutureWorkshifts.Clear();
+
+                this.TodaysWorkshifts.AddRange(todaysWorkshifts);
+                this.FutureWorkshifts.AddRange(futureWorkshifts);
+
+                // The empty-state values matter only when neither list has entries.
+                if(!this.ShowTodaysWorkshifts && !this.ShowFutureWorkshifts)
+                {
+                    await this.UpdateNoWorkshiftValues();
+                }
+
+                // These properties are computed from the lists and raise no change on their own, so
+                // the view is told explicitly.
+                this.OnPropertyChanged(nameof(this.ShowTodaysWorkshifts));
+                this.OnPropertyChanged(nameof(this.ShowFutureWorkshifts));
             }
-
-            // Same ordering as in Init.
-            todaysWorkshifts = todaysWorkshifts.OrderBy(item => item.Time).ToList();
-            futureWorkshifts = futureWorkshifts.OrderBy(item => item.StartDate).ThenBy(item => item.Time).ToList();
-
-            this.TodaysWorkshifts.Clear();
-            this.FutureWorkshifts.Clear();
-
-            this.TodaysWorkshifts.AddRange(todaysWorkshifts);
-            this.FutureWorkshifts.AddRange(futureWorkshifts);
-
-            // The empty-state values matter only when neither list has entries.
-            if(!this.ShowTodaysWorkshifts && !this.ShowFutureWorkshifts)
+            finally
             {
-                await this.UpdateNoWorkshiftValues();
+                this.refreshMutex.Release();
             }
-
-            // These properties are computed from the lists and raise no change on their own, so
-            // the view is told explicitly.
-            this.OnPropertyChanged(nameof(this.ShowTodaysWorkshifts));
-            this.OnPropertyChanged(nameof(this.ShowFutureWorkshifts));
-
-            this.refreshMutex.Release();
         }
 
         /// <summary>
