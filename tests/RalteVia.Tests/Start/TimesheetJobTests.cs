@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
+using DalviDex.AssistedLiving.PersonalAssistance.Model;
+using QuabeLio.CustomControls.Repeaters.TimeSheets;
+using SharedUI.Controls.Repeaters.RepeaterView;
+using Xamarin.Forms;
 using Xunit;
 
 namespace RalteVia.Tests.Start
@@ -114,5 +119,25 @@ namespace RalteVia.Tests.Start
             }
         }
 
+        /// <summary>
+        /// A timesheet row's day and time type pickers tell the repeater the old and the new value:
+        /// day 3 picked as the fifth day (index 4) is 3 to 5, Active picked as Waiting is 0 to 1.
+        /// </summary>
+        [Fact]
+        public void ARowsPickedDayAndTimeTypeAreReportedWithTheirOldAndNewValues()
+        {
+            Forms.Init(new Android.App.Activity(), null);
+            Type repeaterType = typeof(AssistanceTimeViewCell).Assembly.GetType("QuabeLio.CustomControls.Repeaters.TimeSheets.AssistanceTimesRepeater");
+            RepeaterView<AssistanceTime> repeater = (RepeaterView<AssistanceTime>)Activator.CreateInstance(repeaterType, new object[] { true });
+            List<(string, double, double)> changes = new List<(string, double, double)>();
+            repeaterType.GetEvent("DayChanged").AddEventHandler(repeater, new EventHandler<ValueChangedEventArgs>((sender, e) => changes.Add(("Day", e.OldValue, e.NewValue))));
+            repeaterType.GetEvent("TimeTypeChanged").AddEventHandler(repeater, new EventHandler<ValueChangedEventArgs>((sender, e) => changes.Add(("Type", e.OldValue, e.NewValue))));
+            repeater.ItemsSource = new[] { new AssistanceTime { Day = 3, Type = AssistanceTimeType.Active } };
+
+            Picker[] pickers = ((Grid)repeater.Children[0]).Children.OfType<Picker>().ToArray();
+            pickers[0].SelectedIndex = 4;
+            pickers[1].SelectedIndex = 1;
+            Assert.Equal(new[] { ("Day", 3d, 5d), ("Type", 0d, 1d) }, changes);
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
             AssistanceTimeTemplate template = new AssistanceTimeTemplate();
             // The converter maps the bound Day to a picker index; the handler below writes back
             // SelectedIndex + 1, so index 0 corresponds to Day 1.
-            template.Day.SetBinding(Picker.SelectedIndexProperty, "Day", BindingMode.Default, new AssistanceTimeDayConverter(), null);
+            template.Day.SetBinding(Picker.SelectedIndexProperty, "Day", BindingMode.OneWay, new AssistanceTimeDayConverter(), null);
             template.Day.SetAutomationBinding("DayPickerTestAutomationId");
             template.TimeType.SetBinding(Picker.SelectedIndexProperty, "Type");
             template.TimeType.SetAutomationBinding("TimeTypeAssistanceTimeTestAutomationId");
@@ -76,10 +76,10 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
 
                 if(newAssistantTImeData != null)
                 {
-                    // Picker indexes are zero-based, so index 2 stores Day 3; the repeater still
-                    // receives the raw index.
+                    // Picker indexes are zero-based, so index 2 stores Day 3; the repeater is told
+                    // before the item changes, so it gets the old day and the new one.
+                    repeater.OnDayChanged(template, newAssistantTImeData, picker.SelectedIndex + 1);
                     newAssistantTImeData.Day = picker.SelectedIndex + 1;
-                    repeater.OnDayChanged(template, newAssistantTImeData, picker.SelectedIndex);
 
                     return;
                 }
@@ -100,8 +100,8 @@ namespace QuabeLio.CustomControls.Repeaters.TimeSheets
                 {
                     // The picker index is cast directly to AssistanceTimeType, so the picker's
                     // item order must match the enum's values.
-                    newAssistantTImeData.Type = (AssistanceTimeType)picker.SelectedIndex;
                     repeater.OnTimeTypeChanged(template, newAssistantTImeData, picker.SelectedIndex);
+                    newAssistantTImeData.Type = (AssistanceTimeType)picker.SelectedIndex;
 
                     return;
                 }
