@@ -475,9 +475,24 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
                     Token = coreToken,
                     BreakId = workingBreak.ObjectId
                 };
-                await core.ProcessRequest<RemoveBreakByIdRequest, RemoveBreakResponse>(req);
-                await navigation.HideProgress();
-                IsBusy = false;
+                Exception exception = null;
+                try
+                {
+                    await core.ProcessRequest<RemoveBreakByIdRequest, RemoveBreakResponse>(req);
+                }
+                catch (Exception e)
+                {
+                    exception = e;
+                }
+                finally
+                {
+                    await navigation.HideProgress();
+                    if (exception != null)
+                    {
+                        await navigation.ShowErrorAlert(exception);
+                    }
+                    IsBusy = false;
+                }
             }
         }
 
