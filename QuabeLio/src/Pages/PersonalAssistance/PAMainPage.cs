@@ -412,23 +412,23 @@ namespace QuabeLio.Pages.PersonalAssistance
 
             await navigation.ShowProgress();
 
-            // Check that no workshift is running in database
-            if (AbstractVelriVex.Core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift == null)
-            {
-                var workshiftRequest = new StartPersonalAssistanceWorkshiftRequest
-                {
-                    Token = await SharedAppUI.AppToken(),
-                    ClientId = selectedClient.ObjectId
-                };
-                await AbstractVelriVex.Core.ProcessRequest<StartPersonalAssistanceWorkshiftRequest, StartWorkshiftResponse>(workshiftRequest);
-            }
-
-            // Unsubscribe before leaving for the main view, so a cache sync that finishes later
-            // does not reload the lists or show progress over a page the user has left.
-            AbstractVelriVex.Core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted -= Cache_OnCacheSynchronizeCompleted;
-
             try
             {
+                // Check that no workshift is running in database
+                if (AbstractVelriVex.Core.TimeAndAttendance.CurrentWorkspace.ActiveWorkshift == null)
+                {
+                    var workshiftRequest = new StartPersonalAssistanceWorkshiftRequest
+                    {
+                        Token = await SharedAppUI.AppToken(),
+                        ClientId = selectedClient.ObjectId
+                    };
+                    await AbstractVelriVex.Core.ProcessRequest<StartPersonalAssistanceWorkshiftRequest, StartWorkshiftResponse>(workshiftRequest);
+                }
+
+                // Unsubscribe before leaving for the main view, so a cache sync that finishes later
+                // does not reload the lists or show progress over a page the user has left.
+                AbstractVelriVex.Core.AssistedLivingManager.Cache.OnCacheSynchronizeCompleted -= Cache_OnCacheSynchronizeCompleted;
+
                 await RenritoViews.PushMainView(navigation);
             }
             catch (Exception ex)
