@@ -253,8 +253,8 @@ namespace QuabeLio.Pages.PersonalAssistance
         }
 
         /// <summary>
-        /// Returns false only when the API rejects the new interval. Every other path returns true,
-        /// including unchanged times and errors that have been caught and shown.
+        /// Returns false when the API rejects the new interval or the update fails; a failed update
+        /// is shown and the periods are put back as they were. Unchanged times return true.
         /// </summary>
         private async Task<bool> OnUpdatedValue(TimeInterval newValue, TimeInterval oldValue)
         {
@@ -263,6 +263,7 @@ namespace QuabeLio.Pages.PersonalAssistance
                 // This is set before validation, so CancelPage asks for confirmation even when the
                 // edit was rejected.
                 IsModified = true;
+                List<VisitItem> itemsBeforeEdit = this.clientActivitiesItems.Select(item => VisitItem.CreateBreakViewItem(item.Item)).ToList();
                 try
                 {
                     //Check with API
@@ -330,7 +331,10 @@ namespace QuabeLio.Pages.PersonalAssistance
                 catch (Exception ex)
                 {
                     Logger.Error(DEBUG_TAG, $"Exception while updating edited time for Activity. Exception: {ex}", ex);
+                    this.clientActivitiesItems = itemsBeforeEdit;
+                    this.clientActivityRepeater.ItemsSource = this.clientActivitiesItems;
                     await navigation.ShowAlert(ex.Message);
+                    return false;
                 }
             }
             return true;
