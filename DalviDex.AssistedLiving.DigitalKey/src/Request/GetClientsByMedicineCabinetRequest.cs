@@ -15,6 +15,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
             var clients = await Core.DigitalKeyManager.Model.GetClientsForMedicineCabinet(MedicineCabinetId);
 
             // 2
+            await RemoveUnauthorizedClients(clients);
             ApplyClientFilter(clients);
             clients.Sort((b1, b2) => string.Compare(b1.Fullname, b2.Fullname, StringComparison.CurrentCulture));
 
