@@ -314,11 +314,11 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                         await Task.Delay(SecondInitialTransferDelay);
                     }
                     
-                    // With NoFallback this is 2500 seconds. Otherwise it is the
-                    // B3fotaSubsequentTransferSeconds setting, read directly.
+                    // With NoFallback this is SubsequentTransferSeconds, 2500 seconds. Otherwise it is
+                    // the same long 2500 seconds, not the shorter B3fotaSubsequentTransferSeconds setting.
                     var initialTransferTime = NoFallback
                         ? (SubsequentTransferSeconds)
-                        : Core.Settings.GetCoreSetting<int>(DigitalKeySettingTypes.B3fotaSubsequentTransferSeconds);
+                        : 2500;
                     Logger.Info(DEBUG_TAG, $"Running the initial TX session for {initialTransferTime} seconds");
                     fotaSession.ExtendedExecutionSeconds = initialTransferTime;
                     break;

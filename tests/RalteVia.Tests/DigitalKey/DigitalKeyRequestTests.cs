@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Model;
 using DalviDex.AssistedLiving.DigitalKey.Request;
 using DalviDex.AssistedLiving.DigitalKey.ResourcePermissions;
+using DalviDex.AssistedLiving.DigitalKey.Sessions;
 using DalviDex.AssistedLiving.DigitalKey.Settings;
 using DalviDex.AssistedLiving.Model;
 using DalviDex.AssistedLiving.Request;
@@ -51,6 +52,18 @@ namespace RalteVia.Tests.DigitalKey
             GetClientsResponse response = await core.ProcessRequest<GetClientsByMedicineCabinetRequest, GetClientsResponse>(new GetClientsByMedicineCabinetRequest { MedicineCabinetId = "mc" });
 
             Assert.Equal(new[] { "21" }, response.Clients.Select(client => client.ObjectId));
+        });
+
+        [Fact]
+        public Task TheInitialFirmwareTransferSessionRunsLongerThanTheSubsequentOnes() => DigitalKeyTestCore.Run(async (core, digitalKey) =>
+        {
+            var request = new LockFotaTransferRequest("301");
+            request.SetExecutingCore(core);
+
+            var session = (IFotaLockSession)await request.CreateLockSession(new GunhildLink(), new Lock { ObjectId = "301", Protocol = LockProtocolType.Tyra });
+
+            Assert.Equal(2500, session.ExtendedExecutionSeconds);
+            Assert.True(session.ExtendedExecutionSeconds > core.Settings.GetCoreSetting<int>(DigitalKeySettingTypes.B3fotaSubsequentTransferSeconds));
         });
     }
 }
