@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Helpers;
 using DalviDex.AssistedLiving.DigitalKey.Model;
+using DalviDex.AssistedLiving.DigitalKey.Server.Model;
 using DalviDex.AssistedLiving.DigitalKey.Settings;
 using DalviDex.AssistedLiving.DigitalKey.Workspace;
 using DalviDex.AssistedLiving.Settings;
@@ -76,6 +77,23 @@ namespace RalteVia.Tests.DigitalKey
             lockObject.BatteryPowered = false;
             Assert.Equal(TimeSpan.MaxValue, await lockObject.TimeLeftUntilBlockedLockOperation(core.Settings, digitalKey.Model));
         });
+
+        [Fact]
+        public void AScheduleKeepsItsWindowsWhenMappedFromAndToTheServersForm()
+        {
+            var json = new JsonLockAccessSchedule { Id = "61", OrganizationId = 1 };
+            json.Items.Add(new JsonLockAccessScheduleItem { StartTime = TimeSpan.FromHours(8), EndTime = TimeSpan.FromHours(16) });
+
+            var schedule = new LockAccessSchedule();
+            schedule.Items.Add(Window(TimeSpan.FromHours(1), TimeSpan.FromHours(2)));
+            Assert.True(json.MapToModel(schedule));
+            LockAccessScheduleItem window = Assert.Single(schedule.Items);
+            Assert.Equal(("61", TimeSpan.FromHours(8), TimeSpan.FromHours(16)), (window.ScheduleId, window.StartTime, window.EndTime));
+
+            var outgoing = new JsonLockAccessSchedule();
+            Assert.True(outgoing.MapFromModel(schedule));
+            Assert.Equal(TimeSpan.FromHours(16), Assert.Single(outgoing.Items).EndTime);
+        }
 
         private static LockAccessScheduleItem Window(TimeSpan start, TimeSpan end) => new LockAccessScheduleItem
         {

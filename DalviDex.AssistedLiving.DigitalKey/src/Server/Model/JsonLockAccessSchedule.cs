@@ -40,9 +40,14 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server.Model
                 // An empty or null id becomes null; any other text must parse as an Int32 or
                 // Convert throws, so "12" gives 12.
                 OrganizationId = string.IsNullOrEmpty(item.OrganizationId) ? (int?)null : Convert.ToInt32(item.OrganizationId);
-                // Schedule items are not copied in either direction; each mapping replaces the
-                // list with an empty one.
+                // The list is rebuilt from the model's items.
                 Items = new List<JsonLockAccessScheduleItem>();
+                foreach (LockAccessScheduleItem scheduleItem in item.Items)
+                {
+                    var jsonItem = new JsonLockAccessScheduleItem();
+                    jsonItem.MapFromModel(scheduleItem);
+                    Items.Add(jsonItem);
+                }
 
                 return true;
             }
@@ -66,6 +71,12 @@ namespace DalviDex.AssistedLiving.DigitalKey.Server.Model
                 // null.
                 item.OrganizationId = OrganizationId.HasValue ? OrganizationId.ToString() : string.Empty;
                 item.Items = new LockAccessScheduleItemCollection();
+                foreach (JsonLockAccessScheduleItem jsonItem in Items)
+                {
+                    var scheduleItem = new LockAccessScheduleItem { ScheduleId = item.ObjectId };
+                    jsonItem.MapToModel(scheduleItem);
+                    item.Items.Add(scheduleItem);
+                }
 
                 return true;
             }
