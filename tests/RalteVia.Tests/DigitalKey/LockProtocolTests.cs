@@ -1,8 +1,12 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Gunhild;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Harald;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Communicators.Tyra;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Exceptions;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Response;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.Settings;
 using RalteVia.Tests.SharedCore;
@@ -175,5 +179,45 @@ namespace RalteVia.Tests.DigitalKey
             Assert.True(finished.Success);
             Assert.False(finished.BadBattery);
         }
+
+        [Fact]
+        public async Task SmpRequestToALockThatCannotBeFoundFailsAsDisconnected()
+        {
+            var transport = new DfuSessionTransport(new SmpLockBluetooth { Unreachable = true }, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
+
+            Task send = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
+
+            Assert.Same(send, await Task.WhenAny(send, Task.Delay(TimeSpan.FromSeconds(20))));
+            await Assert.ThrowsAsync<McuMgrDisconnectedException>(() => send);
+        }
+
+        [Fact]
+        public async Task SmpRequestAfterOneThatTimedOutGetsItsOwnResponseNotTheLateOne()
+        {
+            var bluetooth = new SmpLockBluetooth();
+            var transport = new DfuSessionTransport(bluetooth, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
+
+            Task first = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
+            await bluetooth.Smp.Lock.NextWrite();
+            await Assert.ThrowsAsync<McuMgrException>(() => first);
+
+            // The first request's response (rc 1) arrives after it has timed out.
+            var delivered = new SemaphoreSlim(0);
+            bluetooth.Smp.CharacteristicDataRead += (sender, e) => delivered.Release();
+            bluetooth.Smp.OnDataAvailable(SmpResponse(1));
+            await delivered.WaitAsync();
+
+            Task<McuMgrResponse> second = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
+            await bluetooth.Smp.Lock.NextWrite();
+            bluetooth.Smp.OnDataAvailable(SmpResponse(0));
+            Assert.Equal(0, (await second).Rc);
+        }
+
+        private static readonly byte[] SmpRequest = { 0, 0, 0, 0, 0, 1, 0, 0 };
+
+        /// <summary>
+        /// An SMP response: the 8-byte head (read response, length 5) and the CBOR map {"rc": rc}.
+        /// </summary>
+        private static byte[] SmpResponse(byte rc) => new byte[] { 1, 0, 0, 5, 0, 1, 0, 0, 0xA1, 0x62, (byte)'r', (byte)'c', rc };
     }
 }

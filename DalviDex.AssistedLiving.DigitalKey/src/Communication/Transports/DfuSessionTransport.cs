@@ -75,8 +75,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 			}
 
 			var response = McuMgrResponse.BuildResponse<T>(GetScheme(), dataBuffer, responseType);
-			// The buffer is cleared only after a response has been built; a timed-out request
-			// leaves its partial data behind.
+			// The buffer is cleared after a response has been built; what a timed-out request
+			// left behind is cleared by the next write.
 			dataBuffer = Array.Empty<byte>();
 
 			if (response is T retResponse)
@@ -178,6 +178,8 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 			}
 
 			Logger.Info(DEBUG_TAG, $"Staring Write reseting receive buffer, existing data: {dataBuffer?.Length == 0}");
+			dataBuffer = Array.Empty<byte>();
+			waitForResponse.Reset();
 			SmpCharacteristic.Write(data, CharacteristicWriteType.WithoutResponse);
 			return Task.FromResult(true);
 		}
@@ -240,7 +242,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 				}
 
 				connectionFailed.Set();
-			});
+			}).Unwrap().ContinueWith(_ => connectionFailed.Set(), TaskContinuationOptions.NotOnRanToCompletion);
 
 			var events = new WaitHandle[] { connectionSuccessfull, connectionFailed };
 			if (WaitHandle.WaitAny(events) == 0)
