@@ -42,7 +42,7 @@ namespace RalteVia.Tests.Start
 
                 Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.ActiveClientActivityEndActivityButton"));
                 host.Send("tap com.renrito.Id.WithNFCOption");
-                string ended = host.Send("nfc " + ElsasTag);
+                string ended = host.Send("nfc " + ElsasTag, "[com.renrito.Id.EndedClientActivityItem_Elsa-Ek_7101]");
                 Assert.Contains("(ActiveWorkshiftPage)", ended);
                 Assert.Contains("[com.renrito.Id.EndedClientActivityItem_Elsa-Ek_7101]", ended);
 
