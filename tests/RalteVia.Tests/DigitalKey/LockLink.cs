@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.Bluetooth;
-using DalviDex.Bluetooth.Interfaces;
 using DalviDex.Bluetooth.Transport;
 using SharedCore.Helpers;
 
@@ -123,58 +121,20 @@ namespace RalteVia.Tests.DigitalKey
     }
 
     /// <summary>
-    /// A phone's Bluetooth that finds a Gunhild lock with its SMP service (what the app writes to
-    /// the SMP characteristic is queued for the test), or, when Unreachable, fails to find it.
+    /// A Gunhild lock's SMP service, for FakeBluetoothManager's devices to offer.
     /// </summary>
-    internal sealed class SmpLockBluetooth : AbstractBluetoothManager
+    internal sealed class SmpService : AbstractService
     {
-        public bool Unreachable { get; set; }
-
-        public SmpCharacteristic Smp { get; } = new SmpCharacteristic();
-
-        public override bool IsBluetoothClassicSupported => false;
-        public override bool IsBluetoothLESupported => true;
-        public override bool IsBluetoothEnabled => true;
-        public override Task<bool> EnableClassicBluetoothDiscoverableMode(int nbrOfSeconds) => Task.FromResult(false);
-        protected override Task StopDiscoverNativeBluetoothDevices() => Task.CompletedTask;
-        protected override Task DiscoverNativeBluetoothDevicesAsync(IList<Guid> filterForServices) => Task.CompletedTask;
-
-        protected override Task<IBluetoothDevice> CreateNativeBluetoothDevice(string name, string bluetoothAddress, string identifier, CancellationToken cancellationToken) =>
-            Unreachable ? throw new TimeoutException("the lock was not found") : Task.FromResult<IBluetoothDevice>(new Device(this, name));
-
-        private sealed class Device : AbstractBluetoothDevice<SmpLockBluetooth>
+        public SmpService(SmpCharacteristic smp)
         {
-            public Device(SmpLockBluetooth manager, string name) : base(manager, name)
-            {
-                services.Add(new Service(manager.Smp));
-            }
-
-            public override Task<IReadOnlyCollection<IService>> DiscoverServices(Guid uuid) => Task.FromResult<IReadOnlyCollection<IService>>(services);
-            public override Task RequestMTU(int mtu) => Task.CompletedTask;
-
-            protected override Task<ConnectionState> ConnectNative()
-            {
-                UpdateConnectionState(ConnectionState.Connected);
-                return Task.FromResult(ConnectionState.Connected);
-            }
-
-            protected override Task DisconnectNative()
-            {
-                UpdateConnectionState(ConnectionState.Disconnected);
-                return Task.CompletedTask;
-            }
-        }
-
-        private sealed class Service : AbstractService
-        {
-            public Service(SmpCharacteristic smp)
-            {
-                Uuid = new Guid("8d53dc1d-1db7-4cd3-868b-8a527460aa84");
-                characteristics.Add(smp);
-            }
+            Uuid = new Guid("8d53dc1d-1db7-4cd3-868b-8a527460aa84");
+            characteristics.Add(smp);
         }
     }
 
+    /// <summary>
+    /// The SMP characteristic: what the app writes to it is queued for the test.
+    /// </summary>
     internal sealed class SmpCharacteristic : AbstractCharacteristic
     {
         public SmpCharacteristic()

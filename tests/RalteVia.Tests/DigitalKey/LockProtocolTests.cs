@@ -9,6 +9,7 @@ using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Response;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.AssistedLiving.DigitalKey.Exceptions;
 using DalviDex.AssistedLiving.Settings;
+using RalteVia.Tests.Bluetooth;
 using RalteVia.Tests.SharedCore;
 using SharedCore.Helpers;
 using Xunit;
@@ -183,7 +184,7 @@ namespace RalteVia.Tests.DigitalKey
         [Fact]
         public async Task SmpRequestToALockThatCannotBeFoundFailsAsDisconnected()
         {
-            var transport = new DfuSessionTransport(new SmpLockBluetooth { Unreachable = true }, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
+            var transport = new DfuSessionTransport(new FakeBluetoothManager { Unreachable = true }, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
 
             Task send = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
 
@@ -194,22 +195,24 @@ namespace RalteVia.Tests.DigitalKey
         [Fact]
         public async Task SmpRequestAfterOneThatTimedOutGetsItsOwnResponseNotTheLateOne()
         {
-            var bluetooth = new SmpLockBluetooth();
+            var smp = new SmpCharacteristic();
+            var bluetooth = new FakeBluetoothManager();
+            bluetooth.DeviceServices.Add(new SmpService(smp));
             var transport = new DfuSessionTransport(bluetooth, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
 
             Task first = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
-            await bluetooth.Smp.Lock.NextWrite();
+            await smp.Lock.NextWrite();
             await Assert.ThrowsAsync<McuMgrException>(() => first);
 
             // The first request's response (rc 1) arrives after it has timed out.
             var delivered = new SemaphoreSlim(0);
-            bluetooth.Smp.CharacteristicDataRead += (sender, e) => delivered.Release();
-            bluetooth.Smp.OnDataAvailable(SmpResponse(1));
+            smp.CharacteristicDataRead += (sender, e) => delivered.Release();
+            smp.OnDataAvailable(SmpResponse(1));
             await delivered.WaitAsync();
 
             Task<McuMgrResponse> second = Task.Run(() => transport.Send<McuMgrResponse>(SmpRequest, typeof(McuMgrResponse)));
-            await bluetooth.Smp.Lock.NextWrite();
-            bluetooth.Smp.OnDataAvailable(SmpResponse(0));
+            await smp.Lock.NextWrite();
+            smp.OnDataAvailable(SmpResponse(0));
             Assert.Equal(0, (await second).Rc);
         }
 
