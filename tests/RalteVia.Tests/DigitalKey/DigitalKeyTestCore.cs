@@ -21,23 +21,14 @@ namespace RalteVia.Tests.DigitalKey
 
         public static async Task Run(Func<DigitalKeyTestCore, DigitalKeyManager, Task> test)
         {
-            using var folder = new TempFolder();
-            string dataDirectory = Environment.GetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable);
-            Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, folder.Path);
-            try
-            {
-                var core = new DigitalKeyTestCore();
-                await core.Register("http://127.0.0.1:9");
-                var digitalKey = core.DigitalKeyManager = new DigitalKeyManager(core.AssistedLivingManager.Authorization, new DigitalKeyConfiguration(),
-                    core.BaseStorage, core.Settings, core.ConnectionStatus, core.AssistedLivingManager.NotificationManager,
-                    new PermissionManager(core.BaseStorage), core.AssistedLivingManager.Cache, null, core.Analytics);
-                await digitalKey.Initialize();
-                await test(core, digitalKey);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(Xamarin.Essentials.FileSystem.DataDirectoryVariable, dataDirectory);
-            }
+            using var dataDirectory = new TempDataDirectory();
+            var core = new DigitalKeyTestCore();
+            await core.Register("http://127.0.0.1:9");
+            var digitalKey = core.DigitalKeyManager = new DigitalKeyManager(core.AssistedLivingManager.Authorization, new DigitalKeyConfiguration(),
+                core.BaseStorage, core.Settings, core.ConnectionStatus, core.AssistedLivingManager.NotificationManager,
+                new PermissionManager(core.BaseStorage), core.AssistedLivingManager.Cache, null, core.Analytics);
+            await digitalKey.Initialize();
+            await test(core, digitalKey);
         }
     }
 }
