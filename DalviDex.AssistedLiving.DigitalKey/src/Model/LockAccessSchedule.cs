@@ -26,7 +26,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Model
         public LockAccessScheduleType ScheduleType { get; internal set; }
 
         /// <summary>
-        /// Every state except AccessApproved counts as denied, including states added later.
+        /// Every state except Granted counts as denied, including states added later.
         /// </summary>
         public bool AccessIsDenied => LastLockAccessScheduleEvaluationState != LockAccessScheduleState.Granted;
         
