@@ -504,8 +504,8 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         }
 
         /// <summary>
-        /// Unlike the methods that catch errors, an exception here leaves the progress showing and
-        /// IsBusy true, which keeps the busy-gated commands disabled.
+        /// As in ShowFuturePlannedClientActivities, an exception is shown only after the progress
+        /// indicator is hidden, and IsBusy is cleared on every path.
         /// </summary>
         private async Task OnOpenNotes()
         {
@@ -513,16 +513,32 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             await navigation.ShowProgress();
 
-            var viewModel = new ActivityCommentViewModel(clientActivity, true, navigation, core, coreToken);
-            await viewModel.Init();
+            Exception exception = null;
+            try
+            {
+                var viewModel = new ActivityCommentViewModel(clientActivity, true, navigation, core, coreToken);
+                await viewModel.Init();
 
-            var activityCommentPage = new ActivityCommentPage(navigation, viewModel);
-            await activityCommentPage.InitializePage();
-            await navigation.PushAsync(activityCommentPage);
+                var activityCommentPage = new ActivityCommentPage(navigation, viewModel);
+                await activityCommentPage.InitializePage();
+                await navigation.PushAsync(activityCommentPage);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when loading ActivityCommentPage. Exception: {e}", e);
+                exception = e;
+            }
+            finally
+            {
+                await navigation.HideProgress();
 
-            await navigation.HideProgress();
+                if (exception != null)
+                {
+                    await navigation.ShowErrorAlert(exception);
+                }
 
-            IsBusy = false;
+                IsBusy = false;
+            }
         }
 
         /// <summary>
