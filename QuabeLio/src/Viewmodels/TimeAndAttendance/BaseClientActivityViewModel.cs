@@ -581,17 +581,33 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             await navigation.ShowProgress();
 
-            var viewModel = new SpecifiedTimesViewModel(ClientActivity.ObjectId, true, navigation, core, coreToken);
-            await viewModel.Init();
+            Exception exception = null;
+            try
+            {
+                var viewModel = new SpecifiedTimesViewModel(ClientActivity.ObjectId, true, navigation, core, coreToken);
+                await viewModel.Init();
 
-            var page = new SpecifiedTimesPage(navigation, viewModel);
-            await page.InitializePage();
+                var page = new SpecifiedTimesPage(navigation, viewModel);
+                await page.InitializePage();
 
-            await navigation.PushAsync(page);
+                await navigation.PushAsync(page);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when loading SpecifiedTimesPage. Exception: {e}", e);
+                exception = e;
+            }
+            finally
+            {
+                await navigation.HideProgress();
 
-            await navigation.HideProgress();
+                if (exception != null)
+                {
+                    await navigation.ShowErrorAlert(exception);
+                }
 
-            IsBusy = false;
+                IsBusy = false;
+            }
         }
 
         private async Task OnOpenDocumentation()
