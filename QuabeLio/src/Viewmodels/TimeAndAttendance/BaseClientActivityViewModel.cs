@@ -791,22 +791,38 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             await navigation.ShowProgress();
 
-            var lockViewModel = new LockViewModel(Client, navigation, core, coreToken);
-            await lockViewModel.Init();
-
-            var clientDetailViewModel = new ClientDetailViewModel(navigation, core, coreToken, Client, ClientDetailTab.ClientInformation)
+            Exception exception = null;
+            try
             {
-                AllowStartClientActivity = false
-            };
-            await clientDetailViewModel.Init();
+                var lockViewModel = new LockViewModel(Client, navigation, core, coreToken);
+                await lockViewModel.Init();
 
-            var clientDetailPage = new ClientDetailPage(navigation, core, clientDetailViewModel, lockViewModel);
-            await clientDetailPage.InitializePage();
-            await navigation.PushAsync(clientDetailPage);
+                var clientDetailViewModel = new ClientDetailViewModel(navigation, core, coreToken, Client, ClientDetailTab.ClientInformation)
+                {
+                    AllowStartClientActivity = false
+                };
+                await clientDetailViewModel.Init();
 
-            await navigation.HideProgress();
+                var clientDetailPage = new ClientDetailPage(navigation, core, clientDetailViewModel, lockViewModel);
+                await clientDetailPage.InitializePage();
+                await navigation.PushAsync(clientDetailPage);
+            }
+            catch (Exception e)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when loading ClientDetailPage. Exception: {e}", e);
+                exception = e;
+            }
+            finally
+            {
+                await navigation.HideProgress();
 
-            IsBusy = false;
+                if (exception != null)
+                {
+                    await navigation.ShowErrorAlert(exception);
+                }
+
+                IsBusy = false;
+            }
         }
 
         /// <summary>
