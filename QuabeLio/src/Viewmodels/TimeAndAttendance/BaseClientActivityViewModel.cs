@@ -646,9 +646,17 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     Token = coreToken
                 };
 
-                var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
+                try
+                {
+                    var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
 
-                viewItem.Item = response.UpdatedProvidedService;
+                    viewItem.Item = response.UpdatedProvidedService;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(DEBUG_TAG, $"Exception when updating provided service: {ex.Message}", ex);
+                    await navigation.ShowErrorAlert(ex);
+                }
             }
         }
 
@@ -665,9 +673,17 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     Token = coreToken
                 };
 
-                var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
+                try
+                {
+                    var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
 
-                viewItem.Item = response.UpdatedProvidedService;
+                    viewItem.Item = response.UpdatedProvidedService;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(DEBUG_TAG, $"Exception when updating provided service: {ex.Message}", ex);
+                    await navigation.ShowErrorAlert(ex);
+                }
             }
         }
 
@@ -684,9 +700,17 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     Token = coreToken
                 };
 
-                var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
+                try
+                {
+                    var response = await core.ProcessRequest<UpdateProvidedServiceRequest, UpdateProvidedServiceResponse>(request);
 
-                viewItem.Item = response.UpdatedProvidedService;
+                    viewItem.Item = response.UpdatedProvidedService;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(DEBUG_TAG, $"Exception when updating provided service: {ex.Message}", ex);
+                    await navigation.ShowErrorAlert(ex);
+                }
             }
         }
 
