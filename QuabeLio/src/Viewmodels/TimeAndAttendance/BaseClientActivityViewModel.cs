@@ -719,66 +719,74 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
             if (e.Item is ServiceItem viewItem && sender is ServiceTemplate serviceTemplate)
             {
                 // The switch stays disabled while the request runs, so a second tap can't send an
-                // overlapping set or remove request for the same row. It is enabled again only if
-                // the request returns without throwing.
+                // overlapping set or remove request for the same row. It is enabled again once the
+                // request has returned or failed.
                 serviceTemplate.ToggleSwitch.IsEnabled = false;
 
-                if (serviceTemplate.ToggleSwitch.IsToggled)
+                try
                 {
-                    SetProvidedServiceRequest request = new SetProvidedServiceRequest
+                    if (serviceTemplate.ToggleSwitch.IsToggled)
                     {
-                        ServiceId = viewItem.Item.ObjectId,
-                        Token = coreToken,
-                        ClientActivityId = ClientActivity.ObjectId
-                    };
-
-                    // Outside All mode, a service that is neither planned nor ordered for
-                    // this client is sent as an extra service. In All mode the flag is never
-                    // set.
-                    if (core.CoreInfo?.ServicesDisplayMode != ServicesDisplayMode.All)
-                    {
-                        var plannedServices = await ClientActivity.GetPlannedServices(core.TimeAndAttendance.Model, false);
-
-                        var orderedServicesRequest = new GetOrderedServicesByClientIdRequest
+                        SetProvidedServiceRequest request = new SetProvidedServiceRequest
                         {
+                            ServiceId = viewItem.Item.ObjectId,
                             Token = coreToken,
-                            ClientId = Client.ObjectId
+                            ClientActivityId = ClientActivity.ObjectId
                         };
 
-                        var orderedServicesResponse = await core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(orderedServicesRequest);
-
-                        if (plannedServices.Find(service => service.ObjectId == viewItem.Item.ObjectId) == null &&
-                            orderedServicesResponse.Services.Find(service => service.ObjectId == viewItem.Item.ObjectId) == null)
+                        // Outside All mode, a service that is neither planned nor ordered for
+                        // this client is sent as an extra service. In All mode the flag is never
+                        // set.
+                        if (core.CoreInfo?.ServicesDisplayMode != ServicesDisplayMode.All)
                         {
-                            request.IsExtraService = true;
+                            var plannedServices = await ClientActivity.GetPlannedServices(core.TimeAndAttendance.Model, false);
+
+                            var orderedServicesRequest = new GetOrderedServicesByClientIdRequest
+                            {
+                                Token = coreToken,
+                                ClientId = Client.ObjectId
+                            };
+
+                            var orderedServicesResponse = await core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(orderedServicesRequest);
+
+                            if (plannedServices.Find(service => service.ObjectId == viewItem.Item.ObjectId) == null &&
+                                orderedServicesResponse.Services.Find(service => service.ObjectId == viewItem.Item.ObjectId) == null)
+                            {
+                                request.IsExtraService = true;
+                            }
                         }
+
+                        var response = await core.ProcessRequest<SetProvidedServiceRequest, SetProvidedServiceResponse>(request);
+
+                        viewItem.Item = response.CreatedProvidedService;
                     }
-
-                    var response = await core.ProcessRequest<SetProvidedServiceRequest, SetProvidedServiceResponse>(request);
-
-                    viewItem.Item = response.CreatedProvidedService;
-                }
-                else
-                {
-                    // Here viewItem.Item is the provided service created when the switch was
-                    // turned on, so its ObjectId is the provided-service id, not the service id.
-                    RemoveProvidedServiceRequest request = new RemoveProvidedServiceRequest
+                    else
                     {
-                        ProvidedServiceId = viewItem.Item.ObjectId,
-                        Token = coreToken,
-                        ClientActivityId = ClientActivity.ObjectId
-                    };
+                        // Here viewItem.Item is the provided service created when the switch was
+                        // turned on, so its ObjectId is the provided-service id, not the service id.
+                        RemoveProvidedServiceRequest request = new RemoveProvidedServiceRequest
+                        {
+                            ProvidedServiceId = viewItem.Item.ObjectId,
+                            Token = coreToken,
+                            ClientActivityId = ClientActivity.ObjectId
+                        };
 
-                    // The service id is read before the request, while the item still refers to
-                    // the provided service. After removal the row falls back to the plain
-                    // workspace service with that id.
-                    var serviceId = viewItem.ServiceId;
+                        // The service id is read before the request, while the item still refers to
+                        // the provided service. After removal the row falls back to the plain
+                        // workspace service with that id.
+                        var serviceId = viewItem.ServiceId;
 
-                    await core.ProcessRequest<RemoveProvidedServiceRequest, RemoveProvidedServiceResponse>(request);
+                        await core.ProcessRequest<RemoveProvidedServiceRequest, RemoveProvidedServiceResponse>(request);
 
-                    // Find returns null if the workspace no longer holds the service, and the row
-                    // is then left with no item.
-                    viewItem.Item = core.TimeAndAttendance.CurrentWorkspace.AllServices.Find(service => service.ObjectId == serviceId);
+                        // Find returns null if the workspace no longer holds the service, and the row
+                        // is then left with no item.
+                        viewItem.Item = core.TimeAndAttendance.CurrentWorkspace.AllServices.Find(service => service.ObjectId == serviceId);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(DEBUG_TAG, $"Exception when setting or removing provided service: {ex.Message}", ex);
+                    await navigation.ShowErrorAlert(ex);
                 }
 
                 serviceTemplate.ToggleSwitch.IsEnabled = true;
