@@ -596,62 +596,67 @@ namespace QuabeLio.Pages.PersonalAssistance
             IsBusy = true;
             Logger.Info(DEBUG_TAG, $"Loading Latest Clients");
 
-            GetClientConvenienceListResponse response = null;
-            // A failed request leaves response null. The list is then replaced with an empty one
-            // instead of keeping the previous items.
             try
             {
-                var req = new GetLastVisitedClientListRequest
+                GetClientConvenienceListResponse response = null;
+                // A failed request leaves response null. The list is then replaced with an empty one
+                // instead of keeping the previous items.
+                try
                 {
-                    // Get the AccessToken
-                    Token = await SharedAppUI.AppToken(),
-                    ClientSearchFilter = filter
-                };
-                response = await AbstractVelriVex.Core.ProcessRequest<GetLastVisitedClientListRequest, GetClientConvenienceListResponse>(req);
-                Logger.Debug(DEBUG_TAG, $"No of clients: {response.Clients?.Count ?? 0}");
-            }
-            catch (Exception e)
-            {
-                Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
-            }
-
-            var clientViewItems = new List<ClientItem>();
-
-            // A null Clients collection is treated the same as an empty result.
-            if (response?.Clients != null)
-            {
-                foreach (var client in response.Clients)
-                {
-                    // Only add client IF the listed services contains AssistanceService
-                    var getOrderedServicesRequest = new GetOrderedServicesByClientIdRequest
+                    var req = new GetLastVisitedClientListRequest
                     {
+                        // Get the AccessToken
                         Token = await SharedAppUI.AppToken(),
-                        ClientId = client.ObjectId
+                        ClientSearchFilter = filter
                     };
-                    var getOrderedServicesResponse = await AbstractVelriVex.Core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(getOrderedServicesRequest);
+                    response = await AbstractVelriVex.Core.ProcessRequest<GetLastVisitedClientListRequest, GetClientConvenienceListResponse>(req);
+                    Logger.Debug(DEBUG_TAG, $"No of clients: {response.Clients?.Count ?? 0}");
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
+                }
 
-                    if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService) is Service)
+                var clientViewItems = new List<ClientItem>();
+
+                // A null Clients collection is treated the same as an empty result.
+                if (response?.Clients != null)
+                {
+                    foreach (var client in response.Clients)
                     {
-                        // CreateClientItem is awaited per client, so the items keep the order the
-                        // server returned.
-                        clientViewItems.Add(await ClientItem.CreateClientItem(AbstractVelriVex.Core, client));
+                        // Only add client IF the listed services contains AssistanceService
+                        var getOrderedServicesRequest = new GetOrderedServicesByClientIdRequest
+                        {
+                            Token = await SharedAppUI.AppToken(),
+                            ClientId = client.ObjectId
+                        };
+                        var getOrderedServicesResponse = await AbstractVelriVex.Core.ProcessRequest<GetOrderedServicesByClientIdRequest, GetServicesResponse>(getOrderedServicesRequest);
+
+                        if (getOrderedServicesResponse.Services.Find(s => s.Usage == ServiceUsage.AssistanceService) is Service)
+                        {
+                            // CreateClientItem is awaited per client, so the items keep the order the
+                            // server returned.
+                            clientViewItems.Add(await ClientItem.CreateClientItem(AbstractVelriVex.Core, client));
+                        }
                     }
                 }
+
+                // Disable the 'Start workshift'-button
+                startWorkshiftButton.IsEnabled = false;
+                startWorkshiftButton.BackgroundColor = Color.Transparent;
+                startWorkshiftButton.BorderWidth = 1;
+
+                // Assign the repeater a list to view
+                latestClientsRepeater.ItemsSource = clientViewItems;
+
+                Logger.Info(DEBUG_TAG, $"Completed Loading Latest Clients, ItemSource assigned");
             }
-
-            // Disable the 'Start workshift'-button
-            startWorkshiftButton.IsEnabled = false;
-            startWorkshiftButton.BackgroundColor = Color.Transparent;
-            startWorkshiftButton.BorderWidth = 1;
-
-            // Assign the repeater a list to view
-            latestClientsRepeater.ItemsSource = clientViewItems;
-
-            Logger.Info(DEBUG_TAG, $"Completed Loading Latest Clients, ItemSource assigned");
-
-            // This is reset here only. A throw after the try block would leave the page busy, and
-            // later calls would return at the guard.
-            IsBusy = false;
+            finally
+            {
+                // This also runs when a services request above throws, so the page is not left busy
+                // and later calls do not return at the guard.
+                IsBusy = false;
+            }
         }
     }
 }
