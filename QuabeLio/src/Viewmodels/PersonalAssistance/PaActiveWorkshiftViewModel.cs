@@ -321,6 +321,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             tempBreak.StartTime = tempBreak.StartTime.ToLocalTime();
             tempBreak.EndTime = tempBreak.EndTime.ToLocalTime();
             BreakItems.Add(BreakRepeaters.BreakItem.CreateBreakViewItem(tempBreak, true));
+            OnPropertyChanged(nameof(ShowBreaks));
         }
 
         async Task OnBreakUpdated(Type modelType, EventManager.EventType eventType, string objectId)
@@ -363,6 +364,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             {
                 Logger.Warn(DEBUG_TAG, $"Removed break with id {objectId} could not be found in UI");
             }
+            OnPropertyChanged(nameof(ShowBreaks));
             return Task.CompletedTask;
         }
 
@@ -370,6 +372,7 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
         {
             Logger.Debug(DEBUG_TAG, $"OnBreaksCleared");
             BreakItems.Clear();
+            OnPropertyChanged(nameof(ShowBreaks));
             return Task.CompletedTask;
         }
         #endregion
@@ -777,7 +780,8 @@ namespace QuabeLio.Viewmodels.PersonalAssistance
             BreakItems.Clear();
             BreakItems.AddRange(tempList.OrderBy(o => o.Item.StartTime));
 
-            // ShowBreaks is computed from the count but is raised only here.
+            // ShowBreaks is computed from the count, so it is raised here and in the insert, remove
+            // and clear handlers.
             OnPropertyChanged(nameof(ShowBreaks));
         }
     }
