@@ -483,10 +483,14 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                 PlannedWorkshift plannedWorkshift = response.PlannedWorkshifts.FirstOrDefault();
 
                 // Completed or deleted planned shifts are not refreshed. Any entry already listed
-                // for this id is left untouched.
+                // for this id is removed.
                 if(plannedWorkshift != null && !plannedWorkshift.IsCompleted && plannedWorkshift.State != WorkshiftState.Deleted)
                 {
                     await this.RefreshWorkshifts(plannedWorkshift, plannedWorkshiftId);
+                }
+                else if (plannedWorkshift != null)
+                {
+                    await this.RefreshWorkshifts(null, plannedWorkshiftId);
                 }
 
             }
