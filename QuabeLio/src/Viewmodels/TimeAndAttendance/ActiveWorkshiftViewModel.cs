@@ -952,35 +952,44 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         }
         private async void ActiveWorkspace_PerformedClientActivityChanged(object sender, PerformedClientActivity performedClientActivity)
         {
-            // Every path below must reach Release. An exception thrown before it, for example from
-            // CreateFromClientActivity, leaves the semaphore held and blocks every later activity
-            // handler.
+            // Every path below must reach Release. An exception, for example from
+            // CreateFromClientActivity, is logged and the finally releases the semaphore, so later
+            // activity handlers are not blocked.
             await activitiesMutex.WaitAsync();
 
-            Logger.Info(nameof(ActiveWorkshiftPage), $"ClientActivityId: {performedClientActivity.ObjectId} has changed, updating UI");
-
-            // Changes are applied as remove-then-add instead of in-place updates, so the comparer
-            // re-sorts the item and the list shows the new state. Matching on ActivityId together
-            // with the ClientActivity type keeps a resource activity that shares an id from being
-            // removed.
-            Activities.RemoveAll(activity => activity.ActivityId == performedClientActivity.ObjectId && activity.Item is ClientActivity);
-
-            // The removal is given a chance to render before the insert. The collection view
-            // otherwise gets a remove and an add for the same row in one pass.
-            await WorkaroundHelpers.WaitForRender();
-
-            // A deleted performed activity is only removed, never re-added, so deleted performed
-            // items disappear from the list once they change.
-            if (performedClientActivity.CurrentState != ActivityState.Deleted)
+            try
             {
-                Activities.Add(await ActivityItem.CreateFromClientActivity(performedClientActivity, core));
+                Logger.Info(nameof(ActiveWorkshiftPage), $"ClientActivityId: {performedClientActivity.ObjectId} has changed, updating UI");
+
+                // Changes are applied as remove-then-add instead of in-place updates, so the comparer
+                // re-sorts the item and the list shows the new state. Matching on ActivityId together
+                // with the ClientActivity type keeps a resource activity that shares an id from being
+                // removed.
+                Activities.RemoveAll(activity => activity.ActivityId == performedClientActivity.ObjectId && activity.Item is ClientActivity);
+
+                // The removal is given a chance to render before the insert. The collection view
+                // otherwise gets a remove and an add for the same row in one pass.
+                await WorkaroundHelpers.WaitForRender();
+
+                // A deleted performed activity is only removed, never re-added, so deleted performed
+                // items disappear from the list once they change.
+                if (performedClientActivity.CurrentState != ActivityState.Deleted)
+                {
+                    Activities.Add(await ActivityItem.CreateFromClientActivity(performedClientActivity, core));
+                }
+
+                // The lock is held until this wait completes, so the next queued handler does not
+                // touch the collection while the platform list is still applying this change.
+                await WorkaroundHelpers.WaitForiOSBuffer();
             }
-
-            // The lock is held until this wait completes, so the next queued handler does not
-            // touch the collection while the platform list is still applying this change.
-            await WorkaroundHelpers.WaitForiOSBuffer();
-
-            activitiesMutex.Release();
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when updating the activity list. Exception: {ex}", ex);
+            }
+            finally
+            {
+                activitiesMutex.Release();
+            }
         }
         private async void ActiveWorkspace_PerformedClientActivityRemoved(object sender, string activityId)
         {
@@ -1001,20 +1010,29 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             await activitiesMutex.WaitAsync();
 
-            Logger.Info(DEBUG_TAG, $"ResourceActivityId: {performedResourceActivity.ObjectId} has changed, updating UI");
-
-            Activities.RemoveAll(activity => activity.ActivityId == performedResourceActivity.ObjectId && activity.Item is ResourceActivity);
-
-            await WorkaroundHelpers.WaitForRender();
-
-            if (performedResourceActivity.CurrentState != ActivityState.Deleted)
+            try
             {
-                Activities.Add(await ActivityItem.CreateFromResourceActivity(performedResourceActivity, core));
+                Logger.Info(DEBUG_TAG, $"ResourceActivityId: {performedResourceActivity.ObjectId} has changed, updating UI");
+
+                Activities.RemoveAll(activity => activity.ActivityId == performedResourceActivity.ObjectId && activity.Item is ResourceActivity);
+
+                await WorkaroundHelpers.WaitForRender();
+
+                if (performedResourceActivity.CurrentState != ActivityState.Deleted)
+                {
+                    Activities.Add(await ActivityItem.CreateFromResourceActivity(performedResourceActivity, core));
+                }
+
+                await WorkaroundHelpers.WaitForiOSBuffer();
             }
-
-            await WorkaroundHelpers.WaitForiOSBuffer();
-
-            activitiesMutex.Release();
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when updating the activity list. Exception: {ex}", ex);
+            }
+            finally
+            {
+                activitiesMutex.Release();
+            }
         }
         private async void ActiveWorkspace_PerformedResourceActivityRemoved(object sender, string activityId)
         {
@@ -1033,25 +1051,34 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             await activitiesMutex.WaitAsync();
 
-            Logger.Info(DEBUG_TAG, $"PlannedClientActivityId: {plannedClientActivity.ObjectId} has changed, updating UI");
-
-            // The removal uses the planned activity's own ObjectId. A performed activity created
-            // from this planned one is matched through PlannedId elsewhere, so it is not removed
-            // by this line.
-            Activities.RemoveAll(activity => activity.ActivityId == plannedClientActivity.ObjectId && activity.Item is ClientActivity);
-
-            await WorkaroundHelpers.WaitForRender();
-
-            // A planned activity is re-added only while it is still Created. Once it is started or
-            // finished, its performed counterpart represents it and the planned row stays out.
-            if (plannedClientActivity.CurrentState == ActivityState.Planned)
+            try
             {
-                Activities.Add(await ActivityItem.CreateFromClientActivity(plannedClientActivity, core));
+                Logger.Info(DEBUG_TAG, $"PlannedClientActivityId: {plannedClientActivity.ObjectId} has changed, updating UI");
+
+                // The removal uses the planned activity's own ObjectId. A performed activity created
+                // from this planned one is matched through PlannedId elsewhere, so it is not removed
+                // by this line.
+                Activities.RemoveAll(activity => activity.ActivityId == plannedClientActivity.ObjectId && activity.Item is ClientActivity);
+
+                await WorkaroundHelpers.WaitForRender();
+
+                // A planned activity is re-added only while it is still Created. Once it is started or
+                // finished, its performed counterpart represents it and the planned row stays out.
+                if (plannedClientActivity.CurrentState == ActivityState.Planned)
+                {
+                    Activities.Add(await ActivityItem.CreateFromClientActivity(plannedClientActivity, core));
+                }
+
+                await WorkaroundHelpers.WaitForiOSBuffer();
             }
-
-            await WorkaroundHelpers.WaitForiOSBuffer();
-
-            activitiesMutex.Release();
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when updating the activity list. Exception: {ex}", ex);
+            }
+            finally
+            {
+                activitiesMutex.Release();
+            }
         }
         private async void ActiveWorkspace_PlannedClientActivityRemoved(object sender, string activityId)
         {
@@ -1070,22 +1097,31 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         {
             await activitiesMutex.WaitAsync();
 
-            Logger.Info(DEBUG_TAG, $"PlannedResourceActivityId: {plannedResourceActivity.ObjectId} has changed, updating UI");
-
-            Activities.RemoveAll(activity => activity.ActivityId == plannedResourceActivity.ObjectId && activity.Item is ResourceActivity);
-
-            await WorkaroundHelpers.WaitForRender();
-
-            // This follows the same rule as planned client activities. A planned resource row is
-            // shown only while its state is Created.
-            if (plannedResourceActivity.CurrentState == ActivityState.Planned)
+            try
             {
-                Activities.Add(await ActivityItem.CreateFromResourceActivity(plannedResourceActivity, core));
+                Logger.Info(DEBUG_TAG, $"PlannedResourceActivityId: {plannedResourceActivity.ObjectId} has changed, updating UI");
+
+                Activities.RemoveAll(activity => activity.ActivityId == plannedResourceActivity.ObjectId && activity.Item is ResourceActivity);
+
+                await WorkaroundHelpers.WaitForRender();
+
+                // This follows the same rule as planned client activities. A planned resource row is
+                // shown only while its state is Created.
+                if (plannedResourceActivity.CurrentState == ActivityState.Planned)
+                {
+                    Activities.Add(await ActivityItem.CreateFromResourceActivity(plannedResourceActivity, core));
+                }
+
+                await WorkaroundHelpers.WaitForiOSBuffer();
             }
-
-            await WorkaroundHelpers.WaitForiOSBuffer();
-
-            activitiesMutex.Release();
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Exception when updating the activity list. Exception: {ex}", ex);
+            }
+            finally
+            {
+                activitiesMutex.Release();
+            }
         }
         private async void ActiveWorkspace_PlannedResourceActivityRemoved(object sender, string activityId)
         {
