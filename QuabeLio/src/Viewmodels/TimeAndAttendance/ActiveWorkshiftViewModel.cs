@@ -865,34 +865,41 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
         }
         private async void ActiveWorkspace_LockBatteryStatusChanged(object sender, LockBatteryStatusChangedEventArgs e)
         {
-            // The battery event carries a lock, not a client, so the server is asked which clients
-            // relate to that lock before the matching rows are refreshed.
-            var request = new GetClientsWithRelationToLockRequest { LockId = e.UpdatedLock.ObjectId, Token = coreToken };
-
-            GetClientsResponse response = await core.ProcessRequest<GetClientsWithRelationToLockRequest, GetClientsResponse>(request);
-
-            var clients = response.Clients.Select(x => x.ObjectId).ToList();
-
-            var activityItems = Activities.Where(activityItem =>
+            try
             {
-                if (activityItem.Item is ClientActivity x)
+                // The battery event carries a lock, not a client, so the server is asked which clients
+                // relate to that lock before the matching rows are refreshed.
+                var request = new GetClientsWithRelationToLockRequest { LockId = e.UpdatedLock.ObjectId, Token = coreToken };
+
+                GetClientsResponse response = await core.ProcessRequest<GetClientsWithRelationToLockRequest, GetClientsResponse>(request);
+
+                var clients = response.Clients.Select(x => x.ObjectId).ToList();
+
+                var activityItems = Activities.Where(activityItem =>
                 {
-                    return clients.Contains(x.ClientId);
+                    if (activityItem.Item is ClientActivity x)
+                    {
+                        return clients.Contains(x.ClientId);
+                    }
+                    return false;
+                }).ToList();
+
+                // ToList never returns null, so this branch does not run. With no matching clients the
+                // loop below does nothing.
+                if (activityItems == null)
+                {
+                    Logger.Warn(DEBUG_TAG, "Client activity could not be found while trying to update lock battery status");
+                    return;
                 }
-                return false;
-            }).ToList();
 
-            // ToList never returns null, so this branch does not run. With no matching clients the
-            // loop below does nothing.
-            if (activityItems == null)
-            {
-                Logger.Warn(DEBUG_TAG, "Client activity could not be found while trying to update lock battery status");
-                return;
+                foreach (var activity in activityItems)
+                {
+                    await activity.RefreshLockBatteryStatus();
+                }
             }
-
-            foreach (var activity in activityItems)
+            catch (Exception ex)
             {
-                await activity.RefreshLockBatteryStatus();
+                Logger.Error(DEBUG_TAG, $"Exception when updating lock battery status. Exception: {ex}", ex);
             }
         }
         private async void ActiveWorkspace_ClientMessageUpdated(object sender, ClientMessage updatedMessage)
