@@ -794,7 +794,7 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
 
             // The handler unsubscribes for the whole dialog-and-retry sequence, so a second
             // notification cannot stack another alert or a parallel accept request. It
-            // resubscribes at the end only on the normal exit path.
+            // resubscribes at the end, also after a failed accept request.
             core.TimeAndAttendance.CurrentWorkspace.PendingPlannedWorkshiftAvailable -= ActiveWorkspace_PendingPlannedWorkshiftAvailable;
 
             await navigation.ShowAlert(e.Message, e.Title, SharedResource.ButtonAcceptPendingChanges);
@@ -819,9 +819,9 @@ namespace QuabeLio.Viewmodels.TimeAndAttendance
                     Logger.Error(DEBUG_TAG, $"Unhandled exception when accepting pendig PlannedWorkshift changes. Exception: {ex}", ex);
                     await navigation.HideProgress();
                     await navigation.ShowErrorAlert(ex);
-                    // An exception returns without resubscribing, so after a failed request this
-                    // screen no longer reacts to pending planned workshift changes.
-                    return;
+                    // An exception leaves the loop to the resubscription below, so after a failed
+                    // request this screen still reacts to pending planned workshift changes.
+                    break;
                 }
 
                 // HideProgress is asked to show success only when no workshift failed or went
