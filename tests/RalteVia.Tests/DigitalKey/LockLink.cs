@@ -2,6 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Exceptions;
+using DalviDex.AssistedLiving.DigitalKey.Communication.Protocols.DFU.Response;
 using DalviDex.AssistedLiving.DigitalKey.Communication.Transports;
 using DalviDex.Bluetooth;
 using DalviDex.Bluetooth.Transport;
@@ -152,5 +155,18 @@ namespace RalteVia.Tests.DigitalKey
             Lock.Wrote(data);
             return Task.CompletedTask;
         }
+    }
+
+    /// <summary>
+    /// An SMP request's callback: Result is the response or the error it was given.
+    /// </summary>
+    internal sealed class SmpCallback : IMcuMgrCallback<McuMgrResponse>
+    {
+        private readonly TaskCompletionSource<object> result = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public Task<object> Result => result.Task;
+
+        public void OnResponse(McuMgrResponse response) => result.TrySetResult(response);
+        public void OnError(McuMgrException error) => result.TrySetResult(error);
     }
 }

@@ -216,6 +216,24 @@ namespace RalteVia.Tests.DigitalKey
             Assert.Equal(0, (await second).Rc);
         }
 
+        [Fact]
+        public async Task SmpRequestWhoseResponseCannotBeReadFailsItsCallback()
+        {
+            var smp = new SmpCharacteristic();
+            var bluetooth = new FakeBluetoothManager();
+            bluetooth.DeviceServices.Add(new SmpService(smp));
+            var transport = new DfuSessionTransport(bluetooth, "KE0000001", "C0:FF:EE:00:00:01", string.Empty);
+            var callback = new SmpCallback();
+
+            transport.Send(SmpRequest, typeof(McuMgrResponse), callback);
+            await smp.Lock.NextWrite();
+            // The payload is a lone CBOR break byte, which is no CBOR item.
+            smp.OnDataAvailable(new byte[] { 1, 0, 0, 1, 0, 1, 0, 0, 0xFF });
+
+            Assert.Same(callback.Result, await Task.WhenAny(callback.Result, Task.Delay(TimeSpan.FromSeconds(20))));
+            Assert.IsType<McuMgrException>(await callback.Result);
+        }
+
         private static readonly byte[] SmpRequest = { 0, 0, 0, 0, 0, 1, 0, 0 };
 
         /// <summary>

@@ -110,7 +110,16 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 					return;
 				}
 
-				var response = McuMgrResponse.BuildResponse<T>(GetScheme(), dataBuffer, responseType);
+				McuMgrResponse response;
+				try
+				{
+					response = McuMgrResponse.BuildResponse<T>(GetScheme(), dataBuffer, responseType);
+				}
+				catch (Exception ex)
+				{
+					callback.OnError(ex as McuMgrException ?? new McuMgrException(ex));
+					return;
+				}
 				dataBuffer = Array.Empty<byte>();
 
 				if (response is T retResponse)
@@ -119,7 +128,7 @@ namespace DalviDex.AssistedLiving.DigitalKey.Communication.Transports
 					return;
 				}
 
-				Logger.Warn(DEBUG_TAG, $"Unexpected response type, Expected: {typeof(T)}  - Got: {response.GetType()}");
+				callback.OnError(new McuMgrException($"Unexpected response type, Expected: {typeof(T)}  - Got: {response.GetType()}"));
 			});
 		}
 
