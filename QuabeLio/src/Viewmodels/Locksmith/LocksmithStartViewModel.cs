@@ -84,37 +84,43 @@ namespace QuabeLio.Viewmodels.Locksmith
 
         private async Task LoadDisconnectedLocks()
         {
-            // IsBusy is reset only when loading completes. If the request throws, IsBusy stays
-            // true and the tap command remains disabled.
+            // IsBusy is reset in the finally block, so a request that throws does not leave the tap
+            // command disabled.
             IsBusy = true;
-            Logger.Info(DEBUG_TAG, "Loading disconnected locks", nameof(LoadDisconnectedLocks));
-
-            var request = new GetDisconnectedLocksRequest {Token = coreToken};
-
-            var response = await core.ProcessRequest<GetDisconnectedLocksRequest, GetLocksResponse>(request);
-            var loadedDisconnectedLocks = response.Locks;
-
-            // Except uses Lock equality and is deferred, so both diffs are re-evaluated against
-            // the live list each time they are counted or enumerated.
-            var newlyDisconnectedLocks = loadedDisconnectedLocks.Except(DisconnectedLocks);
-            // Computed after line 88 is defined, but since it is lazy it is only read after the
-            // AddRange, when the new locks are already in the list. They are still excluded
-            // because they also appear in the loaded set.
-            var newlyConnectedLocks = DisconnectedLocks.Except(loadedDisconnectedLocks);
-
-            Logger.Info(DEBUG_TAG, $"Adding {newlyDisconnectedLocks.Count()} new disconnected locks", nameof(LoadDisconnectedLocks));
-            DisconnectedLocks.AddRange(newlyDisconnectedLocks);
-
-            Logger.Info(DEBUG_TAG, $"Removing {newlyConnectedLocks.Count()} old disconnected locks", nameof(LoadDisconnectedLocks));
-            // The loop enumerates a lazy query over DisconnectedLocks while removing from it. This
-            // depends on how ConcurrentObservableList handles enumeration during modification.
-            foreach (var lck in newlyConnectedLocks)
+            try
             {
-                DisconnectedLocks.Remove(lck);
-            }
+                Logger.Info(DEBUG_TAG, "Loading disconnected locks", nameof(LoadDisconnectedLocks));
 
-            Logger.Info(DEBUG_TAG, "Completed loading disconnected locks", nameof(LoadDisconnectedLocks));
-            IsBusy = false;
+                var request = new GetDisconnectedLocksRequest {Token = coreToken};
+
+                var response = await core.ProcessRequest<GetDisconnectedLocksRequest, GetLocksResponse>(request);
+                var loadedDisconnectedLocks = response.Locks;
+
+                // Except uses Lock equality and is deferred, so both diffs are re-evaluated against
+                // the live list each time they are counted or enumerated.
+                var newlyDisconnectedLocks = loadedDisconnectedLocks.Except(DisconnectedLocks);
+                // Computed after line 88 is defined, but since it is lazy it is only read after the
+                // AddRange, when the new locks are already in the list. They are still excluded
+                // because they also appear in the loaded set.
+                var newlyConnectedLocks = DisconnectedLocks.Except(loadedDisconnectedLocks);
+
+                Logger.Info(DEBUG_TAG, $"Adding {newlyDisconnectedLocks.Count()} new disconnected locks", nameof(LoadDisconnectedLocks));
+                DisconnectedLocks.AddRange(newlyDisconnectedLocks);
+
+                Logger.Info(DEBUG_TAG, $"Removing {newlyConnectedLocks.Count()} old disconnected locks", nameof(LoadDisconnectedLocks));
+                // The loop enumerates a lazy query over DisconnectedLocks while removing from it. This
+                // depends on how ConcurrentObservableList handles enumeration during modification.
+                foreach (var lck in newlyConnectedLocks)
+                {
+                    DisconnectedLocks.Remove(lck);
+                }
+
+                Logger.Info(DEBUG_TAG, "Completed loading disconnected locks", nameof(LoadDisconnectedLocks));
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         private async Task OnLockUpdated(Type modelType, EventType eventType, string objectId)
