@@ -348,12 +348,18 @@ namespace QuabeLio.Viewmodels.DigitalKey
             }
 
             // The semaphore serializes background page loads so two loads never read and advance
-            // the same offset together. It is not released if the load throws.
+            // the same offset together. It is released in a finally, also when the load throws.
             Task.Run(async () =>
             {
                 await this.LoadingClientsMutex.WaitAsync();
-                await this.LoadClientsToDisplay();
-                this.LoadingClientsMutex.Release();
+                try
+                {
+                    await this.LoadClientsToDisplay();
+                }
+                finally
+                {
+                    this.LoadingClientsMutex.Release();
+                }
             }).ForgetOrThrow();
         }
 
@@ -368,68 +374,73 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
             IsBusy = true;
 
-            Logger.Info(DEBUG_TAG, "Loading Clients to List");
-
-            // A refresh resets paging before any reload, so the new or refiltered list starts
-            // again from its first page.
-            if (refreshList)
+            try
             {
-                this.CurrentClientOffset = 0;
-                this.Clients.Clear();
-            }
+                Logger.Info(DEBUG_TAG, "Loading Clients to List");
 
-            if (reloadClientsFromCore)
-            {
-                try
+                // A refresh resets paging before any reload, so the new or refiltered list starts
+                // again from its first page.
+                if (refreshList)
                 {
-                    Logger.Info(DEBUG_TAG, "Loading all clients from Core");
-                    var request = new GetClientsRequest
+                    this.CurrentClientOffset = 0;
+                    this.Clients.Clear();
+                }
+
+                if (reloadClientsFromCore)
+                {
+                    try
                     {
-                        Token = this.coreToken
-                    };
+                        Logger.Info(DEBUG_TAG, "Loading all clients from Core");
+                        var request = new GetClientsRequest
+                        {
+                            Token = this.coreToken
+                        };
 
-                    var response = await this.core.ProcessRequest<GetClientsRequest, GetClientsResponse>(request);
-                    this.availableClients = response.Clients;
+                        var response = await this.core.ProcessRequest<GetClientsRequest, GetClientsResponse>(request);
+                        this.availableClients = response.Clients;
 
-                    Logger.Info(DEBUG_TAG, "Loading clients from Core completed");
+                        Logger.Info(DEBUG_TAG, "Loading clients from Core completed");
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
+                    }
                 }
-                catch (Exception e)
+
+                Logger.Debug(
+                    DEBUG_TAG,
+                    $"Selecting clients using Offest: {this.CurrentClientOffset}  ClientsToLoad: {numberOfClientsToLoad}");
+                // availableClients is only assigned by a successful core reload; if the first reload
+                // fails it stays null and this line throws.
+                var filteredClients = this.availableClients.FindAll(
+                    client =>
+                    {
+                        // Matching is a case-insensitive substring test on Fullname. A null
+                        // ClientsFilter or a null Fullname throws here, so the filter must be set
+                        // before any load runs.
+                        return client.Fullname.ToLower().Contains(this.ClientsFilter.ToLower());
+                    });
+                // Paging works on the filtered list: each call takes the next 15 matches after the
+                // offset. For example, with 40 matches the calls take 15, 15, then 10, leaving the
+                // offset at 40.
+                var filteredSubset = filteredClients.Skip(this.CurrentClientOffset).Take(numberOfClientsToLoad);
+                // Count() evaluates the lazy Skip/Take once here and again in the loop below. Both
+                // give the same result because filteredClients is not changed in between.
+                this.CurrentClientOffset += filteredSubset.Count();
+
+                List<ClientItem> clientItems = new();
+                foreach (var filteredClient in filteredSubset)
                 {
-                    Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
+                    clientItems.Add(await ClientItem.CreateClientItem(this.core, filteredClient));
                 }
+                this.Clients.AddRange(clientItems);
+
+                Logger.Info(DEBUG_TAG, "Completed Loading All Client to List");
             }
-
-            Logger.Debug(
-                DEBUG_TAG,
-                $"Selecting clients using Offest: {this.CurrentClientOffset}  ClientsToLoad: {numberOfClientsToLoad}");
-            // availableClients is only assigned by a successful core reload; if the first reload
-            // fails it stays null and this line throws.
-            var filteredClients = this.availableClients.FindAll(
-                client =>
-                {
-                    // Matching is a case-insensitive substring test on Fullname. A null
-                    // ClientsFilter or a null Fullname throws here, so the filter must be set
-                    // before any load runs.
-                    return client.Fullname.ToLower().Contains(this.ClientsFilter.ToLower());
-                });
-            // Paging works on the filtered list: each call takes the next 15 matches after the
-            // offset. For example, with 40 matches the calls take 15, 15, then 10, leaving the
-            // offset at 40.
-            var filteredSubset = filteredClients.Skip(this.CurrentClientOffset).Take(numberOfClientsToLoad);
-            // Count() evaluates the lazy Skip/Take once here and again in the loop below. Both
-            // give the same result because filteredClients is not changed in between.
-            this.CurrentClientOffset += filteredSubset.Count();
-
-            List<ClientItem> clientItems = new();
-            foreach (var filteredClient in filteredSubset)
+            finally
             {
-                clientItems.Add(await ClientItem.CreateClientItem(this.core, filteredClient));
+                IsBusy = false;
             }
-            this.Clients.AddRange(clientItems);
-
-            Logger.Info(DEBUG_TAG, "Completed Loading All Client to List");
-
-            IsBusy = false;
         }
 
         private async Task LoadLatestClientsDisplay(string filter)
@@ -443,46 +454,51 @@ namespace QuabeLio.Viewmodels.DigitalKey
 
             IsBusy = true;
             
-            // The filter is masked before logging because it holds typed client names. A null
-            // filter would fail here; callers pass string.Empty on the first load.
-            Logger.Info(DEBUG_TAG, $"Loading Latest Clients with filter: {filter.MaskWithStars()}");
-            GetClientConvenienceListResponse response = null;
             try
             {
-                var request = new GetLastVisitedClientListRequest
+                // The filter is masked before logging because it holds typed client names. A null
+                // filter would fail here; callers pass string.Empty on the first load.
+                Logger.Info(DEBUG_TAG, $"Loading Latest Clients with filter: {filter.MaskWithStars()}");
+                GetClientConvenienceListResponse response = null;
+                try
                 {
-                    Token = this.coreToken,
-                    ClientSearchFilter = filter
-                };
+                    var request = new GetLastVisitedClientListRequest
+                    {
+                        Token = this.coreToken,
+                        ClientSearchFilter = filter
+                    };
 
-                response = await this.core.ProcessRequest<GetLastVisitedClientListRequest, GetClientConvenienceListResponse>(request);
-                Logger.Debug(DEBUG_TAG, $"No of clients: {response.Clients?.Count ?? 0}");
-            }
-            catch (Exception e)
-            {
-                Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
-            }
+                    response = await this.core.ProcessRequest<GetLastVisitedClientListRequest, GetClientConvenienceListResponse>(request);
+                    Logger.Debug(DEBUG_TAG, $"No of clients: {response.Clients?.Count ?? 0}");
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(DEBUG_TAG, $"TellaRenException when loading clients: {e}", e);
+                }
 
             
-            List<ClientItem> items = new();
-            // If the request failed or returned no list, the latest list is still cleared below
-            // and ends up empty.
-            if (response?.Clients != null)
-            {
-                foreach (var client in response.Clients)
+                List<ClientItem> items = new();
+                // If the request failed or returned no list, the latest list is still cleared below
+                // and ends up empty.
+                if (response?.Clients != null)
                 {
-                    items.Add(await ClientItem.CreateClientItem(this.core, client));
+                    foreach (var client in response.Clients)
+                    {
+                        items.Add(await ClientItem.CreateClientItem(this.core, client));
+                    }
                 }
+
+                // Items are built in full before Clear so the visible list is only empty for the
+                // moment between Clear and AddRange.
+                this.LatestClients.Clear();
+                this.LatestClients.AddRange(items);
+
+                Logger.Info(DEBUG_TAG, "Completed Loading Latest Clients, ItemSource assigned");
             }
-
-            // Items are built in full before Clear so the visible list is only empty for the
-            // moment between Clear and AddRange.
-            this.LatestClients.Clear();
-            this.LatestClients.AddRange(items);
-
-            Logger.Info(DEBUG_TAG, "Completed Loading Latest Clients, ItemSource assigned");
-
-            this.IsBusy = false;
+            finally
+            {
+                this.IsBusy = false;
+            }
         }
         #endregion
     }
