@@ -31,7 +31,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
     {
         private const string DEBUG_TAG = nameof(ClientsViewModel);
         private const int numberOfClientsToLoad = 15;
-        private ClientCollection availableClients;
+        private ClientCollection availableClients = new ClientCollection();
         private readonly System.Timers.Timer searchAllClientsTimer;
         private readonly System.Timers.Timer searchLatestClientsTimer;
         private readonly System.Threading.SemaphoreSlim LoadingClientsMutex;
@@ -102,7 +102,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
             // Initial load
             await this.SegmentControl_SelectedSegmentChanged(this, this.SelectedSegmentIndex);
 
-            // Loads from core because availableClients is not assigned until this reload succeeds.
+            // Loads from core because availableClients stays empty until this reload succeeds.
             await this.LoadClientsToDisplay(reloadClientsFromCore: true, refreshList: true);
             await this.LoadLatestClientsDisplay(string.Empty);
         }
@@ -410,8 +410,8 @@ namespace QuabeLio.Viewmodels.DigitalKey
                 Logger.Debug(
                     DEBUG_TAG,
                     $"Selecting clients using Offest: {this.CurrentClientOffset}  ClientsToLoad: {numberOfClientsToLoad}");
-                // availableClients is only assigned by a successful core reload; if the first reload
-                // fails it stays null and this line throws.
+                // availableClients is only filled by a successful core reload; if the first reload
+                // fails it stays empty and no clients are listed.
                 var filteredClients = this.availableClients.FindAll(
                     client =>
                     {
