@@ -311,21 +311,32 @@ namespace QuabeLio.Viewmodels.DigitalKey
             {
                 case Client client:
                     await this.navigation.ShowProgress();
-                    // Both view models are initialized before the page is built, so the detail
-                    // page opens with its data loaded. The progress overlay is not hidden if any
-                    // step throws.
-                    LockViewModel lockViewModel = new(client, this.navigation, this.core, this.coreToken);
-                    await lockViewModel.Init();
+                    try
+                    {
+                        // Both view models are initialized before the page is built, so the detail
+                        // page opens with its data loaded. If any step throws, the error is shown
+                        // and the finally hides the progress overlay.
+                        LockViewModel lockViewModel = new(client, this.navigation, this.core, this.coreToken);
+                        await lockViewModel.Init();
 
-                    ClientDetailViewModel clietDetailViewModel = new(this.navigation, this.core, this.coreToken, client, ClientDetailTab.ClientInformation);
-                    await clietDetailViewModel.Init();
+                        ClientDetailViewModel clietDetailViewModel = new(this.navigation, this.core, this.coreToken, client, ClientDetailTab.ClientInformation);
+                        await clietDetailViewModel.Init();
 
-                    var page = new ClientDetailPage(this.navigation, this.core, clietDetailViewModel, lockViewModel);
-                    await page.InitializePage();
+                        var page = new ClientDetailPage(this.navigation, this.core, clietDetailViewModel, lockViewModel);
+                        await page.InitializePage();
 
-                    // Navigate to detail page
-                    await this.navigation.PushAsync(page);
-                    await this.navigation.HideProgress();
+                        // Navigate to detail page
+                        await this.navigation.PushAsync(page);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Error(DEBUG_TAG, $"Exception when opening the client detail page: {e}", e);
+                        await this.navigation.ShowErrorAlert(e);
+                    }
+                    finally
+                    {
+                        await this.navigation.HideProgress();
+                    }
                     break;
             }
 
