@@ -241,16 +241,23 @@ namespace QuabeLio.Viewmodels.DigitalKey
         /// </summary>
         private async void ActiveWorkspace_ClientMessageRemoved(object sender, string removedMessageId)
         {
-            foreach (var client in this.Clients)
+            try
             {
-                var messages = await client.Item.GetClientMessages(
-                    modelManager: this.core.AssistedLivingManager.Model,
-                    doRefresh: true);
-
-                if (messages.Any(m => m.ObjectId == removedMessageId))
+                foreach (var client in this.Clients)
                 {
-                    await client.RefreshMessages();
+                    var messages = await client.Item.GetClientMessages(
+                        modelManager: this.core.AssistedLivingManager.Model,
+                        doRefresh: true);
+
+                    if (messages.Any(m => m.ObjectId == removedMessageId))
+                    {
+                        await client.RefreshMessages();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(DEBUG_TAG, $"Unhandled exception when updating client messages after a removal. Ex: {ex}", ex);
             }
         }
 
@@ -261,7 +268,14 @@ namespace QuabeLio.Viewmodels.DigitalKey
             var client = this.Clients.FirstOrDefault(x => x.Item.ObjectId == updatedMessage.ClientId);
             if (client != null)
             {
-                await client.RefreshMessages();
+                try
+                {
+                    await client.RefreshMessages();
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(DEBUG_TAG, $"Unhandled exception when updating client messages. Ex: {ex}", ex);
+                }
             }
         }
 
@@ -276,7 +290,14 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     await Task.Delay(10);
                     // Reloads from the cached client list with the new filter; it does not fetch
                     // from core again.
-                    await this.LoadClientsToDisplay(refreshList: true);
+                    try
+                    {
+                        await this.LoadClientsToDisplay(refreshList: true);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(DEBUG_TAG, $"Unhandled exception when searching all clients. Ex: {ex}", ex);
+                    }
                 });
         }
 
@@ -288,7 +309,14 @@ namespace QuabeLio.Viewmodels.DigitalKey
                     Logger.Debug("ClientsPage", "Timer ticked updating UI-LatestClientList");
                     await Task.Delay(10);
                     
-                    await this.LoadLatestClientsDisplay(this.LatestsClientsFilter);
+                    try
+                    {
+                        await this.LoadLatestClientsDisplay(this.LatestsClientsFilter);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(DEBUG_TAG, $"Unhandled exception when searching latest clients. Ex: {ex}", ex);
+                    }
                 });
         }
         #endregion
