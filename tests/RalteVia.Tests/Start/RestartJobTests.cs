@@ -34,6 +34,9 @@ namespace RalteVia.Tests.Start
                         host.Send("tap Elsa Ek", "ClientMessageItem_Elsa-");
                         Assert.Contains("=== Messages (ReadClientMessagesPage)", host.Send("tap com.renrito.Id.ClientMessageItem_Elsa-"));
                         host.Send("tap com.renrito.Id.LeaveClientMessageButton", "(ClientDetailPage)");
+                        // The clients list shows Elsa's message read.
+                        Assert.Contains("ClientMessageReadIcon_Elsa Ek", host.Send("back", "ClientMessageReadIcon_Elsa Ek"));
+                        host.Send("tap Elsa Ek", "(ClientDetailPage)");
 
                         host.Send("flyout");
                         string locked = host.Send("tap com.renrito.Id.ScreenLockButton");

@@ -168,7 +168,7 @@ namespace VelriVex.CustomControls.Repeaters.ClientsRepeater
         /// </summary>
         private async Task ReadMessages()
         {
-            var clientMessages = await Item.GetClientMessages(core.AssistedLivingManager.Model);
+            var clientMessages = await Item.GetClientMessages(core.AssistedLivingManager.Model, doRefresh: true);
             HasMessages = clientMessages.Count > 0;
             AnyMessageUnread = clientMessages.Any(clientMessage => !clientMessage.ReadBy.Any(x => x.ResourceId == core.AssistedLivingManager.Authorization.CurrentUserId));
         }
