@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.Json;
 using AndroidHost;
 using Xunit;
 
@@ -34,8 +35,11 @@ namespace RalteVia.Tests.Start
                         host.Send("tap Elsa Ek", "ClientMessageItem_Elsa-");
                         Assert.Contains("=== Messages (ReadClientMessagesPage)", host.Send("tap com.renrito.Id.ClientMessageItem_Elsa-"));
                         host.Send("tap com.renrito.Id.LeaveClientMessageButton", "(ClientDetailPage)");
-                        // The clients list shows Elsa's message read.
+                        // The clients list shows Elsa's message read, and a removal push clears Gustav's badge.
                         Assert.Contains("ClientMessageReadIcon_Elsa Ek", host.Send("back", "ClientMessageReadIcon_Elsa Ek"));
+                        string removed = JsonSerializer.Serialize(new { ClientMessageId = "c0a8e1f2-0002-4b3c-8d9e-000000000002" });
+                        string pushed = host.Send("push " + JsonSerializer.Serialize(new { data = new { Id = "push-1", ContentType = "2", Content = removed } }), "BatteryStatusLowIcon_Gustav Gran\")" + Environment.NewLine + "Item 2");
+                        Assert.DoesNotContain("ClientMessageReadIcon_Gustav Gran", pushed);
                         host.Send("tap Elsa Ek", "(ClientDetailPage)");
 
                         host.Send("flyout");

@@ -235,8 +235,8 @@ namespace QuabeLio.Viewmodels.DigitalKey
         }
 
         /// <summary>
-        /// Each displayed client's messages are read without cache, which costs one query per
-        /// client on every removal. The list is enumerated across awaits, so it can change while
+        /// Each displayed client's cached messages are searched for the removed id, since storage
+        /// no longer holds it. The list is enumerated across awaits, so it can change while
         /// this loop runs.
         /// </summary>
         private async void ActiveWorkspace_ClientMessageRemoved(object sender, string removedMessageId)
@@ -247,7 +247,7 @@ namespace QuabeLio.Viewmodels.DigitalKey
                 {
                     var messages = await client.Item.GetClientMessages(
                         modelManager: this.core.AssistedLivingManager.Model,
-                        doRefresh: true);
+                        doRefresh: false);
 
                     if (messages.Any(m => m.ObjectId == removedMessageId))
                     {
