@@ -42,9 +42,10 @@ namespace RalteVia.Tests.Start
 
                 Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.ActiveClientActivityEndActivityButton"));
                 host.Send("tap com.renrito.Id.WithNFCOption");
-                string ended = host.Send("nfc " + ElsasTag, "[com.renrito.Id.EndedClientActivityItem_Elsa-Ek_7101]");
+                string ended = host.Send("nfc " + ElsasTag, "[com.renrito.Id.Ended");
                 Assert.Contains("(ActiveWorkshiftPage)", ended);
-                Assert.Contains("[com.renrito.Id.EndedClientActivityItem_Elsa-Ek_7101]", ended);
+                // Ended, or EndedReported when the core's timer has already sent the report.
+                Assert.Matches(@"\[com\.renrito\.Id\.Ended(Reported)?ClientActivityItem_Elsa-Ek_7101\]", ended);
 
                 Assert.Contains("[com.renrito.ID.EndWorkshiftWithoutApprovalOption]", host.Send("tap com.renrito.ID.LogoutWorkShiftIcon"));
                 Assert.Contains("End workshift and log out", host.Send("tap com.renrito.ID.EndWorkshiftWithoutApprovalOption"));
