@@ -314,11 +314,9 @@ namespace DalviDex.AssistedLiving.DigitalKey.Request
                         await Task.Delay(SecondInitialTransferDelay);
                     }
                     
-                    // With NoFallback this is SubsequentTransferSeconds, 2500 seconds. Otherwise it is
-                    // the same long 2500 seconds, not the shorter B3fotaSubsequentTransferSeconds setting.
-                    var initialTransferTime = NoFallback
-                        ? (SubsequentTransferSeconds)
-                        : 2500;
+                    // The one long period described above, with or without NoFallback; not the
+                    // shorter B3fotaSubsequentTransferSeconds setting.
+                    var initialTransferTime = 2500;
                     Logger.Info(DEBUG_TAG, $"Running the initial TX session for {initialTransferTime} seconds");
                     fotaSession.ExtendedExecutionSeconds = initialTransferTime;
                     break;
