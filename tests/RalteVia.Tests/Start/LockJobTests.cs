@@ -27,17 +27,17 @@ namespace RalteVia.Tests.Start
                 host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)");
                 host.Send("tap com.renrito.Id.ClientsPage", "Gustav Gran");
                 host.Send("tap Gustav Gran");
-                string low = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
+                string low = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices", "[com.renrito.Id.BatteryStatusLowDeviceControlItemLayoutClientLock_KE380H2-004002]");
                 Assert.Contains("[com.renrito.Id.BatteryStatusLowDeviceControlItemLayoutClientLock_KE380H2-004002]", low);
                 Assert.Contains("[com.renrito.Id.DeviceControlItemClientLockUnlockButton_KE380H2-004002] (disabled)", low);
                 host.Send("back");
 
-                Assert.Contains("(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2001]", host.Send("tap Elsa Ek"));
+                Assert.Contains("(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2001]", host.Send("tap Elsa Ek", "(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2001]"));
 
-                string devices = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices");
+                string devices = host.Send("tap com.renrito.Id.SegmentControl.Segment_Devices", "[com.renrito.Id.DeviceControlItemClientLock_KS01T4-004001]");
                 Assert.Contains("[com.renrito.Id.DeviceControlItemClientLock_KS01T4-004001]", devices);
 
-                string unlocked = host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KS01T4-004001");
+                string unlocked = host.Send("tap com.renrito.Id.DeviceControlItemClientLockUnlockButton_KS01T4-004001", "Label \"Done\"");
                 Assert.Contains("--- popup ShowStatusPopupPage ---", unlocked);
                 Assert.Contains("Label \"Done\"", unlocked);
                 Assert.DoesNotContain("--- alert", unlocked);
@@ -59,7 +59,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
                 Assert.Contains("Label \"Entré (Storgatan 1)\"", Searched(host));
 
-                string location = host.Send("tap Entré (Storgatan 1)");
+                string location = host.Send("tap Entré (Storgatan 1)", "(LocationDetailPage)");
                 Assert.Contains("(LocationDetailPage)", location);
                 Assert.Contains("[com.renrito.Id.DeviceControlItemLocationLockUnlockButton_KS01T4-004003]", location);
             }

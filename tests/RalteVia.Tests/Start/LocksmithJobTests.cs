@@ -28,9 +28,9 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.LocksmithStartPage");
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
                 Assert.Contains("Label \"Elsa Ek\"", LockJobTests.Searched(host));
-                Assert.Contains("=== KS01T4-004001 (LockSmithDetailPage)", host.Send("tap Elsa Ek"));
+                Assert.Contains("=== KS01T4-004001 (LockSmithDetailPage)", host.Send("tap Elsa Ek", "=== KS01T4-004001 (LockSmithDetailPage)"));
 
-                string upgrade = host.Send("tap com.renrito.Id.UpgradeFirmwareButton");
+                string upgrade = host.Send("tap com.renrito.Id.UpgradeFirmwareButton", "(LockSmithUpgradeFirmwarePage)");
                 Assert.Contains("(LockSmithUpgradeFirmwarePage)", upgrade);
                 Assert.Contains("(name \"com.renrito.Id.DownloadedTemplate_APP_KS02_T4_V2.5.0.bin\")", upgrade);
             }
@@ -43,13 +43,13 @@ namespace RalteVia.Tests.Start
             {
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_Search");
                 Assert.Contains("Label \"Entré (Storgatan 1) (KS01T4-004003)\"", LockJobTests.Searched(host));
-                Assert.Contains("=== KS01T4-004003 (LockSmithDetailPage)", host.Send("tap Entré (Storgatan 1) (KS01T4-004003)"));
+                Assert.Contains("=== KS01T4-004003 (LockSmithDetailPage)", host.Send("tap Entré (Storgatan 1) (KS01T4-004003)", "=== KS01T4-004003 (LockSmithDetailPage)"));
                 host.Send("back");
 
                 host.Send("tap com.renrito.Id.SegmentControl.Segment_All");
                 host.Send("tap KS01T4-004005");
                 host.Send("tap com.renrito.Id.ConnectLockButton");
-                Assert.Contains("(LockSmithSelectClientPage, modal)", host.Send("tap com.renrito.Id.ConnectLockToClientOption"));
+                Assert.Contains("(LockSmithSelectClientPage, modal)", host.Send("tap com.renrito.Id.ConnectLockToClientOption", "(LockSmithSelectClientPage, modal)"));
                 host.Send("tap Hilda Holm");
                 string start = host.Send("tap com.renrito.Id.SelectClientButton", "(LockSmithStartPage)");
                 Assert.DoesNotContain("modal", start);

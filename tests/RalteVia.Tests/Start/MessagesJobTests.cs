@@ -26,7 +26,7 @@ namespace RalteVia.Tests.Start
             {
                 host.ReadScreen();
                 Assert.Contains("(WorkshiftSelectorPage)", host.LogIn("anna", "Anna!2024", "(WorkshiftSelectorPage)"));
-                Assert.Contains("(CommunicationPage)", host.Send("tap com.renrito.Id.CommunicationPage"));
+                Assert.Contains("(CommunicationPage)", host.Send("tap com.renrito.Id.CommunicationPage", "(CommunicationPage)"));
 
                 // The segment with the megaphone icon: the administration messages.
                 string list = host.Send("tap " + IconFont.Megaphone);
@@ -34,11 +34,11 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("Label \"Personalmöte fredag kl 14.00 i stora rummet.\"", list);
                 Assert.DoesNotContain("Syd: ny nyckelrutin", list);
 
-                string opened = host.Send("tap com.renrito.Id.Message_Maria-Chef_Anna,-ring");
+                string opened = host.Send("tap com.renrito.Id.Message_Maria-Chef_Anna,-ring", "(AdministrationMessagePage)");
                 Assert.Contains("(AdministrationMessagePage)", opened);
                 Assert.Contains("\"Anna, ring kontoret när du har en stund.\"", opened);
                 Assert.True(await Eventually(async () => (await ReadBy(backend, "9002")).Contains("1001")), "the backend does not hold message 9002 as read by anna");
-                Assert.Contains("[com.renrito.Id.ReadIcon_Maria-Chef_Anna,-ring]", host.Send("back"));
+                Assert.Contains("[com.renrito.Id.ReadIcon_Maria-Chef_Anna,-ring]", host.Send("back", "[com.renrito.Id.ReadIcon_Maria-Chef_Anna,-ring]"));
 
                 // The office writes anna a message; the backend's push makes the app fetch it.
                 HttpResponseMessage written = await backend.PostAsync("/Admin/ResourceMessages", new StringContent(

@@ -23,14 +23,14 @@ namespace RalteVia.Tests.Start
                     {
                         host.Send("flyout");
                         host.Send("tap com.renrito.Id.LogoutButton");
-                        Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton"));
+                        Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "(LoginPage)"));
                     }
                 }
 
                 host.Send("tap com.renrito.Id.ClientItem_Gustav-Gran");
                 host.Send("tap com.renrito.Id.StartPAWorkshiftButton", "(PAActiveWorkshiftPage)");
                 host.Send("tap com.renrito.Id.CreateBreaksButton", "BreakItem_");
-                string refused = host.Send("tap com.renrito.Id.CreateBreaksButton");
+                string refused = host.Send("tap com.renrito.Id.CreateBreaksButton", "The breaks overlap.");
                 Assert.Contains("The breaks overlap.", refused);
                 Assert.Single(Regex.Matches(host.Send("tap Close"), @"\[com\.renrito\.Id\.BreakItem_"));
             }

@@ -33,7 +33,7 @@ namespace RalteVia.Tests.Start
                         Assert.Contains("(WorkshiftSelectorPage)", host.ReadScreen());
                         host.Send("tap com.renrito.Id.ClientsPage", "Elsa Ek");
                         host.Send("tap Elsa Ek", "ClientMessageItem_Elsa-");
-                        Assert.Contains("=== Messages (ReadClientMessagesPage)", host.Send("tap com.renrito.Id.ClientMessageItem_Elsa-"));
+                        Assert.Contains("=== Messages (ReadClientMessagesPage)", host.Send("tap com.renrito.Id.ClientMessageItem_Elsa-", "=== Messages (ReadClientMessagesPage)"));
                         host.Send("tap com.renrito.Id.LeaveClientMessageButton", "(ClientDetailPage)");
                         // The clients list shows Elsa's message read, and a removal push clears Gustav's badge.
                         Assert.Contains("ClientMessageReadIcon_Elsa Ek", host.Send("back", "ClientMessageReadIcon_Elsa Ek"));
@@ -43,10 +43,10 @@ namespace RalteVia.Tests.Start
                         host.Send("tap Elsa Ek", "(ClientDetailPage)");
 
                         host.Send("flyout");
-                        string locked = host.Send("tap com.renrito.Id.ScreenLockButton");
+                        string locked = host.Send("tap com.renrito.Id.ScreenLockButton", "(ScreenLockPage, modal)");
                         Assert.Contains("(ScreenLockPage, modal)", locked);
                         Assert.DoesNotContain("ModalBackButton", locked);
-                        Assert.Contains("(ScreenLockPage, modal)", host.Send("back"));
+                        Assert.Contains("(ScreenLockPage, modal)", host.Send("back", "(ScreenLockPage, modal)"));
                         host.Send("type com.renrito.Id.PasswordInput Anna!2024");
                         Assert.DoesNotContain("ScreenLockPage", host.Send("tap com.renrito.Id.LoginButton", "=== Elsa Ek (ClientDetailPage)"));
 

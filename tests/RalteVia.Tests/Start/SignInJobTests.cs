@@ -38,13 +38,13 @@ namespace RalteVia.Tests.Start
             using (StartTests.HostProcess host = new StartTests.HostProcess("--registered-device", "505"))
             {
                 host.ReadScreen();
-                Assert.Contains($"app opened: http://127.0.0.1:{host.Port}/SignIn/Siths/", host.Send("tap com.renrito.Id.LoginButton"));
+                Assert.Contains($"app opened: http://127.0.0.1:{host.Port}/SignIn/Siths/", host.Send("tap com.renrito.Id.LoginButton", $"app opened: http://127.0.0.1:{host.Port}/SignIn/Siths/"));
                 Assert.Contains("intent delivered: dalvidex://callback?token=Muffins", host.Send("signin cancel", "--- alert"));
                 host.Send("tap Close", "Button [com.renrito.Id.LoginButton] \"Log in\"\n");
                 host.Send("tap com.renrito.Id.LoginButton");
                 Assert.Contains("Hello Anna Andersson", host.Send("signin anna", "(WorkshiftSelectorPage)"));
 
-                Assert.Contains("app opened:", host.Send("intent dalvidex://pulsenmobile?sessionExpired=true"));
+                Assert.Contains("app opened:", host.Send("intent dalvidex://pulsenmobile?sessionExpired=true", "app opened:"));
                 host.Send("signin anna");
                 Sessions(host, state => state.GetProperty("SignInSessions").EnumerateArray().Count(s => s.GetProperty("Status").GetString() == "Used") == 2);
                 host.Send("flyout");

@@ -34,10 +34,10 @@ namespace RalteVia.Tests.Start
 
                 host.Send("tap com.renrito.Id.TroubleshootingDropdown");
                 LockJobTests.ControlAndWait(host, unlock);
-                Assert.Contains("Label \"Special features\"", host.Send("flyout"));
+                Assert.Contains("Label \"Special features\"", host.Send("flyout", "Label \"Special features\""));
                 LockJobTests.ControlAndWait(host, unlock);
                 host.Send("flyout");
-                Assert.Contains("Label \"Lock Testinator\"", host.Send("tap Special features"));
+                Assert.Contains("Label \"Lock Testinator\"", host.Send("tap Special features", "Label \"Lock Testinator\""));
                 host.Send("tap com.renrito.Id.ClientDetailPage.ManageLocksButton", "LockItem_KE390G5-004007");
                 Assert.Contains("EnableUsbInterfaceButton", host.Send("tap com.renrito.Id.LockItem_KE390G5-004007", "(ManageLock)"));
 
@@ -49,7 +49,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "DialogButton \"Close\"");
                 Assert.Contains("[com.renrito.Id.QrRegisterButton]", host.Send("tap Close", "(RegistrationPage)"));
                 host.Send("qr not a registration code");
-                Assert.Contains("--- alert \"Error\"", host.Send("tap com.renrito.Id.QrRegisterButton"));
+                Assert.Contains("--- alert \"Error\"", host.Send("tap com.renrito.Id.QrRegisterButton", "--- alert \"Error\""));
                 host.Send("tap Close");
                 host.Send("qr " + JsonSerializer.Serialize(new { Version = "1", CustomerName = "Hemtjänst Norr AB", LicenseKey = "1111-2222-3333-4444", DeviceName = "Norr telefon 9",
                     DevicePhonenumber = "+46701234509", AssistedLivingBackendURL = $"http://127.0.0.1:{host.Port}", AssistedLivingAPIKey = "care-api-key-0001" }));

@@ -28,7 +28,7 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("(RegistrationPage) [com.renrito.Id.RegistrationPage]", first);
                 Assert.DoesNotContain("\"Test phone\"", first);
 
-                string typed = host.Send("type com.renrito.Id.PhoneNameEntry Test phone");
+                string typed = host.Send("type com.renrito.Id.PhoneNameEntry Test phone", "typed into Entry [com.renrito.Id.PhoneNameEntry]");
                 Assert.Contains("typed into Entry [com.renrito.Id.PhoneNameEntry]", typed);
                 Assert.Contains("Entry [com.renrito.Id.PhoneNameEntry] \"Test phone\"", typed);
             }
@@ -45,9 +45,9 @@ namespace RalteVia.Tests.Start
 
                 host.Send("type com.renrito.Id.UsernameInput anna");
                 host.Send("type com.renrito.Id.PasswordInput wrong password");
-                string refused = host.Send("tap com.renrito.Id.LoginButton");
+                string refused = host.Send("tap com.renrito.Id.LoginButton", "INVALID_USER_CREDENTIALS");
                 Assert.Contains("INVALID_USER_CREDENTIALS", refused);
-                Assert.Contains("(LoginPage)", host.Send("tap Close"));
+                Assert.Contains("(LoginPage)", host.Send("tap Close", "(LoginPage)"));
 
                 host.Send("type com.renrito.Id.PasswordInput Anna!2024");
                 string main = host.Send("tap com.renrito.Id.LoginButton", "(WorkshiftSelectorPage)");
@@ -67,6 +67,7 @@ namespace RalteVia.Tests.Start
             private readonly Process process;
             private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
             private readonly string dataDirectory = Path.Combine(Path.GetTempPath(), "raltevia-start-" + Guid.NewGuid().ToString("N"));
+            private string lastScreen = string.Empty;
 
             /// <summary>The port of this host's backend stand-in on 127.0.0.1.</summary>
             public int Port { get; } = FreePort();
@@ -128,11 +129,41 @@ namespace RalteVia.Tests.Start
                 return this.Send("tap com.renrito.Id.LoginButton", awaited);
             }
 
+            /// <summary>
+            /// Sends the command and answers the screen. A slow machine may print a page before the app
+            /// has finished the last command's work: as a user does, a tap or typing waits until the app's
+            /// loading popup has gone, and when the command's target is not yet on screen, this shows the
+            /// page again until it is (at most 60 s each) and sends the command once more.
+            /// </summary>
             public string Send(string command)
+            {
+                const string Missing = "error: nothing on screen is \"";
+                Stopwatch waited = Stopwatch.StartNew();
+                while ((command.StartsWith("tap ") || command.StartsWith("type ")) && this.lastScreen.Contains("--- popup LoadingProgressPopupPage")
+                    && waited.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    Thread.Sleep(500);
+                    this.Write("show");
+                }
+                string screen = this.Write(command);
+                if (!screen.StartsWith(Missing))
+                    return screen;
+                string target = screen.Substring(Missing.Length, screen.IndexOf('"', Missing.Length) - Missing.Length);
+                waited.Restart();
+                while (waited.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    Thread.Sleep(500);
+                    if (this.Write("show").Contains(target))
+                        return this.Write(command);
+                }
+                return screen;
+            }
+
+            private string Write(string command)
             {
                 this.process.StandardInput.WriteLine(command);
                 this.process.StandardInput.Flush();
-                return this.ReadScreen();
+                return this.lastScreen = this.ReadScreen();
             }
 
             /// <summary>
@@ -146,7 +177,7 @@ namespace RalteVia.Tests.Start
                 while (!screen.Contains(expected) && waited.Elapsed < TimeSpan.FromSeconds(60))
                 {
                     Thread.Sleep(500);
-                    screen = this.Send("show");
+                    screen = this.Write("show");
                 }
                 return screen;
             }

@@ -27,29 +27,29 @@ namespace RalteVia.Tests.Start
             {
                 host.ReadScreen();
                 LogIn(host);
-                Assert.Contains("(ViewPlannedWorkshiftPage)", host.Send("tap com.renrito.Id.PlannedWorkshift_7001"));
-                string active = host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton");
+                Assert.Contains("(ViewPlannedWorkshiftPage)", host.Send("tap com.renrito.Id.PlannedWorkshift_7001", "(ViewPlannedWorkshiftPage)"));
+                string active = host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton", "(ActiveWorkshiftPage)");
                 Assert.Contains("(ActiveWorkshiftPage)", active);
                 Assert.Contains("[com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101]", active);
 
                 // The planned visit, started with Elsa's tag as the receipt.
-                Assert.Contains("(ViewPlannedClientActivityPage)", host.Send("tap com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101"));
-                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton"));
+                Assert.Contains("(ViewPlannedClientActivityPage)", host.Send("tap com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101", "(ViewPlannedClientActivityPage)"));
+                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton", "[com.renrito.Id.WithNFCOption]"));
                 host.Send("tap com.renrito.Id.WithNFCOption");
-                string visit = host.Send("nfc " + ElsasTag);
+                string visit = host.Send("nfc " + ElsasTag, "(ActiveClientActivityPage)");
                 Assert.Contains("(ActiveClientActivityPage) [com.renrito.Id.ActiveClientActivityPage_7101]", visit);
                 Assert.Contains("Label \"Morgonhjälp\"", visit);
 
-                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.ActiveClientActivityEndActivityButton"));
+                Assert.Contains("[com.renrito.Id.WithNFCOption]", host.Send("tap com.renrito.Id.ActiveClientActivityEndActivityButton", "[com.renrito.Id.WithNFCOption]"));
                 host.Send("tap com.renrito.Id.WithNFCOption");
                 string ended = host.Send("nfc " + ElsasTag, "[com.renrito.Id.Ended");
                 Assert.Contains("(ActiveWorkshiftPage)", ended);
                 // Ended, or EndedReported when the core's timer has already sent the report.
                 Assert.Matches(@"\[com\.renrito\.Id\.Ended(Reported)?ClientActivityItem_Elsa-Ek_7101\]", ended);
 
-                Assert.Contains("[com.renrito.ID.EndWorkshiftWithoutApprovalOption]", host.Send("tap com.renrito.ID.LogoutWorkShiftIcon"));
-                Assert.Contains("End workshift and log out", host.Send("tap com.renrito.ID.EndWorkshiftWithoutApprovalOption"));
-                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton"));
+                Assert.Contains("[com.renrito.ID.EndWorkshiftWithoutApprovalOption]", host.Send("tap com.renrito.ID.LogoutWorkShiftIcon", "[com.renrito.ID.EndWorkshiftWithoutApprovalOption]"));
+                Assert.Contains("End workshift and log out", host.Send("tap com.renrito.ID.EndWorkshiftWithoutApprovalOption", "End workshift and log out"));
+                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "(LoginPage)"));
 
                 // Back in, the ended workshift is listed as performed; the reports go out from the
                 // core's timer, which needs the new session.
@@ -97,10 +97,10 @@ namespace RalteVia.Tests.Start
                 await Until(backend, w => w.Length == 0);
 
                 host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
-                Assert.Contains("(ActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton"));
+                Assert.Contains("(ActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton", "(ActiveWorkshiftPage)"));
                 host.Send("tap com.renrito.ID.LogoutWorkShiftIcon");
                 host.Send("tap com.renrito.ID.EndWorkshiftWithApprovalOption");
-                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton"));
+                Assert.Contains("(LoginPage)", host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "(LoginPage)"));
                 LogIn(host);
 
                 JsonElement signed = (await Until(backend, w => w.Length == 1 && w[0].GetProperty("SignedAt").ValueKind == JsonValueKind.String))[0];
@@ -124,7 +124,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
                 host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton", "(ActiveWorkshiftPage)");
                 host.Send("tap com.renrito.Id.PlannedClientActivityItem_Hilda-Holm_7103");
-                Assert.Contains("[com.renrito.Id.WithBluetoothTagOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton"));
+                Assert.Contains("[com.renrito.Id.WithBluetoothTagOption]", host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton", "[com.renrito.Id.WithBluetoothTagOption]"));
                 Assert.Contains("(ActiveClientActivityPage) [com.renrito.Id.ActiveClientActivityPage_7103]", host.Send("tap com.renrito.Id.WithBluetoothTagOption", "(ActiveClientActivityPage)"));
 
                 JsonElement activity = (await Until(backend, w => w.Length == 1 && w[0].GetProperty("ClientActivities").GetArrayLength() == 1))[0].GetProperty("ClientActivities")[0];

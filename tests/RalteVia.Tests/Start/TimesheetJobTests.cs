@@ -31,7 +31,7 @@ namespace RalteVia.Tests.Start
                 host.ReadScreen();
                 Assert.Contains("(PAMainPage)", host.LogIn("cecilia", "Cecilia!2024", "(PAMainPage)"));
 
-                string list = host.Send("tap com.renrito.Id.OpenTimesheetsButton");
+                string list = host.Send("tap com.renrito.Id.OpenTimesheetsButton", "(PATimesheetsMainPage)");
                 Assert.Contains("(PATimesheetsMainPage)", list);
                 Assert.Contains("[com.renrito.Id.UnsignedTimesheetItem_" + November + "]", list);
 
@@ -39,7 +39,7 @@ namespace RalteVia.Tests.Start
                 Assert.Contains("(PATimesheetDetails)", details);
                 Assert.Contains("\"Gustav Gran\"", details);
 
-                Assert.Contains("(WaitForSigning, modal)", host.Send("tap com.renrito.Id.SignTimesheetButton"));
+                Assert.Contains("(WaitForSigning, modal)", host.Send("tap com.renrito.Id.SignTimesheetButton", "(WaitForSigning, modal)"));
                 string signed = host.Send("show", "(PATimesheetSigningDone)");
                 Assert.Contains("Label \"November 2026\"", signed);
                 Assert.Contains("Label \"Cecilia Carlsson\"", signed);
@@ -52,7 +52,7 @@ namespace RalteVia.Tests.Start
                 }
 
                 host.Send("tap com.renrito.Id.BackButton");
-                Assert.Contains("[com.renrito.Id.SignedTimesheetItem_" + November + "]", host.Send("tap Completed"));
+                Assert.Contains("[com.renrito.Id.SignedTimesheetItem_" + November + "]", host.Send("tap Completed", "[com.renrito.Id.SignedTimesheetItem_" + November + "]"));
             }
         }
 
@@ -99,7 +99,7 @@ namespace RalteVia.Tests.Start
                 host.ReadScreen();
                 host.LogIn("elin", "Elin!2024", "(PAMainPage)");
                 host.Send("tap com.renrito.Id.OpenTimesheetsButton");
-                Assert.Contains("(PATimesheetDetails)", host.Send("tap com.renrito.Id.UnsignedTimesheetItem_5e7a1c2d-0006-4a5b-9c8d-000000000006"));
+                Assert.Contains("(PATimesheetDetails)", host.Send("tap com.renrito.Id.UnsignedTimesheetItem_5e7a1c2d-0006-4a5b-9c8d-000000000006", "(PATimesheetDetails)"));
 
                 host.Send("tap com.renrito.Id.ResetTimeSheetButton");
                 string reset = host.Send("tap com.renrito.Id.QuestionPopupPagePositiveButton", "AssistanceTimeDayPicker_10/13/2026");

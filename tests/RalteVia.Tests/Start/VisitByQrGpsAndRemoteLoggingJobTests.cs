@@ -31,7 +31,7 @@ namespace RalteVia.Tests.Start
                     .Select(e => e.GetProperty("Data").GetProperty("Message").GetString())), "Storing App Settings"));
 
                 host.Send("tap com.renrito.Id.PlannedWorkshift_7001");
-                Assert.Contains("(ActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton"));
+                Assert.Contains("(ActiveWorkshiftPage)", host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton", "(ActiveWorkshiftPage)"));
                 host.Send("tap com.renrito.Id.ClientsPage");
                 host.Send("tap Gustav Gran");
                 string unknown = host.Send("tap " + IconFont.Locationpincircleoutline);
@@ -40,12 +40,12 @@ namespace RalteVia.Tests.Start
                 host.Send("tap Close");
                 host.Send("back");
 
-                Assert.Contains("(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2005]", host.Send("tap Karin Lund"));
+                Assert.Contains("(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2005]", host.Send("tap Karin Lund", "(ClientDetailPage) [com.renrito.Id.ClientDetailPage_2005]"));
                 Assert.Contains("maps app opened: Lindgatan 5 at Latitude: 59.32871, Longitude: 18.08034", host.Send("tap " + IconFont.Locationpincircleoutline));
 
-                Assert.Contains("[com.renrito.Id.WithQRCodeOption]", host.Send("tap com.renrito.Id.StartClientActivityButton"));
+                Assert.Contains("[com.renrito.Id.WithQRCodeOption]", host.Send("tap com.renrito.Id.StartClientActivityButton", "[com.renrito.Id.WithQRCodeOption]"));
                 host.Send("qr QR-2002-GUSTAV");
-                Assert.Contains("--- alert", host.Send("tap com.renrito.Id.WithQRCodeOption"));
+                Assert.Contains("--- alert", host.Send("tap com.renrito.Id.WithQRCodeOption", "--- alert"));
                 host.Send("tap Close");
                 host.Send("tap com.renrito.Id.StartClientActivityButton");
                 host.Send("qr QR-2005-KARIN");

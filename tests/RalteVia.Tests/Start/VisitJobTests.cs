@@ -27,7 +27,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.StartPlannedWorkshiftButton");
 
                 host.Send("tap com.renrito.Id.PlannedClientActivityItem_Elsa-Ek_7101");
-                Assert.Contains("Label \"Decline visit\"", host.Send("tap com.renrito.Id.PlannedClientActivityPageOptions"));
+                Assert.Contains("Label \"Decline visit\"", host.Send("tap com.renrito.Id.PlannedClientActivityPageOptions", "Label \"Decline visit\""));
                 // Listed as declined, then as reported once the core's timer has sent it.
                 Assert.Contains("[com.renrito.Id.DeclinedReportedClientActivityItem_Elsa-Ek_7101]", host.Send("tap com.renrito.Id.DeclineVisitOption", "DeclinedReported"));
 
@@ -43,7 +43,7 @@ namespace RalteVia.Tests.Start
                 host.Send("tap com.renrito.Id.PlannedClientActivityStartActivityButton");
                 Assert.Contains("(ActiveClientActivityPage)", host.Send("tap com.renrito.Id.WithNoReceiptOption", "(ActiveClientActivityPage)"));
                 await TimeAndAttendanceJobTests.Until(backend, w => Visit(w, "7102").ValueKind == JsonValueKind.Object);
-                Assert.Contains("[com.renrito.Id.CancelVisitOption]", host.Send("tap com.renrito.Id.ClientActivityPageOptions"));
+                Assert.Contains("[com.renrito.Id.CancelVisitOption]", host.Send("tap com.renrito.Id.ClientActivityPageOptions", "[com.renrito.Id.CancelVisitOption]"));
                 string cancelled = host.Send("tap com.renrito.Id.CancelVisitOption", "(ActiveWorkshiftPage)");
                 Assert.Contains("[com.renrito.Id.PlannedClientActivityItem_Gustav-Gran_7102]", cancelled);
                 await TimeAndAttendanceJobTests.Until(backend, w => Visit(w, "7102").ValueKind == JsonValueKind.Undefined);
