@@ -68,14 +68,7 @@ namespace RalteVia.Tests.Start
         /// <summary>Starts a lock search and returns the page once the search has ended (at most 60 s).</summary>
         internal static string Searched(StartTests.HostProcess host)
         {
-            string screen = host.Send("tap com.renrito.Id.SearchLocksButton");
-            Stopwatch waited = Stopwatch.StartNew();
-            while (screen.Contains("--- popup LoadingProgressPopupPage") && waited.Elapsed < TimeSpan.FromSeconds(60))
-            {
-                Thread.Sleep(500);
-                screen = host.Send("show");
-            }
-            return screen;
+            return host.ShowUntil(host.Send("tap com.renrito.Id.SearchLocksButton"), page => !page.Contains(StartTests.HostProcess.LoadingPopup));
         }
 
         /// <summary>Taps a lock's control button and answers the screen once its status popup has gone (the page takes taps again then).</summary>

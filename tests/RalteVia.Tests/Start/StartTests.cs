@@ -64,6 +64,9 @@ namespace RalteVia.Tests.Start
         {
             private const string EndMarker = "=== end ===";
 
+            /// <summary>The app's loading popup: while it is up, the app's work goes on and the page takes no taps.</summary>
+            public const string LoadingPopup = "--- popup LoadingProgressPopupPage";
+
             private readonly Process process;
             private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
             private readonly string dataDirectory = Path.Combine(Path.GetTempPath(), "raltevia-start-" + Guid.NewGuid().ToString("N"));
@@ -138,25 +141,13 @@ namespace RalteVia.Tests.Start
             public string Send(string command)
             {
                 const string Missing = "error: nothing on screen is \"";
-                Stopwatch waited = Stopwatch.StartNew();
-                while ((command.StartsWith("tap ") || command.StartsWith("type ")) && this.lastScreen.Contains("--- popup LoadingProgressPopupPage")
-                    && waited.Elapsed < TimeSpan.FromSeconds(60))
-                {
-                    Thread.Sleep(500);
-                    this.Write("show");
-                }
+                if (command.StartsWith("tap ") || command.StartsWith("type "))
+                    this.ShowUntil(this.lastScreen, page => !page.Contains(LoadingPopup));
                 string screen = this.Write(command);
                 if (!screen.StartsWith(Missing))
                     return screen;
                 string target = screen.Substring(Missing.Length, screen.IndexOf('"', Missing.Length) - Missing.Length);
-                waited.Restart();
-                while (waited.Elapsed < TimeSpan.FromSeconds(60))
-                {
-                    Thread.Sleep(500);
-                    if (this.Write("show").Contains(target))
-                        return this.Write(command);
-                }
-                return screen;
+                return this.ShowUntil(this.Write("show"), page => page.Contains(target)).Contains(target) ? this.Write(command) : screen;
             }
 
             private string Write(string command)
@@ -172,9 +163,14 @@ namespace RalteVia.Tests.Start
             /// </summary>
             public string Send(string command, string expected)
             {
-                string screen = this.Send(command);
+                return this.ShowUntil(this.Send(command), page => page.Contains(expected));
+            }
+
+            /// <summary>Shows the page again every half second until it is <paramref name="done"/> (at most 60 s), and answers it.</summary>
+            public string ShowUntil(string screen, Func<string, bool> done)
+            {
                 Stopwatch waited = Stopwatch.StartNew();
-                while (!screen.Contains(expected) && waited.Elapsed < TimeSpan.FromSeconds(60))
+                while (!done(screen) && waited.Elapsed < TimeSpan.FromSeconds(60))
                 {
                     Thread.Sleep(500);
                     screen = this.Write("show");
